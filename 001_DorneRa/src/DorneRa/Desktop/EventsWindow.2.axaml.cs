@@ -1,0 +1,7 @@
+using Avalonia.Controls;
+
+namespace DorneRa.Desktop;
+
+public partial class EventsWindow : Window
+{
+}

@@ -1,0 +1,6 @@
+namespace DorneRa.Desktop.ViewModels;
+
+/// <summary>
+/// Message shown to the user after positions are reset.
+/// </summary>
+public sealed record WorkspaceResetPositionsResult(string StatusMessage);

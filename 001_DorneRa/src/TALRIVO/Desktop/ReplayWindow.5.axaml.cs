@@ -1,0 +1,7 @@
+using Avalonia.Controls;
+
+namespace TALRIVO.Desktop;
+
+public partial class ReplayWindow : Window
+{
+}

@@ -1,0 +1,28 @@
+namespace TALRIVO.Domain;
+
+/// <summary>
+/// A durable amendment/cancel intent for a submitted order.
+/// </summary>
+public sealed record OrderAmendmentIntent
+{
+    public string Id { get; init; } = "";
+    /// <summary>
+    /// The null-forgiving default means an instance built without Plan holds null despite the
+    /// non-nullable type.
+    /// </summary>
+    public OrderAmendmentPlan Plan { get; init; } = null!;
+    public OrderAmendmentState State { get; init; }
+    public DateTimeOffset CreatedAtUtc { get; init; }
+    public DateTimeOffset UpdatedAtUtc { get; init; }
+    public DateTimeOffset? TransmissionClaimedAtUtc { get; init; }
+    public PaperSessionConsent? PaperConfirmation { get; init; }
+    public string Message { get; init; } = "";
+
+    /// <summary>
+    /// Counts PausedByOperator and Expired as pending along with the two Pending states, so an
+    /// expired or operator-paused intent still reports true here.
+    /// </summary>
+    public bool IsPending =>
+        State is OrderAmendmentState.PendingAmend or OrderAmendmentState.PendingCancel
+            or OrderAmendmentState.PausedByOperator or OrderAmendmentState.Expired;
+}
