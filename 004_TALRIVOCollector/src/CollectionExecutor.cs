@@ -1,5 +1,3 @@
-using TALRIVO.Streaming;
-using TALRIVO.Streaming.Data.MarketData;
 using System.IO;
 using System.Diagnostics;
 

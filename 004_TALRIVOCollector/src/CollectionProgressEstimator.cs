@@ -21,9 +21,9 @@ public sealed class CollectionProgressEstimator(TimeProvider? time = null)
     public CollectionProgress Update(CollectionProgress value)
     {
         var now = _time.GetUtcNow();
-        // A new job id or a return to Planning restarts elapsed time and drops the baseline, so
+        // A new job id or a return to Preparing restarts elapsed time and drops the baseline, so
         // earlier progress never counts toward the rate.
-        if (_job != value.JobId || value.Stage == CollectionStage.Planning)
+        if (_job != value.JobId || value.Stage == CollectionStage.Preparing)
         {
             _job = value.JobId;
             _started = now;
@@ -32,7 +32,7 @@ public sealed class CollectionProgressEstimator(TimeProvider? time = null)
         }
         // The first terminal update freezes Elapsed; any later non-terminal stage clears the stop
         // time so the clock runs again.
-        _stoppedAt = value.Stage is CollectionStage.Cancelled or CollectionStage.Failed or CollectionStage.Completed or CollectionStage.CompletedWithGaps or CollectionStage.Stopped ? _stoppedAt ?? now : null;
+        _stoppedAt = value.Stage is CollectionStage.Paused or CollectionStage.Failed or CollectionStage.Finished or CollectionStage.Idle ? _stoppedAt ?? now : null;
         var sample = $"{value.JobId}:{value.ConId}:{value.Stream}";
         // Each job, contract and stream has its own speed, so switching restarts the baseline.
         if (sample != _sample)

@@ -83,3 +83,19 @@ public sealed class CollectionRequestWindowGate(TimeProvider? time = null)
 
     private sealed record Snapshot(CollectorConfiguration Configuration, DateTimeOffset ServerAtReceipt, long ReceivedTimestamp);
 }
+
+/// <summary>An error the IB API reported for a request or the connection, with its IB code.</summary>
+public sealed class HistoricalIbException(int code, string message) : Exception($"IB {code}: {message}")
+{
+    public int Code { get; } = code;
+    /// <summary>IB answered that the account lacks the market-data permission or subscription.</summary>
+    public bool PermissionDenied => Code is 354 or 10089 or 10090 or 10091 or 10168
+        || (Code == 162 && message.Contains("permission", StringComparison.OrdinalIgnoreCase));
+    /// <summary>The historical data service found nothing in the requested range.</summary>
+    public bool NoData => Code == 162 && message.Contains("returned no data", StringComparison.OrdinalIgnoreCase);
+    public bool PacingViolation => Code is 162 or 420 && message.Contains("pacing violation", StringComparison.OrdinalIgnoreCase);
+}
+
+/// <summary>IB has not published the session schedule of the exchange's current day yet.</summary>
+public sealed class HistoricalSchedulePendingException(HistoricalIbException inner)
+    : Exception("IB has not published today's session schedule yet.", inner);

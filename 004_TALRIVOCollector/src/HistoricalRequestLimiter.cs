@@ -1,6 +1,5 @@
 using System.Collections.Concurrent;
 using System.Text.Json;
-using TALRIVO.Streaming;
 
 namespace TALRIVO.Collector;
 

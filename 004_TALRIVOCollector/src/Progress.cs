@@ -128,9 +128,9 @@ public sealed record CollectionProgress
     /// request is in flight.
     /// </summary>
     public bool Active => this.Stage is
-        CollectionStage.Starting or
-        CollectionStage.WaitingForPacing or
-        CollectionStage.Measuring or
+        CollectionStage.Connecting or
+        CollectionStage.Pacing or
+        CollectionStage.Preparing or
         CollectionStage.Downloading or
         CollectionStage.Finalizing;
 }

@@ -22,7 +22,7 @@ public sealed class EntitlementAccessPolicy(TimeProvider? timeProvider = null)
 
         // These statuses deny access before any dates are checked, so valid-looking dates cannot
         // override them.
-        if (entitlement.Status is EntitlementAccessStatus.Expired or EntitlementAccessStatus.Revoked or EntitlementAccessStatus.Ambiguous or EntitlementAccessStatus.Suspended)
+        if (entitlement.Status is EntitlementAccessStatus.TrialExpired or EntitlementAccessStatus.Revoked or EntitlementAccessStatus.Denied or EntitlementAccessStatus.Blocked)
         {
             return Denied(entitlement.Status, source, "The server entitlement status denies access.");
         }
@@ -30,9 +30,9 @@ public sealed class EntitlementAccessPolicy(TimeProvider? timeProvider = null)
         // Access ends at whichever comes first, the entitlement expiry or the signed offline
         // limit, so a long subscription cannot outlast its offline window.
         var accessUntil = Min(entitlement.ExpiresAtUtc, entitlement.OfflineUntilUtc);
-        // Only a Grace status is capped by PaidThroughUtc; a missing paid-through date leaves the
+        // Only a PastDue (grace) status is capped by PaidThroughUtc; a missing paid-through date leaves the
         // earlier limit in place.
-        if (entitlement.Status == EntitlementAccessStatus.Grace && entitlement.PaidThroughUtc is { } paidThrough)
+        if (entitlement.Status == EntitlementAccessStatus.PastDue && entitlement.PaidThroughUtc is { } paidThrough)
         {
             accessUntil = Min(accessUntil, paidThrough);
         }
@@ -42,7 +42,7 @@ public sealed class EntitlementAccessPolicy(TimeProvider? timeProvider = null)
         // reopen an expired window.
         if (now >= accessUntil)
         {
-            var reason = entitlement.Status == EntitlementAccessStatus.Trial
+            var reason = entitlement.Status == EntitlementAccessStatus.TrialActive
                 ? "The seven-day trial has expired; trials have no offline grace."
                 : "The signed offline-access window has expired.";
             return Denied(entitlement.Status, source, reason, accessUntil);
@@ -55,20 +55,20 @@ public sealed class EntitlementAccessPolicy(TimeProvider? timeProvider = null)
             Source = source,
             AccessUntilUtc = accessUntil,
             Features = entitlement.Features,
-            Reason = source == EntitlementAccessSource.Online
+            Reason = source == EntitlementAccessSource.Server
                 ? "Access confirmed by dornera.com."
                 : "Access confirmed from the bounded, signed secure cache.",
         };
     }
 
     /// <summary>
-    /// Denies access when no entitlement exists, reporting it as Ambiguous with no source.
+    /// Denies access when no entitlement exists, reporting it as Denied with no source.
     /// </summary>
     public static EntitlementAccessDecision NoCredential(string reason)
         => new()
         {
             IsAllowed = false,
-            Status = EntitlementAccessStatus.Ambiguous,
+            Status = EntitlementAccessStatus.Denied,
             Source = EntitlementAccessSource.None,
             Reason = reason,
         };

@@ -70,7 +70,7 @@ public sealed class EntitlementService : IEntitlementService
                 Access = new EntitlementAccessDecision
                 {
                     IsAllowed = false,
-                    Status = EntitlementAccessStatus.NoCredential,
+                    Status = EntitlementAccessStatus.Pending,
                     Source = EntitlementAccessSource.Server,
                     Reason = "This installation is pending account activation."
                 },
@@ -102,8 +102,8 @@ public sealed class EntitlementService : IEntitlementService
             return Missing("No signed entitlement is cached for this installation.");
         try
         {
-            var result = await _apiClient.GetEntitlementAsync(
-                state.InstallationToken, appVersion, cancellationToken);
+            var result = await _apiClient.CheckAsync(state.InstallationId,
+                state.InstallationToken, appVersion, TryVerifyCached(state)?.EntitlementId, cancellationToken);
             var verified = _verifier.Verify(result.Entitlement, state.InstallationId);
             ValidateServerTime(result.ServerTimeUtc, verified);
             ValidateLocalClock(result.ServerTimeUtc);
@@ -221,7 +221,7 @@ public sealed class EntitlementService : IEntitlementService
             if (trusted > state.HighestTrustedTimeUtc)
                 await _credentialStore.SaveAsync(state with { HighestTrustedTimeUtc = trusted },
                     cancellationToken);
-            return Result(verified, EntitlementAccessSource.SignedCache, trusted, serverReached);
+            return Result(verified, EntitlementAccessSource.SecureCache, trusted, serverReached);
         }
         catch (EntitlementVerificationException exception)
         {

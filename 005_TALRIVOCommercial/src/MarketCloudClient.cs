@@ -19,7 +19,7 @@ public sealed class MarketCloudClient
         this.credentials = credentials;
     }
 
-    public async Task<JsonElement> SendAsync(string path, object? body, CancellationToken token)
+    public async Task<JsonElement> SendAsync(string path, object? body = null, CancellationToken token = default)
     {
         var identity = await credentials.LoadAsync(token) ?? throw new InvalidOperationException("Activate DorneRa before synchronizing market data.");
         // This check runs before any request, so the bearer token only goes to an HTTPS origin

@@ -11,7 +11,7 @@ namespace TALRIVO.Commercial;
 /// coverage in market-sync.json. It also restores bars into the session and purges confirmed local
 /// files at shutdown.
 /// </summary>
-public sealed class MarketCloudSync(MarketCloudClient client, IInstallationCredentialStore credentials, IMarketCloudJournal journal, string directory, Func<IReadOnlyList<ReplayEvent>, CancellationToken, Task> restore, Func<int> intervalSeconds, Func<bool> keepArchives) : ISessionMarketCloud, IAsyncDisposable
+public sealed class MarketCloudSync(MarketCloudClient client, IInstallationCredentialStore credentials, IMarketCloudJournal journal, string directory, Func<IReadOnlyList<ReplayEvent>, CancellationToken, Task> restore, Func<int> intervalSeconds, Func<bool> keepArchives, Func<int>? retentionDays = null) : ISessionMarketCloud, IAsyncDisposable
 {
     private readonly CancellationTokenSource _stop = new();
     private readonly SemaphoreSlim _gate = new(1, 1);
@@ -20,9 +20,16 @@ public sealed class MarketCloudSync(MarketCloudClient client, IInstallationCrede
     private State? _state;
     private Task? _pump;
     private bool _backlog;
+    private string? _priorityFile;
     private string StatePath => Path.Combine(directory, "market-sync.json");
     private string Pending => Path.Combine(directory, "market-pending");
     public event Action<string>? StatusChanged;
+    public event Action<MarketSyncActivity>? ActivityChanged;
+    public MarketSyncActivity Activity { get; private set; } = new(MarketSyncPhase.Idle, null, null);
+    /// <summary>
+    /// Bars the session already holds in memory; restoring skips cloud bars identical to them.
+    /// </summary>
+    public Func<ResolvedInstrument, DateTimeOffset, DateTimeOffset, IReadOnlyList<ReplayEvent>?>? ReadLoadedSessionBars { get; init; }
 
     public IReadOnlyList<MarketCoverage> LocalCoverage(int conId)
     {
@@ -95,10 +102,12 @@ public sealed class MarketCloudSync(MarketCloudClient client, IInstallationCrede
                 File.Delete(file);
                 if (--budget == 0) { _backlog = true; break; }
             }
-            foreach (var file in journal.Files())
+            // A day the user asked to send goes first, and is sent even when it predates FirstDate.
+            foreach (var file in journal.Files().OrderBy(f => Path.GetFileName(f) != _priorityFile))
             {
                 var name = Path.GetFileName(file);
-                if (!DateOnly.TryParseExact(Path.GetFileNameWithoutExtension(file), "yyyy-MM-dd", out var date) || date < state.FirstDate) continue;
+                if (!DateOnly.TryParseExact(Path.GetFileNameWithoutExtension(file), "yyyy-MM-dd", out var date) || date < state.FirstDate && !state.Requested.Contains(name)) continue;
+                Report(MarketSyncPhase.Preparing, name);
                 while (budget > 0)
                 {
                     // With no cursor, reading starts at sequence 0.
@@ -108,7 +117,8 @@ public sealed class MarketCloudSync(MarketCloudClient client, IInstallationCrede
                     // cursor, which would re-upload or skip events.
                     if (cursor is not null && cursor.SourceId != page.SourceId) throw new InvalidDataException("The market recording changed identity; upload stopped to preserve its cursor.");
                     // No new events means this file is caught up.
-                    if (page.LastSequence == (cursor?.Sequence ?? 0)) { break; }
+                    if (page.LastSequence == (cursor?.Sequence ?? 0)) { if (name == _priorityFile) _priorityFile = null; break; }
+                    Report(MarketSyncPhase.Uploading, name);
                     // An empty page is not uploaded, but its LastSequence still advances the
                     // cursor.
                     if (page.Events.Count > 0) await client.UploadAsync(page.SourceId, $"journal:{page.Events[0].Sequence}:{page.LastSequence}", page.Events, [], token);
@@ -118,6 +128,7 @@ public sealed class MarketCloudSync(MarketCloudClient client, IInstallationCrede
                     if (--budget == 0) { _backlog = true; return; }
                 }
             }
+            Report(MarketSyncPhase.Idle, null);
         }
         finally { _gate.Release(); }
     }
@@ -136,7 +147,7 @@ public sealed class MarketCloudSync(MarketCloudClient client, IInstallationCrede
     public async Task<IReadOnlyList<MarketCoverage>> RestoreAsync(ResolvedInstrument instrument, DateTimeOffset from, DateTimeOffset to, CancellationToken token)
     {
         var local = await journal.ReadBarsAsync(instrument.ConId, from, to, token);
-        var localBars = local.Where(e => e.Bar is not null).ToDictionary(e => e.Bar!.TimestampUtc, e => e.Bar!);
+        var localBars = local.Concat(ReadLoadedSessionBars?.Invoke(instrument, from, to) ?? []).Where(e => e.Bar is not null).DistinctBy(e => e.Bar!.TimestampUtc).ToDictionary(e => e.Bar!.TimestampUtc, e => e.Bar!);
         // Local bars are replayed first, in batches of 500, tagged LOCAL_CACHE.
         foreach (var batch in local.Chunk(500)) await restore([.. batch.Select(e => Rebind(e, instrument.StableKey) with { SourceRecordingId = "LOCAL_CACHE" })], token);
         // Each local bar claims 5 seconds. A bar at 10:00:00 covers 10:00:00–10:00:05.
@@ -172,9 +183,9 @@ public sealed class MarketCloudSync(MarketCloudClient client, IInstallationCrede
     /// Collector rows carry prices as invariant-culture strings and timestamps as Unix seconds.
     /// AvailableAtUtc is the moment of restore, not the bar time.
     /// </summary>
-    private static ReplayEvent CollectorBar(JsonElement row, ResolvedInstrument instrument) => new()
+    internal static ReplayEvent CollectorBar(JsonElement row, ResolvedInstrument instrument) => new()
     {
-        Kind = ReplayEventKind.BarUpdate, InstrumentKey = instrument.StableKey, IsContext = true, AvailableAtUtc = DateTimeOffset.UtcNow,
+        Kind = ReplayEventKind.HistoricalBar, InstrumentKey = instrument.StableKey, IsContext = true, AvailableAtUtc = DateTimeOffset.UtcNow,
         Bar = new()
         {
             InstrumentKey = instrument.StableKey, TimestampUtc = DateTimeOffset.FromUnixTimeSeconds(long.Parse(row.GetProperty("timestamp").GetString()!, CultureInfo.InvariantCulture)),
@@ -197,7 +208,7 @@ public sealed class MarketCloudSync(MarketCloudClient client, IInstallationCrede
     /// Restored events are marked as context and lose Ingress, and every nested record is re-keyed
     /// to the session's instrument.
     /// </summary>
-    private static ReplayEvent Rebind(ReplayEvent item, string key) => item with
+    internal static ReplayEvent Rebind(ReplayEvent item, string key) => item with
     {
         InstrumentKey = key,
         IsContext = true,
@@ -213,7 +224,7 @@ public sealed class MarketCloudSync(MarketCloudClient client, IInstallationCrede
             var success = false;
             try { await SynchronizeOnceAsync(_stop.Token); success = true; }
             catch (OperationCanceledException) when (_stop.IsCancellationRequested) { return; }
-            catch (Exception ex) { Publish("Market sync pending: " + ex.Message); }
+            catch (Exception ex) { Publish("Market sync pending: " + ex.Message); Report(MarketSyncPhase.Blocked, null); }
             // After a successful pass that hit the budget, the pump waits 2 seconds. Otherwise it
             // waits the configured interval clamped to 10–300 seconds, and a failed pass also
             // waits that long.
@@ -225,6 +236,70 @@ public sealed class MarketCloudSync(MarketCloudClient client, IInstallationCrede
     /// breaks the sync.
     /// </summary>
     private void Publish(string value) { foreach (var subscriber in StatusChanged?.GetInvocationList() ?? []) try { ((Action<string>)subscriber)(value); } catch { } }
+    private void Report(MarketSyncPhase phase, string? file)
+    {
+        Activity = new(phase, file, _priorityFile);
+        foreach (var subscriber in ActivityChanged?.GetInvocationList() ?? []) try { ((Action<MarketSyncActivity>)subscriber)(Activity); } catch { }
+    }
+
+    /// <summary>
+    /// Enrols one local market day for upload (also one older than automatic sync covers) and
+    /// makes it the first day of the next pass.
+    /// </summary>
+    public async Task RequestStorageUploadAsync(string fileName, CancellationToken token)
+    {
+        var name = Path.GetFileName(fileName);
+        if (!journal.Files().Any(file => Path.GetFileName(file) == name)) throw new FileNotFoundException("The market day is no longer stored on this computer.", name);
+        await _gate.WaitAsync(token);
+        try
+        {
+            var state = _state ?? throw new InvalidOperationException("Market cloud was not initialized.");
+            if (!state.Requested.Contains(name)) { state.Requested.Add(name); await SaveState(token); }
+            _priorityFile = name;
+        }
+        finally { _gate.Release(); }
+        Report(Activity.Phase, Activity.File);
+    }
+
+    /// <summary>
+    /// Stops the pump and makes one last pass: Confirmed when nothing is left to send, Deferred
+    /// when data stays queued (it goes on the next start), NoBatch when sync never started.
+    /// </summary>
+    public async Task<MarketClosingUpload> FlushClosingAsync(string reason, CancellationToken token)
+    {
+        if (_state is null) return MarketClosingUpload.NoBatch;
+        if (!_stop.IsCancellationRequested) await _stop.CancelAsync();
+        if (_pump is not null) await _pump;
+        try
+        {
+            await SynchronizeOnceAsync(token);
+            if (!_backlog && !Directory.EnumerateFiles(Pending, "*.json").Any() && await AllEnrolledFilesConfirmed(token))
+            {
+                Publish($"{reason}: confirmed.");
+                return MarketClosingUpload.Confirmed;
+            }
+        }
+        catch (Exception ex) when (ex is not OperationCanceledException || token.IsCancellationRequested)
+        {
+            Publish($"{reason} deferred: {ex.Message} Local data is retained.");
+        }
+        return MarketClosingUpload.Deferred;
+    }
+
+    /// <summary>
+    /// Without a finished local save nothing is published and null is returned.
+    /// </summary>
+    public async Task<MarketClosingUpload?> StopForShutdownAsync(bool localSaved)
+    {
+        if (!localSaved)
+        {
+            if (!_stop.IsCancellationRequested) await _stop.CancelAsync();
+            if (_pump is not null) await _pump;
+            return null;
+        }
+        using var final = new CancellationTokenSource(TimeSpan.FromSeconds(8));
+        return await FlushClosingAsync("Final captured-data cloud publication", final.Token);
+    }
     private Task SaveState(CancellationToken token) => AtomicWrite(StatePath, _state!, token);
     private static async Task<RecoveryBundle> ReadBundle(string file, CancellationToken token) => JsonSerializer.Deserialize<RecoveryBundle>(await File.ReadAllTextAsync(file, token), MarketCloudClient.Json) ?? throw new InvalidDataException("Invalid pending recovery.");
     private static async Task AtomicWrite<T>(string file, T data, CancellationToken token)
@@ -242,13 +317,13 @@ public sealed class MarketCloudSync(MarketCloudClient client, IInstallationCrede
     /// </summary>
     public async ValueTask DisposeAsync()
     {
-        await _stop.CancelAsync();
+        if (!_stop.IsCancellationRequested) await _stop.CancelAsync();
         if (_pump is not null) await _pump;
         if (_state is not null) {
             using var final = new CancellationTokenSource(TimeSpan.FromSeconds(8));
             try { await SynchronizeOnceAsync(final.Token); if (!keepArchives() && !Directory.EnumerateFiles(Pending, "*.json").Any() && await AllEnrolledFilesConfirmed(final.Token)) {
                 foreach (var file in journal.Files())
-                    if (DateOnly.TryParseExact(Path.GetFileNameWithoutExtension(file), "yyyy-MM-dd", out var date) && date < DateOnly.FromDateTime(DateTime.UtcNow).AddDays(-1) && _state.Cursors.TryGetValue(Path.GetFileName(file), out var cursor) && await journal.PurgeConfirmedAsync(file, cursor.SourceId, cursor.Sequence, final.Token)) { _state.Cursors.Remove(Path.GetFileName(file)); await SaveState(final.Token); }
+                    if (DateOnly.TryParseExact(Path.GetFileNameWithoutExtension(file), "yyyy-MM-dd", out var date) && date < DateOnly.FromDateTime(DateTime.UtcNow).AddDays(-Math.Max(1, retentionDays?.Invoke() ?? 1)) && _state.Cursors.TryGetValue(Path.GetFileName(file), out var cursor) && await journal.PurgeConfirmedAsync(file, cursor.SourceId, cursor.Sequence, final.Token)) { _state.Cursors.Remove(Path.GetFileName(file)); await SaveState(final.Token); }
                 // An index is purged only if it is not legacy, is dated on or after FirstDate, and
                 // is older than yesterday.
                 foreach (var file in journal.IndexedFiles())
@@ -266,6 +341,17 @@ public sealed class MarketCloudSync(MarketCloudClient client, IInstallationCrede
         return true;
     }
     private sealed record Cursor(Guid SourceId, long Sequence);
-    private sealed record State(Guid InstallationId, Dictionary<string, Cursor> Cursors, DateOnly FirstDate, List<MarketCoverage> Coverage, List<string> LegacyIndexes);
+    private sealed record State(Guid InstallationId, Dictionary<string, Cursor> Cursors, DateOnly FirstDate, List<MarketCoverage> Coverage, List<string> LegacyIndexes, List<string>? Requested = null)
+    {
+        public List<string> Requested { get; init; } = Requested ?? [];
+    }
     private sealed record RecoveryBundle(Guid SourceId, ResolvedInstrument Instrument, ReplayEvent[] Events, MarketCoverage Coverage);
 }
+
+public enum MarketSyncPhase { Idle, Preparing, Uploading, Blocked }
+
+/// <summary>What the market sync is doing now: the day it works on and the day asked first.</summary>
+public sealed record MarketSyncActivity(MarketSyncPhase Phase, string? File, string? PriorityFile);
+
+/// <summary>The outcome of the closing upload; the default means no batch was published.</summary>
+public enum MarketClosingUpload { NoBatch, Confirmed, Deferred }

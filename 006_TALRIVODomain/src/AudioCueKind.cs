@@ -17,5 +17,15 @@ public enum AudioCueKind
     TradeExitWin = 9,
     TradeExitLoss = 10,
     TestSound = 11,
-    TestSpeech = 12
+    TestSpeech = 12,
+    CriticalPositionAlert = 13,
+    CriticalProfitAndLossAlert = 14,
+    StartupFailure = 15,
+    ProtectionFailure = 16,
+    RecoverablePositionAlert = 17,
+    RecoverableProfitAndLossAlert = 18,
+    CriticalOperatorAttention = 19,
+    RecoverableOperatorAttention = 20,
+    Blocking = 21,
+    PriceAlert = 22
 }

@@ -78,14 +78,14 @@ public static class CombinedPaperContract
         var old = before.CombinedBatch;
         var candidate = after.CombinedBatch;
         // Stopping freezes the batch and frame so a stop cannot rewrite what was already proven.
-        if (after.State is StrategyPaperState.Stopping or StrategyPaperState.Stopped)
+        if (after.State is StrategyPaperState.StopRequired or StrategyPaperState.Stopped)
         {
             if (!Same(old, candidate) || before.LastFrameIndex != after.LastFrameIndex) throw new InvalidDataException("A stopped batch cannot change its proof.");
             return;
         }
-        // Outcomes from Started through Completed, plus the two idle completions, count as having
+        // Outcomes from Activated through Completed, plus the two idle completions, count as having
         // no batch in flight.
-        bool oldIdle = before.Outcome is >= StrategyPaperOutcome.Started and <= StrategyPaperOutcome.Completed
+        bool oldIdle = before.Outcome is >= StrategyPaperOutcome.Activated and <= StrategyPaperOutcome.Completed
             or StrategyPaperOutcome.IdleRefreshCompleted or StrategyPaperOutcome.CombinedBatchCompleted;
         if (after.Outcome == StrategyPaperOutcome.CombinedBatchStarted)
         {

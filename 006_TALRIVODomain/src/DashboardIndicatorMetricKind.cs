@@ -10,5 +10,8 @@ public enum DashboardIndicatorMetricKind
     RelativeStrengthHighLow = 2,
     StrongestRelativeStrength = 3,
     WeakestRelativeStrength = 4,
-    FeedHealth = 5
+    FeedHealth = 5,
+    StockFceLiquidityPressurePercent = 6,
+    ParityRatio = 7,
+    CashFutureStructure = 8
 }

@@ -18,4 +18,19 @@ public sealed record MarketAnalysisEvent
     public string DisplaySymbol { get; init; } = "";
     public MarketAnalysisKind Kind { get; init; }
     public string Message { get; init; } = "";
+    public MarketAnalysisDirection Direction { get; init; }
+    public string Evidence { get; init; } = "";
+    /// <summary>Set on session open and close markers only.</summary>
+    public MarketSessionMarkerObservation? SessionMarker { get; init; }
+    public bool IsAlert => Kind is MarketAnalysisKind.BookAlert or MarketAnalysisKind.SpreadAlert or MarketAnalysisKind.TapeAlert;
 }
+
+public enum MarketAnalysisDirection
+{
+    None,
+    Up,
+    Down
+}
+
+/// <summary>The price observed at a session marker and its change from the previous close.</summary>
+public sealed record MarketSessionMarkerObservation(decimal Price, decimal? PreviousClose, decimal? VariationPercent);

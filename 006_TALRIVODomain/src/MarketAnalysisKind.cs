@@ -14,5 +14,7 @@ public enum MarketAnalysisKind
     TradeExecution,
     TradeWin,
     TradeLoss,
-    TradeBreakEven
+    TradeBreakEven,
+    SessionMarkerOpen,
+    SessionMarkerClose
 }

@@ -15,7 +15,11 @@ public enum DailyTrendKind
     StrategyIndex,
     /// <summary>The all-M aggregate that names zero M N/A.
     /// Named D ALL N/A. Not an original TALRIVO platform field.</summary>
-    AllNotApplicable
+    AllNotApplicable,
+    /// <summary>The same-day base-100 delta of the source against its benchmark.</summary>
+    IntradayBase100,
+    /// <summary>A completed session's open-to-close reading.</summary>
+    HistoricalOpenClose
 }
 
 /// <summary>Whether the reading is trusted for the current observation.</summary>
@@ -29,7 +33,14 @@ public enum DailyTrendStatus
     /// <summary>
     /// The reading cannot be used; Value may be null while the instrument has no honest reading.
     /// </summary>
-    Unavailable
+    Unavailable,
+    Available,
+    Inconsistent,
+    NotEstablished,
+    Stale,
+    InstrumentFeedStale,
+    CommonMinuteStale,
+    Invalid
 }
 
 /// <summary>One comparable same-day relative observation of My Provisions.

@@ -19,10 +19,9 @@ public sealed record OrderAmendmentIntent
     public string Message { get; init; } = "";
 
     /// <summary>
-    /// Counts PausedByOperator and Expired as pending along with the two Pending states, so an
-    /// expired or operator-paused intent still reports true here.
+    /// Pending until the broker's answer is known: prepared, claimed, sent or uncertain.
     /// </summary>
     public bool IsPending =>
-        State is OrderAmendmentState.PendingAmend or OrderAmendmentState.PendingCancel
-            or OrderAmendmentState.PausedByOperator or OrderAmendmentState.Expired;
+        State is OrderAmendmentState.Prepared or OrderAmendmentState.TransmissionClaimed
+            or OrderAmendmentState.SentAwaitingBroker or OrderAmendmentState.Uncertain;
 }

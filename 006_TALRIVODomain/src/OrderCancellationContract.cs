@@ -59,10 +59,10 @@ public static class OrderCancellationContract
             || target.ParentId != order.ParentId || target.Filled is null || target.Filled < 0m || target.Filled > order.Quantity
             || target.Remaining is not > 0m || target.Remaining != order.Quantity - target.Filled)
             throw new InvalidDataException("Invalid reviewed cancellation identity, quantities or evidence.");
-        // Only the TransmittingUnknown and Discarded states may lack a transmission claim and
+        // Only the Prepared and Discarded states may lack a transmission claim and
         // paper-session confirmation. Any other state needs both, and the confirmation must name
         // this connection and account.
-        if (intent.State != OrderCancellationState.TransmittingUnknown && intent.State != OrderCancellationState.Discarded
+        if (intent.State != OrderCancellationState.Prepared && intent.State != OrderCancellationState.Discarded
             && (intent.TransmissionClaimedAtUtc is not { } claimedAt || claimedAt == DateTimeOffset.MinValue
                 || intent.PaperConfirmation is not { } evidence
                 || evidence.Connection != plan.Connection || evidence.Account != order.Account

@@ -36,12 +36,45 @@ public sealed record OrderProtectionIntent
         or OrderProtectionState.TransmissionClaimed or OrderProtectionState.SentAwaitingBroker
         or OrderProtectionState.Uncertain;
     public bool MayHaveTransmitted => State is not (OrderProtectionState.Prepared
-        or OrderProtectionState.StoppedBeforeSend or OrderProtectionState.Cancelled);
+        or OrderProtectionState.StoppedBeforeSend or OrderProtectionState.Discarded);
 }
 
 /// <summary>Exact order identity and protection-risk checks for protective orders.</summary>
 public static class OrderProtectionContract
 {
+    /// <summary>
+    /// Throws InvalidDataException unless the reviewed exposure is valid, the stop and any trailing
+    /// amount are positive, the recorded nominal risk replays exactly and an OCA target has its own
+    /// positive price and reservation.
+    /// </summary>
+    public static void ValidatePlan(OrderProtectionPlan plan)
+    {
+        if (plan?.Exposure is null) throw new InvalidDataException("Missing protection exposure.");
+        OrderLiquidationContract.ValidatePlan(plan.Exposure);
+        if (plan.StopPrice <= 0m || plan.TrailingAmount is <= 0m
+            || plan.NominalStopRisk != NominalRisk(plan.Exposure, plan.StopPrice, plan.TrailingAmount)
+            || plan.OcaTarget is { } target && (target.Price <= 0m || target.Reservation is null
+                || target.Reservation.ClientId != plan.Exposure.Connection.ClientId
+                || target.Reservation.FirstOrderId == plan.Exposure.Reservation.FirstOrderId))
+            throw new InvalidDataException("Invalid protection stop, target or nominal risk.");
+    }
+
+    /// <summary>Throws InvalidDataException unless the intent, its plan and its claim evidence agree.</summary>
+    public static void Validate(OrderProtectionIntent intent)
+    {
+        if (intent is null || string.IsNullOrWhiteSpace(intent.Id) || !Enum.IsDefined(intent.State)
+            || intent.CreatedAtUtc == DateTimeOffset.MinValue || intent.UpdatedAtUtc < intent.CreatedAtUtc)
+            throw new InvalidDataException("Invalid protection identity or time.");
+        ValidatePlan(intent.Plan);
+        // Past preparation a protection carries its claim time and the paper-session confirmation
+        // of this connection and account.
+        if (intent.State is not (OrderProtectionState.Prepared or OrderProtectionState.Discarded)
+            && (intent.TransmissionClaimedAtUtc is not { } claimedAt || claimedAt == DateTimeOffset.MinValue
+                || intent.PaperConfirmation is not { } evidence || evidence.Connection != intent.Plan.Exposure.Connection
+                || evidence.Account != intent.Plan.Exposure.Parent.Plan.Draft.Account))
+            throw new InvalidDataException("Missing protection claim or paper-session evidence.");
+    }
+
     /// <summary>
     /// Each leg uses the first id of its own reservation; asking for the target leg of a plan
     /// without one throws.
@@ -80,7 +113,7 @@ public static class OrderProtectionContract
         else if (!decimal.TryParse(instrument.Multiplier, System.Globalization.NumberStyles.Float,
             System.Globalization.CultureInfo.InvariantCulture, out multiplier) || multiplier <= 0)
             throw new InvalidDataException("A known contract multiplier is required for stop review.");
-        var adverse = parent.Direction == TradeDirection.Long ? entry.ExecutionAveragePrice.Value - stop
+        var adverse = parent.Direction == OrderDirection.Buy ? entry.ExecutionAveragePrice.Value - stop
             : stop - entry.ExecutionAveragePrice.Value;
         // A stop beyond the entry in the favourable direction counts as zero price risk, not a
         // negative risk.
@@ -108,9 +141,9 @@ public static class OrderProtectionProgress
         var allowed = (previous.State, next.State) is
             (OrderProtectionState.Prepared, OrderProtectionState.TransmissionClaimed or OrderProtectionState.Discarded) or
             (OrderProtectionState.TransmissionClaimed, OrderProtectionState.SentAwaitingBroker or OrderProtectionState.Uncertain or
-                OrderProtectionState.StoppedBeforeSend or OrderProtectionState.Rejected or OrderProtectionState.ObservedProtection) or
+                OrderProtectionState.StoppedBeforeSend or OrderProtectionState.TerminalBeforeProtection or OrderProtectionState.ObservedProtection) or
             (OrderProtectionState.SentAwaitingBroker or OrderProtectionState.Uncertain,
-                OrderProtectionState.ObservedProtection or OrderProtectionState.Rejected);
+                OrderProtectionState.ObservedProtection or OrderProtectionState.TerminalBeforeProtection);
         // Plans are compared by their JSON text, so any field change in the reviewed plan,
         // including the target leg, counts as an edit. Once past Prepared, the claim time and
         // paper confirmation are frozen too; UpdatedAtUtc may only move forward.

@@ -12,6 +12,10 @@ public sealed record PaperSessionConsent(
     BrokerConnectionIdentity Connection,
     DateTimeOffset ExpiresAtUtc)
 {
+    /// <summary>No consent: no account, no connection and already expired.</summary>
+    public static PaperSessionConsent Inactive { get; } =
+        new("", new BrokerConnectionIdentity("", 0, 0, DateTimeOffset.MinValue), DateTimeOffset.MinValue);
+
     public DateTimeOffset ConfirmedAtUtc
     {
         get;

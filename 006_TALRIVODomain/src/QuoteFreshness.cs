@@ -61,6 +61,16 @@ public static class QuoteFreshness
     public static DateTimeOffset? SessionLowAt(QuoteTick quote) => quote.Components?.SessionLow ?? quote.TimestampUtc;
 
     /// <summary>
+    /// True when the newest five-second bar started at most ten seconds (two bar periods) before
+    /// now and not after it.
+    /// </summary>
+    public static bool BarHeartbeat(IReadOnlyList<RealtimeBarSnapshot> bars, DateTimeOffset now) =>
+        bars.Count > 0 && Fresh(bars.Max(bar => bar.TimestampUtc), now, TimeSpan.FromSeconds(10));
+
+    /// <summary>True when the quote carries any market value: a last, bid or ask above zero.</summary>
+    public static bool HasMarketObservation(QuoteTick quote) => quote.Last > 0m || quote.Bid > 0m || quote.Ask > 0m;
+
+    /// <summary>
     /// Zero or negative maximumAge, a missing or default timestamp, or a timestamp later than now
     /// all count as stale. Exactly maximumAge old is still fresh.
     /// </summary>

@@ -43,8 +43,8 @@ public static class OrderRiskRejectionContract
 	            value.Context.Ledger.RiskRejections is not { Count: 0 } ||
 	            value.Context.Ledger.AmendmentRiskChecks is not null)
             throw new InvalidDataException("Invalid risk rejection or recursive decision history.");
-        // An Unknown stage must carry no intent id; every other stage must carry one.
-        if ((value.Stage == OrderRiskCheckStage.Unknown ? value.IntentId is not null : string.IsNullOrWhiteSpace(value.IntentId)) ||
+        // A Preparation stage must carry no intent id; every other stage must carry one.
+        if ((value.Stage == OrderRiskCheckStage.Preparation ? value.IntentId is not null : string.IsNullOrWhiteSpace(value.IntentId)) ||
 	                item.Id != value.Id || item.Account != value.LedgerAccount ||
 	                item.Connection != value.Connection || item.Generation != $"risk:{value.Id}" ||
 	                item.ReceivedAtUtc == DateTimeOffset.MinValue || item.ReceivedAtUtc != value.Context.NowUtc)

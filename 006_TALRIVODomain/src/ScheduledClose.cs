@@ -35,8 +35,8 @@ public sealed record ScheduledCloseProgress(
     string Message)
 {
     /// <summary>
-    /// Set exactly when the phase is Cancelling, AwaitingFlat, LiquidatingRemainder or
-    /// SafetyInterrupted, at most 100 characters.
+    /// Set exactly when the phase is CancellationPrepared, CancellationObserved, LiquidationPrepared or
+    /// LiquidationObserved, at most 100 characters.
     /// </summary>
     public string? CommandId { get; init; }
 
@@ -89,14 +89,14 @@ public static class ScheduledCloseContract
             occurrence.Id.Length > 250 || occurrence.PlannedUtc > progress.UpdatedAtUtc ||
             occurrence.UpdatedUtc > progress.UpdatedAtUtc || occurrence.PlannedUtc == DateTimeOffset.MinValue ||
             progress.Message.Length > 8000 ||
-            progress.Phase is not (ScheduledClosePhase.Idle or ScheduledClosePhase.Closed) && occurrence.State != SessionRunState.Pending ||
+            progress.Phase is not (ScheduledClosePhase.Occurrence or ScheduledClosePhase.Closed) && occurrence.State != SessionRunState.Running ||
             progress.Phase == ScheduledClosePhase.Closed && occurrence.State != SessionRunState.Completed)
             throw new InvalidDataException("Invalid scheduled close identity, phase or occurrence.");
         // Scheduled runs use "taskId:yyyy-MM-dd", for example "open:2024-03-04"; manual runs use
         // "manual:" plus a 32-digit hex Guid.
         if (occurrence.Id != $"{progress.Definition.Id}:{occurrence.SessionDate:yyyy-MM-dd}" && (!occurrence.Id.StartsWith("manual:", StringComparison.Ordinal) || !Guid.TryParseExact(occurrence.Id[7..], "N", out _)))
             throw new InvalidDataException("Invalid scheduled or manual occurrence ID.");
-        var commandPhase = progress.Phase is ScheduledClosePhase.Cancelling or ScheduledClosePhase.AwaitingFlat or ScheduledClosePhase.LiquidatingRemainder or ScheduledClosePhase.SafetyInterrupted;
+        var commandPhase = progress.Phase is ScheduledClosePhase.CancellationPrepared or ScheduledClosePhase.CancellationObserved or ScheduledClosePhase.LiquidationPrepared or ScheduledClosePhase.LiquidationObserved;
         if (commandPhase != !string.IsNullOrWhiteSpace(progress.CommandId) || progress.CommandId?.Length > 100)
             throw new InvalidDataException("Scheduled close command reference does not match its phase.");
         if (progress.Evidence is { } value)

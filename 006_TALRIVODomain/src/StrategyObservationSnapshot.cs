@@ -21,6 +21,6 @@ public sealed record StrategyObservationSnapshot(
     /// because the state check comes before the count.
     /// </summary>
     public bool WarmupComplete =>
-        State != StrategyObservationState.AwaitingFirstEvent &&
+        State != StrategyObservationState.Idle &&
         EventsCommitted >= WarmupEventCount;
 }

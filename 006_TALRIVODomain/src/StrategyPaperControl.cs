@@ -29,11 +29,29 @@ public sealed record StrategyPaperIdleRefreshEvidence(DateTimeOffset RequestedAt
 /// <summary>Pure invariants for the sole sequential competition host.</summary>
 public static class StrategyPaperContract
 {
+    /// <summary>
+    /// Throws unless a strategy-paper event carries progress whose account, connection, generation
+    /// ("strategy-paper:" plus the mandate id) and time are the event's own.
+    /// </summary>
+    public static void Validate(TradingEvent item)
+    {
+        var progress = item.StrategyPaper ?? throw new InvalidDataException("Missing strategy paper progress.");
+        var mandate = progress.Mandate;
+        var configuration = mandate?.Observation?.Configuration;
+        if (item.Kind != TradingEventKind.StrategyPaperChanged || configuration?.Connection is null
+            || string.IsNullOrWhiteSpace(mandate!.Id) || !Enum.IsDefined(progress.State) || !Enum.IsDefined(progress.Outcome)
+            || progress.Attempts < 0 || progress.Attempts > mandate.MaximumAttempts
+            || item.Account != configuration.Account || item.Connection != configuration.Connection.Key
+            || item.Generation != "strategy-paper:" + mandate.Id || item.ReceivedAtUtc != progress.UpdatedAtUtc)
+            throw new InvalidDataException("Strategy paper event identity, progress or time differs.");
+        CombinedPaperContract.Validate(progress);
+    }
+
     /// <summary>Throws unless a durable transition keeps the immutable mandate and attempt contract.</summary>
     public static void ValidateProgress(StrategyPaperProgress before, StrategyPaperProgress after)
     {
         // Identical serialized forms mean no durable change, so a same-value rewrite is accepted
-        // even when the state is no longer Pending.
+        // even when the state is no longer Active.
         if (JsonSerializer.Serialize(before) == JsonSerializer.Serialize(after)) return;
         // In periodic v2 mode, only a completed capture may move ResumeAfterUtc, and only a
         // started or completed capture may change Refresh or IdleRefresh. A completed outcome
@@ -45,13 +63,13 @@ public static class StrategyPaperContract
                     && (JsonSerializer.Serialize(after.Refresh) != JsonSerializer.Serialize(before.Refresh)
                         || JsonSerializer.Serialize(after.IdleRefresh) != JsonSerializer.Serialize(before.IdleRefresh))))
             throw new InvalidDataException("Snapshot evidence or its boundary changed outside a recorded capture phase.");
-        // Only a Pending row may change, and the mandate must serialize identically. Attempts rise
+        // Only an Active row may change, and the mandate must serialize identically. Attempts rise
         // by exactly one on AttemptClaimed and stay put otherwise, so 3 becomes 4 only on a claim.
         // Frame index and update time never move backwards.
         if (JsonSerializer.Serialize(before.Mandate) != JsonSerializer.Serialize(after.Mandate)
             || after.Attempts != before.Attempts + (after.Outcome == StrategyPaperOutcome.AttemptClaimed ? 1 : 0)
             || after.LastFrameIndex < before.LastFrameIndex || after.UpdatedAtUtc < before.UpdatedAtUtc
-            || before.State != StrategyPaperState.Pending
+            || before.State != StrategyPaperState.Active
             || (before.ResumeAfterUtc is not null && (after.ResumeAfterUtc is null || after.ResumeAfterUtc < before.ResumeAfterUtc))
             || after.Outcome == StrategyPaperOutcome.RefreshStarted
                 && (before.Outcome != StrategyPaperOutcome.Submitted || after.IntentId != before.IntentId)

@@ -1,6 +1,6 @@
 namespace TALRIVO.Domain;
 
-public enum StrategyPaperState{Active,Completed,Stopped,Faulted}
+public enum StrategyPaperState{Active,Completed,Stopped,Faulted,StopRequired}
 /// <summary>
 /// Outcomes cover single attempts, refresh cycles and combined batch runs.
 /// </summary>

@@ -4,7 +4,7 @@ namespace TALRIVO.Domain;
 
 /// <summary>
 /// Immutable snapshot of one account's ledger; collections default to empty arrays, so a fresh
-/// instance never holds null lists and starts in AccountRequired with the account-selection prompt
+/// instance never holds null lists and starts in Empty with the account-selection prompt
 /// as its message.
 /// </summary>
 public sealed record TradingLedgerSnapshot
@@ -12,7 +12,7 @@ public sealed record TradingLedgerSnapshot
     public string Account { get; init; } = "";
     public string Connection { get; init; } = "";
     public string Generation { get; init; } = "";
-    public TradingLedgerState State { get; init; } = TradingLedgerState.AccountRequired;
+    public TradingLedgerState State { get; init; } = TradingLedgerState.Empty;
     /// <summary>
     /// These three flags start false and each records whether its own stream (open orders,
     /// completed orders, executions) has been reported complete.

@@ -18,6 +18,7 @@ public static class WorkspacePanelLayout
     public const double PanelWidthWithTapeAndChart = 1023d;
     public const double PanelWidthWithTrendAndChart = 1113d;
     public const double PanelWidthWithTapeAndTrendAndChart = 1293d;
+    public const double DepthPanelWidth = 300d;
     public const double PanelHeight = 184d;
     public const double PanelGap = 0d;
     public const double SnapStep = 1d;
@@ -56,6 +57,10 @@ public static class WorkspacePanelLayout
         (false, true, false) => PanelWidthWithTrend,
         _ => PanelWidth
     };
+
+    /// <summary>The three-flag width plus 300 for the depth panel.</summary>
+    public static double ResolvePanelWidth(bool tapeEnabled, bool trendEnabled, bool chartEnabled, bool depthEnabled) =>
+        ResolvePanelWidth(tapeEnabled, trendEnabled, chartEnabled) + (depthEnabled ? DepthPanelWidth : 0d);
 
     /// <summary>
     /// Maps a stored width to a supported one. The checks run in order and the order matters: the

@@ -65,6 +65,22 @@ public static class WorkspaceRangeRail
         return Math.Clamp((int)Math.Round((double)(position * (SlotCount - 1)), MidpointRounding.AwayFromZero), 0, SlotCount - 1);
     }
 
+    /// <summary>Slot indexes of the reference price and of the last price on the same rail.</summary>
+    public static (int ReferenceIndex, int LastIndex) ResolvePosition(decimal low, decimal high, decimal last, decimal reference) =>
+        (ResolveMarkerIndex(low, high, reference), ResolveMarkerIndex(low, high, last));
+
+    /// <summary>
+    /// The slots from the reference (exclusive) to the last price (inclusive); (-1, -1) when they
+    /// share a slot. For example, last 12 from reference 7 gives 8 to 12, and last 3 gives 3 to 6.
+    /// </summary>
+    public static (int FirstIndex, int LastIndex) ResolveColoredRange(int lastIndex, int referenceIndex)
+    {
+        var last = Math.Clamp(lastIndex, 0, SlotCount - 1);
+        var reference = Math.Clamp(referenceIndex, 0, SlotCount - 1);
+        if (last == reference) return (-1, -1);
+        return last < reference ? (last, reference - 1) : (reference + 1, last);
+    }
+
     public static int ResolveFilledCount(decimal low, decimal high, decimal last)
     {
         const int fullSlotCount = SlotCount;

@@ -105,8 +105,8 @@ public sealed class OfficialQuoteAccumulator
             HaltState = tick.Value switch
             {
                 0 => TradingHaltState.NotHalted,
-                1 => TradingHaltState.HaltedTrading,
-                2 => TradingHaltState.HaltedTradingAndQuotes,
+                1 => TradingHaltState.GeneralHalt,
+                2 => TradingHaltState.VolatilityHalt,
                 _ => TradingHaltState.Unknown
             };
         else if (tick.Field == 46)

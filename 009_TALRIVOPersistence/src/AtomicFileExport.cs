@@ -113,4 +113,24 @@ public static class AtomicFileExport
         }
         return current;
     }
+
+    /// <summary>
+    /// Removes the staging folders (".import-" and a GUID) that an interrupted import left in a
+    /// library folder.
+    /// </summary>
+    public static void CleanupStaging(string root)
+    {
+        foreach (var folder in Directory.EnumerateDirectories(root, ".import-*"))
+            if (Guid.TryParseExact(Path.GetFileName(folder)[8..], "N", out _))
+                Directory.Delete(folder, recursive: true);
+    }
+
+    /// <summary>
+    /// Removes the staging folder that sits beside an unpublished destination.
+    /// </summary>
+    public static void DiscardStaging(string destination)
+    {
+        var staging = Path.Combine(Path.GetDirectoryName(destination)!, ".import-" + Path.GetFileName(destination));
+        if (Directory.Exists(staging)) Directory.Delete(staging, recursive: true);
+    }
 }

@@ -126,7 +126,7 @@ public sealed class BacktestCampaignDraftStore
                 progress == null ? null : replay => progress(new BacktestCampaignProgress(
                     "Running resumable case", index, campaign.Cases.Count, item.Name, replay)),
                 cancellationToken: token,
-                benchmarkIndexFactory: () => new SqliteBenchmarkPriceIndex(pageCacheCapacity: 8 * 1024)).ConfigureAwait(false);
+                benchmarkIndexFactory: () => new SqliteBenchmarkPriceIndex(memoryPriceLimit: 8 * 1024)).ConfigureAwait(false);
             // The recording paths are made relative to the draft, for example "inputs/a.rec". That
             // keeps saved results valid after the draft or a published copy is moved.
             await library.SaveAsync(saved with
@@ -217,8 +217,8 @@ public sealed class BacktestCampaignDraftStore
         var interrupted = ValidateRunInventory(root, draft.RunIds, token);
         var library = new BacktestRunLibrary(Path.Combine(root, "runs"));
         var listing = await library.ListAsync(token).ConfigureAwait(false);
-        if (listing.Damaged.Count > 0)
-            throw new InvalidDataException("A saved draft case is incomplete or unreadable: " + string.Join(" ", listing.Damaged));
+        if (listing.Issues.Count > 0)
+            throw new InvalidDataException("A saved draft case is incomplete or unreadable: " + string.Join(" ", listing.Issues));
         var count = listing.Runs.Count;
         // Completed runs must be the first count run ids in declared order. ResumeAsync depends on
         // this, because it restarts from index count and assigns draft.RunIds[index].

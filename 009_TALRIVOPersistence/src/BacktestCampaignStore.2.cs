@@ -55,7 +55,7 @@ public sealed class BacktestCampaignStore
         {
             DateTimeOffset started = DateTimeOffset.UtcNow;
             progress?.Invoke(new BacktestCampaignProgress(
-                "Copying complete recordings", 0, campaign.Cases.Count));
+                "Copying complete recordings", 0, campaign.Cases.Count, string.Empty));
             RecordingCopyInspection inputs = await new RecordingCopyStore(campaign.InitialDefinitions).CreateAsync(
                 campaign.Recordings, Path.Combine(staging, "inputs"), productVersion, token);
             // From here on the campaign points at the staged copies, so every case replays the
@@ -75,8 +75,8 @@ public sealed class BacktestCampaignStore
                     productVersion,
                     progress: progress is null ? null : replay => progress(new BacktestCampaignProgress(
                         "Running case", runs.Count, campaign.Cases.Count, item.Name, replay)),
-                    token: token,
-                    priceIndexFactory: () => new SqliteBenchmarkPriceIndex(minimumCacheEntries: 8192));
+                    cancellationToken: token,
+                    benchmarkIndexFactory: () => new SqliteBenchmarkPriceIndex(memoryPriceLimit: 8192));
                 // The run is saved while still in staging, but its recording paths are rewritten
                 // to where the inputs will live after the move.
                 run = run with { Recording = Rebase(run.Recording, Path.Combine(destination, "inputs")) };
@@ -106,7 +106,7 @@ public sealed class BacktestCampaignStore
             }
 
             progress?.Invoke(new BacktestCampaignProgress(
-                "Verifying complete campaign", runs.Count, campaign.Cases.Count));
+                "Verifying complete campaign", runs.Count, campaign.Cases.Count, string.Empty));
             // The staged folder is inspected with the same checks later readers use, so a campaign
             // that fails inspection is never moved into place.
             BacktestCampaignInspection inspection = await InspectAsync(staging, token);
@@ -184,7 +184,7 @@ public sealed class BacktestCampaignStore
 
         var library = new BacktestRunLibrary(Path.Combine(root, "runs"));
         var listing = await library.ListAsync(token);
-        if (listing.Warnings.Count != 0 || listing.Runs.Count != manifest.Runs.Count)
+        if (listing.Issues.Count != 0 || listing.Runs.Count != manifest.Runs.Count)
             throw new InvalidDataException("Campaign has unreadable or missing run indexes.");
         var summaries = new List<BacktestRunSummary>();
         for (int i = 0; i < manifest.Runs.Count; i++)
@@ -250,7 +250,7 @@ public sealed class BacktestCampaignStore
                 || actual.HasReceptionOrder != expected.HasReceptionOrder
                 || actual.SourceRecordingId != expected.SourceRecordingId
                 || (expected.HasReceptionOrder && actual.SourceFingerprint != expected.SourceFingerprint)
-                || ((actual.Kind == ReplayRecordingKind.Merged || actual.MergeIdentity is not null)
+                || ((actual.Kind == ReplayRecordingKind.Combined || actual.MergeIdentity is not null)
                     && actual.MergeIdentity != expected.MergeIdentity))
                 throw new InvalidDataException("Campaign result does not describe the verified recording prefixes.");
         }

@@ -92,7 +92,7 @@ public sealed class BacktestRunLibrary
                               ?? throw new InvalidDataException("Missing run summary.");
                 // The summary must belong to the folder it sits in, so a summary copied into
                 // another run's folder is reported instead of listed.
-                if (summary.SchemaVersion != BacktestRunComparison.SchemaVersion || summary.RunId != id)
+                if (summary.SchemaVersion != BacktestRunComparison.SummarySchema(summary.Configuration) || summary.RunId != id)
                     throw new InvalidDataException("Run summary identity or schema is invalid.");
                 runs.Add(summary);
             }

@@ -3,8 +3,21 @@ namespace TALRIVO.Persistence;
 /// <summary>One file listed in a recoverable-deletion receipt: its name, size, SHA-256 and whether it is present.</summary>
 public sealed record BackupRecoveryFile(string Name, long Bytes, string Sha256, bool Present);
 
-/// <summary>State of a recoverable dataset deletion.</summary>
-public enum BackupRecoveryState { None, Quarantined, DeleteFinished }
+/// <summary>
+/// Steps a backup recovery may take for a staged copy.
+/// </summary>
+public enum BackupRecoveryAction
+{
+    RestoreCopy, FinishDeletion, FinalizeReceipt
+}
+
+/// <summary>
+/// Outcome states a backup recovery may report.
+/// </summary>
+public enum BackupRecoveryState
+{
+    Intact, Partial, NoStagedFiles, RestoredCopyVerified
+}
 
 /// <summary>Read-only view of an interrupted recoverable-deletion receipt, its proof files and
 /// the actions that may be performed on it.</summary>

@@ -30,7 +30,7 @@ internal sealed class BusinessCaptureReplay
         {
             if (segment != capture.SegmentId)
                 throw new InvalidDataException("Capture marker and writer segment differ.");
-            _tracker.Observe(new ReplayEvent { Kind = ReplayEventKind.RecordingCapture, Capture = capture });
+            _tracker.Observe(new ReplayEvent { Kind = ReplayEventKind.Capture, Capture = capture });
             _tracking = true;
             if (capture.Phase == RecordingCapturePhase.Started) _open.Add(segment);
             else _open.Remove(segment);
@@ -61,7 +61,7 @@ internal sealed class BusinessCaptureReplay
 
     public static void Validate(PortfolioEvent item)
     {
-        if (item.Kind != PortfolioEventKind.RecordingCapture || item.Capture is null) throw new InvalidDataException("Unexpected portfolio capture metadata.");
+        if (item.Kind != PortfolioEventKind.Capture || item.Capture is null) throw new InvalidDataException("Unexpected portfolio capture metadata.");
         ValidateIdentity(item.Id, item.Account, item.Connection, item.Generation, item.ReceivedAtUtc, item.Capture);
         if (item.Value is not null || item.Position is not null || item.Pnl is not null || item.Message != "")
             throw new InvalidDataException("Capture markers cannot contain portfolio values.");
@@ -69,7 +69,7 @@ internal sealed class BusinessCaptureReplay
 
     public static void Validate(TradingEvent item)
     {
-        if (item.Kind != TradingEventKind.RecordingCapture || item.Capture is null) throw new InvalidDataException("Unexpected trading capture metadata.");
+        if (item.Kind != TradingEventKind.Capture || item.Capture is null) throw new InvalidDataException("Unexpected trading capture metadata.");
         ValidateIdentity(item.Id, item.Account, item.Connection, item.Generation, item.ReceivedAtUtc, item.Capture);
         // Going through JSON checks every serialized property, so any property that joins
         // TradingEvent later is covered without changing this list.
@@ -98,6 +98,6 @@ internal sealed class BusinessCaptureReplay
         if (!Guid.TryParseExact(id, "N", out var parsed) || parsed == Guid.Empty
             || account != "$capture" || connection != "$capture"
             || generation != capture.SegmentId || received == default) throw new InvalidDataException("Invalid business capture identity.");
-        RecordingCaptureEvent.Validate(new ReplayEvent { Kind = ReplayEventKind.RecordingCapture, Capture = capture });
+        RecordingCaptureEvent.Validate(new ReplayEvent { Kind = ReplayEventKind.Capture, Capture = capture });
     }
 }

@@ -168,8 +168,8 @@ internal sealed class BusinessCaptureWriter
     {
         var capture = new RecordingCaptureEvent(_segment!, phase, DateTimeOffset.UtcNow);
         return _trading
-            ? JsonSerializer.Serialize(new TradingEvent { Id = id, Account = "$capture", Connection = "$capture", Generation = _segment, Kind = TradingEventKind.RecordingCapture, ReceivedAtUtc = received, Capture = capture })
-            : JsonSerializer.Serialize(new PortfolioEvent { Id = id, Account = "$capture", Connection = "$capture", Generation = _segment!, Kind = PortfolioEventKind.RecordingCapture, ReceivedAtUtc = received, Capture = capture });
+            ? JsonSerializer.Serialize(new TradingEvent { Id = id, Account = "$capture", Connection = "$capture", Generation = _segment, Kind = TradingEventKind.Capture, ReceivedAtUtc = received, Capture = capture })
+            : JsonSerializer.Serialize(new PortfolioEvent { Id = id, Account = "$capture", Connection = "$capture", Generation = _segment!, Kind = PortfolioEventKind.Capture, ReceivedAtUtc = received, Capture = capture });
     }
 
     private async Task InsertAsync(SqliteConnection connection, SqliteTransaction transaction, string id, string payload, CancellationToken token)

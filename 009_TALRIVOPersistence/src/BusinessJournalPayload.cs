@@ -14,14 +14,14 @@ internal static class BusinessJournalPayload
 
     public static string Serialize(PortfolioEvent item)
     {
-        if (item.Capture is not null || item.Kind == PortfolioEventKind.RecordingCapture) throw new InvalidDataException("Capture markers belong to the journal owner.");
+        if (item.Capture is not null || item.Kind == PortfolioEventKind.Capture) throw new InvalidDataException("Capture markers belong to the journal owner.");
         PortfolioReplayArchive.Validate(item);
         return SerializeChecked(item);
     }
 
     public static string Serialize(TradingEvent item)
     {
-        if (item.Capture is not null || item.Kind == TradingEventKind.RecordingCapture) throw new InvalidDataException("Capture markers belong to the journal owner.");
+        if (item.Capture is not null || item.Kind == TradingEventKind.Capture) throw new InvalidDataException("Capture markers belong to the journal owner.");
         TradingReplayArchive.Validate(item);
         return SerializeChecked(item);
     }

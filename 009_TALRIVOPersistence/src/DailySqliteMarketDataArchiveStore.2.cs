@@ -1,9 +1,4 @@
-using System.Globalization;
 using TALRIVO.Application.Abstractions;
-using TALRIVO.Application.Models;
-using TALRIVO.Domain.Entities;
-using TALRIVO.Domain.ValueObjects;
-using TALRIVO.Streaming.LocalCopy;
 using Microsoft.Data.Sqlite;
 
 namespace TALRIVO.Persistence;
@@ -273,122 +268,43 @@ LIMIT 1;";
         return await command.ExecuteScalarAsync(cancellationToken) is not null;
     }
 
-    /// <summary>
-    /// Inserts or replaces the single row for an instrument and calendar date. A second bar for the
-    /// same key and date overwrites the first, including its timestamp, so the last write of the
-    /// day wins.
-    /// </summary>
-    private static async Task InsertDailyBarAsync(
+    private static async Task AddColumnIfMissingAsync(
         SqliteConnection connection,
-        SqliteTransaction transaction,
-        MarketDataHistoricalBarRecord bar,
+        string tableName,
+        string columnName,
+        string definition,
         CancellationToken cancellationToken)
     {
-        await using var command = connection.CreateCommand();
-        command.Transaction = transaction;
-        command.CommandText = @"INSERT INTO daily_bars (
-    date,
-    timestamp_utc,
-    instrument_key,
-    open,
-    high,
-    low,
-    close,
-    volume)
-VALUES (
-    $date,
-    $timestamp_utc,
-    $instrument_key,
-    $open,
-    $high,
-    $low,
-    $close,
-    $volume)
-ON CONFLICT(instrument_key, date) DO UPDATE SET
-    timestamp_utc = excluded.timestamp_utc,
-    open = excluded.open,
-    high = excluded.high,
-    low = excluded.low,
-    close = excluded.close,
-    volume = excluded.volume;";
-        // The date is stored as invariant yyyy-MM-dd text, so it sorts and matches the same way on
-        // any machine culture; the unique (instrument_key, date) conflict relies on this exact
-        // form.
-        command.Parameters.AddWithValue(
-            "$date",
-            bar.Date.ToString("yyyy-MM-dd", CultureInfo.InvariantCulture));
-        // Round-trip "O" format keeps full precision and the offset, e.g.
-        // 2024-03-05T14:30:00.0000000Z, and such strings sort in time order, which the timestamp
-        // indexes depend on.
-        command.Parameters.AddWithValue(
-            "$timestamp_utc",
-            bar.TimestampUtc.ToString("O", CultureInfo.InvariantCulture));
-        // The key is normalized before it is stored so that the unique constraint and lookups see
-        // one form of each instrument.
-        command.Parameters.AddWithValue(
-            "$instrument_key",
-            NormalizeInstrumentKey(bar.InstrumentKey));
-        AddDecimal(command, "$open", bar.Open);
-        AddDecimal(command, "$high", bar.High);
-        AddDecimal(command, "$low", bar.Low);
-        AddDecimal(command, "$close", bar.Close);
-        command.Parameters.AddWithValue("$volume", bar.Volume);
+        if ((await ReadTableColumnsAsync(connection, tableName, cancellationToken)).Contains(columnName))
+        {
+            return;
+        }
 
+        await using var command = connection.CreateCommand();
+        command.CommandText =
+            $"ALTER TABLE {QuoteIdentifier(tableName)} ADD COLUMN {QuoteIdentifier(columnName)} {definition};";
         await command.ExecuteNonQueryAsync(cancellationToken);
     }
 
     /// <summary>
-    /// Upserts a past bar keyed on instrument, timestamp, bar size, data type and trading-hours
-    /// flag. On conflict the prices, volume and trade count are replaced, while the key columns
-    /// stay as first written.
+    /// The realtime-bar insert relies on a unique (instrument_key, timestamp_utc) index. Files made
+    /// before that index keep their first row of each pair before it is created.
     /// </summary>
-    private static async Task InsertHistoricalBarAsync(
+    private static async Task EnsureRealtimeBarsUniqueIndexAsync(
         SqliteConnection connection,
-        SqliteTransaction transaction,
-        MarketDataHistoricalBarRecord bar,
         CancellationToken cancellationToken)
     {
+        const string indexName = "ux_realtime_bars_instrument_time";
+        if (await IndexExistsAsync(connection, indexName, cancellationToken))
+        {
+            return;
+        }
+
         await using var command = connection.CreateCommand();
-        // The command joins the caller's transaction, so all bars in one save commit or roll back
-        // together.
-        command.Transaction = transaction;
-        command.CommandText = @"INSERT INTO historical_bars (
-    timestamp_utc,
-    instrument_key,
-    bar_size,
-    what_to_show,
-    use_regular_trading_hours,
-    open,
-    high,
-    low,
-    close,
-    wap,
-    volume,
-    trade_count)
-VALUES (
-    $timestamp_utc,
-    $instrument_key,
-    $bar_size,
-    $what_to_show,
-    $use_regular_trading_hours,
-    $open,
-    $high,
-    $low,
-    $close,
-    $wap,
-    $volume,
-    $trade_count)
-ON CONFLICT(instrument_key, timestamp_utc, bar_size, what_to_show, use_regular_trading_hours) DO UPDATE SET
-    open = excluded.open,
-    high = excluded.high,
-    low = excluded.low,
-    close = excluded.close,
-    wap = excluded.wap,
-    volume = excluded.volume,
-    trade_count = excluded.trade_count;";
-        // Values are bound by the shared helper so that this statement and any other writer of
-        // historical_bars store the columns in the same text form.
-        BindHistoricalBar(command, bar);
+        command.CommandText = $@"DELETE FROM realtime_bars
+WHERE id NOT IN (SELECT MIN(id) FROM realtime_bars GROUP BY instrument_key, timestamp_utc);
+CREATE UNIQUE INDEX IF NOT EXISTS {indexName}
+    ON realtime_bars (instrument_key, timestamp_utc);";
         await command.ExecuteNonQueryAsync(cancellationToken);
     }
 }

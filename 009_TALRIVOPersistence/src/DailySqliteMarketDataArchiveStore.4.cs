@@ -1,4 +1,3 @@
-using System.Text;
 using TALRIVO.Application.Abstractions;
 using TALRIVO.Domain;
 using Microsoft.Data.Sqlite;
@@ -11,11 +10,11 @@ public sealed partial class DailySqliteMarketDataArchiveStore : IMarketDataArchi
     /// Streams one day's depth snapshots for an instrument and range, each carrying its price
     /// levels; yields nothing when that day has no archive file.
     /// </summary>
-    public async IAsyncEnumerable<MarketDepthSnapshot> StreamDepthSnapshotsAsync(
+    public async IAsyncEnumerable<MarketDepthSnapshot> ReadMarketDepthAsync(
         DateOnly marketDate,
         string instrumentKey,
-        DateTimeOffset fromUtc,
-        DateTimeOffset toUtc,
+        DateTimeOffset? fromUtc = null,
+        DateTimeOffset? toUtc = null,
         [System.Runtime.CompilerServices.EnumeratorCancellation] CancellationToken cancellationToken = default)
     {
         await using var connection = await OpenExistingDailyConnectionAsync(marketDate, cancellationToken);

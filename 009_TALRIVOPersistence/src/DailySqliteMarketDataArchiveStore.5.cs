@@ -1,9 +1,5 @@
 using TALRIVO.Application.Abstractions;
 using TALRIVO.Domain;
-using TALRIVO.Domain.Requests;
-using TALRIVO.Streaming;
-using System.Collections.Concurrent;
-using System.Data.Common;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
 using Microsoft.Data.Sqlite;
@@ -16,8 +12,8 @@ public sealed partial class DailySqliteMarketDataArchiveStore : IMarketDataArchi
     /// Streams one instrument's quote ticks for a market day, in the order set by BuildRangeQuery.
     /// A day with no file or no quote_ticks table yields nothing instead of throwing.
     /// </summary>
-    public async IAsyncEnumerable<QuoteTick> QuoteTicksAsync(
-        MarketDate marketDate,
+    public async IAsyncEnumerable<QuoteTick> ReadQuotesAsync(
+        DateOnly marketDate,
         string instrumentKey,
         DateTimeOffset? fromUtc = null,
         DateTimeOffset? toUtc = null,
@@ -35,7 +31,7 @@ public sealed partial class DailySqliteMarketDataArchiveStore : IMarketDataArchi
 
         // The column set is read once per call and decides the SELECT list, so one query works on
         // both old and new files.
-        var columns = await LoadColumnsAsync(connection, "quote_ticks", cancellationToken)
+        var columns = await ReadTableColumnsAsync(connection, "quote_ticks", cancellationToken)
             .ConfigureAwait(false);
         await using var command = connection.CreateCommand();
         // Columns added after the first schema are selected only when this file has them, else as

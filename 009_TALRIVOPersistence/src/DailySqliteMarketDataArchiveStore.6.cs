@@ -1,23 +1,6 @@
-using System.Buffers;
-using System.Data.Common;
-using System.IO.Compression;
 using System.Runtime.CompilerServices;
-using System.Threading.Channels;
 using TALRIVO.Application.Abstractions;
-using TALRIVO.Application.Constants;
-using TALRIVO.Application.Constants.Currency;
-using TALRIVO.Application.Transport.Source;
-using TALRIVO.Application.Ingestion;
 using Microsoft.Data.Sqlite;
-using TALRIVO.Application.Abstractions.Transport;
-using TALRIVO.Application.Services;
-using TALRIVO.Domain.Models.Market;
-using TALRIVO.Domain.Models.Time;
-using TALRIVO.Domain.Models.Viewer;
-using TALRIVO.Domain.ValueObjects;
-using TALRIVO.Persistence.Archive;
-
-using System.Threading;
 
 namespace TALRIVO.Persistence;
 
@@ -27,13 +10,13 @@ public sealed partial class DailySqliteMarketDataArchiveStore :
     ICommittedMarketSource,
     IPrimedCommittedMarketSource
 {
-    private async IAsyncEnumerable<T> ReadExactArchiveBranch<T>(
+    private async IAsyncEnumerable<T> ReadRowsAsync<T>(
         DateOnly marketDate,
+        string instrumentKey,
+        DateTimeOffset? fromUtc,
+        DateTimeOffset? toUtc,
         string selectSql,
         Func<SqliteDataReader, T> map,
-        string? instrumentKey = null,
-        DateTimeOffset? fromUtc = null,
-        DateTimeOffset? toUtc = null,
         [EnumeratorCancellation] CancellationToken cancellationToken = default)
     {
         await using var connection =
@@ -61,11 +44,7 @@ public sealed partial class DailySqliteMarketDataArchiveStore :
             connection.CreateCommand();
 
         command.CommandText =
-            BuildRangeQuery(
-                selectSql,
-                includeInstrument: null,
-                includeFrom: false,
-                includeTo: null);
+            BuildRangeQuery(selectSql);
 
         AddRangeParameters(
             command,

@@ -5,6 +5,7 @@ using System.Data.Common;
 using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 using Microsoft.Data.Sqlite;
 
 namespace TALRIVO.Persistence;
@@ -15,6 +16,11 @@ public sealed partial class DailySqliteMarketDataArchiveStore :
     ICommittedMarketSource,
     IPrimedCommittedMarketSource
 {
+    private readonly string _archiveRoot;
+    private readonly TimeZoneInfo _archiveTimeZone;
+    private readonly SqliteReplayJournal _replayJournal;
+    private string? _readOnlyFile;
+
     /// <summary>
     /// Live committed records come only from the replay journal. The daily files are never read for
     /// this stream.
@@ -56,7 +62,7 @@ public sealed partial class DailySqliteMarketDataArchiveStore :
     /// </summary>
     internal Task CompleteCaptureAsync()
     {
-        return _replayJournal.CompleteCaptureAsync();
+        return _replayJournal.CloseCaptureSegmentsAsync(CancellationToken.None);
     }
 
     /// <summary>
@@ -95,11 +101,11 @@ public sealed partial class DailySqliteMarketDataArchiveStore :
             : Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, archiveRoot));
         // When no zone is given, the workspace default zone decides which day's file every record
         // belongs to.
-        _archiveTimeZone = ResolveTimeZone(archiveTimeZoneId ?? WorkspaceTimeZone.DefaultId);
-        // The replay journal lives in a "replay" subfolder of the archive root, next to the daily
-        // files.
+        _archiveTimeZone = WorkspaceTimeZone.Resolve(archiveTimeZoneId ?? WorkspaceTimeZone.DefaultId);
+        // The replay journal lives in a "market" subfolder of the archive root, next to the daily
+        // files, where the cloud journal and the replay records window look for it.
         _replayJournal = new SqliteReplayJournal(
-            Path.Combine(_archiveRoot, "replay"),
+            Path.Combine(_archiveRoot, "market"),
             trackCaptureLifecycle);
     }
 
@@ -407,7 +413,7 @@ public sealed partial class DailySqliteMarketDataArchiveStore :
         AddNullableLong(command, "$average_volume", quote.AverageVolume);
         AddNullableDecimal(command, "$shortable", quote.Shortable);
         AddNullableLong(command, "$shortable_shares", quote.ShortableShares);
-        // Enum values are stored as their integers. Renumbering MarketHaltState would change how
+        // Enum values are stored as their integers. Renumbering TradingHaltState would change how
         // rows already in older files read back.
         command.Parameters.AddWithValue("$halt_state", (int)quote.HaltState);
         // A null Components value is stored as NULL and read back as null. Otherwise it is kept as
@@ -689,87 +695,6 @@ public sealed partial class DailySqliteMarketDataArchiveStore :
     }
 
     /// <summary>
-    /// Reads one instrument's quotes from the file for the given market date, optionally limited to
-    /// a UTC range. Filtering, ordering and opening the file are left to ReadRowsAsync.
-    /// </summary>
-    public IAsyncEnumerable<QuoteTick> ReadQuotesAsync(
-        DateOnly marketDate,
-        string instrumentKey,
-        DateTimeOffset? fromUtc = null,
-        DateTimeOffset? toUtc = null,
-        [EnumeratorCancellation] CancellationToken cancellationToken = default)
-    {
-        // language=sqlite
-        // cSpell:disable
-        return ReadRowsAsync(
-            marketDate,
-            instrumentKey,
-            fromUtc,
-            toUtc,
-            """
-            SELECT
-                timestamp_utc,
-                instrument_key,
-                last,
-                last_size,
-                bid,
-                ask,
-                bid_size,
-                ask_size,
-                previous_close,
-                session_high,
-                session_low,
-                volume,
-                open,
-                low_13_week,
-                high_13_week,
-                low_26_week,
-                high_26_week,
-                low_52_week,
-                high_52_week,
-                average_volume,
-                shortable,
-                shortable_shares,
-                halt_state, quote_components, last_trade_timestamp_utc, feed_state
-            FROM quote_ticks
-            """,
-            static reader => new QuoteTick
-            {
-                TimestampUtc = ReadTimestamp(reader, "timestamp_utc"),
-                InstrumentKey = reader.GetString(reader.GetOrdinal("instrument_key")),
-                Last = ReadDecimal(reader, "last"),
-                LastSize = ReadDecimal(reader, "last_size"),
-                Bid = ReadDecimal(reader, "bid"),
-                Ask = ReadDecimal(reader, "ask"),
-                BidSize = ReadDecimal(reader, "bid_size"),
-                AskSize = ReadDecimal(reader, "ask_size"),
-                PreviousClose = ReadNullableDecimal(reader, "previous_close"),
-                SessionHigh = ReadNullableDecimal(reader, "session_high"),
-                SessionLow = ReadNullableDecimal(reader, "session_low"),
-                Volume = reader.GetInt64(reader.GetOrdinal("volume")),
-                Open = ReadNullableDecimal(reader, "open"),
-                Low13Week = ReadNullableDecimal(reader, "low_13_week"),
-                High13Week = ReadNullableDecimal(reader, "high_13_week"),
-                Low26Week = ReadNullableDecimal(reader, "low_26_week"),
-                High26Week = ReadNullableDecimal(reader, "high_26_week"),
-                Low52Week = ReadNullableDecimal(reader, "low_52_week"),
-                High52Week = ReadNullableDecimal(reader, "high_52_week"),
-                AverageVolume = ReadNullableLong(reader, "average_volume"),
-                Shortable = ReadNullableDecimal(reader, "shortable"),
-                ShortableShares = ReadNullableLong(reader, "shortable_shares"),
-                HaltState = (MarketHaltState)reader.GetInt32(reader.GetOrdinal("halt_state")),
-                Components = reader.IsDBNull(reader.GetOrdinal("quote_components")) ? null
-                    : JsonSerializer.Deserialize<QuoteComponentTimestamps>(reader.GetString(reader.GetOrdinal("quote_components")))!,
-                LastTradeTimestampUtc = reader.IsDBNull(reader.GetOrdinal("last_trade_timestamp_utc")) ? null
-                    : DateTimeOffset.Parse(reader.GetString(reader.GetOrdinal("last_trade_timestamp_utc")), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind),
-                FeedState = reader.IsDBNull(reader.GetOrdinal("feed_state")) ? null
-                    : (InstrumentFeedStateKind)reader.GetInt32(reader.GetOrdinal("feed_state")),
-            },
-            cancellationToken);
-        // cSpell:enable
-    }
-
-    /// <summary>
     /// Returns realtime and historical realtime bars together. Both kinds share one table, and
     /// nothing here records which kind a row came from.
     /// </summary>
@@ -885,7 +810,7 @@ public sealed partial class DailySqliteMarketDataArchiveStore :
         // The market date is taken as midnight UTC and passed through GetArchivePath, the same
         // time-zone conversion that writes use. A reader therefore opens whichever daily file that
         // instant maps to in the archive zone.
-        var archivePath = GetArchivePath(new DateTimeOffset(marketDate.ToDateTime(TimeOnly.MinValue), TimeSpan.Zero));
+        var archivePath = GetArchivePath(marketDate);
         // A day with no file yields an empty sequence rather than throwing, and no file is
         // created.
         if (!File.Exists(archivePath))
@@ -1018,4 +943,141 @@ public sealed partial class DailySqliteMarketDataArchiveStore :
             cancellationToken);
         // cSpell:enable
     }
+
+    /// <summary>
+    /// A store opened through ReadFile reads its one file whatever the date.
+    /// </summary>
+    private string GetArchivePath(DateOnly marketDate) =>
+        _readOnlyFile ?? GetArchivePath(new DateTimeOffset(marketDate.ToDateTime(TimeOnly.MinValue), TimeSpan.Zero));
+
+    /// <summary>
+    /// Opens a market date's file read-only, or returns null when that day has no file, so reading
+    /// never creates a file or changes its schema.
+    /// </summary>
+    private async Task<SqliteConnection?> OpenExistingDailyConnectionAsync(
+        DateOnly marketDate,
+        CancellationToken cancellationToken)
+    {
+        var path = GetArchivePath(marketDate);
+        if (!File.Exists(path))
+        {
+            return null;
+        }
+
+        var connection = new SqliteConnection(new SqliteConnectionStringBuilder
+        {
+            DataSource = path,
+            Mode = SqliteOpenMode.ReadOnly,
+            Pooling = false
+        }.ToString());
+        try
+        {
+            await connection.OpenAsync(cancellationToken);
+            return connection;
+        }
+        catch
+        {
+            await connection.DisposeAsync();
+            throw;
+        }
+    }
+
+    /// <summary>
+    /// Appends the instrument and the optional inclusive time bounds bound by AddRangeParameters,
+    /// and orders rows by time (and row id, so the rows of one snapshot stay together).
+    /// </summary>
+    private static string BuildRangeQuery(string selectSql, string? alias = null, bool includeId = false)
+    {
+        var prefix = alias is null ? string.Empty : alias + ".";
+        return $"""
+            {selectSql}
+            WHERE {prefix}instrument_key = $instrument_key
+              AND ($from_utc IS NULL OR {prefix}timestamp_utc >= $from_utc)
+              AND ($to_utc IS NULL OR {prefix}timestamp_utc <= $to_utc)
+            ORDER BY {prefix}timestamp_utc{(includeId ? $", {prefix}id" : string.Empty)};
+            """;
+    }
+
+    private static void AddRangeParameters(
+        SqliteCommand command,
+        string instrumentKey,
+        DateTimeOffset? fromUtc,
+        DateTimeOffset? toUtc)
+    {
+        command.Parameters.AddWithValue("$instrument_key", NormalizeInstrumentKey(instrumentKey));
+        command.Parameters.AddWithValue(
+            "$from_utc",
+            fromUtc?.ToString("O", CultureInfo.InvariantCulture) ?? (object)DBNull.Value);
+        command.Parameters.AddWithValue(
+            "$to_utc",
+            toUtc?.ToString("O", CultureInfo.InvariantCulture) ?? (object)DBNull.Value);
+    }
+
+    private static string? TryExtractSelectedTable(string selectSql) =>
+        Regex.Match(selectSql, @"\bFROM\s+(\w+)", RegexOptions.IgnoreCase) is { Success: true } match
+            ? match.Groups[1].Value
+            : null;
+
+    private static string QuoteIdentifier(string name) => "\"" + name.Replace("\"", "\"\"") + "\"";
+
+    private static string SelectColumnOrNull(HashSet<string> columns, string name) =>
+        columns.Contains(name) ? name : "NULL AS " + name;
+
+    private static string NormalizeInstrumentKey(string instrumentKey) => instrumentKey.Trim().ToUpperInvariant();
+
+    private static void AddDecimal(SqliteCommand command, string name, decimal value) =>
+        command.Parameters.AddWithValue(name, value.ToString(CultureInfo.InvariantCulture));
+
+    private static void AddNullableDecimal(SqliteCommand command, string name, decimal? value) =>
+        command.Parameters.AddWithValue(name, value is { } number ? number.ToString(CultureInfo.InvariantCulture) : DBNull.Value);
+
+    private static void AddNullableLong(SqliteCommand command, string name, long? value) =>
+        command.Parameters.AddWithValue(name, value is { } number ? number : DBNull.Value);
+
+    private static void BindHistoricalBar(SqliteCommand command, HistoricalBarSnapshot bar)
+    {
+        command.Parameters.AddWithValue("$timestamp_utc", bar.TimestampUtc.ToString("O", CultureInfo.InvariantCulture));
+        command.Parameters.AddWithValue("$instrument_key", NormalizeInstrumentKey(bar.InstrumentKey));
+        command.Parameters.AddWithValue("$bar_size", bar.BarSize);
+        command.Parameters.AddWithValue("$what_to_show", bar.WhatToShow);
+        command.Parameters.AddWithValue("$use_regular_trading_hours", bar.UseRegularTradingHours ? 1 : 0);
+        AddDecimal(command, "$open", bar.Open);
+        AddDecimal(command, "$high", bar.High);
+        AddDecimal(command, "$low", bar.Low);
+        AddDecimal(command, "$close", bar.Close);
+        AddDecimal(command, "$wap", bar.Wap);
+        command.Parameters.AddWithValue("$volume", bar.Volume);
+        command.Parameters.AddWithValue("$trade_count", bar.TradeCount);
+    }
+
+    private static HistoricalBarSnapshot ReadHistoricalBar(SqliteDataReader reader) => new()
+    {
+        TimestampUtc = ReadTimestamp(reader, "timestamp_utc"),
+        InstrumentKey = reader.GetString(reader.GetOrdinal("instrument_key")),
+        BarSize = reader.GetString(reader.GetOrdinal("bar_size")),
+        WhatToShow = reader.GetString(reader.GetOrdinal("what_to_show")),
+        UseRegularTradingHours = reader.GetInt64(reader.GetOrdinal("use_regular_trading_hours")) != 0,
+        Open = ReadDecimal(reader, "open"),
+        High = ReadDecimal(reader, "high"),
+        Low = ReadDecimal(reader, "low"),
+        Close = ReadDecimal(reader, "close"),
+        Wap = ReadDecimal(reader, "wap"),
+        Volume = reader.GetInt64(reader.GetOrdinal("volume")),
+        TradeCount = reader.GetInt32(reader.GetOrdinal("trade_count"))
+    };
+
+    private static DateTimeOffset ReadTimestamp(SqliteDataReader reader, string name) =>
+        DateTimeOffset.Parse(reader.GetString(reader.GetOrdinal(name)), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind);
+
+    private static decimal ReadDecimal(SqliteDataReader reader, string name) =>
+        decimal.Parse(reader.GetString(reader.GetOrdinal(name)), NumberStyles.Float, CultureInfo.InvariantCulture);
+
+    private static decimal? ReadNullableDecimal(SqliteDataReader reader, string name) =>
+        reader.IsDBNull(reader.GetOrdinal(name)) ? null : ReadDecimal(reader, name);
+
+    private static long? ReadNullableLong(SqliteDataReader reader, string name) =>
+        reader.IsDBNull(reader.GetOrdinal(name)) ? null : reader.GetInt64(reader.GetOrdinal(name));
+
+    private static TradingHaltState ReadHaltState(SqliteDataReader reader, string name) =>
+        (TradingHaltState)reader.GetInt32(reader.GetOrdinal(name));
 }

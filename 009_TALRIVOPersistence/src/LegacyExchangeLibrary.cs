@@ -134,9 +134,9 @@ public sealed class LegacyExchangeLibrary
         {
             await File.WriteAllBytesAsync(Path.Combine(temporary, SourceName), preview.CompressedBytes, token);
             var receipt = new LegacyExchangeReceipt(
-                1, id, originalName ?? Path.GetFileName(preview.Path),
-                preview.Format.Family, preview.CompressedBytes.LongLength, preview.Rows.Count,
-                DateTimeOffset.UtcNow, preview.Sha256);
+                1, id, preview.Format.Family, originalName ?? Path.GetFileName(preview.Path),
+                preview.Sha256, preview.CompressedBytes.LongLength, preview.Rows.Count,
+                DateTimeOffset.UtcNow);
             await File.WriteAllBytesAsync(Path.Combine(temporary, ReceiptName), JsonSerializer.SerializeToUtf8Bytes(receipt, Json), token);
             // The staged copy is verified with the same checks used on every read before it
             // becomes visible.

@@ -2,10 +2,20 @@ using System.Collections.Immutable;
 using System.Data;
 using TALRIVO.Application.Services;
 using TALRIVO.Domain;
-using TALRIVO.Streaming;
 using Microsoft.Data.Sqlite;
 
 namespace TALRIVO.Persistence;
+
+/// <summary>
+/// A legacy contract row whose future needs a concrete contract, with the instrument read from it.
+/// </summary>
+public sealed record LegacyFutureContractRequest(string SourceSha256, LegacyContractPresetRow Source, ResolvedInstrument Seed);
+
+/// <summary>
+/// The contract chosen for one source row, and how it was chosen.
+/// </summary>
+public sealed record LegacyFutureContractChoice(
+    string SourceSha256, int Row, LegacyFutureChoiceMethod Method, ResolvedInstrument Instrument, DateTimeOffset ChosenUtc);
 
 public static class LegacyFutureContractChoices
 {

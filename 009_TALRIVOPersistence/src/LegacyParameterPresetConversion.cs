@@ -252,8 +252,8 @@ public static class LegacyParameterPresetConversion
     /// These radio suffixes form one-of-N groups per instrument. They are resolved after the main
     /// pass in Review, because one selection spans several rows.
     /// </summary>
-    private static readonly Dictionary<string, QuoteVoiceMode> Frequency = new(StringComparer.Ordinal) { ["_FREQUENCY_NONE"] = QuoteVoiceMode.Off, ["_FREQUENCY_REALTIME"] = QuoteVoiceMode.RealTime, ["_FREQUENCY_ROUNDEDONLY"] = QuoteVoiceMode.Rounded, ["_FREQUENCY_TIMER"] = QuoteVoiceMode.Timer };
-    private static readonly Dictionary<string, QuoteVoiceValueMode> VoiceUnits = new(StringComparer.Ordinal) { ["_UNIT_VALUE"] = QuoteVoiceValueMode.Price, ["_UNIT_PERCENTAGE"] = QuoteVoiceValueMode.Percentage, ["_UNIT_POINT"] = QuoteVoiceValueMode.Point };
+    private static readonly Dictionary<string, QuoteVoiceMode> Frequency = new(StringComparer.Ordinal) { ["_FREQUENCY_NONE"] = QuoteVoiceMode.None, ["_FREQUENCY_REALTIME"] = QuoteVoiceMode.RealTime, ["_FREQUENCY_ROUNDEDONLY"] = QuoteVoiceMode.RoundedOnly, ["_FREQUENCY_TIMER"] = QuoteVoiceMode.Timer };
+    private static readonly Dictionary<string, QuoteVoiceValueMode> VoiceUnits = new(StringComparer.Ordinal) { ["_UNIT_VALUE"] = QuoteVoiceValueMode.Last, ["_UNIT_PERCENTAGE"] = QuoteVoiceValueMode.DeltaPercent, ["_UNIT_POINT"] = QuoteVoiceValueMode.DeltaPoints };
     /// <summary>
     /// Field initializers run in textual order. The dictionaries above are filled before
     /// GlobalRules and QuoteRules run, but ordering matters if these move.
@@ -432,7 +432,7 @@ public static class LegacyParameterPresetConversion
             var before = group.Key.Item2 ? voice.Mode.ToString() : voice.ValueMode.ToString();
             var newVoice = group.Key.Item2
                 ? voice with { Mode = Frequency[selected[0].Frequency] }
-                : voice with { ValueMode = VoiceUnits[selected[0].Frequency], FractionDigitsToSpeak = VoiceUnits[selected[0].Frequency] == QuoteVoiceValueMode.Price ? voice.FractionDigitsToSpeak : 2 };
+                : voice with { ValueMode = VoiceUnits[selected[0].Frequency], FractionDigitsToSpeak = VoiceUnits[selected[0].Frequency] == QuoteVoiceValueMode.Last ? voice.FractionDigitsToSpeak : 2 };
             proposed.Preferences[group.Key.Instrument] = preference with { Audio = preference.Audio with { Voice = newVoice } };
             foreach (var entry in group)
                 rows[entry.Index] = rows[entry.Index] with
@@ -452,7 +452,7 @@ public static class LegacyParameterPresetConversion
             var row = rows[i];
             if (row.Disposition != LegacyParameterDisposition.Mapped || !row.Parameter.EndsWith("_VOICE_TRUNCATE_Y", StringComparison.Ordinal)) continue;
             var key = row.Target[..row.Target.IndexOf(" · ", StringComparison.Ordinal)];
-            if (proposed.Preferences[key].Audio.Voice.ValueMode == QuoteVoiceValueMode.Price) continue;
+            if (proposed.Preferences[key].Audio.Voice.ValueMode == QuoteVoiceValueMode.Last) continue;
             var delta = rows.Any(entry => entry.Disposition == LegacyParameterDisposition.Mapped && entry.Target == key + " · Audio.Voice.ValueMode") ? 2 : captured.Preferences.GetValueOrDefault(key)?.Audio.Voice.FractionDigitsToSpeak ?? 3;
             var preference = proposed.Preferences[key];
             proposed.Preferences[key] = preference with { Audio = preference.Audio with { Voice = preference.Audio.Voice with { FractionDigitsToSpeak = delta } } };
@@ -479,7 +479,7 @@ public static class LegacyParameterPresetConversion
             => rules.Add(suffix, new Rule(target, parse, (p, k, v) => p with { Preferences = new Dictionary<string, QuotePreferences>(p.Preferences, StringComparer.OrdinalIgnoreCase) { [k!] = set(p.Preferences[k!], v) } }, (p, k) => Text(get(p.Preferences[k!]))));
         void Trigger(string name, string property, Func<string, string> parse, Func<QuoteTriggerPreferences, string, QuoteTriggerPreferences> set, Func<QuoteTriggerPreferences, object> get)
             => Root("_TRIGGERS_" + name, "Triggers." + property, parse, (p, v) => p with { Triggers = set(p.Triggers, v) }, p => get(p.Triggers));
-        Root("_UNIT_POURCENT", "Display.DeltaDisplayMode", Bool, (p, v) => p with { Display = p.Display with { DeltaDisplayMode = bool.Parse(v) ? DeltaDisplayMode.Percentage : DeltaDisplayMode.Value } }, p => p.Display.DeltaDisplayMode);
+        Root("_UNIT_POURCENT", "Display.DeltaDisplayMode", Bool, (p, v) => p with { Display = p.Display with { DeltaDisplayMode = bool.Parse(v) ? DeltaDisplayMode.Percentage : DeltaDisplayMode.Points } }, p => p.Display.DeltaDisplayMode);
         Root("_CHARTS_VOLUMES", "Chart.ShowVolume", Bool, (p, v) => p with { Chart = p.Chart with { ShowVolume = bool.Parse(v) } }, p => p.Chart.ShowVolume);
         Root("_OPTIONS_CONTRACTNAME", "Audio.Voice.IncludeInstrumentName", Bool, (p, v) => p with { Audio = p.Audio with { Voice = p.Audio.Voice with { IncludeInstrumentName = bool.Parse(v) } } }, p => p.Audio.Voice.IncludeInstrumentName);
         Root("_OPTIONS_UNIT", "Audio.Voice.IncludeUnit", Bool, (p, v) => p with { Audio = p.Audio with { Voice = p.Audio.Voice with { IncludeUnit = bool.Parse(v) } } }, p => p.Audio.Voice.IncludeUnit);
@@ -678,7 +678,7 @@ public static class LegacyParameterPresetConversion
     {
         var existing = QuoteCardSetLayouts.Get(captured.Layout.Window.QuoteCardSets, region)?.Cards.SingleOrDefault(card => card.InstrumentKey.Equals(key, StringComparison.OrdinalIgnoreCase));
         if (existing is not null) return existing;
-        var items = captured.Layout.Items.Where(item => item.ItemKind == WorkspaceItemKind.Quote && item.ReferenceKey.Equals(key, StringComparison.OrdinalIgnoreCase)).ToArray();
+        var items = captured.Layout.Items.Where(item => item.ItemKind == WorkspaceItemKind.TwsPanel && item.ReferenceKey.Equals(key, StringComparison.OrdinalIgnoreCase)).ToArray();
         if (items.Length != 1) return null;
         var item = items[0];
         var x = region == "US" ? item.AlternativeX ?? item.X : item.X;
@@ -879,7 +879,7 @@ public static class LegacyParameterPresetConversion
             {
                 // Truncation exists in legacy only for Price speech. It is written as 3 - digits,
                 // the inverse of its import.
-                if (field.Key == "_VOICE_TRUNCATE_Y" && preference.Audio.Voice.ValueMode != QuoteVoiceValueMode.Price) continue;
+                if (field.Key == "_VOICE_TRUNCATE_Y" && preference.Audio.Voice.ValueMode != QuoteVoiceValueMode.Last) continue;
                 var value = field.Key switch
                 {
                     "_UNIT_POURCENT" => Text(preference.Display.DeltaDisplayMode == DeltaDisplayMode.Percentage),
@@ -900,7 +900,7 @@ public static class LegacyParameterPresetConversion
             // true.
             foreach (var (suffix, voiceMode) in Frequency) values.Add(prefix + suffix, Text(preference.Audio.Voice.Mode == voiceMode));
             foreach (var (suffix, unit) in VoiceUnits) values.Add(prefix + suffix, Text(preference.Audio.Voice.ValueMode == unit));
-            if (preference.Audio.Voice.ValueMode != QuoteVoiceValueMode.Price && preference.Audio.Voice.FractionDigitsToSpeak != 2)
+            if (preference.Audio.Voice.ValueMode != QuoteVoiceValueMode.Last && preference.Audio.Voice.FractionDigitsToSpeak != 2)
                 notes.Add(prefix + ": legacy delta speech uses two fractional digits; its stored v4 fractional-digit option is not represented.");
         }
         return (new ReadOnlyDictionary<string, string>(values), notes.AsReadOnly());

@@ -125,16 +125,16 @@ public sealed class MarketCloudJournal(string directory) : IMarketCloudJournal
                 // empty while rows remain. With a 1,000,000-char row taken, a 300,000-char row
                 // stops the page.
                 if (events.Count > 0 && encoded + raw.Length > maxBytes) break;
-                // The cursor advances over skipped heartbeats, cancellations and context events
+                // The cursor advances over skipped capture markers, instrument definitions and context events
                 // too, so they are not read again on the next page.
                 last = sequence;
                 var value = JsonSerializer.Deserialize<ReplayEvent>(raw) ?? throw new InvalidDataException("Invalid market journal event.");
-                if (value.IsContext || value.Kind is ReplayEventKind.Heartbeat or ReplayEventKind.Cancellation) continue;
+                if (value.IsContext || value.Kind is ReplayEventKind.Capture or ReplayEventKind.Instrument) continue;
                 var conId = instruments.GetValueOrDefault(value.InstrumentKey);
                 if (conId <= 0 && value.InstrumentKey.StartsWith("IB:", StringComparison.OrdinalIgnoreCase))
                     int.TryParse(value.InstrumentKey.AsSpan(3), out conId);
                 if (conId <= 0) throw new InvalidDataException($"The market recording has no contract identity for {value.InstrumentKey}");
-                var type = value.Kind switch { ReplayEventKind.Quote => "QUOTE", ReplayEventKind.Bar5Seconds or ReplayEventKind.UnionBar5Seconds => "BARS", ReplayEventKind.Trade => "TRADES", ReplayEventKind.Depth => "DEPTH", ReplayEventKind.HistoricalBar => "HISTORICAL_BAR", ReplayEventKind.DailyBar => "DAILY_BAR", _ => null };
+                var type = value.Kind switch { ReplayEventKind.Quote => "QUOTE", ReplayEventKind.RealtimeBar or ReplayEventKind.HistoricalRealtimeBar => "BARS", ReplayEventKind.TradePrint => "TRADES", ReplayEventKind.MarketDepth => "DEPTH", ReplayEventKind.HistoricalBar => "HISTORICAL_BAR", ReplayEventKind.DailyBar => "DAILY_BAR", _ => null };
                 if (type is null) continue;
                 var time = value.Quote?.TimestampUtc ?? value.Bar?.TimestampUtc ?? value.Trade?.TimestampUtc ?? value.Depth?.TimestampUtc ?? value.HistoricalBar?.TimestampUtc ?? value.DailyBar?.TimestampUtc ?? value.AvailableAtUtc;
                 events.Add(new(sequence.ToString(CultureInfo.InvariantCulture), conId, type, time.ToUniversalTime(), value.Ingress is null ? "IB_HISTORICAL" : "IB_LIVE", JsonSerializer.Serialize(value with { Sequence = sequence })));

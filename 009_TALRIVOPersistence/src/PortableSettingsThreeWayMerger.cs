@@ -3,6 +3,11 @@ using System.Text.Json;
 
 namespace TALRIVO.Persistence;
 
+/// <summary>
+/// The merged document and the paths where both sides changed the same value differently.
+/// </summary>
+internal sealed record PortableSettingsMergeResult(JsonElement Document, IReadOnlyList<string> Conflicts);
+
 internal static class PortableSettingsThreeWayMerger
 {
     private static readonly string[] StableIdentityProperties =

@@ -55,6 +55,6 @@ public sealed record RecordingCopyInspection(
         {
             // The merged descriptor keeps the individual copies as its parts.
             Parts = Recordings,
-            Kind = ReplayRecordingKind.PrimaryAndFallback
+            Kind = ReplayRecordingKind.Combined
         });
 }

@@ -40,7 +40,7 @@ public sealed class SessionArchiveHistoryReader:IAsyncDisposable{
 					foreach(var kind in Enum.GetValues<SessionArchiveHistoryKind>()){using var select=db.CreateCommand();select.Transaction=tx;select.CommandText="SELECT payload FROM "+Table(kind);using var rows=await select.ExecuteReaderAsync(token);
 						using var insert=db.CreateCommand();insert.Transaction=tx;insert.CommandText="INSERT INTO archive_history_index VALUES($kind,$id,$time,$search,$category,$state)";
 						while(await rows.ReadAsync(token)){token.ThrowIfCancellationRequested();var raw=rows.GetString(0);string id,search;DateTimeOffset occurred;object time=DBNull.Value,category=DBNull.Value,state=DBNull.Value;
-							if(kind==SessionArchiveHistoryKind.TaskEvents){var e=Parse<DeskEvent>(raw);id=e.Id;occurred=e.TimestampUtc;category=(int)e.Category;search=e.Id+"\n"+e.Source+"\n"+e.InstrumentKey+"\n"+e.Category+"\n"+e.Level+"\n"+e.Message;}
+							if(kind==SessionArchiveHistoryKind.Events){var e=Parse<DeskEvent>(raw);id=e.Id;occurred=e.TimestampUtc;category=(int)e.Category;search=e.Id+"\n"+e.Source+"\n"+e.InstrumentKey+"\n"+e.Category+"\n"+e.Level+"\n"+e.Message;}
 							else{var o=Parse<SessionOccurrence>(raw);id=o.Id;occurred=o.UpdatedUtc;state=(int)o.State;search=o.Id+"\n"+o.TaskId+"\n"+o.Name+"\n"+o.State+"\n"+o.Message;}
 							// Search text is stored upper-cased and queries upper-case the term
 							// too, which makes matching case-insensitive under invariant casing.
@@ -55,7 +55,7 @@ public sealed class SessionArchiveHistoryReader:IAsyncDisposable{
 				using var query=db.CreateCommand();query.CommandText="PRAGMA query_only=ON";await query.ExecuteNonQueryAsync(token);
 				// On any failure the connection is closed before the temp directory is deleted,
 				// since an open database file may block deletion.
-				return new(db,directory,copy,archive with{Path=path});}catch{if(db is not null)await db.DisposeAsync();Directory.Delete(directory,true);throw;}},token);
+				return new SessionArchiveHistoryReader(db,directory,copy,archive with{Path=path});}catch{if(db is not null)await db.DisposeAsync();Directory.Delete(directory,true);throw;}},token);
 
 	/// <summary>
 	/// Paging limits are checked before entering the gate; the query itself is validated inside the
@@ -66,7 +66,7 @@ public sealed class SessionArchiveHistoryReader:IAsyncDisposable{
 			cmd.Parameters.AddWithValue("$limit",pageSize);cmd.Parameters.AddWithValue("$offset",offset);var rows=new List<SessionArchiveHistoryRow>();using var reader=await cmd.ExecuteReaderAsync(ct);
 			// Each summary is one line of category, level and source (or state and name) plus a
 			// message cut to 240 chars; the raw payload is kept beside it.
-			while(await reader.ReadAsync(ct)){ct.ThrowIfCancellationRequested();var raw=reader.GetString(2);var s=query.Kind==SessionArchiveHistoryKind.TaskEvents?(Parse<DeskEvent>(raw).Category+" · "+Parse<DeskEvent>(raw).Level+" · "+Parse<DeskEvent>(raw).Source+"\n"+Excerpt(Parse<DeskEvent>(raw).Message)):(Parse<SessionOccurrence>(raw).State+" · "+Parse<SessionOccurrence>(raw).Name+"\n"+Excerpt(Parse<SessionOccurrence>(raw).Message));rows.Add(new(reader.GetString(0),new DateTimeOffset(reader.GetInt64(1),TimeSpan.Zero),s,raw));}return new SessionArchiveHistoryPage(offset,pageSize,total,rows);},token);}
+			while(await reader.ReadAsync(ct)){ct.ThrowIfCancellationRequested();var raw=reader.GetString(2);var s=query.Kind==SessionArchiveHistoryKind.Events?(Parse<DeskEvent>(raw).Category+" · "+Parse<DeskEvent>(raw).Level+" · "+Parse<DeskEvent>(raw).Source+"\n"+Excerpt(Parse<DeskEvent>(raw).Message)):(Parse<SessionOccurrence>(raw).State+" · "+Parse<SessionOccurrence>(raw).Name+"\n"+Excerpt(Parse<SessionOccurrence>(raw).Message));rows.Add(new(reader.GetString(0),new DateTimeOffset(reader.GetInt64(1),TimeSpan.Zero),s,raw));}return new SessionArchiveHistoryPage(offset,pageSize,total,rows);},token);}
 
 	public Task<long> ExportAsync(SessionArchiveHistoryQuery query,string destination,string productVersion,bool overwrite=false,IProgress<SessionArchiveExportProgress>? progress=null,CancellationToken token=default)=>WorkAsync(async ct=>{Validate(query);var total=await CountAsync(query,ct);
 			await AtomicFileExport.PublishAsync(destination,async(temporary,cancellation)=>{await using var stream=new FileStream(temporary,FileMode.CreateNew,FileAccess.Write,FileShare.None);await using var writer=new Utf8JsonWriter(stream,new JsonWriterOptions{Indented=true});
@@ -97,8 +97,8 @@ public sealed class SessionArchiveHistoryReader:IAsyncDisposable{
 	/// Category applies only to task events and state only to executions; a range needs from
 	/// strictly before until, and search is capped at 500 chars.
 	/// </summary>
-	static void Validate(SessionArchiveHistoryQuery? q){if(q is null||!Enum.IsDefined(q.Kind)||q.Search is null||q.Search.Length>500||(q.FromUtc is {} a&&q.UntilUtc is {} b&&a>=b)||(q.Category is {} c&&(!Enum.IsDefined(c)||q.Kind!=SessionArchiveHistoryKind.TaskEvents))||(q.State is {} d&&(!Enum.IsDefined(d)||q.Kind!=SessionArchiveHistoryKind.Executions)))throw new ArgumentException("Invalid history search, date range or filter.");}
-	static string Table(SessionArchiveHistoryKind kind)=>kind==SessionArchiveHistoryKind.TaskEvents?"desk_events":"session_runs";
+	static void Validate(SessionArchiveHistoryQuery? q){if(q is null||!Enum.IsDefined(q.Kind)||q.Search is null||q.Search.Length>500||(q.FromUtc is {} a&&q.UntilUtc is {} b&&a>=b)||(q.Category is {} c&&(!Enum.IsDefined(c)||q.Kind!=SessionArchiveHistoryKind.Events))||(q.State is {} d&&(!Enum.IsDefined(d)||q.Kind!=SessionArchiveHistoryKind.Executions)))throw new ArgumentException("Invalid history search, date range or filter.");}
+	static string Table(SessionArchiveHistoryKind kind)=>kind==SessionArchiveHistoryKind.Events?"desk_events":"session_runs";
 	static T Parse<T>(string raw)=>JsonSerializer.Deserialize<T>(raw,Json)??throw new InvalidDataException("Missing history payload.");
 	/// <summary>
 	/// Cutting at 240 would split a surrogate pair when char 239 is a high surrogate, so the cut

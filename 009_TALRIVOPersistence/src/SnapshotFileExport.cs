@@ -35,7 +35,7 @@ public static class SnapshotFileExport
             if (protectedDirectory != null)
                 AtomicFileExport.ValidateOutsideDirectory(path, protectedDirectory);
             AtomicFileExport.ValidateDestination(path, sources);
-        }, sources, replaceDestination: true, token), token);
+        }, sources, overwrite: true, token), token);
     }
 
     /// <summary>

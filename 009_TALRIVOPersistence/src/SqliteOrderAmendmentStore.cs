@@ -98,9 +98,9 @@ public sealed class SqliteOrderAmendmentStore(SqliteTradingStore journal) : IOrd
 		await command.ExecuteNonQueryAsync(token); }
 
 	/// <summary>
-	/// Prepared can go to Transmitting or Discarded. Transmitting can go to any outcome. Ambiguous
-	/// and Unresolved can still settle to Pending or a confirmation. Every other starting state is
-	/// terminal, so any transition from it is refused.
+	/// Prepared can go to TransmissionClaimed or Discarded. TransmissionClaimed can go to any
+	/// outcome. SentAwaitingBroker and Uncertain can still settle to TerminalBeforeConfirmation or an
+	/// observation. Every other starting state is terminal, so any transition from it is refused.
 	/// </summary>
-	static bool Allowed(OrderAmendmentState before, OrderAmendmentState after) => before switch {OrderAmendmentState.Prepared=>after is OrderAmendmentState.Transmitting or OrderAmendmentState.Discarded,OrderAmendmentState.Transmitting=>after is OrderAmendmentState.Pending or OrderAmendmentState.Rejected or OrderAmendmentState.FallbackConfirmed or OrderAmendmentState.BrokerConfirmed or OrderAmendmentState.Unresolved or OrderAmendmentState.Ambiguous,OrderAmendmentState.Ambiguous or OrderAmendmentState.Unresolved=>after is OrderAmendmentState.FallbackConfirmed or OrderAmendmentState.BrokerConfirmed or OrderAmendmentState.Pending,_=>false};
+	static bool Allowed(OrderAmendmentState before, OrderAmendmentState after) => before switch {OrderAmendmentState.Prepared=>after is OrderAmendmentState.TransmissionClaimed or OrderAmendmentState.Discarded,OrderAmendmentState.TransmissionClaimed=>after is OrderAmendmentState.TerminalBeforeConfirmation or OrderAmendmentState.StoppedBeforeSend or OrderAmendmentState.ObservedRebalancedQuantity or OrderAmendmentState.ObservedRequestedParameters or OrderAmendmentState.SentAwaitingBroker or OrderAmendmentState.Uncertain,OrderAmendmentState.Uncertain or OrderAmendmentState.SentAwaitingBroker=>after is OrderAmendmentState.ObservedRebalancedQuantity or OrderAmendmentState.ObservedRequestedParameters or OrderAmendmentState.TerminalBeforeConfirmation,_=>false};
 }

@@ -96,13 +96,13 @@ public sealed class SqliteOrderCancellationStore(SqliteTradingStore journal) : I
     private async Task AppendEvent(SqliteConnection connection, SqliteTransaction transaction, OrderCancellationIntent intent, CancellationToken token)
     { var evt = new TradingEvent { Kind = TradingEventKind.OrderCancellationChanged, Account = intent.Plan.Target.Order!.Account, Connection = intent.Plan.Connection.Key, Generation = "cancel:" + intent.Id, ReceivedAtUtc = intent.UpdatedAtUtc, Cancellation = intent }; await using var cmd = connection.CreateCommand(); cmd.Transaction = transaction; cmd.CommandText = (intent.Plan.ReplacementStop is null ? "" : "UPDATE trading_info SET version=8 WHERE version IN (1,2,3,4,5,6,7); ") + "INSERT INTO trading_events(id,account,payload,capture_segment) VALUES($id,$account,$payload,$segment)"; var json = BusinessJournalPayload.Serialize(evt); await journal.Capture.BeforeAppendAsync(connection, transaction, evt.ReceivedAtUtc, token); cmd.Parameters.AddWithValue("$id", evt.Id); cmd.Parameters.AddWithValue("$account", evt.Account); await TradingComponentFormat.UpgradeAsync(connection, transaction, json, token); cmd.Parameters.AddWithValue("$segment", (object?)journal.Capture.Segment ?? DBNull.Value); cmd.Parameters.AddWithValue("$payload", json); await cmd.ExecuteNonQueryAsync(token); }
     /// <summary>
-    /// Prepared may go to Transmitting or Discarded. Transmitting may go to any outcome. Requested
-    /// and SubmitUnknown may only end as Canceled or Rejected. Every other state is final, and a
-    /// same-state step is always refused.
+    /// Prepared may go to TransmissionClaimed or Discarded. TransmissionClaimed may go to any
+    /// outcome. SentAwaitingBroker and Uncertain may only end as ConfirmedCancelled or
+    /// FilledBeforeCancellation. Every other state is final, and a same-state step is always refused.
     /// </summary>
     private static bool Allowed(OrderCancellationState before,OrderCancellationState after)=>before switch{
-        OrderCancellationState.Prepared=>after is OrderCancellationState.Transmitting or OrderCancellationState.Discarded,
-        OrderCancellationState.Transmitting=>after is OrderCancellationState.Requested or OrderCancellationState.Rejected or OrderCancellationState.Canceled or OrderCancellationState.SubmitUnknown or OrderCancellationState.ReconciliationRequired,
-        OrderCancellationState.Requested or OrderCancellationState.SubmitUnknown=>after is OrderCancellationState.Canceled or OrderCancellationState.Rejected,
+        OrderCancellationState.Prepared=>after is OrderCancellationState.TransmissionClaimed or OrderCancellationState.Discarded,
+        OrderCancellationState.TransmissionClaimed=>after is OrderCancellationState.SentAwaitingBroker or OrderCancellationState.FilledBeforeCancellation or OrderCancellationState.ConfirmedCancelled or OrderCancellationState.Uncertain or OrderCancellationState.StoppedBeforeSend,
+        OrderCancellationState.SentAwaitingBroker or OrderCancellationState.Uncertain=>after is OrderCancellationState.ConfirmedCancelled or OrderCancellationState.FilledBeforeCancellation,
         _=>false};
 }

@@ -15,6 +15,9 @@ public sealed class SqliteOrderIntentStore : IOrderIntentStore
     /// </summary>
     private readonly SqliteTradingStore journal; public SqliteOrderIntentStore(SqliteTradingStore journal) => this.journal = journal;
 
+    /// <summary>Raised after an intention is created or moves to another state, once committed.</summary>
+    public event Action<OrderIntent>? Changed;
+
     /// <summary>
     /// Opens a connection and idempotently ensures the intention schema in its own committed
     /// transaction before handing the connection back; the caller owns and must dispose it, and on
@@ -99,6 +102,7 @@ public sealed class SqliteOrderIntentStore : IOrderIntentStore
                     // disposal.
                     await AppendEvent(connection, transaction, intent, cancellationToken); transaction.Commit();
                     write.Committed();
+                    Changed?.Invoke(intent);
                 }
             }
             finally { await connection.DisposeAsync(); }
@@ -142,9 +146,9 @@ public sealed class SqliteOrderIntentStore : IOrderIntentStore
                         JsonSerializer.Serialize(existing.PreparationRisk) != JsonSerializer.Serialize(intent.PreparationRisk) ||
                         existing.CreatedAtUtc != intent.CreatedAtUtc)
                         throw new InvalidOperationException("The prepared plan and risk policy are immutable. Prepare a new intention to change them.");
-                    // Only the Prepared to Claimed step rechecks for pending account commands,
+                    // Only the Prepared to TransmissionClaimed step rechecks for pending account commands,
                     // because claiming is the step before sending.
-                    if (expectedState == OrderIntentState.Prepared && intent.State == OrderIntentState.Claimed) await RefusePendingCancellation(connection, transaction, intent.Plan.Draft.Account, cancellationToken);
+                    if (expectedState == OrderIntentState.Prepared && intent.State == OrderIntentState.TransmissionClaimed) await RefusePendingCancellation(connection, transaction, intent.Plan.Draft.Account, cancellationToken);
                     if (intent.Reconciliation is not null)
                     {
                         // A reconciliation must be consistent with the stored record, and
@@ -162,6 +166,7 @@ public sealed class SqliteOrderIntentStore : IOrderIntentStore
                     if (await command.ExecuteNonQueryAsync(cancellationToken) != 1) throw new InvalidOperationException("Concurrent intention transition.");
                     await AppendEvent(connection, transaction, intent, cancellationToken); transaction.Commit();
                     write.Committed();
+                    Changed?.Invoke(intent);
                 }
             }
             finally { await connection.DisposeAsync(); }
@@ -214,7 +219,7 @@ public sealed class SqliteOrderIntentStore : IOrderIntentStore
     {
         // The compact state is a current-state projection; this durable event stores the exact
         // intention record for the transition.
-        var item = new TradingEvent { Kind = TradingEventKind.OrderIntentRecorded, Id = Guid.NewGuid().ToString("N"), Account = intent.Plan.Draft.Account, Connection = intent.Plan.Connection.Key, Generation = "intent:" + intent.Id, ReceivedAtUtc = intent.UpdatedAtUtc, Intent = intent };
+        var item = new TradingEvent { Kind = TradingEventKind.OrderIntentChanged, Id = Guid.NewGuid().ToString("N"), Account = intent.Plan.Draft.Account, Connection = intent.Plan.Connection.Key, Generation = "intent:" + intent.Id, ReceivedAtUtc = intent.UpdatedAtUtc, Intent = intent };
         await using var command = connection.CreateCommand(); command.Transaction = transaction;
         command.CommandText = "INSERT INTO trading_events(id,account,payload,capture_segment) VALUES($id,$account,$payload,$segment)";
         command.Parameters.AddWithValue("$id", item.Id); command.Parameters.AddWithValue("$account", item.Account);
@@ -237,15 +242,16 @@ public sealed class SqliteOrderIntentStore : IOrderIntentStore
         if (Convert.ToInt64(await command.ExecuteScalarAsync(token)) > 0) throw new InvalidOperationException("Resolve or discard the pending cancellation or amendment before preparing or sending another entry.");
     }
     /// <summary>
-    /// Legal transitions: Prepared to Claimed or Discarded; Claimed to TransmittedUnknown, Working,
-    /// Resolved or SubmitFailed; TransmittedUnknown or Working to Resolved. Every other pair,
+    /// Legal transitions: Prepared to TransmissionClaimed or Discarded; TransmissionClaimed to
+    /// Uncertain, SentAwaitingBroker, Reconciled or StoppedBeforeSend; Uncertain or
+    /// SentAwaitingBroker to Reconciled. Every other pair,
     /// including same-state, is refused.
     /// </summary>
     private static bool Allowed(OrderIntentState before, OrderIntentState after) => (before, after) switch
     {
-        (OrderIntentState.Prepared, OrderIntentState.Claimed or OrderIntentState.Discarded) => true,
-        (OrderIntentState.Claimed, OrderIntentState.TransmittedUnknown or OrderIntentState.Working or OrderIntentState.Resolved or OrderIntentState.SubmitFailed) => true,
-        (OrderIntentState.TransmittedUnknown or OrderIntentState.Working, OrderIntentState.Resolved) => true,
+        (OrderIntentState.Prepared, OrderIntentState.TransmissionClaimed or OrderIntentState.Discarded) => true,
+        (OrderIntentState.TransmissionClaimed, OrderIntentState.Uncertain or OrderIntentState.SentAwaitingBroker or OrderIntentState.Reconciled or OrderIntentState.StoppedBeforeSend) => true,
+        (OrderIntentState.Uncertain or OrderIntentState.SentAwaitingBroker, OrderIntentState.Reconciled) => true,
         _ => false
     };
 }

@@ -61,10 +61,10 @@ public sealed class SqliteOrderLiquidationStore: IOrderLiquidationStore
     public async Task TransitionAsync(OrderLiquidationIntent intent,OrderLiquidationState expectedState,CancellationToken cancellationToken = default)
     {
         using var write = await journal.Capture.EnterAsync(cancellationToken);
-        // Legal: Prepared to Claimed or Discarded; Claimed to TransmittedUnknown,
-        // PossibleExecution, Resolved, Rejected or SubmitFailed; TransmittedUnknown or
-        // PossibleExecution to Resolved or Rejected.
-        OrderLiquidationContract.Validate(intent);bool allowed=(expectedState,intent.State)is (OrderLiquidationState.Prepared,OrderLiquidationState.Claimed or OrderLiquidationState.Discarded) or (OrderLiquidationState.Claimed,OrderLiquidationState.TransmittedUnknown or OrderLiquidationState.PossibleExecution or OrderLiquidationState.Resolved or OrderLiquidationState.Rejected or OrderLiquidationState.SubmitFailed) or (OrderLiquidationState.TransmittedUnknown or OrderLiquidationState.PossibleExecution,OrderLiquidationState.Resolved or OrderLiquidationState.Rejected);
+        // Legal: Prepared to TransmissionClaimed or Discarded; TransmissionClaimed to Uncertain,
+        // SentAwaitingBroker, Filled, TerminalPartialOrUnfilled or StoppedBeforeSend; Uncertain or
+        // SentAwaitingBroker to Filled or TerminalPartialOrUnfilled.
+        OrderLiquidationContract.Validate(intent);bool allowed=(expectedState,intent.State)is (OrderLiquidationState.Prepared,OrderLiquidationState.TransmissionClaimed or OrderLiquidationState.Discarded) or (OrderLiquidationState.TransmissionClaimed,OrderLiquidationState.Uncertain or OrderLiquidationState.SentAwaitingBroker or OrderLiquidationState.Filled or OrderLiquidationState.TerminalPartialOrUnfilled or OrderLiquidationState.StoppedBeforeSend) or (OrderLiquidationState.Uncertain or OrderLiquidationState.SentAwaitingBroker,OrderLiquidationState.Filled or OrderLiquidationState.TerminalPartialOrUnfilled);
         if(!allowed)throw new InvalidOperationException("Invalid liquidation transition.");
         try{
             var connection = await Open(cancellationToken);
@@ -96,7 +96,7 @@ public sealed class SqliteOrderLiquidationStore: IOrderLiquidationStore
     {
         // No event id is set here, unlike intention events, so the inserted id is whatever
         // TradingEvent supplies by default.
-        var item=new TradingEvent{Kind=TradingEventKind.OrderLiquidationRecorded,Account=intent.Plan.Parent.Plan.Draft.Account,Connection=intent.Plan.Connection.Key,Generation="liquidation:"+intent.Id,ReceivedAtUtc=intent.UpdatedAtUtc,Liquidation=intent};
+        var item=new TradingEvent{Kind=TradingEventKind.OrderLiquidationChanged,Account=intent.Plan.Parent.Plan.Draft.Account,Connection=intent.Plan.Connection.Key,Generation="liquidation:"+intent.Id,ReceivedAtUtc=intent.UpdatedAtUtc,Liquidation=intent};
         var json=BusinessJournalPayload.Serialize(item);await journal.Capture.BeforeAppendAsync(connection,transaction,item.ReceivedAtUtc,token);
         await using var command=connection.CreateCommand();command.Transaction=transaction;
         // The version bump to 7 applies only to versions 1 through 6 and runs in the same

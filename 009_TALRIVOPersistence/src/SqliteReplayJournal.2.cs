@@ -136,6 +136,17 @@ public sealed partial class SqliteReplayJournal : IReplayArchive, ICommittedMark
             capture.Summary, marketDates.Order().ToArray());
     }
     /// <summary>
+    /// Each part is hashed with its UTF-8 length first, so neighbouring parts cannot run together.
+    /// </summary>
+    private static void AppendPart(string value, IncrementalHash hash, byte[] number)
+    {
+        var bytes = Encoding.UTF8.GetBytes(value);
+        BinaryPrimitives.WriteInt64LittleEndian(number, bytes.Length);
+        hash.AppendData(number);
+        hash.AppendData(bytes);
+    }
+
+    /// <summary>
     /// A bar with a known contract definition is dated by its trading session. Otherwise its UTC
     /// calendar date is used. Events that are not bars add nothing.
     /// </summary>
@@ -160,8 +171,8 @@ public sealed partial class SqliteReplayJournal : IReplayArchive, ICommittedMark
     {
         return item.IsContext ? null : item.Kind switch
         {
-            ReplayEventKind.RealtimeBar or ReplayEventKind.HistoricalBar => item.Bar?.TimestampUtc,
-            ReplayEventKind.HistoricalData when item.HistoricalBar is not null &&
+            ReplayEventKind.RealtimeBar or ReplayEventKind.HistoricalRealtimeBar => item.Bar?.TimestampUtc,
+            ReplayEventKind.HistoricalBar when item.HistoricalBar is not null &&
                     IsFiveSecondBar(item.HistoricalBar.BarSize) =>
                 item.HistoricalBar.TimestampUtc,
             _ => null
@@ -259,30 +270,9 @@ public sealed partial class SqliteReplayJournal : IReplayArchive, ICommittedMark
         }
     }
 
-    public async Task<IPrimedCommittedMarketSubscription> SubscribeWithHistoryAsync(DateOnly fromUtcDate,
+    public Task<IPrimedCommittedMarketSubscription> SubscribeWithHistoryAsync(DateOnly fromUtcDate,
         int capacity = 10_000, CancellationToken token = default)
-    {
-        // Refresh a live archive before resolving the newest committed prefix.
-        // It is a read-only no-op while this process owns the single writer.
-        try { await RefreshForegroundPrefixAsync(token); }
-        catch when (token.IsCancellationRequested) { throw; }
-        catch { }
-
-        var parts = await History.ResolveAsync(_path!, token);
-        // The wall clock is taken before planning so that the offset between wall time and the
-        // plan's monotonic origin matches the moment history was resolved.
-        var wall = DateTimeOffset.UtcNow;
-        var descriptors = new List<ReplayArchiveDescriptor>(parts.Count);
-        foreach (var part in parts)
-            descriptors.Add(await InspectHistoryPartAsync(part, token));
-        var plan = CompletedHistorySource.PlanUtcHistory(descriptors, fromUtcDate, capacity);
-        // The live subscription goes through a separate journal on the same path rather than
-        // through this instance.
-        var sink = new SqliteReplayJournal(_path!);
-        var live = await sink.SubscribeAsync(capacity, token);
-        return new PrimedCommittedMarketSubscription(plan, live, DateTimeOffset.UtcNow,
-                wall.Subtract(plan.MonotonicOrigin));
-    }
+        => SubscribePrimedCoreAsync(fromUtcDate, capacity, token);
 
     private async Task<ReplayArchiveDescriptor> InspectHistoryPartAsync(
         CommittedMarketHistoryPart part, CancellationToken token)
@@ -342,7 +332,7 @@ public sealed partial class SqliteReplayJournal : IReplayArchive, ICommittedMark
             foreach (var item in events.Where(item =>
                 item.InstrumentKey.Equals(targetKey, StringComparison.OrdinalIgnoreCase) &&
                 item.Kind is ReplayEventKind.RealtimeBar or ReplayEventKind.HistoricalBar or
-                    ReplayEventKind.Quote or ReplayEventKind.Trade or ReplayEventKind.MarketDepth))
+                    ReplayEventKind.Quote or ReplayEventKind.TradePrint or ReplayEventKind.MarketDepth))
             {
                 cancellationToken.ThrowIfCancellationRequested();
                 switch (item.Kind)
@@ -364,7 +354,7 @@ public sealed partial class SqliteReplayJournal : IReplayArchive, ICommittedMark
                             cancellationToken).ConfigureAwait(false);
                         added++;
                         break;
-                    case ReplayEventKind.Trade when item.Trade is not null:
+                    case ReplayEventKind.TradePrint when item.Trade is not null:
                         var tradeKey = LegacyTradeKey(item.Trade);
                         if (!tradeKeys.Add(tradeKey)) { skipped++; break; }
                         await InsertLegacyTradeAsync(connection, transaction, item.Trade,

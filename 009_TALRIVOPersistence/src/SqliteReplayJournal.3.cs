@@ -186,7 +186,7 @@ public sealed partial class SqliteReplayJournal :
         command.Parameters.AddWithValue(name, value is { } number ? number : DBNull.Value);
 
     internal bool TracksCaptureLifecycle =>
-        ajy;
+        _trackCaptureLifecycle;
 
     async Task<CaptureSegment?> BeginCaptureSegmentAsync(
         string path,
@@ -199,7 +199,7 @@ public sealed partial class SqliteReplayJournal :
     {
         // When capture lifecycle tracking is off, no segment is opened and no Started event is
         // written.
-        if (!ajy)
+        if (!_trackCaptureLifecycle)
             return null;
 
         var identity = await ReadIdentityAsync(connection, transaction, token);
@@ -225,7 +225,7 @@ public sealed partial class SqliteReplayJournal :
             transaction,
             new ReplayEvent {
                 AvailableAtUtc = available,
-                Kind = ReplayEventKind.RecordingCapture,
+                Kind = ReplayEventKind.Capture,
                 Capture = new RecordingCaptureEvent(
                     segment.Id,
                     RecordingCapturePhase.Started,

@@ -3,7 +3,6 @@ using System.Security.Cryptography;
 using System.Text.Json;
 using TALRIVO.Application.Abstractions;
 using TALRIVO.Domain;
-using TALRIVO.Streaming;
 using Microsoft.Data.Sqlite;
 
 namespace TALRIVO.Persistence;
@@ -17,7 +16,7 @@ public sealed partial class SqliteReplayJournal : IReplayArchive, ICommittedMark
             // A second caller waits until the first disposal has completed instead of returning
             // early.
             if (Interlocked.Exchange(ref _disposed, 1) != 0) { await _disposal.Task; return; }
-            try { await _stop.CancelAsync(); await eri.DisposeAsync();
+            try { await _stop.CancelAsync(); await live.DisposeAsync();
                 // While a reader is active, the reader's finally block disposes _stop, so it is
                 // left alive here.
                 if (Volatile.Read(ref _reading) == 0) _stop.Dispose(); }

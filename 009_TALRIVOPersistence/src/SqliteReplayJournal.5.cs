@@ -11,7 +11,9 @@ public sealed partial class SqliteReplayJournal : IReplayArchive, ICommittedMark
 {
     private sealed partial class PrimedSubscription : IPrimedCommittedMarketSubscription
     {
-        public async IAsyncEnumerable<CommittedMarketEvent> ReadAllAsync([EnumeratorCancellation] CancellationToken token = default)
+        public IAsyncEnumerable<CommittedMarketEvent> ReadAllAsync(CancellationToken token = default) => ReadOnceAsync(token);
+
+        private async IAsyncEnumerable<CommittedMarketEvent> ReadSequenceAsync([EnumeratorCancellation] CancellationToken token = default)
         {
             var pending = new List<IAsyncEnumerator<ReplayEvent>>();
             // Ties on availability time fall back to the part index, so equal timestamps always
@@ -19,12 +21,12 @@ public sealed partial class SqliteReplayJournal : IReplayArchive, ICommittedMark
             var primingStreams = new PriorityQueue<int, (DateTimeOffset AvailableAtUtc, int Part)>();
             try
             {
-                for (var index = 0; index < priming.Parts.Count; index++)
+                for (var index = 0; index < history.Parts.Count; index++)
                 {
                     token.ThrowIfCancellationRequested();
                     if (Failure is { } failure) throw failure;
-                    var part = await recordings.InspectHistoryPartAsync(priming.Parts[index], token);
-                    var stream = recordings.ReadAsync(part, token).GetAsyncEnumerator(token);
+                    var part = await owner.InspectHistoryPartAsync(history.Parts[index], token);
+                    var stream = owner.ReadAsync(part, token).GetAsyncEnumerator(token);
                     // Added before the first MoveNextAsync so the stream is still disposed if that
                     // call throws.
                     pending.Add(stream);
@@ -39,7 +41,7 @@ public sealed partial class SqliteReplayJournal : IReplayArchive, ICommittedMark
                     token.ThrowIfCancellationRequested();
                     if (Failure is { } failure) throw failure;
                     var stream = pending[index];
-                    yield return new CommittedMarketEvent(priming.Parts[index].RecordingPath, stream.Current);
+                    yield return new CommittedMarketEvent(history.Parts[index].RecordingPath, stream.Current);
                     if (await stream.MoveNextAsync()) primingStreams.Enqueue(index, (stream.Current.AvailableAtUtc, index));
                 }
             }
@@ -50,7 +52,7 @@ public sealed partial class SqliteReplayJournal : IReplayArchive, ICommittedMark
                 foreach (var stream in pending)
                     await stream.DisposeAsync();
             }
-            await foreach (var item in journal.ReadAllAsync(token))
+            await foreach (var item in live.ReadAllAsync(token))
                 yield return item;
             // Checked again because the subscription may fail while the journal is being read.
             if (Failure is { } failureAfterYield) throw failureAfterYield;

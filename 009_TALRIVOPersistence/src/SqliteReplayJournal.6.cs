@@ -105,7 +105,7 @@ public sealed partial class SqliteReplayJournal : IReplayArchive,
                         // sequence the same across runs.
                         ReplayEvent? event_ = await InsertAsync(connection, transaction, new ReplayEvent
                         {
-                            AvailableAtUtc = tail, Kind = ReplayEventKind.Definition,
+                            AvailableAtUtc = tail, Kind = ReplayEventKind.Instrument,
                             InstrumentKey = definition.Instrument.StableKey, Definition = definition,
                         }, hasSubscribers, cancellationToken);
                         if (event_ is not null) inserted.Add(event_);

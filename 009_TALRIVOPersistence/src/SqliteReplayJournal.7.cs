@@ -5,7 +5,6 @@ using System.Text.Json;
 using Microsoft.Data.Sqlite;
 using TALRIVO.Application.Abstractions;
 using TALRIVO.Domain;
-using TALRIVO.Streaming;
 
 namespace TALRIVO.Persistence;
 /// <summary>
@@ -15,12 +14,12 @@ namespace TALRIVO.Persistence;
 /// </summary>
 public sealed partial class SqliteReplayJournal : IReplayArchive, ICommittedMarketSource, IPrimedCommittedMarketSource, IReplayRecordingAppender
 {
-    public async Task<ReplayRecordingAppendResult> AppendRecoveredToArchiveAsync(
+    public async Task<ReplayRecordingAppendResult> AppendRecoveredAsync(
         string recordingPath,
-        StreamDefinition definition,
-        IEnumerable<ReplayEvent> events,
-        bool replaceExistingInstrumentData,
-        CancellationToken cancellationToken)
+        ReplayInstrument definition,
+        IReadOnlyList<ReplayEvent> events,
+        bool replaceExistingInstrumentData = false,
+        CancellationToken cancellationToken = default)
     {
         ArgumentException.ThrowIfNullOrWhiteSpace(recordingPath);
         ArgumentNullException.ThrowIfNull(definition);
@@ -98,12 +97,12 @@ public sealed partial class SqliteReplayJournal : IReplayArchive, ICommittedMark
             // Metadata rows are left out so that a stored definition checkpoint never causes a
             // recovered market event to be treated as a duplicate.
             var retainedIds = retained
-                .Where(entry => entry.Event.Kind != ReplayEventKind.StreamMetadata)
+                .Where(entry => entry.Event.Kind != ReplayEventKind.Instrument)
                 .Select(entry => RecoveryEventKey(entry.Event))
                 .ToHashSet(StringComparer.Ordinal);
             var incoming = events
                 .Where(item => string.Equals(item.Definition?.Instrument.StableKey, targetKey, StringComparison.OrdinalIgnoreCase) || string.Equals(item.InstrumentKey, targetKey, StringComparison.OrdinalIgnoreCase))
-                .Where(item => item.Kind is ReplayEventKind.Snapshot or ReplayEventKind.Delta or ReplayEventKind.Trade or ReplayEventKind.AuctionImbalance or ReplayEventKind.TopOfBook)
+                .Where(item => item.Kind is ReplayEventKind.Quote or ReplayEventKind.RealtimeBar or ReplayEventKind.HistoricalRealtimeBar or ReplayEventKind.HistoricalBar or ReplayEventKind.TradePrint or ReplayEventKind.MarketDepth)
                 .Select(item => (Event: item, StoredAtUtc: RecoveryAvailability(item)))
                 .OrderBy(item => item.StoredAtUtc)
                 .ThenBy(item => item.Event.Kind)
@@ -148,7 +147,7 @@ public sealed partial class SqliteReplayJournal : IReplayArchive, ICommittedMark
                 var metadataAvailability = recovery.Count > 0 ? recovery.Min(item => item.StoredAtUtc) : retained.Count > 0 ? retained.Min(item => item.StoredAtUtc) : DateTimeOffset.UtcNow;
                 retained.Add((new ReplayEvent {
                     AvailableAtUtc = metadataAvailability,
-                    Kind = ReplayEventKind.StreamMetadata,
+                    Kind = ReplayEventKind.Instrument,
                     InstrumentKey = targetKey,
                     Definition = definition
                 }, metadataAvailability, long.MinValue));

@@ -15,7 +15,7 @@ public sealed partial class SqliteReplayJournal :
 {
     public async Task CloseCaptureSegmentsAsync(CancellationToken token)
     {
-        if (!_captureEnabled) return;
+        if (!_trackCaptureLifecycle) return;
         await _writer.WaitAsync(token);
         try
         {
@@ -46,8 +46,8 @@ public sealed partial class SqliteReplayJournal :
                 var published = await InsertAsync(connection, transaction, new ReplayEvent
                 {
                     AvailableAtUtc = available,
-                    Kind = ReplayEventKind.RecordingCapture,
-                    Capture = new RecordingCaptureEvent(capture.Id, RecordingCapturePhase.Closed, closedAt)
+                    Kind = ReplayEventKind.Capture,
+                    Capture = new RecordingCaptureEvent(capture.Id, RecordingCapturePhase.Completed, closedAt)
                 }, hasSubscriber, token);
                 await transaction.CommitAsync(token);
                 // Removed only after commit; a segment that throws stays listed.

@@ -3,11 +3,6 @@ using Microsoft.Data.Sqlite;
 
 namespace TALRIVO.Persistence;
 
-/// <summary>
-/// Selects which archived history a query reads.
-/// </summary>
-public enum SessionArchiveHistoryKind { Execution, Scheduler, Recovery }
-
 /// <summary>Search, range, category, and outcome criteria for a history query.</summary>
 public sealed record SessionArchiveHistoryQuery(
     SessionArchiveHistoryKind Kind,

@@ -83,8 +83,8 @@ public sealed class SqliteStrategyObservationJournal:IStrategyObservationJournal
     }
     public async Task CloseAsync(StrategyObservationTerminal terminal,CancellationToken token=default)
     {
-        if(terminal.State is not (StrategyObservationState.Completed or StrategyObservationState.Cancelled
-            or StrategyObservationState.Failed))
+        if(terminal.State is not (StrategyObservationState.Completed or StrategyObservationState.Stopped
+            or StrategyObservationState.Faulted))
             throw new ArgumentException("A terminal observation state is required.");
         var json=Encode(terminal);await _writer.WaitAsync(token);
         try{if(_closed||_disposed)throw new InvalidOperationException("Observation journal is already closed.");
@@ -92,8 +92,8 @@ public sealed class SqliteStrategyObservationJournal:IStrategyObservationJournal
             if(terminal.State==StrategyObservationState.Completed &&
                _count<(_header.History?.EventCount??0))
                 throw new InvalidDataException("The recorded warm-up cannot be reported complete before its final frame.");
-            // A faulted journal may still be closed, but only as Failed.
-            if(_faulted&&terminal.State!=StrategyObservationState.Failed)throw new InvalidOperationException("A failed journal cannot report successful completion.");
+            // A faulted journal may still be closed, but only as Faulted.
+            if(_faulted&&terminal.State!=StrategyObservationState.Faulted)throw new InvalidOperationException("A failed journal cannot report successful completion.");
             using var command=_connection.CreateCommand();
             command.CommandText="UPDATE observation_info SET terminal=$terminal,terminal_hash=$hash WHERE id=1";
             command.Parameters.AddWithValue("$terminal",json);command.Parameters.AddWithValue("$hash",Hash(_hash,json));
@@ -159,8 +159,8 @@ public sealed class SqliteStrategyObservationJournal:IStrategyObservationJournal
             // onto a different frame sequence.
             if(Hash(hash,prefix.TerminalJson)!=prefix.TerminalHash)throw new InvalidDataException("Observation terminal hash mismatch.");
             terminal=Decode<StrategyObservationTerminal>(prefix.TerminalJson);
-            if(terminal.State is not (StrategyObservationState.Completed or StrategyObservationState.Cancelled
-                or StrategyObservationState.Failed))
+            if(terminal.State is not (StrategyObservationState.Completed or StrategyObservationState.Stopped
+                or StrategyObservationState.Faulted))
                 throw new InvalidDataException("Invalid observation terminal state.");
         }
         else if(prefix.TerminalHash!=null)throw new InvalidDataException("Missing observation terminal payload.");
@@ -174,7 +174,7 @@ public sealed class SqliteStrategyObservationJournal:IStrategyObservationJournal
     public static Task ExportPrefixAsync(StrategyObservationPrefix prefix,string destination,bool overwrite,
         CancellationToken token=default)=>AtomicFileExport.PublishAsync(destination,
             (temporary,cancellation)=>WritePrefixAsync(prefix,temporary,cancellation),
-            new ExportSource<string>(prefix.Path),overwrite,token);
+            [prefix.Path],overwrite,token);
     private static async Task WritePrefixAsync(StrategyObservationPrefix prefix,string destination,
         CancellationToken token)
     {

@@ -8,7 +8,7 @@ using TALRIVO.Domain;
 
 namespace TALRIVO.Persistence;
 
-public sealed class SqliteStrategyProfileStore
+public sealed class SqliteStrategyProfileStore : TALRIVO.Application.Abstractions.IStrategyProfileStore
 {
     public const string FileName = "strategy-profiles.sqlite";
     private static readonly JsonSerializerOptions Json=new()

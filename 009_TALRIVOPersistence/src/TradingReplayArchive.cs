@@ -25,7 +25,7 @@ public sealed class TradingReplayArchive : IReplayArchive
   long last=(long)(await high.ExecuteScalarAsync(cancellationToken).ConfigureAwait(false))!;
   if(last==0)throw new InvalidDataException("This trading journal contains no recorded events.");
   var scan=await ScanAsync(c,t,last,cancellationToken).ConfigureAwait(false);
-  return new ReplayArchiveDescriptor(Path.GetFullPath(path),scan.StartUtc,scan.EndUtc,scan.Count,last,CompatibleAppendRecovery:true,"Recorded trading sequence and receipt times. Clock regressions are clamped within this journal. Independent market/account streams are merged by time; equal timestamps use persistent journal identity where available, not proven global callback order. Recorded executions are observations, separate from simulated strategy fills. IB history coverage is limited to the events actually returned and recorded. "+scan.CaptureSummary.QualityMessage){Kind=ReplayRecordingKind.Trading,MergeIdentity="trading/"+scan.FirstId,SourceRecordingId=scan.FirstId,SourceFingerprint=scan.Fingerprint,CaptureSummary=scan.CaptureSummary};
+  return new ReplayArchiveDescriptor(Path.GetFullPath(path),scan.StartUtc,scan.EndUtc,scan.Count,last,HasReceptionOrder:true,"Recorded trading sequence and receipt times. Clock regressions are clamped within this journal. Independent market/account streams are merged by time; equal timestamps use persistent journal identity where available, not proven global callback order. Recorded executions are observations, separate from simulated strategy fills. IB history coverage is limited to the events actually returned and recorded. "+scan.CaptureSummary.QualityMessage){Kind=ReplayRecordingKind.Trading,MergeIdentity="trading/"+scan.FirstId,SourceRecordingId=scan.FirstId,SourceFingerprint=scan.Fingerprint,CaptureSummary=scan.CaptureSummary};
  }
  /// <summary>Read the trading journal in source sequence order.</summary>
  public async IAsyncEnumerable<ReplayEvent> ReadAsync(ReplayArchiveDescriptor archive,[EnumeratorCancellation] CancellationToken cancellationToken=default)
@@ -98,7 +98,7 @@ public sealed class TradingReplayArchive : IReplayArchive
    var item=JsonSerializer.Deserialize<TradingEvent>(p)??throw new InvalidDataException("Missing trading event.");
    // Capture markers are accepted only from format 21, and their raw JSON is checked in addition
    // to the typed checks in Validate.
-   if(item.Capture is not null||item.Kind==TradingEventKind.LocalCaptureMarker)
+   if(item.Capture is not null||item.Kind==TradingEventKind.Capture)
    {
     if(format<21)throw new InvalidDataException("Business capture markers require format 21.");
     BusinessCaptureReplay.ValidateMarkerJson(document.RootElement);
@@ -121,9 +121,9 @@ public sealed class TradingReplayArchive : IReplayArchive
    if(format<18&&TradingComponentFormat.CombinedRequired(document.RootElement))throw new InvalidDataException("Combined paper evidence requires trading format 18.");
    // Each protection update is checked against the last recorded state with the same Id (none for
    // the first) before it replaces that state.
-   if(item.Kind==TradingEventKind.OrderProtection&&item.Protection is {} actual){OrderProtectionProgress.Validate(protections.GetValueOrDefault(actual.Id),actual);protections[actual.Id]=actual;}
+   if(item.Kind==TradingEventKind.OrderProtectionChanged&&item.Protection is {} actual){OrderProtectionProgress.Validate(protections.GetValueOrDefault(actual.Id),actual);protections[actual.Id]=actual;}
    if(format<17&&TradingComponentFormat.OcaRequired(document.RootElement))throw new InvalidDataException("Restored OCA exits require trading format 17.");
-   if(format<16&&item.StrategyPaper?.Mandate.RefreshMode==StrategyPaperRefreshMode.Periodic)throw new InvalidDataException("Periodic paper snapshots require trading format 16.");
+   if(format<16&&item.StrategyPaper?.Mandate.RefreshMode==StrategyPaperRefreshMode.OwnedSnapshotsPeriodicV2)throw new InvalidDataException("Periodic paper snapshots require trading format 16.");
    yield return(reader.GetInt64(0),p,item,reader.IsDBNull(3)?null:reader.GetString(3));
   }
  }
@@ -131,21 +131,21 @@ public sealed class TradingReplayArchive : IReplayArchive
  {
   // Capture events are checked only by the capture rules and skip the identity and connection
   // checks that follow.
-  if(item.Capture is not null||item.Kind==TradingEventKind.LocalCaptureMarker)
+  if(item.Capture is not null||item.Kind==TradingEventKind.Capture)
   {
    BusinessCaptureReplay.Validate(item);
    return;
   }
-  if(item.Kind==TradingEventKind.StrategyPaper)
+  if(item.Kind==TradingEventKind.StrategyPaperChanged)
   {
    StrategyPaperContract.Validate(item);
    StrategyPaperRefresh.Validate(item.StrategyPaper);
   }
   if(!Enum.IsDefined(item.Kind)||string.IsNullOrWhiteSpace(item.Id)||string.IsNullOrWhiteSpace(item.Account)||string.IsNullOrWhiteSpace(item.Generation)||item.ReceivedAtUtc==DateTimeOffset.MinValue)throw new InvalidDataException("Invalid trading event identity, timestamp or type.");
   if(string.IsNullOrWhiteSpace(item.Connection))throw new InvalidDataException("Missing recorded connection context.");
-  if(item.Kind==TradingEventKind.OrderIntent&&(item.Intent?.Plan?.Draft?.Instrument is null||string.IsNullOrWhiteSpace(item.Intent.Id)||!Enum.IsDefined(item.Intent.State)))throw new InvalidDataException("Invalid recorded order intention.");
-  if(item.Kind==TradingEventKind.OrderIntent)OrderReconciliation.ValidateEvent(item);
-  if(item.Kind==TradingEventKind.OrderCancel)
+  if(item.Kind==TradingEventKind.OrderIntentChanged&&(item.Intent?.Plan?.Draft?.Instrument is null||string.IsNullOrWhiteSpace(item.Intent.Id)||!Enum.IsDefined(item.Intent.State)))throw new InvalidDataException("Invalid recorded order intention.");
+  if(item.Kind==TradingEventKind.OrderIntentChanged)OrderReconciliation.ValidateEvent(item);
+  if(item.Kind==TradingEventKind.OrderCancellationChanged)
   {
    var intent=item.Cancellation??throw new InvalidDataException("Missing recorded cancellation.");
    OrderCancellationContract.Validate(intent);
@@ -153,28 +153,28 @@ public sealed class TradingReplayArchive : IReplayArchive
    // must equal the event's receipt time exactly.
    if(intent.Plan.Target.Order.Account!=item.Account||intent.Plan.Connection.Key!=item.Connection||intent.UpdatedAtUtc!=item.ReceivedAtUtc)throw new InvalidDataException("Recorded cancellation and event identities differ.");
   }
-  if(item.Kind==TradingEventKind.OrderAmendment)
+  if(item.Kind==TradingEventKind.OrderAmendmentChanged)
   {
    var intent=item.Amendment??throw new InvalidDataException("Missing recorded amendment.");
    OrderAmendmentContract.Validate(intent);
    if(intent.Plan.Target.Order.Account!=item.Account||intent.Plan.Connection.Key!=item.Connection||intent.UpdatedAtUtc!=item.ReceivedAtUtc)throw new InvalidDataException("Recorded amendment and event identities differ.");
   }
-  if(item.Kind==TradingEventKind.OrderProtection)
+  if(item.Kind==TradingEventKind.OrderProtectionChanged)
   {
    var intent=item.Protection??throw new InvalidDataException("Missing recorded protection.");
    OrderProtectionContract.Validate(intent);
    if(intent.Plan.Exposure.Parent.Plan.Draft.Account!=item.Account||intent.Plan.Exposure.Connection.Key!=item.Connection||intent.UpdatedAtUtc!=item.ReceivedAtUtc)throw new InvalidDataException("Recorded protection and event identities differ.");
   }
-  if(item.Kind==TradingEventKind.OrderLiquidation)
+  if(item.Kind==TradingEventKind.OrderLiquidationChanged)
   {
    var intent=item.Liquidation??throw new InvalidDataException("Missing recorded liquidation.");
    OrderLiquidationContract.Validate(intent);
    if(intent.Plan.Parent.Plan.Draft.Account!=item.Account||intent.Plan.Connection.Key!=item.Connection||intent.UpdatedAtUtc!=item.ReceivedAtUtc)throw new InvalidDataException("Recorded liquidation and event identities differ.");
   }
-  if(item.Kind==TradingEventKind.ScheduledClose)ScheduledCloseContract.Validate(item);
-  if(item.Kind==TradingEventKind.OrderAmendmentRiskCheck||item.AmendmentRiskCheck is not null)OrderAmendmentRiskCheckValidator.Validate(item);
-  if(item.Kind==TradingEventKind.OrderRiskRejection)OrderRiskRejectionContract.Validate(item);
-  if(item.Kind==TradingEventKind.Order&&item.Order?.Instrument is null)throw new InvalidDataException("Missing recorded order.");
+  if(item.Kind==TradingEventKind.ScheduledCloseChanged)ScheduledCloseContract.Validate(item);
+  if(item.Kind==TradingEventKind.OrderAmendmentRiskChecked||item.AmendmentRiskCheck is not null)OrderAmendmentRiskCheckValidator.Validate(item);
+  if(item.Kind==TradingEventKind.OrderRiskRejected)OrderRiskRejectionContract.Validate(item);
+  if(item.Kind==TradingEventKind.OpenOrder&&item.Order?.Instrument is null)throw new InvalidDataException("Missing recorded order.");
   if(item.Kind==TradingEventKind.OrderStatus&&item.OrderStatus is null)throw new InvalidDataException("Missing recorded order status.");
   if(item.Kind==TradingEventKind.Execution&&(item.Execution?.Instrument is null||string.IsNullOrWhiteSpace(item.Execution.ExecutionId)||item.Execution.Quantity<=0||item.Execution.Price<=0))throw new InvalidDataException("Missing recorded execution.");
   if(item.Kind==TradingEventKind.Commission&&(item.Commission is null||string.IsNullOrWhiteSpace(item.Commission.ExecutionId)))throw new InvalidDataException("Missing recorded commission.");

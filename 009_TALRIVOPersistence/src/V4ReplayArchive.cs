@@ -78,8 +78,8 @@ public sealed class V4ReplayArchive(IReadOnlyList<ReplayInstrument>? knownInstru
         [System.Runtime.CompilerServices.EnumeratorCancellation] CancellationToken cancellationToken = default)
     {
         CheckStableSource(archive);
-        var events = archive.Kind == ReplayRecordingKind.TradingSession ? _trading.ReadAsync(archive, cancellationToken)
-            : archive.Kind == ReplayRecordingKind.PortfolioJournal ? _portfolio.ReadAsync(archive, cancellationToken)
+        var events = archive.Kind == ReplayRecordingKind.Trading ? _trading.ReadAsync(archive, cancellationToken)
+            : archive.Kind == ReplayRecordingKind.Portfolio ? _portfolio.ReadAsync(archive, cancellationToken)
             : archive.HasReceptionOrder ? _journal.ReadAsync(archive, cancellationToken)
             : ReadEstimatedAsync(archive.Path, cancellationToken);
         await foreach (var item in events) yield return item;
@@ -169,7 +169,7 @@ public sealed class V4ReplayArchive(IReadOnlyList<ReplayInstrument>? knownInstru
                     {
                         Sequence = ++sequence,
                         AvailableAtUtc = item.Event.AvailableAtUtc,
-                        Kind = ReplayEventKind.InstrumentDefinition,
+                        Kind = ReplayEventKind.Instrument,
                         InstrumentKey = item.Event.InstrumentKey,
                         Definition = instrument
                     };

@@ -172,10 +172,10 @@ public sealed class WorkstationBackupRetention(string activeDirectory, Func<Date
                 receipt.Entry.Bytes - receipt.Files.Sum(static f => f.Bytes), receipt.Entry.ManifestSha256, false));
         }
 
-        BackupRecoveryState state = files.All(static f => f.Present) ? BackupRecoveryState.CompleteStaged
+        BackupRecoveryState state = files.All(static f => f.Present) ? BackupRecoveryState.Intact
             : files.Any(static f => f.Present) ? BackupRecoveryState.Partial
             : BackupRecoveryState.NoStagedFiles;
-        if (state == BackupRecoveryState.CompleteStaged)
+        if (state == BackupRecoveryState.Intact)
         {
             var copy = await _bundles.InspectAsync(staged, token);
             if (copy.ManifestSha256 != receipt.Entry.ManifestSha256)
@@ -232,9 +232,9 @@ public sealed class WorkstationBackupRetention(string activeDirectory, Func<Date
             TimeSpan.FromDays(receipt.Policy.MinimumAgeDays);
         // && binds tighter than the is-pattern here, so the pattern's or applies to the state
         // alone and the clock, lock, age and newer-copy checks apply on top of either state.
-        bool canDelete = clockOk && !locked && state is BackupRecoveryState.CompleteStaged or BackupRecoveryState.Partial &&
+        bool canDelete = clockOk && !locked && state is BackupRecoveryState.Intact or BackupRecoveryState.Partial &&
             old && newer.Length >= receipt.Policy.KeepNewest;
-        bool canRestore = clockOk && !locked && state == BackupRecoveryState.CompleteStaged && !targetExists;
+        bool canRestore = clockOk && !locked && state == BackupRecoveryState.Intact && !targetExists;
         bool canFinalize = clockOk && !locked && state is BackupRecoveryState.NoStagedFiles or BackupRecoveryState.RestoredCopyVerified;
         string explanation =
             $"{newer.Length} newer verified copies; the original policy requires {receipt.Policy.KeepNewest}, with minimum age {receipt.Policy.MinimumAgeDays} days. " +
@@ -242,7 +242,7 @@ public sealed class WorkstationBackupRetention(string activeDirectory, Func<Date
             (clockOk ? "" : "The clock is earlier than a recorded operation. Correct it and inspect again before recovery. ") +
             (state == BackupRecoveryState.Partial ? "The remaining bytes match the receipt, but missing data cannot be restored from this directory. " : "") +
             (state == BackupRecoveryState.NoStagedFiles ? "No payload remains here. Finalizing records this observation; it does not infer where the missing data went. " : "") +
-            (targetExists && state == BackupRecoveryState.CompleteStaged ? "The recovery destination already exists; it will not be replaced. " : "") +
+            (targetExists && state == BackupRecoveryState.Intact ? "The recovery destination already exists; it will not be replaced. " : "") +
             (preparationDirectories.Count == 0 ? "" :
                 $"{preparationDirectories.Count} unpublished receipt preparation folders are retained with the resolved receipt, never interpreted as completed actions or deleted. ");
         // The fingerprint covers every input that shapes the decision, so RecoverAsync can find

@@ -1,4 +1,3 @@
-using TALRIVO.Streaming.Vault;
 using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Text.Json;

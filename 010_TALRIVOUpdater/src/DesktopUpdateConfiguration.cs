@@ -4,6 +4,11 @@ namespace TALRIVO.Updater;
 
 public sealed record DesktopUpdateConfiguration
 {
+    /// <summary>
+    /// The product whose releases the manifest must name; the trading desktop unless set.
+    /// </summary>
+    public DesktopUpdateProduct Product { get; init; } = DesktopUpdateProduct.Trading;
+
     public required Uri ManifestUri { get; init; }
 
     public required DesktopUpdateChannel Channel { get; init; }

@@ -66,7 +66,7 @@ public sealed class DesktopUpdateService : IDesktopUpdateService
             if (comparison == 0)
             {
                 return Snapshot = NewSnapshot(
-                    DesktopUpdateStatus.NoUpdate,
+                    DesktopUpdateStatus.UpToDate,
                     $"DorneRa is up to date.",
                     currentVersion);
             }
@@ -118,17 +118,17 @@ public sealed class DesktopUpdateService : IDesktopUpdateService
                 PackageSize = packageMetadata.Size,
                 ReleaseNotesMarkdown = target.NotesMarkdown
             };
-            return Snapshot = NewSnapshot(DesktopUpdateStatus.UpdateAvailable,
+            return Snapshot = NewSnapshot(DesktopUpdateStatus.Available,
                 $"DorneRa {verified.Version} is ready to download.", currentVersion, candidate);
         }
         catch (OperationCanceledException)
         {
-            Snapshot = NewSnapshot(DesktopUpdateStatus.Error, "The update check was cancelled.");
+            Snapshot = NewSnapshot(DesktopUpdateStatus.Failed, "The update check was cancelled.");
             throw;
         }
         catch (Exception exception)
         {
-            return Snapshot = NewSnapshot(DesktopUpdateStatus.Error, ToUserMessage(exception));
+            return Snapshot = NewSnapshot(DesktopUpdateStatus.Failed, ToUserMessage(exception));
         }
     }
     public async Task<DesktopUpdateSnapshot> DownloadAsync(
@@ -136,7 +136,7 @@ public sealed class DesktopUpdateService : IDesktopUpdateService
         CancellationToken cancellationToken = default)
     {
         // Download needs the manager, the pending update and the candidate from a successful
-        // check. An Error snapshot carries no candidate, so a failed check blocks downloading.
+        // check. A Failed snapshot carries no candidate, so a failed check blocks downloading.
         if (_manager is null || _pendingUpdate is null || Snapshot.Candidate is null)
             throw new InvalidOperationException(
                 "A verified update must be checked before it can be downloaded.");
@@ -170,7 +170,7 @@ public sealed class DesktopUpdateService : IDesktopUpdateService
                     "The downloaded update package failed final verification.");
             return Snapshot = Snapshot with
             {
-                Status = DesktopUpdateStatus.ReadyToRestart,
+                Status = DesktopUpdateStatus.ReadyToApply,
                 ProgressPercent = 100,
                 UserMessage = "The verified update is ready. Restart DorneRa to apply it."
             };
@@ -179,7 +179,7 @@ public sealed class DesktopUpdateService : IDesktopUpdateService
         {
             Snapshot = Snapshot with
             {
-                Status = DesktopUpdateStatus.UpdateAvailable,
+                Status = DesktopUpdateStatus.Available,
                 UserMessage = "The update download was cancelled."
             };
             throw;
@@ -188,7 +188,7 @@ public sealed class DesktopUpdateService : IDesktopUpdateService
         {
             return Snapshot = Snapshot with
             {
-                Status = DesktopUpdateStatus.Error,
+                Status = DesktopUpdateStatus.Failed,
                 UserMessage = ToUserMessage(exception)
             };
         }
@@ -197,14 +197,14 @@ public sealed class DesktopUpdateService : IDesktopUpdateService
     public DesktopUpdateSnapshot ApplyAndRestart(DesktopUpdateApplyRequest request)
     {
         // Both conditions are checked before any state changes, so a refused request leaves
-        // Snapshot at ReadyToRestart.
+        // Snapshot at ReadyToApply.
         if (!request.UserConfirmedRestart || !request.IsBrokerSafeToRestart)
             throw new InvalidOperationException(
                 "Update restart requires explicit user confirmation and a broker-safe shutdown state.");
-        // Only a package that passed the final hash and size check reaches ReadyToRestart, so
+        // Only a package that passed the final hash and size check reaches ReadyToApply, so
         // nothing unverified is handed to the apply step.
         if (_manager is null || _pendingUpdate is null ||
-            Snapshot.Status != DesktopUpdateStatus.ReadyToRestart)
+            Snapshot.Status != DesktopUpdateStatus.ReadyToApply)
             throw new InvalidOperationException("No verified downloaded update is ready to apply.");
         Snapshot = Snapshot with
         {

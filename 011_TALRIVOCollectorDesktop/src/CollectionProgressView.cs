@@ -111,7 +111,7 @@ public sealed partial class CollectionProgressView : UserControl
         // instead of a fixed value.
         _overall.IsIndeterminate = !value.PlanKnown && value.Active;
         _overall.IsVisible = value.Active || value.PlanKnown;
-        _eta.IsVisible = value.Active || value.Stage == CollectionStage.Complete;
+        _eta.IsVisible = value.Active || value.Stage == CollectionStage.Finished;
         // Transitions are replaced on every update so a change to the reduced-motion setting takes
         // effect on the next update without reopening the view.
         _overall.Transitions = CollectorMotion.Reduced ? null : new Transitions { new DoubleTransition { Property = RangeBase.ValueProperty, Duration = TimeSpan.FromMilliseconds(240), Easing = new Avalonia.Animation.Easings.CubicEaseOut() } };
@@ -162,7 +162,7 @@ public sealed partial class CollectionProgressView : UserControl
     private TimeSpan ElapsedNow()
     {
         var baseline = _value.Elapsed;
-        var active = _value.Active || _value.Stage is CollectionStage.Complete or CollectionStage.PartialComplete;
+        var active = _value.Active || _value.Stage is CollectionStage.Finished;
         // Time since the last update is added only while collection runs or has just completed, so
         // a paused or waiting view shows a frozen total; an unset UpdatedAt adds nothing.
         return baseline + (active && _value.UpdatedAt != default ? DateTimeOffset.UtcNow - _value.UpdatedAt : TimeSpan.Zero);

@@ -173,18 +173,18 @@ public sealed class CollectionQueueView : UserControl
     public void Live(CollectionProgress progress)
     {
         // Live progress reaches only rows already in the list. The status is derived from the
-        // stage: DONE with no contracts is SKIPPED, DONE with every contract complete is COMPLETE,
-        // and any other DONE is PARTIAL. CANCELLED keeps the row's current status, WAITING maps to
+        // stage: Finished with no contracts is SKIPPED, Finished with every contract complete is
+        // COMPLETE, and any other Finished is PARTIAL. Paused keeps the row's current status, Waiting maps to
         // QUEUED, and every other stage counts as LEASED.
         if (_entries.TryGetValue(progress.JobId, out var row))
             row.Update(row.Item with
             {
                 Progress = progress,
-                Status = progress.Stage == CollectionStage.DONE
+                Status = progress.Stage == CollectionStage.Finished
                     ? progress.Contracts.Length == 0 ? "SKIPPED"
                     : progress.Contracts.All(c => c.Complete) ? "COMPLETE" : "PARTIAL"
-                    : progress.Stage == CollectionStage.CANCELLED ? row.Item.Status
-                    : progress.Stage == CollectionStage.WAITING ? "QUEUED" : "LEASED",
+                    : progress.Stage == CollectionStage.Paused ? row.Item.Status
+                    : progress.Stage == CollectionStage.Waiting ? "QUEUED" : "LEASED",
                 Fraction = progress.Fraction,
                 Records = progress.UploadedRows,
                 ContractCount = progress.Contracts.Length,
@@ -212,7 +212,7 @@ public sealed class CollectionQueueView : UserControl
     /// </summary>
     public static string Status(CollectionQueueItem item) => item.Status switch
     {
-        "LEASED" => item.Progress?.Stage == CollectionStage.CHECKPOINT ? "Paused on device" : "Collecting",
+        "LEASED" => item.Progress?.Stage == CollectionStage.Paused ? "Paused on device" : "Collecting",
         "COMPLETE" => "Saved",
         "SKIPPED" => "No session",
         "PAUSED" => "Paused",

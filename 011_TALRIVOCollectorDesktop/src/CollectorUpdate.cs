@@ -73,7 +73,7 @@ public sealed class CollectorUpdateController
     public event Action? RestartAborted;
     public CollectorUpdatePresentation Presentation => new(
         IsChecking
-            ? _service.Snapshot with { Status = DesktopUpdateStatus.CheckingForUpdates, UserMessage = "Checking for updates…" }
+            ? _service.Snapshot with { Status = DesktopUpdateStatus.Checking, UserMessage = "Checking for updates…" }
             : _service.Snapshot,
         Remaining,
         IsDeferred,
@@ -138,7 +138,7 @@ public sealed class CollectorUpdateController
             }
             // A scheduled tick checks at most hourly and only from resting states, so a download
             // or a pending restart is never interrupted by a fresh check.
-            if (forceCheck || (_service.Snapshot.Status is DesktopUpdateStatus.Idle or DesktopUpdateStatus.UpToDate or DesktopUpdateStatus.Announced
+            if (forceCheck || (_service.Snapshot.Status is DesktopUpdateStatus.Idle or DesktopUpdateStatus.UpToDate or DesktopUpdateStatus.Available
                 && (_lastCheck is not { } prior || _time.GetElapsedTime(prior) >= TimeSpan.FromHours(1))))
             {
                 _lastCheck = _time.GetTimestamp();
@@ -152,7 +152,7 @@ public sealed class CollectorUpdateController
                     Publish();
                 }
             }
-            if (_service.Snapshot.Status == DesktopUpdateStatus.UpdateAvailable)
+            if (_service.Snapshot.Status == DesktopUpdateStatus.Available)
             {
                 // Publish is called before awaiting so the view shows the downloading state at
                 // once rather than after the first progress report.
@@ -161,7 +161,7 @@ public sealed class CollectorUpdateController
                 await download;
                 Publish();
             }
-            if (_service.Snapshot.Status != DesktopUpdateStatus.ReadyToRestart)
+            if (_service.Snapshot.Status != DesktopUpdateStatus.ReadyToApply)
             {
                 _countdownStart = null;
                 return;
@@ -218,7 +218,7 @@ public sealed class CollectorUpdateController
     }
     public async Task ApplyNowAsync(CancellationToken ct)
     {
-        if (_working || _applying || _service.Snapshot.Status != DesktopUpdateStatus.ReadyToRestart) return;
+        if (_working || _applying || _service.Snapshot.Status != DesktopUpdateStatus.ReadyToApply) return;
         _working = true;
         IsManualRestart = true;
         try { await ApplyCoreAsync(ct); }
@@ -262,7 +262,7 @@ public sealed class CollectorUpdateController
                 IsBrokerSafeToRestart = true,
                 RestartArguments = RestartArguments,
             });
-            if (response.Status != DesktopUpdateStatus.RestartInitiated)
+            if (response.Status != DesktopUpdateStatus.Applying)
                 throw new InvalidOperationException("The updater did not accept the restart.");
             // Exit only after the updater confirmed the restart; any other status is raised as a
             // failure and the current version keeps running.

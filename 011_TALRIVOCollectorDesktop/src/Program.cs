@@ -1,7 +1,6 @@
 using Avalonia;
 using Avalonia.Controls.ApplicationLifetimes;
 using TALRIVO.Application.Updates;
-using TALRIVO.Commercial;
 using Velopack;
 using Velopack.Locators;
 

@@ -61,3 +61,10 @@ public interface IBrokerOrderClient
         CancellationToken cancellationToken = default) =>
         throw new NotSupportedException("Order cancellation is not supported by this transport.");
 }
+
+/// <summary>
+/// The broker's own fingerprints of an amended order, with and without its quantity.
+/// </summary>
+public sealed record OrderAmendmentNativeReview(
+    string Fingerprint,
+    string QuantityIndependentFingerprint);

@@ -15,4 +15,9 @@ public interface IMarketDataArchiveStore
     ValueTask AppendDailyBarAsync(DailyBarSnapshot bar, CancellationToken cancellationToken = default);
     ValueTask AppendTradePrintAsync(TradePrint trade, CancellationToken cancellationToken = default);
     ValueTask AppendMarketDepthAsync(MarketDepthSnapshot depth, CancellationToken cancellationToken = default);
+    /// <summary>
+    /// Completes once every record appended before the call is stored. A store that writes each
+    /// record before its append completes has nothing to wait for.
+    /// </summary>
+    ValueTask FlushAsync(CancellationToken cancellationToken = default) => ValueTask.CompletedTask;
 }

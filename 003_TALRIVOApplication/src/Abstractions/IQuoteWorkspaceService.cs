@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
+using TALRIVO.Application.Services;
 using TALRIVO.Domain;
 
 namespace TALRIVO.Application.Abstractions;
@@ -13,15 +14,15 @@ public interface IQuoteWorkspaceService
 {
     BrokerSessionSnapshot Session { get; }
     /// <summary>
-    /// Null when no futures rollover result is held.
+    /// Empty until a futures rollover has run.
     /// </summary>
-    FuturesRolloverResult? LastFuturesRollover { get; }
+    FuturesRolloverResult LastFuturesRollover { get; }
 
     /// <summary>
     /// Call before the other members.
     /// </summary>
     Task InitializeAsync(CancellationToken cancellationToken = default);
-    Task<WorkspaceLayoutDocument?> LoadLayoutAsync(CancellationToken cancellationToken = default);
+    Task<WorkspaceLayoutDocument> LoadLayoutAsync(CancellationToken cancellationToken = default);
     Task SaveLayoutAsync(WorkspaceLayoutDocument document, CancellationToken cancellationToken = default);
     Task<IReadOnlyList<ResolvedInstrument>> LoadWatchlistAsync(CancellationToken cancellationToken = default);
     Task SaveWatchlistAsync(IReadOnlyList<ResolvedInstrument> instruments, CancellationToken cancellationToken = default);
@@ -68,4 +69,15 @@ public interface IQuoteWorkspaceService
     IAsyncEnumerable<InstrumentRuntimeState> ReadRuntimeUpdatesAsync(CancellationToken cancellationToken = default);
     IAsyncEnumerable<IBrokerDiagnosticsEvent> ReadDiagnosticsAsync(CancellationToken cancellationToken = default);
     IAsyncEnumerable<BrokerOperationSnapshot> ReadOperationsAsync(CancellationToken cancellationToken = default);
+}
+
+/// <summary>
+/// Outcome of one historical five-second bar request; Bars are the bars the broker returned.
+/// </summary>
+public sealed record HistoricalRealtimeBarBackfillResult
+{
+    public string InstrumentKey { get; init; } = string.Empty;
+    public IReadOnlyList<RealtimeBarSnapshot> Bars { get; init; } = Array.Empty<RealtimeBarSnapshot>();
+    public int BarCount => Bars.Count;
+    public string Message { get; init; } = string.Empty;
 }

@@ -25,6 +25,10 @@ public sealed record WorkspaceRolloverState(long Revision, bool IsRunning)
 
 public interface IOrderIntentStore
 {
+    /// <summary>
+    /// Raised after an intent was created or moved to another state.
+    /// </summary>
+    event Action<OrderIntent>? Changed;
     Task CreateAsync(OrderIntent intent, CancellationToken cancellationToken = default);
     /// <summary>
     /// The transition carries the state the caller last saw, so two writers that both read the same

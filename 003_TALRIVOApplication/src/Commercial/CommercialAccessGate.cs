@@ -26,7 +26,7 @@ public sealed class CommercialAccessGate
         _delay = delay ?? ((duration, cancellationToken) => Task.Delay(duration, _timeProvider, cancellationToken));
         // The Disabled snapshot is final. InitializeAsync returns it unchanged and never calls the
         // service.
-        Snapshot = mode == CommercialGateMode.Disabled
+        Snapshot = mode == CommercialGateMode.DevelopmentDisabled
             ? NewSnapshot(
                 CommercialGateState.Disabled,
                 "Commercial access checks are disabled for this development build.")
@@ -39,7 +39,7 @@ public sealed class CommercialAccessGate
         InstallationRegistration registration,
         CancellationToken cancellationToken = default)
     {
-        if (_mode == CommercialGateMode.Disabled)
+        if (_mode == CommercialGateMode.DevelopmentDisabled)
         {
             return Snapshot;
         }

@@ -1,4 +1,5 @@
 using System.Text.Json;
+using TALRIVO.Domain;
 
 namespace TALRIVO.Application.Commercial;
 
@@ -13,6 +14,60 @@ public interface ICloudSettingsClient
     /// fetch again and merge before retrying.
     /// </summary>
     Task<CloudSettingsSnapshot> PutAsync(JsonElement document, string expectedETag, CancellationToken cancellationToken = default);
+}
+
+/// <summary>
+/// The shared settings document with the ETag and revision the server holds for it.
+/// </summary>
+public sealed record CloudSettingsSnapshot(long Revision, string ETag, JsonElement? Document, DateTimeOffset? UpdatedAtUtc = null);
+
+public enum CloudSettingsRefreshResult
+{
+    Unavailable,
+    Current,
+    Applied,
+    Empty,
+    Conflict,
+}
+
+public enum ConnectionCatalogFailure
+{
+    Unavailable,
+    Conflict,
+}
+
+/// <summary>
+/// Broker login profiles kept outside the workspace and shared through the cloud catalog.
+/// </summary>
+public interface IConnectionCatalog
+{
+    event Action<IReadOnlyList<BrokerConnectionProfile>>? ProfilesChanged;
+    event Action<ConnectionCatalogFailure>? SynchronizationFailed;
+    IReadOnlyList<string> ConflictingProfileNames { get; }
+    Task SynchronizeAsync(CancellationToken cancellationToken = default);
+    Task<IReadOnlyList<BrokerConnectionProfile>> LoadLocalAsync(IReadOnlyList<BrokerConnectionProfile> current, CancellationToken cancellationToken = default);
+    Task<bool> SaveAsync(IReadOnlyList<BrokerConnectionProfile> profiles, CancellationToken cancellationToken = default);
+}
+
+/// <summary>
+/// The connection this installation uses, kept out of the shared settings document.
+/// </summary>
+public interface IConnectionSelection
+{
+    Task<JsonElement?> LoadAsync(CancellationToken cancellationToken = default);
+    Task SaveAsync(JsonElement connection, CancellationToken cancellationToken = default);
+}
+
+/// <summary>
+/// Which computer executes the shared session plan.
+/// </summary>
+public interface ISessionDeskCloud
+{
+    bool IsExecutor { get; }
+    string? ExecutorName { get; }
+    IReadOnlyList<SessionOccurrence> ExecutorRuns { get; }
+    event Action? Changed;
+    Task DesignateThisComputerAsync(CancellationToken cancellationToken = default);
 }
 
 public enum PairingStatus

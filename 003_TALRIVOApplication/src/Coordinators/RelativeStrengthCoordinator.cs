@@ -375,3 +375,33 @@ public sealed class RelativeStrengthCoordinator
             : relation.BenchmarkDisplaySymbol;
     }
 }
+
+/// <summary>
+/// The latest base-100 reading of a source against its benchmark; Status explains a missing one.
+/// </summary>
+public sealed record RuntimeRelativeStrengthSnapshot
+{
+    public static RuntimeRelativeStrengthSnapshot Unavailable { get; } = new() { Status = "No benchmark." };
+
+    public static RuntimeRelativeStrengthSnapshot Missing(
+        string benchmarkInstrumentKey, string benchmarkDisplaySymbol, string status) => new()
+        {
+            BenchmarkInstrumentKey = benchmarkInstrumentKey,
+            BenchmarkDisplaySymbol = benchmarkDisplaySymbol,
+            Status = status
+        };
+
+    public bool IsAvailable { get; init; }
+    public string BenchmarkInstrumentKey { get; init; } = string.Empty;
+    public string BenchmarkDisplaySymbol { get; init; } = string.Empty;
+    public Base100Anchor? Anchor { get; init; }
+    public DateTimeOffset? TimestampUtc { get; init; }
+    public DateTimeOffset? MarketTimestamp { get; init; }
+    public decimal? SourceBase100 { get; init; }
+    public decimal? BenchmarkBase100 { get; init; }
+    public decimal? Delta { get; init; }
+    public bool IsDeltaHigh { get; init; }
+    public bool IsDeltaLow { get; init; }
+    public IReadOnlyList<RelativeStrengthPoint> Points { get; init; } = Array.Empty<RelativeStrengthPoint>();
+    public string Status { get; init; } = string.Empty;
+}

@@ -58,7 +58,7 @@ public static class AccountDashboard
         // Live data must come from the same connected session the ledger names, from an account
         // listed in its comma-separated managed accounts, and from snapshots started no earlier
         // than that connection; replayed sources skip this check.
-        if (input.Source is AccountDashboardSource.Live && (input.Session is not { State: BrokerConnectionState.Connected, ConnectedAtUtc: { } connected } session ||
+        if (input.Source is AccountDashboardSource.LiveObservation && (input.Session is not { State: BrokerConnectionState.Connected, ConnectedAtUtc: { } connected } session ||
             BrokerConnectionIdentity.From(session).Key != ledger.Connection ||
             connected > now || !session.ManagedAccounts.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Contains(ledger.Account) ||
             portfolio.StartedAtUtc is null || ledger.StartedAtUtc is null || portfolio.StartedAtUtc < connected || ledger.StartedAtUtc < connected))
@@ -87,7 +87,7 @@ public static class AccountDashboard
             // understated.
             if (complete && known.All(item => components.ContainsKey(item.IntentId)))
                 try { risk = known.Sum(item => components[item.IntentId].Risk); } catch (OverflowException) { reasons.Add($"Strategy {group.Key} stop risk exceeds the supported numeric range."); }
-            return new AccountDashboardStrategy(group.Key, group.Count(intent => intent.State == OrderIntentState.WorkingBrokerObserved),
+            return new AccountDashboardStrategy(group.Key, group.Count(intent => intent.State == OrderIntentState.Reconciled),
                 rows.Count(item => item.State == BracketProtectionState.NoProtectionRequired), known.Count(item => item.OpenQuantity is > 0 && !item.BlocksNewEntries),
                 known.Count(item => item.State == BracketProtectionState.OverProtected), known.Count(item => item.BlocksNewEntries || item.OpenQuantity is null),
                 risk, [.. group.Select(item => item.Id)]);
@@ -128,7 +128,7 @@ public static class AccountDashboard
     /// Checks run from the broadest failure to the narrowest, so each row reports only the first
     /// reason its quantity cannot be trusted.
     /// </summary>
-    private static string PositionStatus(PortfolioSnapshot portfolio, AccountPosition position, DateTimeOffset now, TimeSpan maxAge) => portfolio.State != PortfolioState.Connected
+    private static string PositionStatus(PortfolioSnapshot portfolio, AccountPosition position, DateTimeOffset now, TimeSpan maxAge) => portfolio.State != PortfolioState.Ready
         ? $"Portfolio {portfolio.State}: {portfolio.Message}" : !portfolio.AccountReady ? "IB account is not ready; position evidence is unavailable."
         : !portfolio.PositionsComplete ? "Position snapshot is incomplete; this quantity is provisional."
         : portfolio.StartedAtUtc is not { } started || position.ReceivedAtUtc < started ? "Position receipt predates the current portfolio snapshot epoch."
@@ -138,7 +138,7 @@ public static class AccountDashboard
 
     private static string? OrderSnapshotIssue(TradingLedgerSnapshot ledger, DateTimeOffset now, TimeSpan maxAge)
     {
-        if (ledger.State != TradingLedgerState.Loaded) return $"the order ledger is {ledger.State}: {ledger.Message}";
+        if (ledger.State != TradingLedgerState.Ready) return $"the order ledger is {ledger.State}: {ledger.Message}";
         if (!ledger.OpenOrdersComplete || !ledger.CompletedOrdersComplete || !ledger.ExecutionsComplete)
             return "the order/execution snapshot is incomplete";
         if (ledger.StartedAtUtc is not { } started || ledger.LastReceivedAtUtc is not { } received || received < started)

@@ -169,7 +169,7 @@ public static class AccountDashboardSummaryProjection
         capacity is not null &&
         capacity.MaximumSlots is >= 1 and <= 1000 &&
         capacity.StrategyLabel == title &&
-        report.Input.Source == AccountDashboardInputSource.LiveTws &&
+        report.Input.Source == AccountDashboardSource.LiveObservation &&
         report.Result.CompleteSnapshots &&
         report.Input.Session is
         {
@@ -320,7 +320,7 @@ public static class AccountDashboardSummaryProjection
     private static bool CurrentSignal(AccountDashboardExport report,
         AutoTradeLegacySignalProjection.DashboardObservation? observation)
     {
-        if (observation is null || report.Input.Source != AccountDashboardInputSource.LiveTws ||
+        if (observation is null || report.Input.Source != AccountDashboardSource.LiveObservation ||
             !report.Result.CompleteSnapshots ||
             report.Input.Session is not { State: BrokerConnectionState.Connected, ConnectedAtUtc: { } connectedAt } ||
             connectedAt != observation.Connection.ConnectedAtUtc ||

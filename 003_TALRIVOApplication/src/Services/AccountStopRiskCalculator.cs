@@ -107,8 +107,8 @@ public static partial class AccountStopRiskCalculator
         if (session.State != BrokerConnectionState.Connected || session.ConnectedAtUtc is null ||
             portfolio.Account != proposed.Account || ledger.Account != proposed.Account ||
             portfolio.Connection != BrokerConnectionIdentity.From(session).Key || ledger.Connection != portfolio.Connection ||
-            portfolio.State != PortfolioState.Running || !portfolio.AccountReady || !portfolio.PositionsComplete ||
-            !portfolio.ValuesComplete || ledger.State != TradingLedgerState.Running ||
+            portfolio.State != PortfolioState.Ready || !portfolio.AccountReady || !portfolio.PositionsComplete ||
+            !portfolio.ValuesComplete || ledger.State != TradingLedgerState.Ready ||
             !ledger.OpenOrdersComplete || !ledger.CompletedOrdersComplete || !ledger.ExecutionsComplete ||
             portfolio.StartedAtUtc is null || portfolio.StartedAtUtc < session.ConnectedAtUtc ||
             portfolio.StartedAtUtc > context.NowUtc ||
@@ -165,6 +165,100 @@ public static partial class AccountStopRiskCalculator
             Array.Empty<BracketDraft>(),
             reasons,
             intent => BracketProtectionEvaluator.EvaluateObserved(intent, portfolio, ledger, now, policy.MaxAccountAge));
+    }
+
+    /// <summary>
+    /// Sums one component per sent bracket on the account: its net open exposure at the working
+    /// stop, or the still-working entry at its limit, but never both. Any exposure whose size, stop
+    /// or contract cannot be established is a reason, and a reason leaves every total unknown.
+    /// </summary>
+    private static AccountStopRiskEvidence EvaluateCore(
+        string account,
+        TradingRiskPolicy policy,
+        PortfolioSnapshot portfolio,
+        TradingLedgerSnapshot ledger,
+        decimal proposedRisk,
+        IReadOnlyList<BracketDraft> reserved,
+        List<string> reasons,
+        Func<OrderIntent, BracketProtectionAssessment> protection)
+    {
+        var limit = policy.MaxAccountStopRisk!.Value;
+        var fee = policy.EstimatedFeePerUnitPerSide;
+        var components = new List<AccountStopRiskComponent>();
+        try
+        {
+            foreach (var intent in ledger.Intents.Where(item => item.Plan.Draft.Account == account
+                && item.State is not (OrderIntentState.Prepared or OrderIntentState.Discarded or OrderIntentState.StoppedBeforeSend)))
+            {
+                var draft = intent.Plan.Draft;
+                var assessment = protection(intent);
+                if (assessment.State == BracketProtectionState.Resolved) continue;
+                var legs = ledger.Orders.Where(item => item.Order.Account == account && item.Order.OrderReference == intent.Id).ToArray();
+                var entry = legs.SingleOrDefault(item => item.Order.OrderId == intent.Plan.Reservation.FirstOrderId);
+                var pending = entry is null || Terminal(entry) ? 0m : entry.LastStatus?.Remaining ?? -1m;
+                if (assessment.OpenQuantity is not { } open || pending < 0m || !TryMultiplier(draft.Instrument, out var multiplier))
+                {
+                    reasons.Add($"The exposure of intention {intent.Id} is not reconciled; its stop risk is unknown.");
+                    continue;
+                }
+                if (open == 0m && pending == 0m) continue;
+                if (open > 0m && pending > 0m)
+                {
+                    reasons.Add($"Intention {intent.Id} is partly filled with its entry still working; its stop risk is unknown.");
+                    continue;
+                }
+                // The working stop is the bracket stop or a replacement protection stop; without one
+                // an open exposure has no bounded risk.
+                var stop = legs.Concat(ProtectionEvidence.Orders(intent, ledger))
+                    .Where(item => item.Order.OrderType is "STP" or "TRAIL" && !Terminal(item) && item.Order.StopPrice > 0m)
+                    .Select(item => item.Order.StopPrice!.Value).ToArray();
+                if (open > 0m && stop.Length != 1)
+                {
+                    reasons.Add($"The open exposure of intention {intent.Id} has no single working stop.");
+                    continue;
+                }
+                var stopPrice = open > 0m ? stop[0] : draft.StopPrice;
+                var basis = open > 0m ? entry?.ExecutionAveragePrice ?? draft.EntryLimit : draft.EntryLimit;
+                if (components.Any(component => component.ConId == draft.Instrument.ConId))
+                {
+                    reasons.Add($"Several brackets are exposed on contract {draft.Instrument.ConId}; their combined stop risk is unknown.");
+                    continue;
+                }
+                components.Add(new AccountStopRiskComponent(intent.Id, draft.Instrument.ConId, draft.Instrument.StableKey,
+                    draft.Direction, open, pending, basis, stopPrice, multiplier, fee,
+                    NominalRisk(draft.Direction, open + pending, basis, stopPrice, multiplier, fee)));
+            }
+            // A position that no reconciled bracket explains has no known stop.
+            foreach (var position in portfolio.Positions.Where(item => item.Quantity != 0m))
+            {
+                if (!ledger.Intents.Any(intent => intent.Plan.Draft.Account == account
+                        && components.Any(component => component.IntentId == intent.Id)
+                        && SameRiskContract(intent.Plan.Draft.Instrument, position.Instrument)))
+                    reasons.Add($"The position in {position.Instrument.DisplaySymbol} is not explained by a protected bracket; its stop risk is unknown.");
+            }
+            decimal reservedRisk = 0m;
+            foreach (var reservation in reserved)
+            {
+                if (!TryMultiplier(reservation.Instrument, out var multiplier))
+                {
+                    reasons.Add("An earlier proposal has no valid contract multiplier.");
+                    continue;
+                }
+                reservedRisk += NominalRisk(reservation.Direction, reservation.Quantity, reservation.EntryLimit,
+                    reservation.StopPrice, multiplier, fee);
+            }
+            if (reasons.Count > 0)
+                return new AccountStopRiskEvidence(policy.Currency, limit, fee, null, null, proposedRisk, null,
+                    components, reserved, [.. reasons.Distinct()]);
+            var existing = components.Sum(component => component.Risk);
+            return new AccountStopRiskEvidence(policy.Currency, limit, fee, existing, reservedRisk, proposedRisk,
+                existing + reservedRisk + proposedRisk, components, reserved, []);
+        }
+        catch (OverflowException)
+        {
+            return new AccountStopRiskEvidence(policy.Currency, limit, fee, null, null, proposedRisk, null,
+                components, reserved, ["Account stop risk is outside the supported numeric range."]);
+        }
     }
 
     private static bool Terminal(ObservedOrder order) =>

@@ -106,10 +106,10 @@ public sealed class AudioCueCoordinator
         var sounds = state.Preferences.Audio.Sounds;
         var path = kind switch
         {
-            AudioCueKind.PriceMoveSound => sounds.PriceMovePath,
-            AudioCueKind.QuantityMoveSound => sounds.QuantityMovePath,
-            AudioCueKind.NewHighSound => sounds.NewHighPath,
-            AudioCueKind.NewLowSound => sounds.NewLowPath,
+            AudioCueKind.PriceMove => sounds.PriceMovePath,
+            AudioCueKind.QuantityMove => sounds.QuantityMovePath,
+            AudioCueKind.NewHigh => sounds.NewHighPath,
+            AudioCueKind.NewLow => sounds.NewLowPath,
             _ => null
         };
         // Only the four move and high/low kinds map to a path. Any other kind, or a blank path,
@@ -155,24 +155,24 @@ public sealed class AudioCueCoordinator
         // non-zero price after zero stays silent.
         if (sounds.PriceMoveEnabled && ((HasChanged(oldQuote.Bid, quote.Bid) && oldQuote.Bid > 0m) || (HasChanged(oldQuote.Ask, quote.Ask) && oldQuote.Ask > 0m)))
         {
-            AddSoundCue(cues, state, AudioCueKind.PriceMoveSound, sounds.PriceMovePath, nowUtc);
+            AddSoundCue(cues, state, AudioCueKind.PriceMove, sounds.PriceMovePath, nowUtc);
         }
 
         if (sounds.QuantityMoveEnabled && ((HasChanged(oldQuote.BidSize, quote.BidSize) && oldQuote.BidSize > 0m) || (HasChanged(oldQuote.AskSize, quote.AskSize) && oldQuote.AskSize > 0m)))
         {
-            AddSoundCue(cues, state, AudioCueKind.QuantityMoveSound, sounds.QuantityMovePath, nowUtc);
+            AddSoundCue(cues, state, AudioCueKind.QuantityMove, sounds.QuantityMovePath, nowUtc);
         }
 
         // The revision counters are compared rather than flags, so each new high or low sounds
         // once per increment even if a flag would stay set.
         if (sounds.NewHighEnabled && previous.Indicators.NewHighRevision < state.Indicators.NewHighRevision)
         {
-            AddSoundCue(cues, state, AudioCueKind.NewHighSound, sounds.NewHighPath, nowUtc);
+            AddSoundCue(cues, state, AudioCueKind.NewHigh, sounds.NewHighPath, nowUtc);
         }
 
         if (sounds.NewLowEnabled && previous.Indicators.NewLowRevision < state.Indicators.NewLowRevision)
         {
-            AddSoundCue(cues, state, AudioCueKind.NewLowSound, sounds.NewLowPath, nowUtc);
+            AddSoundCue(cues, state, AudioCueKind.NewLow, sounds.NewLowPath, nowUtc);
         }
     }
 
@@ -183,7 +183,7 @@ public sealed class AudioCueCoordinator
             return;
         }
         var voice = state.Preferences.Audio.Voice;
-        if (voice.Mode is QuoteVoiceMode.Manual or QuoteVoiceMode.Timer)
+        if (voice.Mode is QuoteVoiceMode.None or QuoteVoiceMode.Timer)
         {
             return;
         }
@@ -192,7 +192,7 @@ public sealed class AudioCueCoordinator
             return;
         }
 
-        if (voice.Mode == QuoteVoiceMode.IfChangedBy10Cents)
+        if (voice.Mode == QuoteVoiceMode.RoundedOnly)
         {
             // Truncation keeps only the whole-unit part, so 367.95 and 367.10 both give 367 and
             // are spoken once between them. Moving from 367.95 to 368.01 is spoken.
@@ -230,7 +230,7 @@ public sealed class AudioCueCoordinator
             (BecameActive(previous.Indicators.BookBlockEventActive, state.Indicators.BookBlockEventActive) ||
              BecameActive(previous.Indicators.TapeEventActive, state.Indicators.TapeEventActive)))
         {
-            AddGlobalSoundCue(cues, state, AudioCueKind.MarketEventSound, _settings.MarketEventSoundPath, nowUtc);
+            AddGlobalSoundCue(cues, state, AudioCueKind.MarketEvent, _settings.MarketEventSoundPath, nowUtc);
         }
 
         if (_settings.MarketAlertsEnabled &&
@@ -238,7 +238,7 @@ public sealed class AudioCueCoordinator
              BecameActive(previous.Indicators.SpreadAlertActive, state.Indicators.SpreadAlertActive) ||
              BecameActive(previous.Indicators.TapeAlertActive, state.Indicators.TapeAlertActive)))
         {
-            AddGlobalSoundCue(cues, state, AudioCueKind.MarketAlertSound, _settings.MarketAlertSoundPath, nowUtc);
+            AddGlobalSoundCue(cues, state, AudioCueKind.MarketAlert, _settings.MarketAlertSoundPath, nowUtc);
         }
     }
 
@@ -255,7 +255,7 @@ public sealed class AudioCueCoordinator
         _lastSpeechUtc[state.Instrument.StableKey] = nowUtc;
         cues.Add(new AudioCue
         {
-            Kind = AudioCueKind.QuoteSpeech,
+            Kind = AudioCueKind.Speech,
             InstrumentKey = state.Instrument.StableKey,
             DisplaySymbol = state.Instrument.DisplaySymbol,
             SpeechText = text,

@@ -253,7 +253,7 @@ public sealed class AudioDispatchQueue : IAsyncDisposable
             AudioCueKind.RecoverableProfitAndLossAlert or
             AudioCueKind.CriticalOperatorAttention or
             AudioCueKind.RecoverableOperatorAttention => 2,
-            AudioCueKind.Blocking or AudioCueKind.EntryFilled => 1,
+            AudioCueKind.Blocking or AudioCueKind.TradeEntry => 1,
             _ => 0
         };
 

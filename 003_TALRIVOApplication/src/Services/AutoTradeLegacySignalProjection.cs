@@ -11,7 +11,7 @@ public static class AutoTradeLegacySignalProjection
         // Capacity is only published for a listening AutoTrade observation with an account, a
         // connection, a label and 1 to 1000 slots.
         if (configuration is null || configuration.Signals?.Strategy != BacktestStrategy.AutoTrade
-            || snapshot?.State != StrategyObservationState.Listening || configuration.Connection is null
+            || snapshot?.State != StrategyObservationState.Observing || configuration.Connection is null
             || string.IsNullOrWhiteSpace(configuration.Account)
             || configuration.Risk.MaxPositionSlots is < 1 or > 1000
             || string.IsNullOrWhiteSpace(configuration.StrategyLabel)) return null;
@@ -26,7 +26,7 @@ public static class AutoTradeLegacySignalProjection
         StrategyObservationConfiguration? configuration,
         StrategyObservationSnapshot? snapshot)
     {
-        if (configuration is null || snapshot?.State != StrategyObservationState.Listening
+        if (configuration is null || snapshot?.State != StrategyObservationState.Observing
             || snapshot.LastDecision is null) return null;
         // Combined runs report under their AutoTrade label; any other strategy yields no
         // observation.

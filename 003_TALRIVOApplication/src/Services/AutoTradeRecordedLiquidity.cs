@@ -37,7 +37,7 @@ public sealed class AutoTradeRecordedLiquidity
             _instruments.Clear();
             _day = day;
         }
-        if (item.Kind is not (ReplayEventKind.Tick5Second or ReplayEventKind.Bar5Second)) return;
+        if (item.Kind is not ReplayEventKind.RealtimeBar) return;
         var bar = item.Bar;
         // A bar is accepted only after its 5-second window has closed, when it sits on a 5-second
         // boundary and falls on the current local day.

@@ -37,7 +37,7 @@ public sealed class AutoTradeRecordedTrends
         // Bars are skipped unless they are 5-second bars, already complete when available (start
         // plus 5 seconds not after availability), aligned to a 5-second boundary, and on the
         // current market day.
-        if (item.Kind is not (ReplayEventKind.LiveBar5Seconds or ReplayEventKind.BenchmarkBar5Seconds)
+        if (item.Kind is not ReplayEventKind.RealtimeBar
             || item.Bar is not { } bar
             || bar.TimestampUtc.AddSeconds(5) > item.AvailableAtUtc
             || bar.TimestampUtc.UtcTicks % TimeSpan.FromSeconds(5).Ticks != 0

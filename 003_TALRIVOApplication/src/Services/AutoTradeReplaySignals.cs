@@ -247,7 +247,7 @@ public sealed class AutoTradeReplaySignals(BacktestConfiguration config)
                     state.Instrument,
                     _enabled.Contains(state.Instrument.StableKey),
                     Fresh(state, item.AvailableAtUtc),
-                    quote?.HaltState == TradingHaltState.Normal,
+                    quote?.HaltState == TradingHaltState.NotHalted,
                     occupied(state.Instrument.StableKey),
                     quote?.Last ?? 0,
                     quote?.Bid ?? 0,
@@ -278,8 +278,8 @@ public sealed class AutoTradeReplaySignals(BacktestConfiguration config)
                 StringComparison.OrdinalIgnoreCase)
             && Fresh(source, item.AvailableAtUtc)
             && Fresh(benchmark, item.AvailableAtUtc)
-            && source.Quote?.HaltState == TradingHaltState.Normal
-            && benchmark.Quote?.HaltState == TradingHaltState.Normal;
+            && source.Quote?.HaltState == TradingHaltState.NotHalted
+            && benchmark.Quote?.HaltState == TradingHaltState.NotHalted;
         return _selection.Evaluate(
             item.Sequence,
             item.AvailableAtUtc,

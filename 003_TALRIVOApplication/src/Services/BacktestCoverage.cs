@@ -11,7 +11,7 @@ internal sealed class BacktestCoverage
     private readonly Dictionary<(string, ReplayEventKind), Cell> _cells = new();
 
     /// <summary>
-    /// Seeds Context and Study cells for every expected key so an instrument that never delivers an
+    /// Seeds Quote and RealtimeBar cells for every expected key so an instrument that never delivers an
     /// event still shows up as a zero row. Blank keys are skipped and duplicates after trimming and
     /// upper-casing collapse into one cell.
     /// </summary>
@@ -20,7 +20,7 @@ internal sealed class BacktestCoverage
         _cells.Clear();
         foreach (string key in expectedKeys.Where(key => !string.IsNullOrWhiteSpace(key)))
         {
-            foreach (ReplayEventKind kind in new[] { ReplayEventKind.Context, ReplayEventKind.Study })
+            foreach (ReplayEventKind kind in new[] { ReplayEventKind.Quote, ReplayEventKind.RealtimeBar })
             {
                 _cells.TryAdd((key.Trim().ToUpperInvariant(), kind), new Cell());
             }

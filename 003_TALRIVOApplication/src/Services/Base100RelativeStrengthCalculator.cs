@@ -74,7 +74,8 @@ public sealed class Base100RelativeStrengthCalculator
 
     public Base100Series ComputeBase100SeriesFromMinuteBars(
         IEnumerable<Base100OneMinuteBar> minuteBars,
-        Base100Anchor anchor)
+        Base100Anchor anchor,
+        DateOnly? marketDate = null)
     {
         var ordered = minuteBars.OrderBy(bar => bar.TimestampUtc).ToArray();
         // The key is taken from the first bar only; mixed instruments in the input are not
@@ -82,7 +83,8 @@ public sealed class Base100RelativeStrengthCalculator
         var instrumentKey = ordered.FirstOrDefault()?.InstrumentKey ?? string.Empty;
         // The first bar in UTC order whose local hour and minute match wins, so a multi-day input
         // anchors on its earliest day.
-        var anchorBar = ordered.FirstOrDefault(bar => MatchesAnchor(bar, anchor));
+        var anchorBar = ordered.FirstOrDefault(bar => MatchesAnchor(bar, anchor)
+            && (marketDate is null || DateOnly.FromDateTime(bar.MarketTimestamp.DateTime) == marketDate));
         if (anchorBar == null)
         {
             return new Base100Series
@@ -147,10 +149,11 @@ public sealed class Base100RelativeStrengthCalculator
     public RelativeStrengthSeries ComputeRelativeStrengthFromMinuteBars(
         IEnumerable<Base100OneMinuteBar> sourceMinuteBars,
         IEnumerable<Base100OneMinuteBar> benchmarkMinuteBars,
-        Base100Anchor anchor)
+        Base100Anchor anchor,
+        DateOnly? marketDate = null)
     {
-        var source = ComputeBase100SeriesFromMinuteBars(sourceMinuteBars, anchor);
-        var benchmark = ComputeBase100SeriesFromMinuteBars(benchmarkMinuteBars, anchor);
+        var source = ComputeBase100SeriesFromMinuteBars(sourceMinuteBars, anchor, marketDate);
+        var benchmark = ComputeBase100SeriesFromMinuteBars(benchmarkMinuteBars, anchor, marketDate);
         var sourceKey = source.InstrumentKey;
         var benchmarkKey = benchmark.InstrumentKey;
 

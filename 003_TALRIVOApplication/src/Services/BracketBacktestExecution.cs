@@ -324,7 +324,7 @@ public sealed class BracketBacktestExecution {
         plan = proposed; state = new(plan);
         _active.Add(plan.InstrumentKey, state);
         _plans.Add(plan);
-        Record(signal, state, "Entry", SimulatedOrderAction.Submit, state.EntryRemaining, state.EntryRemaining, entry, "Limit fixed at signal quote; waiting for a subsequent executable quote.");
+        Record(signal, state, "Entry", SimulatedOrderAction.Accepted, state.EntryRemaining, state.EntryRemaining, entry, "Limit fixed at signal quote; waiting for a subsequent executable quote.");
         Status = "Entry limit pending.";
         return Refuse(FutureTrendDecisionReason.Submitted);
     }
@@ -332,7 +332,7 @@ public sealed class BracketBacktestExecution {
     public void OnEvent(ReplayEvent item) {
         _now = item.AvailableAtUtc;
         _rates.OnEvent(item);
-        if (item.Kind == ReplayEventKind.Metadata) {
+        if (item.Kind == ReplayEventKind.Capture) {
             ReplayInstrument? definition = item.Definition;
             if (definition is not null) {
                     // A changed contract definition drops the cached quote, so a price recorded
@@ -353,12 +353,12 @@ public sealed class BracketBacktestExecution {
             if (runtime is not null && !runtime.IsPresent) _removed.Add(item.InstrumentKey);
             else _removed.Remove(item.InstrumentKey);
         }
-        if (item.Kind == ReplayEventKind.Metadata) {
+        if (item.Kind == ReplayEventKind.Capture) {
             ReplayRuntimeStatus? runtime = item.Definition?.RuntimeStatus;
             // A feed that is not ready also drops the cached quote, so the next entry or freshness
             // check waits for a new one.
             if (runtime is not null && (!runtime.IsPresent || !runtime.IsSubscribed ||
-                runtime.IsStale || runtime.QuoteStatus.State != InstrumentFeedStateKind.Ready)) _quotes.Remove(item.InstrumentKey);
+                runtime.IsStale || runtime.QuoteStatus.State != InstrumentFeedStateKind.Live)) _quotes.Remove(item.InstrumentKey);
         }
         // Deadlines and expiries run in signal order over a copy, because brackets may be removed
         // inside the loop.
@@ -368,11 +368,11 @@ public sealed class BracketBacktestExecution {
             // Session liquidation comes before GTD expiry. A null deadline never compares as
             // reached.
             if (plan.LiquidateAtUtc <= item.AvailableAtUtc) {
-                CancelEntry(item, state, SimulatedOrderAction.Cancel, "Session deadline reached.");
+                CancelEntry(item, state, SimulatedOrderAction.Cancelled, "Session deadline reached.");
                 if (state.Quantity > 0m && state.MarketExit is null)
                     TriggerMarketExit(item, state, "Session liquidation");
             } else if (state.EntryRemaining > 0m && item.AvailableAtUtc >= plan.ExpiresAtUtc)
-                CancelEntry(item, state, SimulatedOrderAction.Expire, "GTD reached; filled quantity keeps its protection.");
+                CancelEntry(item, state, SimulatedOrderAction.Expired, "GTD reached; filled quantity keeps its protection.");
             // A bracket with nothing filled and nothing working is released here.
             if (state.Quantity == 0m && state.EntryRemaining == 0m) _active.Remove(state.Plan.InstrumentKey);
         }
@@ -404,7 +404,7 @@ public sealed class BracketBacktestExecution {
             Status = "Entry waiting for complete recorded FX/account valuation."; return;
         }
         if (capacity != FutureTrendDecisionReason.Submitted) {
-            CancelEntry(item, state, SimulatedOrderAction.Cancel,
+            CancelEntry(item, state, SimulatedOrderAction.Cancelled,
                 "Shared FX/stop risk blocked entry: " + capacity + ".");
             // Filled quantity keeps its bracket even when the rest of the entry is cancelled.
             if (state.Quantity == 0m) _active.Remove(state.Plan.InstrumentKey);
@@ -435,10 +435,10 @@ public sealed class BracketBacktestExecution {
             Liquidity = liquidity, BracketId = plan.Id, Strategy = plan.Strategy, Currency = plan.Currency,
             FeeInAccountAtEvent = FeeInAccount(fee, plan.Currency, out FxConversionEvidence? feeConversion),
             FeeConversion = feeConversion });
-        Record(item, state, "Entry", state.EntryRemaining == 0m ? SimulatedOrderAction.Fill : SimulatedOrderAction.PartialFill,
+        Record(item, state, "Entry", state.EntryRemaining == 0m ? SimulatedOrderAction.Filled : SimulatedOrderAction.PartiallyFilled,
             available, state.EntryRemaining, fill, "Marketable limit; displayed opposite size.");
-        Record(item, state, "Stop", SimulatedOrderAction.Activate, state.Quantity, state.Quantity, state.Stop, "Protection covers filled quantity.");
-        Record(item, state, "Target", SimulatedOrderAction.Activate, state.Quantity, state.Quantity, plan.TargetPrice, "Protection covers filled quantity.");
+        Record(item, state, "Stop", SimulatedOrderAction.Activated, state.Quantity, state.Quantity, state.Stop, "Protection covers filled quantity.");
+        Record(item, state, "Target", SimulatedOrderAction.Activated, state.Quantity, state.Quantity, plan.TargetPrice, "Protection covers filled quantity.");
         Status = state.EntryRemaining == 0m ? "Position open; bracket active." : "Partial entry; filled quantity protected.";
     }
 
@@ -454,7 +454,7 @@ public sealed class BracketBacktestExecution {
             // The trailing stop only moves in the position's favour.
             if ((trail - state.Stop) * plan.Direction > 0m) {
                 state.Stop = trail;
-                Record(item, state, "Stop", SimulatedOrderAction.Replace, state.Quantity, state.Quantity, state.Stop, "Trailing stop only tightens.");
+                Record(item, state, "Stop", SimulatedOrderAction.Adjusted, state.Quantity, state.Quantity, state.Stop, "Trailing stop only tightens.");
             }
         }
         // A stop triggered here can fill on this same quote below, if liquidity allows.
@@ -476,7 +476,7 @@ public sealed class BracketBacktestExecution {
             applied = plan.Direction > 0 ? Math.Max(plan.TargetPrice, applied) : Math.Min(plan.TargetPrice, applied);
         if (applied <= 0m) return true;
         SimulatedLiquidityConsumption liquidity = _liquidity.Consume(item, plan.Direction < 0, available);
-        CancelEntry(item, state, SimulatedOrderAction.Cancel, "Exit began; cancel unfilled entry remainder.");
+        CancelEntry(item, state, SimulatedOrderAction.Cancelled, "Exit began; cancel unfilled entry remainder.");
         string reason = state.MarketExit ?? "Target";
         // Entry fees are split in proportion to the closed quantity. Example: fees 5 over 5 units,
         // closing 2, gives 2.
@@ -498,9 +498,9 @@ public sealed class BracketBacktestExecution {
             BracketId = plan.Id, Strategy = plan.Strategy, Currency = plan.Currency,
             NetInAccountAtExit = net, NetConversion = tradeConversion });
         state.Quantity -= available; state.EntryFees -= closedEntryFees;
-        Record(item, state, reason, state.Quantity == 0m ? SimulatedOrderAction.Fill : SimulatedOrderAction.PartialFill,
+        Record(item, state, reason, state.Quantity == 0m ? SimulatedOrderAction.Filled : SimulatedOrderAction.PartiallyFilled,
             available, state.Quantity, applied, target ? "Target remains a limit through partial fills." : "Market exit remains triggered through partial fills.");
-        if (target) Record(item, state, "Stop", state.Quantity == 0m ? SimulatedOrderAction.Cancel : SimulatedOrderAction.Resize,
+        if (target) Record(item, state, "Stop", state.Quantity == 0m ? SimulatedOrderAction.Cancelled : SimulatedOrderAction.QuantityReduced,
             0m, state.Quantity, null, "OCA protection reconciliation; never reverse the position.");
         Status = state.Quantity == 0m ? "Position closed." : "Partial exit; remainder protected.";
         if (state.Quantity == 0m) {
@@ -514,13 +514,13 @@ public sealed class BracketBacktestExecution {
 
     private void TriggerMarketExit(ReplayEvent item, ActiveBracket state, string reason) {
         state.MarketExit = reason;
-        CancelEntry(item, state, SimulatedOrderAction.Cancel, "Market exit triggered.");
-        Record(item, state, reason, SimulatedOrderAction.Trigger, state.Quantity, state.Quantity,
+        CancelEntry(item, state, SimulatedOrderAction.Cancelled, "Market exit triggered.");
+        Record(item, state, reason, SimulatedOrderAction.Triggered, state.Quantity, state.Quantity,
             reason == "Stop" ? state.Stop : null, "Awaiting executable quote/size; no fill is inferred from the clock.");
-        Record(item, state, "Target", SimulatedOrderAction.Cancel, 0m, 0m, null, "Market exit supersedes the target.");
+        Record(item, state, "Target", SimulatedOrderAction.Cancelled, 0m, 0m, null, "Market exit supersedes the target.");
         // A stop trigger's own record already stands for the stop leg; other reasons cancel it
         // explicitly.
-        if (reason != "Stop") Record(item, state, "Stop", SimulatedOrderAction.Cancel, 0m, 0m, null, "Session liquidation supersedes the stop.");
+        if (reason != "Stop") Record(item, state, "Stop", SimulatedOrderAction.Cancelled, 0m, 0m, null, "Session liquidation supersedes the stop.");
         Status = reason + " pending.";
     }
 
@@ -559,9 +559,9 @@ public sealed class BracketBacktestExecution {
 
     internal static bool ExecutableQuote(ReplayEvent item, TimeSpan maxAge) =>
         !item.IsContext && item.Kind == ReplayEventKind.Quote &&
-        item.Quote is { } quote && quote.FeedState is null or InstrumentFeedStateKind.Ready &&
-        quote.HaltState == TradingHaltState.None &&
-        QuoteFreshness.Book(quote, item.AvailableAtUtc, maxAge, requireBook: true) &&
+        item.Quote is { } quote && quote.FeedState is null or InstrumentFeedStateKind.Live &&
+        quote.HaltState == TradingHaltState.NotHalted &&
+        QuoteFreshness.Book(quote, item.AvailableAtUtc, maxAge, requireSizes: true) &&
         quote.Bid > 0m && quote.Ask >= quote.Bid;
 
     private static bool TryMultiplier(ResolvedInstrument instrument, out decimal value) {

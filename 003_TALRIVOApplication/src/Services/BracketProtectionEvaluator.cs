@@ -15,8 +15,8 @@ public static class BracketProtectionEvaluator
         BracketProtectionAssessment Indeterminate(BracketProtectionState reason, string message) =>
             new(intent.Id, reason, open, stopRemaining, targetRemaining, [message]);
 
-        if (intent.State is OrderIntentState.Prepared or OrderIntentState.Cancelled
-            or OrderIntentState.Superseded)
+        if (intent.State is OrderIntentState.Prepared or OrderIntentState.Discarded
+            or OrderIntentState.StoppedBeforeSend)
             return Indeterminate(BracketProtectionState.NotApplicable, "No transport call was recorded for this intention.");
 
         var plan = intent.Plan;
@@ -43,7 +43,7 @@ public static class BracketProtectionEvaluator
         var entry = legs[0];
         var target = legs[1];
         var stop = legs[2];
-        var entrySide = draft.Direction == OrderDirection.Long ? "BUY" : "SELL";
+        var entrySide = draft.Direction == OrderDirection.Buy ? "BUY" : "SELL";
         // Children must take the side opposite the entry and point at the first id as parent; the
         // entry itself has parent 0.
         if (legs.Any(item => item.Order.Instrument.ConId != draft.Instrument.ConId
@@ -127,7 +127,7 @@ public static class BracketProtectionEvaluator
 
             // Anything still outstanding needs an open ledger with all three feeds complete and
             // every related order seen in the current snapshot.
-            if (ledger.State != TradingLedgerState.Open || !ledger.OpenOrdersComplete
+            if (ledger.State != TradingLedgerState.Ready || !ledger.OpenOrdersComplete
                 || !ledger.ExecutionsComplete || !ledger.CompletedOrdersComplete
                 || legs.Any(item => !item.ObservedInCurrentSnapshot)
                 || entryOrders.Concat(protections).Any(item => !item.ObservedInCurrentSnapshot))
@@ -254,7 +254,7 @@ public static class BracketProtectionEvaluator
         if (session.State != BrokerConnectionState.Connected || session.ConnectedAtUtc is null
             || BrokerConnectionIdentity.From(session).Key != intent.Plan.Connection.Key
             || context.Ledger.StartedAtUtc is null || context.Ledger.StartedAtUtc < session.ConnectedAtUtc
-            || portfolio.State != PortfolioState.Connected || !portfolio.AccountReady
+            || portfolio.State != PortfolioState.Ready || !portfolio.AccountReady
             || !portfolio.PositionsComplete || !portfolio.ValuesComplete
             || portfolio.Account != intent.Plan.Draft.Account
             || portfolio.Connection != intent.Plan.Connection.Key
@@ -310,7 +310,7 @@ public static class BracketProtectionEvaluator
                 .Sum(item => item.Quantity);
             // Short exposure is negative in the account, e.g. 5 open short must match a position
             // of -5.
-            var expectedExposure = intent.Plan.Draft.Direction == OrderDirection.Long
+            var expectedExposure = intent.Plan.Draft.Direction == OrderDirection.Buy
                 ? expectedQuantity
                 : -expectedQuantity;
             return netQuantity == expectedExposure ? result : result with
@@ -349,7 +349,7 @@ public static class BracketProtectionEvaluator
             ? stop.Order.OrderType == "TRAIL" && stop.Order.TrailingAmount > decimal.Zero
                 && stop.Order.TrailingAmount <= trail && stop.Order.TrailingPercent is null
             : stop.Order.OrderType == "STP" && stop.Order.StopPrice > decimal.Zero
-                && (draft.Direction == OrderDirection.Long
+                && (draft.Direction == OrderDirection.Buy
                     ? stop.Order.StopPrice >= draft.StopPrice
                     : stop.Order.StopPrice <= draft.StopPrice));
 }

@@ -25,7 +25,7 @@ internal static class BrokerCapabilityClassifier
                 feed = BrokerFeedKind.Quote;
                 return true;
             case "bars":
-                feed = BrokerFeedKind.OneSecondBars;
+                feed = BrokerFeedKind.Bars;
                 return true;
             case "tape":
                 feed = BrokerFeedKind.Tape;
@@ -62,15 +62,15 @@ internal static class BrokerCapabilityClassifier
             entry.Message.Contains("not supported", StringComparison.OrdinalIgnoreCase) ||
             entry.Message.Contains("doesn't support", StringComparison.OrdinalIgnoreCase))
         {
-            return InstrumentFeedStateKind.UnsupportedByContract;
+            return InstrumentFeedStateKind.Unsupported;
         }
 
         if (entry.ErrorCode is { } feedLevelErrorCode && FeedLevelErrorCodes.Contains(feedLevelErrorCode))
-            return InstrumentFeedStateKind.Failed;
+            return InstrumentFeedStateKind.Error;
 
         // Warnings that match no rule leave the state unchanged.
-        return entry.Severity is BrokerDiagnosticSeverity.Error or BrokerDiagnosticSeverity.Critical
-            ? InstrumentFeedStateKind.Failed
+        return entry.Severity is BrokerDiagnosticSeverity.Error
+            ? InstrumentFeedStateKind.Error
             : null;
     }
 
@@ -81,7 +81,7 @@ internal static class BrokerCapabilityClassifier
         if (result.State == BrokerFeedSubscriptionState.Skipped)
         {
             return result.IsBrokerCapabilitySkip
-                ? InstrumentFeedStateKind.UnsupportedByContract
+                ? InstrumentFeedStateKind.Unsupported
                 : null;
         }
 
@@ -99,21 +99,21 @@ internal static class BrokerCapabilityClassifier
         return result.ErrorCode == 10092 ||
                result.Message.Contains("not supported", StringComparison.OrdinalIgnoreCase) ||
                result.Message.Contains("doesn't support", StringComparison.OrdinalIgnoreCase)
-            ? InstrumentFeedStateKind.UnsupportedByContract
-            : InstrumentFeedStateKind.Failed;
+            ? InstrumentFeedStateKind.Unsupported
+            : InstrumentFeedStateKind.Error;
     }
 
     public static bool ShouldDisableOptionalFeed(BrokerFeedCapability capability)
     {
         // Only Depth is optional; any other feed stays enabled even without permission.
         return capability.Feed == BrokerFeedKind.Depth &&
-            (capability.State == InstrumentFeedStateKind.UnsupportedByContract ||
+            (capability.State == InstrumentFeedStateKind.Unsupported ||
              IsPermissionLimit(capability));
     }
 
     public static bool IsPermissionLimit(BrokerFeedCapability capability)
     {
-        return capability.State == InstrumentFeedStateKind.Failed &&
+        return capability.State == InstrumentFeedStateKind.Error &&
             IsPermissionLimit(capability.ErrorCode, capability.Message);
     }
 
@@ -139,7 +139,7 @@ internal static class BrokerCapabilityClassifier
         if (!entry.Source.Equals("mktdata", StringComparison.OrdinalIgnoreCase) &&
             !entry.Source.Equals("quote", StringComparison.OrdinalIgnoreCase))
         {
-            state = InstrumentFeedStateKind.NotRequested;
+            state = InstrumentFeedStateKind.Inactive;
             return false;
         }
 
@@ -151,7 +151,7 @@ internal static class BrokerCapabilityClassifier
             "2" => InstrumentFeedStateKind.Frozen,
             "3" => InstrumentFeedStateKind.Delayed,
             "4" => InstrumentFeedStateKind.DelayedFrozen,
-            _ => InstrumentFeedStateKind.NotRequested
+            _ => InstrumentFeedStateKind.Inactive
         };
 
         return state is InstrumentFeedStateKind.Live or

@@ -54,13 +54,13 @@ internal sealed class CombinedStrategyObservationEngine
             if(sharedContext is not null&&JsonSerializer.Serialize(sharedContext)!=JsonSerializer.Serialize(frame.Context))throw new InvalidDataException("Combined strategies did not assess the same recorded account and market prefix.");
             sharedContext??=frame.Context;
             dispatches.Add(new(member.Strategy,member.Label,snapshot,decision));
-            if(decision.Disposition==StrategyObservationDisposition.Simulated&&decision.Draft is{} draft)drafts.Add(draft);
+            if(decision.Disposition==StrategyObservationDisposition.Eligible&&decision.Draft is{} draft)drafts.Add(draft);
         }
         // With no decisions the last member's frame is returned unchanged.
         if(dispatches.Count==0)return first;
         // The first simulated decision in priority order wins; otherwise the preferred member's
         // decision stands, with all dispatches attached.
-        var selected=dispatches.FirstOrDefault(d=>d.Decision.Disposition==StrategyObservationDisposition.Simulated)??dispatches[0];
+        var selected=dispatches.FirstOrDefault(d=>d.Decision.Disposition==StrategyObservationDisposition.Eligible)??dispatches[0];
         return first with{Context=sharedContext,Decision=selected.Decision with{Combined=new(_priority,dispatches)}};
     }
 }

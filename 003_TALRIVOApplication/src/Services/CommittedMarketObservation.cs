@@ -157,7 +157,7 @@ internal sealed class CommittedMarketSequence
     {
         var item=source.Event;
         // Broker event kinds are rejected because this stream carries market data only.
-        if(string.IsNullOrWhiteSpace(source.RecordingPath)||item.Sequence<=0||!Enum.IsDefined(item.Kind)||item.Kind is ReplayEventKind.BrokerCommand or ReplayEventKind.BrokerConfirmation||
+        if(string.IsNullOrWhiteSpace(source.RecordingPath)||item.Sequence<=0||!Enum.IsDefined(item.Kind)||item.Kind is ReplayEventKind.Trading||
             _positions.Count>0&&item.AvailableAtUtc<_time)
             throw new InvalidDataException("Invalid committed market identity, type or clock.");
         if(_positions.TryGetValue(source.RecordingPath,out var previous))
@@ -166,7 +166,7 @@ internal sealed class CommittedMarketSequence
                 throw new InvalidDataException("Committed source sequence has a gap or duplicate.");
             // Returning to an earlier file, e.g. to close its capture, is allowed only for a
             // capture-close event.
-            if(source.RecordingPath!=_activePath&&(item.Kind!=ReplayEventKind.RecordingCapture||item.Capture?.Phase!=RecordingCapturePhase.Closed))
+            if(source.RecordingPath!=_activePath&&(item.Kind!=ReplayEventKind.Capture||item.Capture?.Phase!=RecordingCapturePhase.Completed))
                 throw new InvalidDataException("Only a capture close may re-enter an earlier recording file.");
         }
         else

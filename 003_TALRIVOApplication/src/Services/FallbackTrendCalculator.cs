@@ -331,7 +331,7 @@ public static class FallbackTrendCalculator
             && quote is not null
             && quote.Last > 0m
             && quote.FeedState is null
-                or InstrumentFeedStateKind.Healthy;
+                or InstrumentFeedStateKind.Live;
         // The quote must be within MaximumQuoteAge and from the same calendar day as now in the
         // market zone, so a previous session's quote is rejected.
         return usable

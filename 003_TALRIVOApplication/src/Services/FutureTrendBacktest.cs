@@ -1,4 +1,5 @@
 using System.Globalization;
+using TALRIVO.Application.Abstractions;
 using TALRIVO.Domain;
 
 namespace TALRIVO.Application.Services;
@@ -42,47 +43,26 @@ public sealed class FutureTrendBacktest : IReplayObserver
     private string _status = "Arming from first recorded event.";
     private readonly BacktestExecutionQuery _executionQuery = new();
 
-    public FutureTrendBacktest(BacktestConfiguration configuration)
+    public FutureTrendBacktest(BacktestConfiguration configuration, IBenchmarkPriceIndex? benchmarkIndex = null)
     {
         _configuration = configuration;
         if (configuration.Strategy is BacktestStrategy.Ftf or BacktestStrategy.Combined)
         {
-            _blockSignals = new FutureTrendBlockSignals();
+            _blockSignals = new FutureTrendBlockSignals(configuration.SourceKey, configuration.BenchmarkKey,
+                configuration.TradingTimeZoneId, configuration.TradingStart, configuration.TradingEnd, benchmarkIndex);
+            _bracketExecution = new BracketBacktestExecution(configuration);
         }
 
         if (configuration.Strategy is BacktestStrategy.AutoTrade or BacktestStrategy.Combined)
         {
-            _autoTrade = new AutoTradeReplaySignals(
-                configuration.AutoTrade,
-                configuration.AutoTradePortfolioEntryOnly);
+            _autoTrade = new AutoTradeReplaySignals(configuration);
         }
 
-        if (configuration.Strategy is BacktestStrategy.Ftf or BacktestStrategy.Combined &&
-            (configuration.FxPolicy is BacktestFxPolicy.BrokerSnapshot or BacktestFxPolicy.RequireTradeDate ||
-             configuration.MaximumConcurrentPositions > 1))
-        {
-            _bracketExecution = new BracketBacktestExecution(
-                configuration.InitialCash,
-                configuration.MaximumDailyLoss,
-                configuration.EntryTimeout,
-                configuration.FillModel == BacktestFillModel.Pessimistic,
-                configuration.SlippageTicks,
-                configuration.FxPolicy,
-                configuration.FxHaircutBasisPoints,
-                configuration.MaximumConcurrentPositions,
-                configuration.PortfolioMaximumShareableMargin,
-                configuration.PortfolioMaximumFuturesDirectionalExposure,
-                configuration.PortfolioDailyLossHaircut,
-                configuration.FeePerUnit,
-                configuration.StopPoints,
-                FuturesSpecificationLibrary.CreateSnapshot(configuration.AccountCurrency));
-        }
-
-        _liquidity = new SimulatedDisplayedLiquidity(configuration.LiquidityModel, configuration.ImpactFactor);
+        _liquidity = new SimulatedDisplayedLiquidity(configuration.LiquidityPolicy);
 
         _tradingZone = TimeZoneInfo.FindSystemTimeZoneById("Eastern Standard Time");
-        _coverage = new BacktestCoverage(
-            [configuration.SourceKey, configuration.BenchmarkKey, .. configuration.AutoTrade.EnabledInstrumentKeys]);
+        _coverage = new BacktestCoverage();
+        _coverage.Reset([configuration.SourceKey, configuration.BenchmarkKey, .. configuration.AutoTrade.EnabledInstrumentKeys]);
         _result = new BacktestResult(
             configuration,
             configuration.InitialCash,
@@ -95,7 +75,7 @@ public sealed class FutureTrendBacktest : IReplayObserver
             [],
             [])
         {
-            ExecutionModelVersion = BracketBacktestExecution.ModelVersion,
+            ExecutionModelVersion = BracketBacktestExecution.Version,
             Coverage = _coverage.Snapshot(),
             Study = _study
         };
@@ -252,7 +232,7 @@ public sealed class FutureTrendBacktest : IReplayObserver
                 {
                     TradingEnabled = false,
                     FeedAlive = source?.IsSubscribed == true &&
-                        source.BarsStatus?.State == InstrumentFeedStateKind.Active
+                        source.BarsStatus?.State == InstrumentFeedStateKind.Live
                 });
                 if (warmupDecision is not null)
                 {
@@ -369,7 +349,7 @@ public sealed class FutureTrendBacktest : IReplayObserver
         {
             EvaluateBlockSignal(item, states);
         }
-        else if (!item.IsContext && item.Kind == ReplayEventKind.Bar &&
+        else if (!item.IsContext && item.Kind == ReplayEventKind.RealtimeBar &&
             _pending is null && _position is null &&
             _bracketExecution?.Occupied != true)
         {
@@ -541,7 +521,7 @@ public sealed class FutureTrendBacktest : IReplayObserver
         var decision = _blockSignals!.OnEvent(item, new FutureTrendEntryGate
         {
             FeedAlive = source?.IsSubscribed == true &&
-                source.BarsStatus?.State == InstrumentFeedStateKind.Active,
+                source.BarsStatus?.State == InstrumentFeedStateKind.Live,
             DailyLossHit = _dailyLossHit,
             SourceSlotOccupied = _pending?.Key.Equals(
                 _configuration.SourceKey,
@@ -847,7 +827,7 @@ public sealed class FutureTrendBacktest : IReplayObserver
         // A quote is executable only when it is live, not context, active or of unknown feed
         // state, not halted, fresh by MaxQuoteAge, with a positive bid and no crossed book.
         if (item.IsContext || item.Kind != ReplayEventKind.Quote || item.Quote is not { } quote ||
-            quote.FeedState is not (null or InstrumentFeedStateKind.Active) ||
+            quote.FeedState is not (null or InstrumentFeedStateKind.Live) ||
             quote.HaltState != TradingHaltState.NotHalted ||
             !QuoteFreshness.Book(quote, item.AvailableAtUtc, _configuration.MaxQuoteAge, true) ||
             quote.Bid <= 0 || quote.Ask < quote.Bid)

@@ -38,7 +38,7 @@ public sealed class FutureTrendBlockSignals
     {
         // Only 5- and 10-second bars already available at the event time are considered; a bar
         // stamped after its availability time would leak future data.
-        if (item.Kind is not (ReplayEventKind.Bar5Second or ReplayEventKind.Bar10Second) || item.Bar is not { } bar || bar.TimestampUtc > item.AvailableAtUtc)
+        if (item.Kind is not ReplayEventKind.RealtimeBar || item.Bar is not { } bar || bar.TimestampUtc > item.AvailableAtUtc)
             return null;
         if (item.InstrumentKey.Equals(_benchmarkKey, StringComparison.OrdinalIgnoreCase))
         {
@@ -48,9 +48,9 @@ public sealed class FutureTrendBlockSignals
             else _benchmarkIndex.AddFirst(bar.TimestampUtc, bar.Close);
             return null;
         }
-        // Source bars count only when they are 10-second, non-context, have positive volume and
+        // Source bars count only when they are realtime bars, non-context, have positive volume and
         // the feed is alive, so skipped bars never fill a block.
-        if (!item.InstrumentKey.Equals(_sourceKey, StringComparison.OrdinalIgnoreCase) || item.IsContext || item.Kind != ReplayEventKind.Bar10Second || bar.Volume <= 0 || !gate.FeedAlive)
+        if (!item.InstrumentKey.Equals(_sourceKey, StringComparison.OrdinalIgnoreCase) || item.IsContext || item.Kind != ReplayEventKind.RealtimeBar || bar.Volume <= 0 || !gate.FeedAlive)
             return null;
 
         _block.Add(bar);

@@ -67,10 +67,10 @@ public sealed class FuturesRolloverService
             ResolvedInstrument next;
             try
             {
-                // The key and resolution time are cleared so discovery searches by contract
+                // The contract id and key are cleared so discovery searches by contract
                 // description and returns every listing, not just the current contract.
                 var candidates = await _broker.DiscoverAsync(
-                    current with { InstrumentKey = null, ResolvedAtUtc = default },
+                    current with { ConId = 0, PersistenceKey = string.Empty },
                     cancellationToken);
                 next = candidates
                     .Where(IsFuture)
@@ -320,4 +320,42 @@ public sealed class FuturesRolloverService
         date = default;
         return false;
     }
+}
+
+public sealed record FuturesRolloverOptions
+{
+    /// <summary>
+    /// A contract is rolled once its expiry is this many workspace days away or fewer.
+    /// </summary>
+    public int LeadDays { get; init; } = 5;
+
+    public FuturesRolloverOptions Normalize() => LeadDays < 0 ? this with { LeadDays = 5 } : this;
+}
+
+public sealed record FuturesRolloverReplacement
+{
+    public required ResolvedInstrument Previous { get; init; }
+    public required ResolvedInstrument Replacement { get; init; }
+    public DateTime ExpiryDate { get; init; }
+    public int RemainingDays { get; init; }
+    /// <summary>
+    /// True when the replacement was already on the watchlist and the expiring entry was removed.
+    /// </summary>
+    public bool Merged { get; init; }
+}
+
+public sealed record FuturesRolloverWarning
+{
+    public required ResolvedInstrument Instrument { get; init; }
+    public string Message { get; init; } = string.Empty;
+}
+
+public sealed record FuturesRolloverResult
+{
+    public static FuturesRolloverResult Empty { get; } = new();
+
+    public IReadOnlyList<FuturesRolloverReplacement> Replacements { get; init; } = [];
+    public IReadOnlyList<FuturesRolloverWarning> Warnings { get; init; } = [];
+    public IReadOnlyList<ResolvedInstrument> Watchlist { get; init; } = [];
+    public bool Changed => Replacements.Count > 0;
 }

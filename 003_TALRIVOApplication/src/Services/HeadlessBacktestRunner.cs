@@ -23,7 +23,7 @@ public static class HeadlessBacktestRunner
         var observer = new ReportingObserver(engine, progress);
         await using var session = new ReplaySession(archive, observer, job.Configuration.StudyEndUtc);
 
-        progress?.Invoke(new BacktestJobProgress("Inspecting recordings"));
+        progress?.Invoke(new BacktestJobProgress("Inspecting recordings", 0, null));
         // Recordings must load before the archive descriptor exists, so period and availability
         // checks can only follow it.
         await session.LoadAsync(job.Recordings, cancellationToken);

@@ -73,6 +73,33 @@ public static class IntradayRealtimeBarBackfillPlanner
         return true;
     }
 
+    /// <summary>
+    /// The started trading intervals of the instrument's latest session day, each cut at now less
+    /// the safety delay. Extended hours follow the feed preference when one is given.
+    /// </summary>
+    public static IReadOnlyList<(DateTimeOffset From, DateTimeOffset To)> RecoveryWindows(
+        ResolvedInstrument instrument,
+        DateTimeOffset nowUtc,
+        QuoteFeedPreferences? feeds = null)
+    {
+        var timeZone = WorkspaceTimeZone.Resolve(string.IsNullOrWhiteSpace(instrument.TimeZoneId)
+            ? LegacyTimeZoneId
+            : instrument.TimeZoneId);
+        var schedule = feeds is null ? ResolveSchedule(instrument)
+            : feeds.ExtendedSessionEnabled
+                ? string.IsNullOrWhiteSpace(instrument.TradingHours) ? instrument.LiquidHours : instrument.TradingHours
+                : string.IsNullOrWhiteSpace(instrument.LiquidHours) ? instrument.TradingHours : instrument.LiquidHours;
+        var cutoff = nowUtc.ToUniversalTime().Subtract(RecentSafetyDelay);
+        ScheduleWindow[] started = [.. ParseWindows(schedule, timeZone)
+            .Where(window => window.StartUtc < cutoff && window.EndUtc > window.StartUtc)
+            .OrderBy(window => window.StartUtc)];
+        if (started.Length == 0) return [];
+        DateOnly LocalDate(DateTimeOffset value) => DateOnly.FromDateTime(TimeZoneInfo.ConvertTime(value, timeZone).DateTime);
+        var sessionDay = LocalDate(started[^1].StartUtc);
+        return [.. started.Where(window => LocalDate(window.StartUtc) == sessionDay)
+            .Select(window => (window.StartUtc, Min(window.EndUtc, cutoff)))];
+    }
+
     public static HistoricalRealtimeBarBackfillRequest? Plan(
         ResolvedInstrument instrument,
         IntradayRealtimeBarBackfillWindow window,
@@ -122,7 +149,7 @@ public static class IntradayRealtimeBarBackfillPlanner
             WindowStartUtc = window.StartUtc,
             WindowEndUtc = window.EndUtc,
             IsComplete = isComplete,
-            IsFinal = marketState is MarketSessionState.Closed or MarketSessionState.Locked,
+            IsFinal = marketState is MarketSessionState.Closed,
             Status = status
         };
     }
@@ -609,3 +636,27 @@ public static class IntradayRealtimeBarBackfillPlanner
         public static MinuteValidationSummary Empty { get; } = new(0, 0);
     }
 }
+
+/// <summary>
+/// A span of five-second bar start times, both ends included, in the instrument's zone.
+/// </summary>
+public readonly record struct IntradayRealtimeBarBackfillWindow(
+    DateTimeOffset StartUtc,
+    DateTimeOffset EndUtc,
+    string TimeZoneId);
+
+/// <summary>
+/// Request is null when the archive covers the window within tolerance.
+/// </summary>
+public sealed record IntradayRealtimeBarBackfillDecision(
+    HistoricalRealtimeBarBackfillRequest? Request,
+    int ExistingCount,
+    int ExpectedCount,
+    int MissingCount,
+    int AllowedMissingCount,
+    DateTimeOffset? FirstArchivedUtc,
+    DateTimeOffset? LastArchivedUtc,
+    DateTimeOffset EffectiveStartUtc,
+    DateTimeOffset EffectiveEndUtc,
+    bool IsComplete,
+    string Reason);

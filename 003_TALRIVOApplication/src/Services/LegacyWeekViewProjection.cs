@@ -66,7 +66,7 @@ public static class LegacyWeekViewProjection
             && state.IsSubscribed
             && !state.IsStale
             && state.Quote is { } liveQuote
-            && (liveQuote.FeedState ?? state.QuoteStatus.State) == InstrumentFeedStateKind.Fresh
+            && (liveQuote.FeedState ?? state.QuoteStatus.State) == InstrumentFeedStateKind.Live
             && QuoteFreshness.Fresh(liveQuote.TimestampUtc, nowUtc, TimeSpan.FromDays(1))
             && MarketAnalysisService.MarketDate(state.Instrument, liveQuote.TimestampUtc) == today)
         {

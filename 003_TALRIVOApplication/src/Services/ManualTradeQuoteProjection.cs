@@ -35,10 +35,10 @@ public static class ManualTradeQuoteProjection
             ? quote.Last : (decimal?)null;
         // Bid and ask are offered only when both feeds are live, the quote is fresh and not
         // halted, the spread is not crossed and both sides show size.
-        var bookLive = state.IsSubscribed && !state.IsStale && state.QuoteStatus.State == InstrumentFeedStateKind.Running &&
-            quote is not null && QuoteFreshness.Book(quote, nowUtc, BookMaximumAge, true) && quote.HaltState == TradingHaltState.None &&
+        var bookLive = state.IsSubscribed && !state.IsStale && state.QuoteStatus.State == InstrumentFeedStateKind.Live &&
+            quote is not null && QuoteFreshness.Book(quote, nowUtc, BookMaximumAge, true) && quote.HaltState == TradingHaltState.NotHalted &&
             quote.Bid > 0 && quote.Ask >= quote.Bid && quote.BidSize > 0 && quote.AskSize > 0;
-        var depth = state.IsSubscribed && !state.IsStale && state.DepthStatus.State == InstrumentFeedStateKind.Running &&
+        var depth = state.IsSubscribed && !state.IsStale && state.DepthStatus.State == InstrumentFeedStateKind.Live &&
             state.MarketDepth is { TimestampUtc: var timestampUtc } marketDepth &&
             QuoteFreshness.Fresh(timestampUtc, nowUtc, BookMaximumAge)
             ? BuildDepthLadder(marketDepth.Levels)

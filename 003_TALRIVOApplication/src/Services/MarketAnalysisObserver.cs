@@ -100,13 +100,13 @@ public sealed class MarketAnalysisObserver
                 // The tape rows stamp with the first bar's time and volume, so a positive tape
                 // flag presumes state.Bars has at least one entry; FirstOrDefault on an empty list
                 // would leave nothing to read.
-                Add(MarketAnalysisKind.TransactionEvent, latest.TimestampUtc,
+                Add(MarketAnalysisKind.TapeEvent, latest.TimestampUtc,
                     FormattableString.Invariant(
                         $"Transaction event · five-second volume {latest.Volume} · threshold {state.Preferences.Triggers.TapeTransactionEventValue}"));
             }
             if (activity.TapeAlertFresh && activity.TapeAlertRevision > previous.Activity.TapeAlertRevision)
             {
-                Add(MarketAnalysisKind.TransactionAlert, latest.TimestampUtc,
+                Add(MarketAnalysisKind.TapeAlert, latest.TimestampUtc,
                     FormattableString.Invariant(
                         $"Transaction alert · five-second volume {latest.Volume} · threshold {state.Preferences.Triggers.TapeTransactionAlertValue}"));
             }

@@ -48,11 +48,11 @@ public sealed class MarketAnalysisService
             var reasons = new List<string>();
             if (!fresh) reasons.Add(quote is null ? "No quote" : $"Quote unavailable, stale or {feedState}");
             // A missing quote also counts as unknown halt status, so such a row can never qualify.
-            if (quote is null || quote.HaltState != HaltState.NotHalted) reasons.Add("Halt status unknown or halted");
+            if (quote is null || quote.HaltState != TradingHaltState.NotHalted) reasons.Add("Halt status unknown or halted");
             // The spread is a percent of the bid. For example, bid 100 and ask 100.5 give 0.5. A
             // crossed or stale book, or a zero bid, yields null rather than a negative or
             // undefined spread.
-            var spread = quote is { Bid: > 0m } && quote.Ask >= quote.Bid && QuoteFreshness.Book(quote, nowUtc, options.MaximumQuoteAge, requireExecutable: false)
+            var spread = quote is { Bid: > 0m } && quote.Ask >= quote.Bid && QuoteFreshness.Book(quote, nowUtc, options.MaximumQuoteAge, requireSizes: false)
                 ? (quote.Ask - quote.Bid) / quote.Bid * 100m
                 : (decimal?)null;
             if (spread is null) reasons.Add("No valid bid/ask");
@@ -150,7 +150,7 @@ public sealed class MarketAnalysisService
         var low = quote is null ? null : CurrentSessionValue(state.Instrument, nowUtc, quote.SessionLow, QuoteFreshness.SessionLowAt(quote));
         // This is in price units, not percent. For example, open 102 and reference 100 give 2.
         var currentRange = open is > 0m && reference is > 0m ? open - reference : null;
-        var rangeState = RangeGapState.Insufficient;
+        var rangeState = RangeGapState.Unknown;
         decimal? nonDailyGap = null;
         // The range state is computed only when the last completed bar has consistent positive
         // OHLC values and today's high and low are both known. Otherwise it stays Insufficient
@@ -168,17 +168,17 @@ public sealed class MarketAnalysisService
                 // to the prior high. For example, low 105 and prior high 103 give 2.
                 if (low > lastCompleted.High)
                 {
-                    rangeState = RangeGapState.AboveDailyRange;
+                    rangeState = RangeGapState.Bullish;
                     nonDailyGap = low - lastCompleted.High;
                 }
                 else if (high < lastCompleted.Low)
                 {
-                    rangeState = RangeGapState.BelowDailyRange;
+                    rangeState = RangeGapState.Bearish;
                     nonDailyGap = lastCompleted.Low - high;
                 }
                 else
                 {
-                    rangeState = RangeGapState.Contained;
+                    rangeState = RangeGapState.Filled;
                     nonDailyGap = 0m;
                 }
             }
@@ -287,7 +287,7 @@ public sealed class MarketAnalysisService
             : DailyRelativeStatus.StaleRealtimeInput;
         rows.Add(BuildDailyRow(currentDate, open, high, low, quote?.Last, volume, history.LastOrDefault(), true, quote is null ? null : QuoteFreshness.LastAt(quote),
             benchmark?.Instrument.StableKey, benchmarkEnd, benchmarkCurrent?.Last, benchmarkHistory.LastOrDefault(), benchmarkCurrent is null ? null : QuoteFreshness.LastAt(benchmarkCurrent), currentUnavailable)
-            with { Trend = base100?.CurrentTrend ?? new DailyTrendReading { Kind = DailyTrendKind.NotComparable, Status = DailyTrendStatus.UnavailableData, Description = "Current Trend requires the captured intraday benchmark and its common-minute Base100 observations." } });
+            with { Trend = base100?.CurrentTrend ?? new DailyTrendReading { Kind = DailyTrendKind.AllNotApplicable, Status = DailyTrendStatus.Unavailable, Description = "Current Trend requires the captured intraday benchmark and its common-minute Base100 observations." } });
         return rows;
     }
 

@@ -55,8 +55,8 @@ public sealed class MarketDashboardService
                 var tradable = states.Where(state => !state.IsSystemInstrument).ToArray();
                 var readyStocks = tradable.Count(state => Fresh(state, now));
                 // With no tradable instruments the percentage is null and the status is
-                // Unavailable, which avoids dividing by zero.
-                var status = tradable.Length == 0 ? MarketDashboardStatus.Unavailable : MarketDashboardStatus.Ready;
+                // NoCandidates, which avoids dividing by zero.
+                var status = tradable.Length == 0 ? MarketDashboardStatus.NoCandidates : MarketDashboardStatus.Ready;
                 return new MarketDashboardMetric(definition, status,
                     $"{readyStocks}/{tradable.Length} visible instruments have a live last price no older than {MaxQuoteAge.TotalSeconds:0} s; unknown, delayed, stale and future prices are excluded.",
                     "", "", "", tradable.Length == 0 ? null : 100m * readyStocks / tradable.Length, null, null, now, readyStocks, tradable.Length);
@@ -73,8 +73,8 @@ public sealed class MarketDashboardService
             if (benchmark is null)
                 return Unavailable(definition, issue, $"Benchmark '{definition.BenchmarkInstrumentKey}' is missing or ambiguous. Select an exact contract key when several expiries are present.");
 
-            if (definition.MetricKind is DashboardIndicatorMetricKind.TopStocksVsFce100StrengthPercent
-                or DashboardIndicatorMetricKind.BottomStocksVsFce100StrengthPercent)
+            if (definition.MetricKind is DashboardIndicatorMetricKind.StrongestRelativeStrength
+                or DashboardIndicatorMetricKind.WeakestRelativeStrength)
             {
                 var anchorId = definition.AnchorId.Trim().ToLowerInvariant();
                 // Basket rules: the usd-ym-1530 anchor takes only USD stocks, sbf-fce-0900 takes
@@ -91,7 +91,7 @@ public sealed class MarketDashboardService
                 var eligible = stockMetrics.Where(item => item.Status == MarketDashboardStatus.Ready).ToArray();
                 // Ties on value are broken by ordinal source key, so the pick does not depend on
                 // the order of the states.
-                var ranked = definition.MetricKind == DashboardIndicatorMetricKind.TopStocksVsFce100StrengthPercent
+                var ranked = definition.MetricKind == DashboardIndicatorMetricKind.StrongestRelativeStrength
                     ? eligible.OrderByDescending(item => item.Value).ThenBy(item => item.SourceKey, StringComparer.Ordinal).FirstOrDefault()
                     : eligible.OrderBy(item => item.Value).ThenBy(item => item.SourceKey, StringComparer.Ordinal).FirstOrDefault();
                 var nonReady = string.Join(", ", stockMetrics.Where(item => item.Status != MarketDashboardStatus.Ready)
@@ -152,7 +152,7 @@ public sealed class MarketDashboardService
                 return Failed(MarketDashboardStatus.StaleData, $"Last common minute {point.TimestampUtc:HH:mm:ss} UTC is older than {MaxBarAge.TotalSeconds:0} s.");
 
             decimal? value = point.Delta;
-            if (definition.MetricKind == DashboardIndicatorMetricKind.SourceFcePriceVelocityUsdPerMinute)
+            if (definition.MetricKind == DashboardIndicatorMetricKind.RelativeStrengthVelocity)
             {
                 if (series.Points.Count < 2)
                     return Failed(MarketDashboardStatus.InsufficientHistory, "Velocity requires two common minutes.");
@@ -164,7 +164,7 @@ public sealed class MarketDashboardService
             }
             return new MarketDashboardMetric(definition, MarketDashboardStatus.Ready,
                 $"{source.Instrument.DisplaySymbol} vs {benchmark.Instrument.DisplaySymbol} · {date:yyyy-MM-dd} · {anchor.LocalTime:HH:mm} Europe/Paris · {series.Points.Count} common minutes. " +
-                (definition.MetricKind == DashboardIndicatorMetricKind.SourceFcePriceVelocityUsdPerMinute
+                (definition.MetricKind == DashboardIndicatorMetricKind.RelativeStrengthVelocity
                     ? "Change in delta per elapsed minute between the last two common observations."
                     : "Native-price Base100 difference; no FX or total-return adjustment."),
                 source.Instrument.StableKey, benchmark.Instrument.StableKey, anchor.Id, value, series.LowDelta, series.HighDelta,
@@ -212,7 +212,7 @@ public sealed class MarketDashboardService
         // last price is within 30 s of now.
         if (!state.IsSubscribed || state.IsStale || state.Quote is not { Last: > 0m } quote || !QuoteFreshness.Last(quote, now, MaxQuoteAge)) return false;
         // Prefer the quote's own feed state; the instrument's quote status is the fallback.
-        return (quote.FeedState ?? state.QuoteStatus.State) == InstrumentFeedStateKind.RealTime;
+        return (quote.FeedState ?? state.QuoteStatus.State) == InstrumentFeedStateKind.Live;
     }
 
     private static MarketDashboardMetric Unavailable(DashboardIndicatorDefinition definition, MarketDashboardStatus status, string detail)

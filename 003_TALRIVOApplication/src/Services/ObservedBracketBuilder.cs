@@ -50,7 +50,7 @@ public static class ObservedBracketBuilder
             Account = config.Account,
             Strategy = config.StrategyLabel,
             Instrument = instrument,
-            Direction = direction > 0 ? OrderDirection.Long : OrderDirection.Short,
+            Direction = direction > 0 ? OrderDirection.Buy : OrderDirection.Sell,
             Quantity = quantity,
             EntryLimit = entry,
             StopPrice = stopPrice,

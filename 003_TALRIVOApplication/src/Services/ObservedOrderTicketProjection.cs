@@ -116,7 +116,7 @@ public static class ObservedOrderTicketProjection
         string description = $"Observed order {order.OrderId} / permanent {order.PermanentId} · {symbol} · {(order.Completed ? order.Status : observed.LastStatus?.Status ?? order.Status)}. This only seeds a new review draft; stop and target are not copied.";
         return new ObservedOrderTicketSeed(
             order.Account, order.Instrument,
-            order.Side.Equals("BUY", StringComparison.OrdinalIgnoreCase) ? OrderDirection.Long : OrderDirection.Short,
+            order.Side.Equals("BUY", StringComparison.OrdinalIgnoreCase) ? OrderDirection.Buy : OrderDirection.Sell,
             quantity, price, description);
     }
 }

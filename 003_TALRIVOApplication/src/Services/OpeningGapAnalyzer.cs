@@ -182,7 +182,7 @@ public static class OpeningGapAnalyzer
             FirstObservedFillBarUtc = firstFill };
         if (firstFill.HasValue)
         {
-            return result with { State = OpeningGapState.FilledObserved,
+            return result with { State = OpeningGapState.Filled,
                 Detail = "Reference reached or crossed in an observed traded bar; time identifies that bar, not the exact trade or an execution." };
         }
         // Without full coverage a fill could have happened in a missing bar, so no stronger state
@@ -194,7 +194,7 @@ public static class OpeningGapAnalyzer
         // If the remaining distance equals the whole gap, no trade moved back toward the reference
         // close at all.
         return result with { State = towardReference == Math.Abs(gap)
-                ? OpeningGapState.OpenAndWidening : OpeningGapState.ObservedPartialFill,
+                ? OpeningGapState.Open : OpeningGapState.PartiallyFilled,
             Detail = "Complete five-second bar coverage through the last completed interval; no observed fill." };
     }
 

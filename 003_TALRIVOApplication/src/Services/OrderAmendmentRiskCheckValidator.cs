@@ -58,7 +58,7 @@ public static class OrderAmendmentRiskCheckValidator
     public static void Validate(TradingEvent item)
     {
         var check = item.AmendmentRiskCheck;
-        if (item.Kind != TradingEventKind.OrderAmendmentRiskCheckRecorded || check is null)
+        if (item.Kind != TradingEventKind.OrderAmendmentRiskChecked || check is null)
         {
             throw new InvalidDataException("Missing amendment risk check.");
         }
@@ -89,7 +89,7 @@ public static class OrderAmendmentRiskCheckValidator
             || check.Context.Ledger is null || check.Context.Ledger.AmendmentRiskChecks is not null
             || check.Context.Ledger.Journal is not []
             || check.Context.Ledger.RiskRejections is not []
-            || (check.Stage == OrderAmendmentRiskStage.Preflight
+            || (check.Stage == OrderAmendmentRiskStage.Preparation
                 ? check.ExpectedReview is not null : check.ExpectedReview is null)
             || check.ExpectedReview is not null
                 && (check.ExpectedReview.ParentIntentId != check.Parent.Id

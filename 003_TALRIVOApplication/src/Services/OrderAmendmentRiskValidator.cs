@@ -71,7 +71,7 @@ public static class OrderAmendmentRiskValidator
             throw new InvalidOperationException("Three exact bracket legs are required.");
         }
 
-        NativeOrderParameters source = legs[legOffset].Order;
+        BrokerOrder source = legs[legOffset].Order;
         try { OrderAmendmentContract.ValidateChange(source, change); }
         catch (InvalidDataException exception) { throw new InvalidOperationException(exception.Message, exception); }
         // The amendment is built from the cached native parameters, so they must carry a valid
@@ -202,7 +202,7 @@ public static class OrderAmendmentRiskValidator
         // contract cannot be used.
         if (state is null || state.Instrument.Currency != instrument.Currency || state.Instrument.MinTick != instrument.MinTick
             || state.Instrument.Multiplier != instrument.Multiplier || state.Instrument.SecurityType != instrument.SecurityType || state.Instrument.Exchange != instrument.Exchange || !ContractPriceGrid.HasSameRule(state.Instrument, instrument)
-            || !state.IsSubscribed || state.IsStale || state.QuoteStatus.State != InstrumentFeedStateKind.Subscribed || quote == null
+            || !state.IsSubscribed || state.IsStale || state.QuoteStatus.State != InstrumentFeedStateKind.Live || quote == null
             || !QuoteFreshness.Book(quote, context.NowUtc, policy.MaxQuoteAge, true)
             || quote.HaltState != TradingHaltState.NotHalted || quote.Bid <= 0 || quote.Ask < quote.Bid || quote.BidSize <= 0 || quote.AskSize <= 0
             || MarketSessionResolver.Resolve(instrument, context.NowUtc) != MarketSessionState.Open)

@@ -20,8 +20,8 @@ public sealed partial class OrderCommandService
         {
             // Inside the shutdown lock, so consent cannot be set once stopping has started.
             ObjectDisposedException.ThrowIf(_stopping, this);
-            var s = akv.Snapshot;
-            if (!operatorConfirmedPaperInTws || typedAccount != account || !s.ManagedAccounts.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Contains(account) || s.State != BrokerConnectionState.Authorized || s.ConnectedAtUtc is null)
+            var s = broker.Snapshot;
+            if (!operatorConfirmedPaperInTws || typedAccount != account || !s.ManagedAccounts.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Contains(account) || s.State != BrokerConnectionState.Connected || s.ConnectedAtUtc is null)
                 throw new InvalidOperationException("Confirm the exact account and its paper environment in TWS before enabling automatic strategy entries.");
             var t = _time.GetUtcNow();
             // Setting strategy consent also clears the manual consent, so both are never armed by
@@ -29,7 +29,7 @@ public sealed partial class OrderCommandService
             Disarm();
             // Expiry is fixed at confirm time plus duration, and the consent is tied to the
             // current connection identity.
-            Volatile.Write(ref _strategyConsent, new PaperSessionConsent(account, BrokerConnectionIdentity.From(s), t + duration) { ConfirmedAtUtc = t, Scope = PaperSessionConsentScope.StrategyPaper });
+            Volatile.Write(ref _strategyConsent, new PaperSessionConsent(account, BrokerConnectionIdentity.From(s), t + duration) { ConfirmedAtUtc = t, Scope = PaperSessionConsentScope.StrategyMandate });
         }
     }
     public void Disarm() => Volatile.Write(
@@ -47,7 +47,7 @@ public sealed partial class OrderCommandService
                                    TradingRiskPolicy policy) =>
                                        OrderRiskValidator.Evaluate(draft,
                                             policy,
-                                            akx());
+                                            riskContext());
     public Task<OrderIntent> PrepareAsync(BracketDraft
                                               draft,
                                           TradingRiskPolicy
@@ -81,14 +81,14 @@ public sealed partial class OrderCommandService
                 policy,
                 snapshot,
                 OrderRiskCheckStage
-                    .BeforePreparation,
+                    .Preparation,
                 null,
                 cancellationToken);
             // IDs are reserved only after the risk check passes, and are released if the durable
             // create fails, so rejected or unsaved intents hold none.
             var reservation =
                 await
-                akv
+                broker
                     .ReserveBracketIdsAsync(
                         cancellationToken);
             var now = _time.GetUtcNow();
@@ -127,14 +127,14 @@ public sealed partial class OrderCommandService
             try
             {
                 await
-                akw
+                journal
                     .CreateAsync(intent,
                     cancellationToken);
                 return intent;
             }
             catch
             {
-                akv
+                broker
                     .ReleaseReservation(
                     reservation);
                 throw;
@@ -188,7 +188,7 @@ public sealed partial class OrderCommandService
             // more just before transport, so a mandate withdrawn between awaits stops the send.
             requireAuthority?.Invoke();
             var consent = strategyPaper ? StrategyConsent : Consent;
-            PaperSessionConsentScope? expectedScope = strategyPaper ? PaperSessionConsentScope.StrategyPaper : null;
+            PaperSessionConsentScope? expectedScope = strategyPaper ? PaperSessionConsentScope.StrategyMandate : null;
             // The consent must be bound to this exact account and to the connection identity
             // captured at preparation; a reconnect gives a different identity and invalidates it.
             if (consent is null || consent.Scope != expectedScope || consent.Account != intent.Plan.Draft.Account || consent.Connection != intent.Plan.Connection)
@@ -212,13 +212,13 @@ public sealed partial class OrderCommandService
                                     intent.Policy,
                                     sendContext,
                                     OrderRiskCheckStage
-                                        .FinalAuthority,
+                                        .BeforeClaim,
                                     intent.Id,
                                     cancellationToken);
             requireAuthority?.Invoke();
             // IDs reserved at preparation can go stale, for example after a reconnect; an unsent
             // intent must then be discarded and prepared again rather than sent with new IDs.
-            if (!akv
+            if (!broker
                        .IsReservationCurrent
                        (intent.Plan))
                 throw
@@ -236,7 +236,7 @@ public sealed partial class OrderCommandService
                 {
                     State =
                     OrderIntentState
-                        .Submitting,
+                        .TransmissionClaimed,
                     TransmissionClaimedAtUtc
                     =
                                                     now,
@@ -254,7 +254,7 @@ public sealed partial class OrderCommandService
             // TransitionAsync is given the expected prior state, Prepared, so a concurrent claim
             // or discard of this record makes this call throw.
             await
-                akw
+                journal
                     .TransitionAsync
                     (claimed,
                         OrderIntentState
@@ -291,7 +291,7 @@ public sealed partial class OrderCommandService
                                         intent.Policy,
                                         finalOrders,
                                         OrderRiskCheckStage
-                                            .AtomicSubmissionGate,
+                                            .BeforeTransport,
                                         intent.Id,
                                         cancellationToken);
                 if (!ReferenceEquals(strategyPaper ? StrategyConsent : Consent, consent))
@@ -305,7 +305,7 @@ public sealed partial class OrderCommandService
                 transportInvoked =
                     true;
                 await
-                    akv
+                    broker
                         .SendBracketAsync
                         (intent.Plan,
                         cancellationToken);
@@ -314,7 +314,7 @@ public sealed partial class OrderCommandService
                 {
                     State =
                     OrderIntentState
-                    .SubmittedPendingReconciliation,
+                    .SentAwaitingBroker,
                     UpdatedAtUtc =
                     _time.GetUtcNow(),
                     Message =
@@ -323,11 +323,11 @@ public sealed partial class OrderCommandService
                 // CancellationToken.None: the native send has returned, so the durable record must
                 // move forward even if the caller has cancelled.
                 await
-                    akw
+                    journal
                         .TransitionAsync
                         (sent,
                             OrderIntentState
-                                .Submitting,
+                                .TransmissionClaimed,
                             CancellationToken
                                 .None);
                 // Each observer is invoked separately and its exceptions are swallowed, so one
@@ -367,10 +367,10 @@ public sealed partial class OrderCommandService
                     transportInvoked
                     ?
                     OrderIntentState
-                    .UncertainReconciliationRequired
+                    .Uncertain
                     :
                     OrderIntentState
-                    .Aborted,
+                    .StoppedBeforeSend,
                     UpdatedAtUtc =
                     _time.GetUtcNow(),
                     Message =
@@ -388,7 +388,7 @@ public sealed partial class OrderCommandService
                 // IDs are released only when transport was never invoked; once it was, the broker
                 // may hold orders under them.
                 if (!transportInvoked)
-                    akv
+                    broker
                         .ReleaseReservation
                         (intent
                         .Plan
@@ -399,11 +399,11 @@ public sealed partial class OrderCommandService
                 try
                 {
                     await
-                        akw
+                        journal
                             .TransitionAsync
                             (sent,
                                 OrderIntentState
-                                    .Submitting,
+                                    .TransmissionClaimed,
                                 CancellationToken
                                     .None);
                 }
@@ -462,13 +462,13 @@ public sealed partial class OrderCommandService
             // The record leaves Prepared before its IDs are released, so a failed persist leaves
             // the intent Prepared with its IDs still reserved.
             await
-                akw
+                journal
                     .TransitionAsync
                     (retired,
                         OrderIntentState
                             .Prepared,
                         cancellationToken);
-            akv
+            broker
                 .ReleaseReservation
                 (intent.Plan
                     .Reservation);
@@ -497,7 +497,7 @@ public sealed partial class OrderCommandService
                 await
                 Get(id,
                     cancellationToken);
-            return await ReconcileCoreAsync(i, OrderReconciliationMethod.ExactNativeIds, cancellationToken);
+            return await ReconcileCoreAsync(i, OrderReconciliationMethod.AutomaticProtectedBracketV1, cancellationToken);
         }
         finally
         {
@@ -517,17 +517,17 @@ public sealed partial class OrderCommandService
     {
         var orderChanged = 1;
         void listener(OrderIntent _) => Volatile.Write(ref orderChanged, 1);
-        akw.Changed += listener;
+        journal.Changed += listener;
         var count = 0;
         try
         {
             while (true)
             {
-                var current = await akw.ListAsync(token);
+                var current = await journal.ListAsync(token);
                 // Reset after listing, so only changes raised during this pass trigger another
                 // round.
                 Volatile.Write(ref orderChanged, 0);
-                foreach (var candidate in current.Where(i => i.State is OrderIntentState.Submitting or OrderIntentState.SubmittedPendingReconciliation or OrderIntentState.UncertainReconciliationRequired))
+                foreach (var candidate in current.Where(i => i.State is OrderIntentState.TransmissionClaimed or OrderIntentState.SentAwaitingBroker or OrderIntentState.Uncertain))
                 {
                     try { await ReconcileAsync(candidate.Id, token); count++; }
                     catch (Exception exception) when (exception is not OperationCanceledException) { }
@@ -538,7 +538,7 @@ public sealed partial class OrderCommandService
 
             return count;
         }
-        finally { akw.Changed -= listener; }
+        finally { journal.Changed -= listener; }
     }
     /// <summary>
     /// Throws with the assessment reasons when the snapshot does not prove the legs; the intent
@@ -555,7 +555,7 @@ public sealed partial class OrderCommandService
     {
         var proof =
             OrderReconciliation.Capture(intent,
-                                        akx() with
+                                        riskContext() with
                                         { NowUtc = _time.GetUtcNow() },
                                         method);
         if (!proof.Assessment
@@ -594,7 +594,7 @@ public sealed partial class OrderCommandService
                                         proof.Method
                                          ==
                                      OrderReconciliationMethod
-                                         .ExactNativeIds
+                                         .AutomaticProtectedBracketV1
                                             ?
                                      "All three bracket legs were observed in a fresh broker snapshot. This does not mean they were filled or the position is closed."
                                             :
@@ -608,7 +608,7 @@ public sealed partial class OrderCommandService
         // Passes the state it was read in, so a concurrent transition of the same intent makes
         // this fail instead of overwriting it.
         await
-            akw
+            journal
                 .TransitionAsync
                 (reconciled,
                  intent.State,
@@ -628,15 +628,15 @@ public sealed partial class OrderCommandService
         var
             persisted =
                 await
-                akw
+                journal
                     .ListAsync(token);
-        var cancelResult = aky is null ? [] : await aky.ListAsync(token);
-        var amendResult = akz is null ? [] : await akz.ListAsync(token);
-        var protectionResult = alc is null ? [] : await alc.ListAsync(token);
-        var liquidationResult = alb is null ? [] : await alb.ListAsync(token);
+        var cancelResult = cancellations is null ? [] : await cancellations.ListAsync(token);
+        var amendResult = amendments is null ? [] : await amendments.ListAsync(token);
+        var protectionResult = protections is null ? [] : await protections.ListAsync(token);
+        var liquidationResult = liquidations is null ? [] : await liquidations.ListAsync(token);
         var
             existing =
-                akx();
+                riskContext();
         var
             combined =
                 existing
@@ -672,7 +672,7 @@ public sealed partial class OrderCommandService
             CancellationToken
                 token) =>
         await
-            akw
+            journal
                 .GetAsync(id,
                     token) ??
                                         throw
@@ -731,14 +731,14 @@ public sealed partial class OrderCommandService
     public
         bool
         SupportsLiquidation =>
-        alb
+        liquidations
         is
         not
         null;
     public
         IOrderLiquidationStore
         Liquidations =>
-        alb
+        liquidations
         ?? throw
         new
         InvalidOperationException
@@ -794,7 +794,7 @@ public sealed partial class OrderCommandService
             var
             reservation =
                 await
-                akv
+                broker
                     .ReserveLiquidationIdAsync
                     (token);
             try
@@ -840,7 +840,7 @@ public sealed partial class OrderCommandService
             }
             catch
             {
-                akv
+                broker
                     .ReleaseReservation
                     (reservation);
                 throw;
@@ -886,7 +886,7 @@ public sealed partial class OrderCommandService
                 (intent.Plan,
                  intent.Id,
                     token);
-            if (!akv
+            if (!broker
                         .IsLiquidationReservationCurrent
                         (intent.Plan))
                 throw
@@ -903,7 +903,7 @@ public sealed partial class OrderCommandService
                 {
                     State =
                     OrderLiquidationState
-                        .Submitting,
+                        .TransmissionClaimed,
                     TransmissionClaimedAtUtc
                     =
                                                             now,
@@ -945,7 +945,7 @@ public sealed partial class OrderCommandService
                 invoked =
                     true;
                 await
-                    akv
+                    broker
                         .SendLiquidationAsync
                         (intent.Plan,
                             token);
@@ -954,7 +954,7 @@ public sealed partial class OrderCommandService
                 {
                     State =
                     OrderLiquidationState
-                        .SubmittedPendingReconciliation,
+                        .SentAwaitingBroker,
                     UpdatedAtUtc =
                     _time.GetUtcNow(),
                     Message =
@@ -965,7 +965,7 @@ public sealed partial class OrderCommandService
                         .TransitionAsync
                         (sent,
                             OrderLiquidationState
-                                .Submitting,
+                                .TransmissionClaimed,
                             CancellationToken
                                 .None);
                 return sent;
@@ -978,7 +978,7 @@ public sealed partial class OrderCommandService
                 // only when transport was never invoked.
                 Disarm();
                 if (!invoked)
-                    akv
+                    broker
                         .ReleaseReservation
                         (intent
                         .Plan
@@ -990,10 +990,10 @@ public sealed partial class OrderCommandService
                     invoked
                     ?
                     OrderLiquidationState
-                    .UncertainReconciliationRequired
+                    .Uncertain
                     :
                     OrderLiquidationState
-                    .Aborted,
+                    .StoppedBeforeSend,
                     UpdatedAtUtc =
                     _time.GetUtcNow(),
                     Message =
@@ -1012,7 +1012,7 @@ public sealed partial class OrderCommandService
                             .TransitionAsync
                             (sent,
                                 OrderLiquidationState
-                                    .Submitting,
+                                    .TransmissionClaimed,
                                 CancellationToken
                                     .None);
                 }
@@ -1076,7 +1076,7 @@ public sealed partial class OrderCommandService
                         OrderLiquidationState
                             .Prepared,
                         token);
-            akv
+            broker
                 .ReleaseReservation
                 (intent.Plan
                     .Reservation);

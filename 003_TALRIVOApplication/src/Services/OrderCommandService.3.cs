@@ -16,7 +16,7 @@ public sealed partial class OrderCommandService
             // Only claimed or uncertain liquidations are reconciled here; ReadyToSend has not been
             // transmitted and resolved ones have nothing left to check.
             if (!intent.IsPending
-                || intent.State == OrderLiquidationState.ReadyToSend)
+                || intent.State == OrderLiquidationState.Prepared)
             {
                 throw new InvalidOperationException(
                     "Select a claimed or uncertain liquidation.");
@@ -76,7 +76,7 @@ public sealed partial class OrderCommandService
             // A short bracket holds a negative position, so the expected position is the remaining
             // amount with the bracket's sign: 3 for long, -3 for short.
             if (Position(parent, snapshot)
-                != (parent.Plan.Draft.Direction == OrderDirection.Long
+                != (parent.Plan.Draft.Direction == OrderDirection.Buy
                     ? remaining
                     : -remaining))
             {
@@ -90,7 +90,7 @@ public sealed partial class OrderCommandService
             {
                 State = OrderLiquidationContract.Status(exact) == "Filled"
                     ? OrderLiquidationState.Filled
-                    : OrderLiquidationState.Cancelled,
+                    : OrderLiquidationState.Discarded,
                 UpdatedAtUtc = _time.GetUtcNow(),
                 ExecutedQuantity = exact.ExecutionQuantity,
                 RemainingExposure = remaining,
@@ -121,7 +121,7 @@ public sealed partial class OrderCommandService
         OrderIdReservation reservation)
     {
         RequireLiquidationSnapshot(parent, snapshot);
-        if (parent.State != OrderIntentState.Confirmed || !acknowledged)
+        if (parent.State != OrderIntentState.Reconciled || !acknowledged)
         {
             throw new InvalidOperationException(
                 "Reconcile the parent intention and acknowledge market execution and unprotected residual exposure.");
@@ -217,7 +217,7 @@ public sealed partial class OrderCommandService
                 != MarketSessionState.Open
             || !state.IsSubscribed
             || state.IsStale
-            || state.QuoteStatus.State != InstrumentFeedStateKind.Healthy
+            || state.QuoteStatus.State != InstrumentFeedStateKind.Live
             || state.Instrument.Currency != instrument.Currency
             || state.Instrument.SecurityType != instrument.SecurityType
             || state.Instrument.Exchange != instrument.Exchange
@@ -255,7 +255,7 @@ public sealed partial class OrderCommandService
         // Ledger and portfolio must belong to the exact account and connection key of the plan, be
         // complete, and have started after the current connection and not after now; portfolio
         // data must also be no older than MaxAccountAge.
-        if (session.State != BrokerConnectionState.Available
+        if (session.State != BrokerConnectionState.Connected
             || session.ConnectedAtUtc is not { } connectedAt
             || BrokerConnectionIdentity.From(session).Key
                 != parent.Plan.Connection.Key
@@ -266,7 +266,7 @@ public sealed partial class OrderCommandService
                 .Contains(account)
             || ledger.Account != account
             || ledger.Connection != parent.Plan.Connection.Key
-            || ledger.State != TradingLedgerState.Authoritative
+            || ledger.State != TradingLedgerState.Ready
             || !ledger.OpenOrdersComplete
             || !ledger.CompletedOrdersComplete
             || !ledger.ExecutionsComplete
@@ -275,7 +275,7 @@ public sealed partial class OrderCommandService
             || openedAt > snapshot.NowUtc
             || portfolio.Account != account
             || portfolio.Connection != parent.Plan.Connection.Key
-            || portfolio.State != PortfolioState.Authoritative
+            || portfolio.State != PortfolioState.Ready
             || !portfolio.AccountReady
             || !portfolio.PositionsComplete
             || !portfolio.ValuesComplete
@@ -303,7 +303,7 @@ public sealed partial class OrderCommandService
         // Sending count as unresolved, which relies on the enum order.
         if (snapshot.Ledger.Intents.Any(
                 item => item.Plan.Draft.Account == account
-                    && item.State <= OrderIntentState.Sending)
+                    && item.State <= OrderIntentState.TransmissionClaimed)
             || snapshot.Ledger.Cancellations.Any(
                 item => item.Id != ownCancellationId
                     && item.Plan.Target.Order.Account == account
@@ -386,9 +386,9 @@ public sealed partial class OrderCommandService
         await Liquidations!.GetAsync(id!, token)
             ?? throw new InvalidOperationException("Liquidation not found.");
 
-    public bool SupportsProtection => alc is not null;
+    public bool SupportsProtection => protections is not null;
 
-    public IOrderProtectionStore Protections => alc ?? throw new InvalidOperationException(
+    public IOrderProtectionStore Protections => protections ?? throw new InvalidOperationException(
         "Protection storage is not configured.");
 
     public async Task<OrderProtectionIntent> SendProtectionAsync(
@@ -410,7 +410,7 @@ public sealed partial class OrderCommandService
             PaperSessionConsent consent = Consent!;
             RequireLiquidationConsent(intent.Plan.Exposure, consent);
             await CheckProtectionUnchanged(intent.Plan, intent.Id, token);
-            if (!akv.IsProtectionReservationCurrent(intent.Plan))
+            if (!broker.IsProtectionReservationCurrent(intent.Plan))
             {
                 throw new InvalidOperationException(
                     "Protection IDs or connection changed. Discard this unsent plan.");
@@ -421,7 +421,7 @@ public sealed partial class OrderCommandService
             DateTimeOffset claimed = _time.GetUtcNow();
             OrderProtectionIntent inFlight = intent with
             {
-                State = OrderProtectionState.ClaimedForSend,
+                State = OrderProtectionState.TransmissionClaimed,
                 TransmissionClaimedAtUtc = claimed,
                 UpdatedAtUtc = claimed,
                 PaperConfirmation = consent,
@@ -449,10 +449,10 @@ public sealed partial class OrderCommandService
                 // The flag is set before the call: once transport may have started, the outcome is
                 // treated as uncertain, never failed.
                 invoked = true;
-                await akv.SendProtectionAsync(intent.Plan, token);
+                await broker.SendProtectionAsync(intent.Plan, token);
                 OrderProtectionIntent sent = inFlight with
                 {
-                    State = OrderProtectionState.NativeCallsSubmitted,
+                    State = OrderProtectionState.SentAwaitingBroker,
                     UpdatedAtUtc = _time.GetUtcNow(),
                     Message = "Native protection calls returned. Refresh IB orders, executions and portfolio; submission does not prove protection."
                 };
@@ -460,7 +460,7 @@ public sealed partial class OrderCommandService
                 // returned and the record must reflect that.
                 await Protections.TransitionAsync(
                     sent,
-                    OrderProtectionState.ClaimedForSend,
+                    OrderProtectionState.TransmissionClaimed,
                     CancellationToken.None);
                 return sent;
             }
@@ -477,8 +477,8 @@ public sealed partial class OrderCommandService
                 OrderProtectionIntent uncertain = inFlight with
                 {
                     State = invoked
-                        ? OrderProtectionState.SendUncertain
-                        : OrderProtectionState.SendFailed,
+                        ? OrderProtectionState.Uncertain
+                        : OrderProtectionState.StoppedBeforeSend,
                     UpdatedAtUtc = _time.GetUtcNow(),
                     Message = (invoked
                         ? "Protection outcome uncertain; reconcile without resending. "
@@ -490,7 +490,7 @@ public sealed partial class OrderCommandService
                     // rethrown; the stored ClaimedForSend still prevents a resend.
                     await Protections.TransitionAsync(
                         uncertain,
-                        OrderProtectionState.ClaimedForSend,
+                        OrderProtectionState.TransmissionClaimed,
                         CancellationToken.None);
                 }
                 catch

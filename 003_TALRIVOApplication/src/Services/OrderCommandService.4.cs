@@ -21,7 +21,7 @@ public sealed partial class OrderCommandService
             var intent = await Protection(id, token);
             // UnreachedLocal attempts are refused here. Only claimed or uncertain attempts can be
             // confirmed.
-            if (!intent.IsPending || intent.State == OrderProtectionState.UnreachedLocal) throw new InvalidOperationException("Select a claimed or uncertain replacement protection.");
+            if (!intent.IsPending || intent.State == OrderProtectionState.StoppedBeforeSend) throw new InvalidOperationException("Select a claimed or uncertain replacement protection.");
             var context = await WithStoredIntents(token);
             var attempt = intent.Plan.Exposure;
             var parent = attempt.Parent;
@@ -70,7 +70,7 @@ public sealed partial class OrderCommandService
                 throw new InvalidOperationException("A competing order appeared or became active; review this contract before confirming protection.");
             var confirmed = intent with
             {
-                State = terminal ? OrderProtectionState.TerminalObserved : OrderProtectionState.ProtectiveStopCovered,
+                State = terminal ? OrderProtectionState.TerminalBeforeProtection : OrderProtectionState.ObservedProtection,
                 UpdatedAtUtc = _time.GetUtcNow(),
                 ExecutedQuantity = current.Sum(item => item.ExecutionQuantity),
                 RemainingExposure = remaining,
@@ -108,7 +108,7 @@ public sealed partial class OrderCommandService
             throw new InvalidOperationException("A replacement stop must use current contract metadata and remain beyond the live bid/ask in the protective direction.");
         // Only a target needs a fresh book that includes sizes. The stop is checked against the
         // quote alone.
-        if (target is not null && (!QuoteFreshness.Book(market.Quote, snapshot.NowUtc, parent.Policy.MaxQuoteAge, requireSize: true) ||
+        if (target is not null && (!QuoteFreshness.Book(market.Quote, snapshot.NowUtc, parent.Policy.MaxQuoteAge, requireSizes: true) ||
             (parent.Plan.Draft.Direction == OrderDirection.Buy ? target.Price <= market.Quote.Bid : target.Price >= market.Quote.Ask)))
             throw new InvalidOperationException("The restored target must remain beyond a fresh live book in the profit-taking direction.");
         try
@@ -132,7 +132,7 @@ public sealed partial class OrderCommandService
     {
         var context = await WithStoredIntents(token);
         var account = context.Ledger.Account;
-        if (context.Ledger.Intents.Any(item => item.Plan.Draft.Account == account && item.State is OrderIntentState.CreatedSuspect or OrderIntentState.Transmitted or OrderIntentState.UnreachedLocal or OrderIntentState.CompletionUnresolved) ||
+        if (context.Ledger.Intents.Any(item => item.Plan.Draft.Account == account && item.State is OrderIntentState.TransmissionClaimed or OrderIntentState.SentAwaitingBroker or OrderIntentState.Uncertain) ||
             context.Ledger.Cancellations.Any(item => item.Plan.Target.Order.Account == account && item.IsPending) ||
             context.Ledger.Amendments.Any(item => item.Plan.Target.Order.Account == account && item.IsPending) ||
             context.Ledger.Liquidations.Any(item => item.Plan.Parent.Plan.Draft.Account == account && item.IsPending) ||
@@ -160,9 +160,9 @@ public sealed partial class OrderCommandService
 
     private void ReleaseProtectionReservations(OrderProtectionPlan plan)
     {
-        akv.ReleaseReservation(plan.Exposure.Reservation);
+        broker.ReleaseReservation(plan.Exposure.Reservation);
         // The target reservation exists only when the plan has an OCA target.
-        if (plan.OcaTarget is not null) akv.ReleaseReservation(plan.OcaTarget.Reservation);
+        if (plan.OcaTarget is not null) broker.ReleaseReservation(plan.OcaTarget.Reservation);
     }
 
     private async Task<OrderProtectionIntent> Protection(string id, CancellationToken token) =>
@@ -196,8 +196,8 @@ public sealed partial class OrderCommandService
             status.Filled != observed.ExecutionQuantity || OrderLiquidationContract.Status(observed) == "Filled" && (status.Filled != observed.Order.Quantity || status.Remaining != 0) ||
             !OrderLiquidationContract.Terminal(observed) && (status.Remaining is null || status.Remaining < 0 || status.Remaining != observed.Order.Quantity - status.Filled))
             throw new InvalidOperationException("The amended stop's cumulative and effective fills must agree.");
-        foreach (var execution in snapshot.Ledger.Executions.Where(item => item.OrderReference == plan.ReplacementStop.Id)
-            .Select(item => new BrokerExecution(item.PermanentId, item.Execution.ClientId, item.Execution.OrderId, item.Execution.Time, item.Instrument, item.Account, item.Side, item.Shares, item.AveragePrice, item.Liquidity, item.OrderReference)))
+        foreach (var execution in snapshot.Ledger.Executions.Select(item => item.Execution)
+            .Where(item => item.OrderReference == plan.ReplacementStop.Id))
         {
             // BOT and SLD are mapped to BUY and SELL before the side is compared. An execution
             // with an empty order reference is accepted.

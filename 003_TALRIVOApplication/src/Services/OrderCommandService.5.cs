@@ -33,7 +33,7 @@ public sealed partial class OrderCommandService
         }
         // The review works on a copy of the ledger in which this amendment replaces its own
         // earlier entry as Verified. The snapshot ledger is left as it was.
-        var amendment = intent with { State = OrderAmendmentState.Verified };
+        var amendment = intent with { State = OrderAmendmentState.ObservedRequestedParameters };
         var ledger = snapshot.Ledger with { Amendments = snapshot.Ledger.Amendments.Where(item => item.Id != intent.Id).Append(amendment).ToArray() };
         var orders = ProtectionEvidence.OcaOrders(source, ledger, false);
         if (orders.Any(ProtectionOrderContract.RiskAllowed)) throw new InvalidOperationException("Refresh both OCA exits after amendment.");
@@ -67,7 +67,7 @@ public sealed partial class OrderCommandService
     {
         if (report.Allowed) return;
         var reasons = string.Join("\n", report.Reasons);
-        var store = ala;
+        var store = amendmentRisk;
         if (store is not null)
         {
             var contextSnapshot = OrderRiskInputs.Capture(snapshot);
@@ -79,7 +79,7 @@ public sealed partial class OrderCommandService
             };
             var evt = new TradingEvent
             {
-                Id = rejection.Id, Kind = TradingEventKind.RiskRejected, Account = rejection.LedgerAccount,
+                Id = rejection.Id, Kind = TradingEventKind.OrderRiskRejected, Account = rejection.LedgerAccount,
                 Connection = rejection.Connection, Generation = "risk:" + rejection.Id,
                 ReceivedAtUtc = snapshot.NowUtc, RiskRejection = rejection, Message = reasons
             };
@@ -108,7 +108,7 @@ public sealed partial class OrderCommandService
     async Task<ScheduledCloseReview> ReviewScheduledCloseCore(ScheduledCloseTarget target, string? ownCancellationId, CancellationToken token)
     {
         var parent = await Get(target.ParentIntentId, token);
-        if (!target.CancellationAndMarketRiskAcknowledged || parent.State != OrderIntentState.Transmitted ||
+        if (!target.CancellationAndMarketRiskAcknowledged || parent.State != OrderIntentState.Reconciled ||
             parent.Plan.Draft.Account != target.Account || parent.Plan.Connection.Key != target.Connection ||
             parent.Plan.Draft.Instrument.StableKey != target.InstrumentKey)
             throw new InvalidOperationException("The scheduled bracket, account, connection or risk acknowledgement no longer matches its reconciled intention.");
@@ -164,7 +164,7 @@ public sealed partial class OrderCommandService
         if ((replacementTargets.FirstOrDefault() ?? stops.FirstOrDefault()) is { } next)
         {
             var intent = snapshot.Ledger.Protections.Single(item => item.Id == next.Order.OrderReference);
-            if (intent.State != OrderProtectionState.Verified)
+            if (intent.State != OrderProtectionState.ObservedProtection)
                 throw new InvalidOperationException("Reconcile the replacement stop before scheduled closure.");
             return new ScheduledCloseReview(parent, parentEvidence, OrderProtectionContract.IsTarget(intent.Plan, next.Order) ? 1 : 0, intent.Id);
         }
@@ -225,7 +225,7 @@ public sealed partial class OrderCommandService
         if (IsStopping) { _gate.Release(); throw new ObjectDisposedException(nameof(OrderCommandService)); }
     }
 
-    public bool SupportsStrategyPaper => ala is not null;
+    public bool SupportsStrategyPaper => amendmentRisk is not null;
 
     public StrategyPaperExecution CreateStrategyPaperExecution(Func<bool> observationReady,
         StrategyPaperSnapshotCoordinator? snapshots = null, bool periodicRefresh = false,
@@ -237,7 +237,7 @@ public sealed partial class OrderCommandService
             // is created after shutdown has begun.
             ObjectDisposedException.ThrowIf(_stopping, this);
             return new StrategyPaperExecution(this,
-            ala ?? throw new InvalidOperationException("A durable trading journal is required for automatic paper execution."), observationReady,
+            amendmentRisk ?? throw new InvalidOperationException("A durable trading journal is required for automatic paper execution."), observationReady,
             _time, snapshots, periodicRefresh, observationBlockReason);
         }
     }

@@ -63,7 +63,7 @@ public sealed partial class OrderCommandService
             frame.Index <= (header.History?.EventCount ?? 0) ||
             frame.MarketEvent.Sequence <= 0 ||
             frame.MarketEvent.IsContext || !frame.ProposalsEnabled ||
-            decision is not { Disposition: StrategyObservationDisposition.ReadyForBrokerPreflight, Draft: { } draft, Risk.Allowed: true } ||
+            decision is not { Disposition: StrategyObservationDisposition.Eligible, Draft: { } draft, Risk.Allowed: true } ||
             decision.Reasons.Count != 0 || frame.Context is not { } capturedContext ||
             !capturedContext.Session.ConnectedAtUtc.HasValue ||
             BrokerConnectionIdentity.From(capturedContext.Session) != preparingConfiguration.Connection ||
@@ -137,10 +137,10 @@ public sealed partial class OrderCommandService
             Hash(observedConfiguration), Hash(frame))
         { PaperMandateId = paperMandateId };
         if (memberIndex != null)
-            source.CombinedMember = new CombinedPaperMemberSource(
+            source = source with { CombinedMember = new CombinedPaperMemberSource(
                 CombinedPaperContract.BatchKey(header.SessionId, frame.Index),
                 (int)memberIndex, preparingConfiguration.Signals.Strategy,
-                preparingConfiguration.StrategyLabel);
+                preparingConfiguration.StrategyLabel) };
         // The risk settings and connection come from the member's configuration, but the source
         // hashes the whole observed configuration. Every member of a batch therefore proves the
         // same session configuration.
@@ -157,7 +157,7 @@ public sealed partial class OrderCommandService
         // The later of the service clock and the context's clock is used, so the time window
         // cannot be passed by one clock lagging behind the other.
         var nowUtc = observedNowUtc > current.NowUtc ? observedNowUtc : current.NowUtc;
-        var session = akv.Snapshot;
+        var session = broker.Snapshot;
         // The connection identity is checked twice, against the risk context and against the live
         // snapshot. Either one disconnecting or reconnecting under a different identity rejects
         // the signal.

@@ -51,19 +51,19 @@ public sealed partial class OrderCommandService
             var id = "IBA-" + Guid.NewGuid().ToString("N");
             var plan = await ReviewAmendmentWithEvidenceAsync(
                 parent, existing, selectedOffset.Value, change,
-                linkedOrderRiskAcknowledged, risk, id, OrderAmendmentRiskStage.Review,
+                linkedOrderRiskAcknowledged, risk, id, OrderAmendmentRiskStage.Preparation,
                 null, cancellationToken, 2);
             // Quantity evidence is requested only when the replacement stop carries an OCA target;
             // otherwise the plain native fingerprint is used.
             var quantityReview = plan.ReplacementStop?.Plan.OcaTarget is null
                 ? null
-                : await _broker.ReviewAmendmentWithQuantityEvidenceAsync(plan, cancellationToken);
+                : await broker.ReviewAmendmentWithQuantityEvidenceAsync(plan, cancellationToken);
             var nativeFingerprint = quantityReview?.Fingerprint
-                ?? await _broker.ReviewAmendmentAsync(plan, cancellationToken);
+                ?? await broker.ReviewAmendmentAsync(plan, cancellationToken);
             // State is checked again after the broker review, so an exposure that moved while the
             // fingerprint was computed stops the preview before anything is stored.
             await CheckAmendmentUnchanged(parent, plan, null, cancellationToken, id,
-                OrderAmendmentRiskStage.Confirmation);
+                OrderAmendmentRiskStage.AfterNativeReview);
             plan = plan with
             {
                 ExpectedNativeFingerprint = nativeFingerprint,
@@ -117,8 +117,8 @@ public sealed partial class OrderCommandService
             {
                 // The target ID is reserved before the stop ID, so a failure on the stop
                 // reservation still leaves a reserved target that the catch below must release.
-                if (targetPrice is not null) targetId = await _broker.ReserveProtectionIdAsync(token);
-                stopId = await _broker.ReserveProtectionIdAsync(token);
+                if (targetPrice is not null) targetId = await broker.ReserveProtectionIdAsync(token);
+                stopId = await broker.ReserveProtectionIdAsync(token);
 
                 // The placeholder plan is rebuilt around the real broker IDs; the target only
                 // exists when a target price was given, so targetId is set whenever it is read
@@ -148,8 +148,8 @@ public sealed partial class OrderCommandService
                 // Any reservation already taken is released on every failure path, including a
                 // changed-state check or a failed save, so no order number stays reserved for an
                 // intent that was never stored.
-                if (stopId is not null) _broker.ReleaseReservation(stopId);
-                if (targetId is not null) _broker.ReleaseReservation(targetId);
+                if (stopId is not null) broker.ReleaseReservation(stopId);
+                if (targetId is not null) broker.ReleaseReservation(targetId);
                 throw;
             }
         }
@@ -169,27 +169,27 @@ public sealed partial class OrderCommandService
         catch (ObjectDisposedException) when (IsStopping) { return 0; }
         try
         {
-            var intents = await _intents.ListAsync(token);
+            var intents = await journal.ListAsync(token);
             var observations = 0;
             foreach (var intent in intents.Where(
-                i => i.State == OrderIntentState.Transmitted))
+                i => i.State == OrderIntentState.SentAwaitingBroker))
             {
                 // The clock is refreshed for each intent so every capture is judged against the
                 // current time.
-                var risk = _riskContext() with { NowUtc = _time.GetUtcNow() };
+                var risk = riskContext() with { NowUtc = _time.GetUtcNow() };
                 // Intents from another account or connection are skipped, not treated as errors.
                 if (intent.Plan.Draft.Account != risk.Ledger.Account
                     || intent.Plan.Connection.Key != risk.Ledger.Connection) continue;
                 var evidence = OrderReconciliation.Capture(
-                    intent, risk, OrderReconciliationMethod.ManualOpenOrders);
+                    intent, risk, OrderReconciliationMethod.OperatorStructureV1);
                 if (!evidence.Assessment.Allowed) continue;
                 try { await PersistReconciliationAsync(intent, evidence, token); observations++; }
                 catch (InvalidOperationException)
                 {
-                    var latest = await _intents.GetAsync(intent.Id, token);
+                    var latest = await journal.GetAsync(intent.Id, token);
                     // A persist conflict is tolerated only when the intent has meanwhile stopped;
                     // any other state rethrows.
-                    if (latest?.State != OrderIntentState.Stopped) throw;
+                    if (latest?.State != OrderIntentState.StoppedBeforeSend) throw;
                 }
             }
             return observations;

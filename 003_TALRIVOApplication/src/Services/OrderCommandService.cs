@@ -22,6 +22,73 @@ public sealed partial class OrderCommandService
     private readonly object _shutdownSync = new();
     private bool _stopping;
 
+    /// <summary>
+    /// A manual paper confirmation lasts ten minutes and covers one account on one connection.
+    /// </summary>
+    private static readonly TimeSpan ManualConsentDuration = TimeSpan.FromMinutes(10);
+
+    public OrderCommandService(
+        IBrokerOrderClient broker,
+        IOrderIntentStore journal,
+        Func<OrderRiskContext> riskContext,
+        IOrderCancellationStore? cancellationStore = null,
+        IOrderAmendmentStore? amendmentStore = null,
+        ITradingStore? tradingStore = null,
+        IOrderLiquidationStore? liquidationStore = null,
+        IOrderProtectionStore? protectionStore = null)
+    {
+        this.broker = broker;
+        this.journal = journal;
+        this.riskContext = riskContext;
+        cancellations = cancellationStore;
+        amendments = amendmentStore;
+        amendmentRisk = tradingStore;
+        liquidations = liquidationStore;
+        protections = protectionStore;
+    }
+
+    /// <summary>
+    /// Raised once per bracket whose native send call returned.
+    /// </summary>
+    public event Action<OrderIntent>? BracketSent;
+
+    /// <summary>
+    /// The manual paper confirmation while it has not expired; null otherwise.
+    /// </summary>
+    public PaperSessionConsent? Consent => Current(Volatile.Read(ref _consent));
+
+    /// <summary>
+    /// The strategy paper confirmation while it has not expired; null otherwise.
+    /// </summary>
+    public PaperSessionConsent? StrategyConsent => Current(Volatile.Read(ref _strategyConsent));
+
+    public IOrderIntentStore Store => journal;
+
+    /// <summary>
+    /// The account, order and market context the risk checks use, without stored intents.
+    /// </summary>
+    public OrderRiskContext GetContext() => riskContext();
+
+    private PaperSessionConsent? Current(PaperSessionConsent? consent) =>
+        consent is not null && consent.ExpiresAtUtc > _time.GetUtcNow() ? consent : null;
+
+    /// <summary>
+    /// Same checks as the strategy confirmation, for manual commands on one account; it does not
+    /// touch a strategy confirmation.
+    /// </summary>
+    public void ConfirmPaperSession(string account, string typedAccount, bool operatorConfirmedPaperInTws)
+    {
+        lock (_shutdownSync)
+        {
+            ObjectDisposedException.ThrowIf(_stopping, this);
+            var s = broker.Snapshot;
+            if (!operatorConfirmedPaperInTws || typedAccount != account || !s.ManagedAccounts.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Contains(account) || s.State != BrokerConnectionState.Connected || s.ConnectedAtUtc is null)
+                throw new InvalidOperationException("Confirm the exact account and its paper environment in TWS before enabling order submission.");
+            var t = _time.GetUtcNow();
+            Volatile.Write(ref _consent, new PaperSessionConsent(account, BrokerConnectionIdentity.From(s), t + ManualConsentDuration) { ConfirmedAtUtc = t });
+        }
+    }
+
     public bool SupportsAmendment => amendments is not null;
     public IOrderAmendmentStore Amendments => amendments
         ?? throw new InvalidOperationException("Amendment storage is not configured.");
@@ -65,7 +132,7 @@ public sealed partial class OrderCommandService
             PaperSessionConsent confirmation = Consent;
             RequireAmendmentConsent(intent.Plan, confirmation);
             await CheckAmendmentUnchanged(parent, intent.Plan, intent.Id, cancellationToken,
-                intent.Id, OrderAmendmentRiskStage.Send);
+                intent.Id, OrderAmendmentRiskStage.BeforeClaim);
             DateTimeOffset now = _time.GetUtcNow();
             OrderAmendmentIntent claimed = intent with
             {
@@ -87,7 +154,7 @@ public sealed partial class OrderCommandService
                 // after the claim. The amendment's own id is passed so that its own claimed record
                 // is not counted as a blocking pending command.
                 await CheckAmendmentUnchanged(parent, intent.Plan, intent.Id, cancellationToken,
-                    intent.Id, OrderAmendmentRiskStage.Transport);
+                    intent.Id, OrderAmendmentRiskStage.BeforeTransport);
                 // Consent is compared with the value captured before the claim. If it was changed
                 // or disabled in between, the send stops before any broker call.
                 if (Consent != confirmation)
@@ -98,7 +165,7 @@ public sealed partial class OrderCommandService
                 await broker.AmendOrderAsync(intent.Id, intent.Plan, cancellationToken);
                 OrderAmendmentIntent sent = claimed with
                 {
-                    State = OrderAmendmentState.Accepted,
+                    State = OrderAmendmentState.SentAwaitingBroker,
                     UpdatedAtUtc = _time.GetUtcNow(),
                     Message = "Native amendment call returned. Refresh the broker snapshot to observe the requested parameters; acceptance and executions remain separate."
                 };
@@ -113,7 +180,7 @@ public sealed partial class OrderCommandService
                 Disarm();
                 OrderAmendmentIntent sent = claimed with
                 {
-                    State = invoked ? OrderAmendmentState.Uncertain : OrderAmendmentState.RejectedBeforeBrokerHit,
+                    State = invoked ? OrderAmendmentState.Uncertain : OrderAmendmentState.StoppedBeforeSend,
                     UpdatedAtUtc = _time.GetUtcNow(),
                     Message = (invoked ? "Amendment outcome uncertain. Reconcile with IB. " : "Stopped before the transport call. ")
                         + exception.Message
@@ -141,7 +208,7 @@ public sealed partial class OrderCommandService
                 throw new InvalidOperationException("Only a never-claimed amendment can be discarded.");
             OrderAmendmentIntent discarded = intent with
             {
-                State = OrderAmendmentState.DiscardedBeforeBrokerHit,
+                State = OrderAmendmentState.Discarded,
                 UpdatedAtUtc = _time.GetUtcNow(),
                 Message = "Unsent amendment discarded. No amendment was sent by this request."
             };
@@ -160,7 +227,7 @@ public sealed partial class OrderCommandService
             OrderAmendmentIntent intent = await Amendment(id, cancellationToken);
             // Prepared and discarded amendments cannot be reconciled, because nothing was sent for
             // them.
-            if (intent.State is not (OrderAmendmentState.TransmissionClaimed or OrderAmendmentState.Accepted or OrderAmendmentState.Uncertain))
+            if (intent.State is not (OrderAmendmentState.TransmissionClaimed or OrderAmendmentState.SentAwaitingBroker or OrderAmendmentState.Uncertain))
                 throw new InvalidOperationException("Select a transmitted or uncertain amendment.");
             OrderIntent parent = await Get(intent.Plan.ParentIntentId, cancellationToken);
             OrderRiskContext snapshot = await WithStoredIntents(cancellationToken);
@@ -226,9 +293,9 @@ public sealed partial class OrderCommandService
             // exact match. Only the message tells the two apart.
             OrderAmendmentIntent reconciled = intent with
             {
-                State = terminal ? OrderAmendmentState.Terminal
-                    : rebalanced ? OrderAmendmentState.SupersededByRebalancing
-                    : OrderAmendmentState.NativeParametersObserved,
+                State = terminal ? OrderAmendmentState.TerminalBeforeConfirmation
+                    : rebalanced ? OrderAmendmentState.ObservedRebalancedQuantity
+                    : OrderAmendmentState.ObservedRequestedParameters,
                 UpdatedAtUtc = _time.GetUtcNow(),
                 Message = terminal
                     ? "The exact order is terminal. This does not establish whether the amendment was accepted before termination; inspect executions and protections."
@@ -405,7 +472,7 @@ public sealed partial class OrderCommandService
         check = check with { Report = report };
         var riskEvent = new TradingEvent
         {
-            Id = check.Id, Kind = TradingEventKind.AmendmentRiskEvaluated,
+            Id = check.Id, Kind = TradingEventKind.OrderAmendmentRiskChecked,
             Account = check.Parent.Plan.Draft.Account,
             Connection = BrokerConnectionIdentity.From(signed.Session).Key,
             Generation = "amend-risk:" + check.Id,
@@ -427,7 +494,7 @@ public sealed partial class OrderCommandService
                 "The amendment risk check could not be recorded. No command was sent by this attempt.", exception);
         }
         if (!report.Allowed) throw new InvalidOperationException(string.Join("\n", report.Reasons));
-        if (stage == OrderAmendmentRiskStage.Transport)
+        if (stage == OrderAmendmentRiskStage.BeforeTransport)
         {
             OrderRiskContext latest = await AmendmentContext(amendmentId, token);
             (_, OrderAmendmentRiskReport latestReport) = EvaluateAmendmentRiskCheck(
@@ -462,4 +529,457 @@ public sealed partial class OrderCommandService
                     || a.Plan.ReplacementStop is not null)]
             }
         });
+
+    private Task<OrderAmendmentIntent> PrepareAmendmentSelectionAsync(
+        string parentIntentId, int? legOffset, OrderAmendmentChange? change,
+        bool linkedOrderRiskAcknowledged, CancellationToken cancellationToken,
+        string? protectionId = null)
+        => ApplyExitQuantityRepairAsync(protectionId!, parentIntentId, legOffset, change,
+            linkedOrderRiskAcknowledged, cancellationToken);
+
+    /// <summary>
+    /// Replays one recorded amendment risk check from its captured inputs; a refused review gives
+    /// no plan and a report carrying the refusal.
+    /// </summary>
+    internal static (OrderAmendmentPlan Plan, OrderAmendmentRiskReport Report) EvaluateAmendmentRiskCheck(
+        OrderAmendmentRiskCheck check)
+    {
+        var trace = new OrderAmendmentRiskTrace();
+        try
+        {
+            var plan = check.ReplacementStop is null
+                ? ReviewAmendment(check.Parent, check.LegOffset, check.Change, check.LinkedRiskAcknowledged,
+                    check.Context, trace)
+                : ReviewProtectionAmendment(check.Parent, check.ReplacementStop, check.Change,
+                    check.LinkedRiskAcknowledged, check.Context, check.LegOffset == 1, trace);
+            if (check.ExpectedReview is not null) RequireSameAmendmentReview(plan, check.ExpectedReview);
+            return (plan, trace.Report());
+        }
+        catch (InvalidOperationException exception)
+        {
+            return (null!, trace.Report(exception.Message));
+        }
+    }
+
+    /// <summary>
+    /// A recorded check carries its inputs only: the captured ledger holds no earlier checks, and a
+    /// JSON round trip detaches it from live state.
+    /// </summary>
+    private static OrderAmendmentRiskCheck Normalize(OrderAmendmentRiskCheck check) =>
+        JsonSerializer.Deserialize<OrderAmendmentRiskCheck>(JsonSerializer.Serialize(check with
+        {
+            Context = check.Context with { Ledger = check.Context.Ledger with { AmendmentRiskChecks = null! } }
+        }))!;
+
+    /// <summary>
+    /// The fresh review must equal the stored one in everything but its review time and the
+    /// broker's fingerprints, which only the stored plan carries.
+    /// </summary>
+    private static void RequireSameAmendmentReview(OrderAmendmentPlan review, OrderAmendmentPlan expected)
+    {
+        var comparable = review with
+        {
+            ReviewedAtUtc = expected.ReviewedAtUtc,
+            ExpectedNativeFingerprint = expected.ExpectedNativeFingerprint,
+            ExpectedNativeQuantityIndependentFingerprint = expected.ExpectedNativeQuantityIndependentFingerprint
+        };
+        if (JsonSerializer.Serialize(comparable) != JsonSerializer.Serialize(expected))
+            throw new InvalidOperationException(
+                "Reviewed orders, executions, position or connection changed. Discard the unsent amendment and review again.");
+    }
+
+    private static OrderAmendmentPlan ReviewProtectionAmendment(
+        OrderIntent parent, OrderProtectionIntent replacement, OrderAmendmentChange change,
+        bool acknowledged, OrderRiskContext snapshot, bool targetLeg,
+        OrderAmendmentRiskTrace? trace = null)
+    {
+        if (replacement.State != OrderProtectionState.ObservedProtection || replacement.Plan.Exposure.Parent.Id != parent.Id)
+            throw new InvalidOperationException("Reconcile the replacement stop of this bracket before amending it.");
+        OrderCancellationPlan baseline = ReviewProtectionCancellation(replacement, acknowledged, snapshot, targetLeg);
+        BrokerOrder target = baseline.Target.Order;
+        try { OrderAmendmentContract.ValidateChange(target, change); }
+        catch (InvalidDataException exception) { throw new InvalidOperationException(exception.Message, exception); }
+        ObservedOrder[] owned = [.. snapshot.Ledger.Orders
+            .Where(item => item.Order.Account == target.Account
+                && (item.Order.OrderReference == parent.Id || item.Order.OrderReference == replacement.Id))
+            .OrderBy(item => item.Order.OrderId)];
+        ObservedOrder entry = owned.SingleOrDefault(item => item.Order.OrderId == parent.Plan.Reservation.FirstOrderId)
+            ?? throw new InvalidOperationException("The bracket entry is required to value the replacement stop.");
+        decimal projected;
+        if (change.TotalQuantity is decimal desiredTotal)
+        {
+            if (change.LimitPrice is not null || change.StopPrice is not null || change.TrailingAmount is not null)
+                throw new InvalidOperationException("Review price changes separately from exit quantity repair.");
+            ExitQuantityRepairReview repair = ExitQuantityRepairEvaluator.Evaluate(parent, snapshot);
+            if (repair.Steps.FirstOrDefault() is not { } step || step.DesiredTotal != desiredTotal)
+                throw new InvalidOperationException("Only the next calculated exit repair is allowed. Refresh and recalculate after each observed result.");
+            projected = repair.NominalStopRisk;
+            if (trace != null) trace.NominalStopRisk = projected;
+        }
+        else
+        {
+            ObservedOrder stop = targetLeg
+                ? owned.Single(item => item.Order.OrderId == OrderProtectionContract.OrderId(replacement.Plan, false))
+                : baseline.Target;
+            decimal stopPrice = targetLeg ? stop.Order.StopPrice ?? replacement.Plan.StopPrice : change.StopPrice ?? target.StopPrice ?? replacement.Plan.StopPrice;
+            decimal? trailing = targetLeg ? stop.Order.TrailingAmount : change.TrailingAmount ?? target.TrailingAmount;
+            if (targetLeg && change.LimitPrice is decimal limit
+                && (parent.Plan.Draft.Direction == OrderDirection.Buy ? limit <= stopPrice : limit >= stopPrice))
+                throw new InvalidOperationException("The target and stop must retain their directional price order.");
+            projected = OrderAmendmentRiskValidator.ValidateWorkingExitMarket(parent, stopPrice, trailing,
+                entry.ExecutionAveragePrice, baseline.Protection.OpenQuantity ?? 0m, snapshot, trace);
+        }
+        return new OrderAmendmentPlan(
+            baseline.ParentIntentId, baseline.Connection, baseline.TradingGeneration,
+            baseline.Target, baseline.AccountPosition, baseline.Protection,
+            acknowledged, baseline.ReviewedAtUtc, change, owned, projected)
+        {
+            ReplacementStop = replacement,
+            ReplacementRevision = 1 + snapshot.Ledger.Amendments
+                .Where(item => item.Plan.ReplacementStop?.Id == replacement.Id)
+                .Select(item => item.Plan.ReplacementRevision).DefaultIfEmpty(0).Max(),
+            OtherOrders = [.. snapshot.Ledger.Orders
+                .Where(item => item.ObservedInCurrentSnapshot && item.Order.Account == target.Account
+                    && item.Order.Instrument.ConId == target.Instrument.ConId && !owned.Contains(item))
+                .OrderBy(item => item.Order.ClientId).ThenBy(item => item.Order.OrderId)]
+        };
+    }
+
+    /// <summary>
+    /// Reviews the cancellation of one working leg of a transmitted bracket, found by its reserved
+    /// order id.
+    /// </summary>
+    private static OrderCancellationPlan ReviewCancellation(OrderIntent parent, int legOffset,
+        bool acknowledged, OrderRiskContext snapshot)
+    {
+        RequireLiquidationSnapshot(parent, snapshot);
+        if (parent.State is not (OrderIntentState.SentAwaitingBroker or OrderIntentState.Reconciled) || !acknowledged)
+            throw new InvalidOperationException(
+                "Select a transmitted bracket and acknowledge the risk of changing one linked order.");
+        if (legOffset is < 0 or > 2)
+            throw new InvalidOperationException("Select the entry, target or stop leg.");
+        var orderId = parent.Plan.Reservation.FirstOrderId + legOffset;
+        ObservedOrder[] matches = [.. snapshot.Ledger.Orders.Where(item =>
+            item.Order.Account == parent.Plan.Draft.Account && item.Order.OrderReference == parent.Id
+            && item.Order.OrderId == orderId && item.Order.ClientId == parent.Plan.Connection.ClientId)];
+        if (matches.Length != 1)
+            throw new InvalidOperationException("The exact bracket leg is absent or ambiguous; absence never proves cancellation.");
+        return ValidatedCancellation(new OrderCancellationPlan(parent.Id, BrokerConnectionIdentity.From(snapshot.Session),
+            snapshot.Ledger.Generation, matches[0], Position(parent, snapshot),
+            BracketProtectionEvaluator.Evaluate(parent, snapshot.Ledger), acknowledged, snapshot.NowUtc), snapshot);
+    }
+
+    /// <summary>
+    /// Reviews the cancellation of a reconciled replacement stop, or of its OCA target leg.
+    /// </summary>
+    private static OrderCancellationPlan ReviewProtectionCancellation(OrderProtectionIntent replacement,
+        bool acknowledged, OrderRiskContext snapshot, bool targetLeg)
+    {
+        var parent = replacement.Plan.Exposure.Parent;
+        RequireLiquidationSnapshot(parent, snapshot);
+        if (!acknowledged || !OrderProtectionContract.CanCancel(replacement))
+            throw new InvalidOperationException(
+                "Select a reconciled replacement stop and acknowledge that cancelling it removes protection.");
+        if (targetLeg && replacement.Plan.OcaTarget is null)
+            throw new InvalidOperationException("This replacement stop has no target leg.");
+        var orderId = OrderProtectionContract.OrderId(replacement.Plan, targetLeg);
+        ObservedOrder[] matches = [.. snapshot.Ledger.Orders.Where(item =>
+            item.Order.Account == parent.Plan.Draft.Account && item.Order.OrderReference == replacement.Id
+            && item.Order.OrderId == orderId && item.Order.ClientId == replacement.Plan.Exposure.Connection.ClientId)];
+        if (matches.Length != 1)
+            throw new InvalidOperationException("The exact replacement order is absent or ambiguous; absence never proves cancellation.");
+        return ValidatedCancellation(new OrderCancellationPlan(parent.Id, BrokerConnectionIdentity.From(snapshot.Session),
+            snapshot.Ledger.Generation, matches[0], Position(parent, snapshot),
+            BracketProtectionEvaluator.Evaluate(parent, snapshot.Ledger), acknowledged, snapshot.NowUtc)
+            { ReplacementStop = replacement }, snapshot);
+    }
+
+    private static OrderCancellationPlan ValidatedCancellation(OrderCancellationPlan plan, OrderRiskContext snapshot)
+    {
+        try
+        {
+            OrderCancellationContract.Validate(new OrderCancellationIntent
+            {
+                Id = "review", Plan = plan, State = OrderCancellationState.Prepared,
+                CreatedAtUtc = snapshot.NowUtc, UpdatedAtUtc = snapshot.NowUtc
+            });
+        }
+        catch (InvalidDataException exception)
+        {
+            throw new InvalidOperationException(exception.Message, exception);
+        }
+        return plan;
+    }
+
+    private static void RequireCancellationConsent(OrderCancellationPlan plan, PaperSessionConsent? consent)
+    {
+        if (consent is null || consent.Scope is not null || consent.Connection != plan.Connection
+            || consent.Account != plan.Target.Order.Account)
+            throw new InvalidOperationException("Confirm this exact paper account and connection before changing its orders.");
+    }
+
+    /// <summary>
+    /// Reconciliation reads only a complete order snapshot of the plan's account and connection.
+    /// </summary>
+    private static void RequireCancellationLedger(OrderCancellationPlan plan, OrderRiskContext snapshot)
+    {
+        var ledger = snapshot.Ledger;
+        if (ledger.Account != plan.Target.Order.Account || ledger.Connection != plan.Connection.Key
+            || ledger.State != TradingLedgerState.Ready || !ledger.OpenOrdersComplete
+            || !ledger.CompletedOrdersComplete || !ledger.ExecutionsComplete
+            || ledger.StartedAtUtc is not { } started || started > snapshot.NowUtc)
+            throw new InvalidOperationException("A complete current order snapshot of the exact account and connection is required.");
+    }
+
+    /// <summary>
+    /// Same broker order: permanent, client, order and parent ids, account, contract, side and
+    /// reference all match.
+    /// </summary>
+    private static bool SameOrderIdentity(BrokerOrder left, BrokerOrder right) =>
+        left.PermanentId == right.PermanentId && left.ClientId == right.ClientId && left.OrderId == right.OrderId
+        && left.ParentId == right.ParentId && left.Account == right.Account
+        && left.Instrument.ConId == right.Instrument.ConId && left.Side == right.Side
+        && left.OrderReference == right.OrderReference;
+
+    /// <summary>
+    /// The same order by its durable identity, whatever the temporary ids a reconnect gave it.
+    /// </summary>
+    internal static bool SameEconomicOrder(BrokerOrder left, BrokerOrder right) =>
+        left.PermanentId > 0 && left.PermanentId == right.PermanentId && left.Account == right.Account
+        && left.Instrument.ConId == right.Instrument.ConId && left.Side == right.Side;
+
+    /// <summary>
+    /// True when an OCA exit's fills cannot be told apart: no cumulative fill, or one that differs
+    /// from its effective executions.
+    /// </summary>
+    internal static bool BothOcaLegsIdentified(ObservedOrder order) =>
+        order.LastStatus?.Filled is not { } filled || filled != order.ExecutionQuantity;
+
+    public bool SupportsCancellation => cancellations is not null;
+
+    public IOrderCancellationStore Cancellations => cancellations
+        ?? throw new InvalidOperationException("Cancellation storage is not configured.");
+
+    public async Task<OrderCancellationIntent> PrepareCancellationAsync(
+        string parentIntentId, int legOffset, bool linkedOrderRiskAcknowledged,
+        CancellationToken cancellationToken = default)
+    {
+        await EnterCommandAsync(cancellationToken);
+        try
+        {
+            OrderIntent parent = await Get(parentIntentId, cancellationToken);
+            OrderRiskContext snapshot = await CancellationContext(null, cancellationToken);
+            return await CreateCancellationAsync(
+                ReviewCancellation(parent, legOffset, linkedOrderRiskAcknowledged, snapshot), cancellationToken);
+        }
+        finally { _gate.Release(); }
+    }
+
+    public async Task<OrderCancellationIntent> PrepareProtectionCancellationAsync(
+        string protectionId, bool acknowledged, CancellationToken token = default, bool targetLeg = false)
+    {
+        await EnterCommandAsync(token);
+        try
+        {
+            OrderProtectionIntent replacement = await Protection(protectionId, token);
+            OrderRiskContext snapshot = await CancellationContext(null, token);
+            return await CreateCancellationAsync(
+                ReviewProtectionCancellation(replacement, acknowledged, snapshot, targetLeg), token);
+        }
+        finally { _gate.Release(); }
+    }
+
+    private async Task<OrderCancellationIntent> CreateCancellationAsync(OrderCancellationPlan plan, CancellationToken token)
+    {
+        DateTimeOffset now = _time.GetUtcNow();
+        var intent = new OrderCancellationIntent
+        {
+            Id = "IBC-" + Guid.NewGuid().ToString("N"),
+            Plan = plan,
+            State = OrderCancellationState.Prepared,
+            CreatedAtUtc = now,
+            UpdatedAtUtc = now,
+            Message = "Cancellation prepared for review. No broker command has been sent."
+        };
+        await Cancellations.CreateAsync(intent, token);
+        return intent;
+    }
+
+    public Task<OrderCancellationIntent> SendCancellationAsync(string id, CancellationToken cancellationToken = default)
+        => SendCancellationCoreAsync(id, null, cancellationToken);
+
+    /// <summary>
+    /// Sends a scheduled close's cancellation only while a fresh scheduled review still selects
+    /// this exact order.
+    /// </summary>
+    public Task<OrderCancellationIntent> SendScheduledCancellationAsync(string id, ScheduledCloseTarget target,
+        CancellationToken cancellationToken = default)
+        => SendCancellationCoreAsync(id, target, cancellationToken);
+
+    private async Task<OrderCancellationIntent> SendCancellationCoreAsync(string id, ScheduledCloseTarget? target,
+        CancellationToken cancellationToken)
+    {
+        await EnterCommandAsync(cancellationToken);
+        try
+        {
+            OrderCancellationIntent intent = await Cancellation(id, cancellationToken);
+            if (intent.State != OrderCancellationState.Prepared)
+                throw new InvalidOperationException("This cancellation was already claimed or resolved. Reconcile it; never resend it.");
+            PaperSessionConsent? confirmation = Consent;
+            RequireCancellationConsent(intent.Plan, confirmation);
+            await CheckCancellationUnchanged(intent, target, cancellationToken);
+            DateTimeOffset now = _time.GetUtcNow();
+            OrderCancellationIntent claimed = intent with
+            {
+                State = OrderCancellationState.TransmissionClaimed,
+                TransmissionClaimedAtUtc = now,
+                UpdatedAtUtc = now,
+                PaperConfirmation = confirmation,
+                Message = "Cancellation claimed durably. An interruption now requires broker reconciliation."
+            };
+            await Cancellations.TransitionAsync(claimed, OrderCancellationState.Prepared, cancellationToken);
+            var invoked = false;
+            try
+            {
+                cancellationToken.ThrowIfCancellationRequested();
+                await CheckCancellationUnchanged(intent, target, cancellationToken);
+                if (Consent != confirmation)
+                    throw new InvalidOperationException("Paper confirmation expired or was disabled before cancellation.");
+                invoked = true;
+                await broker.CancelOrderAsync(intent.Id, intent.Plan, cancellationToken);
+                OrderCancellationIntent sent = claimed with
+                {
+                    State = OrderCancellationState.SentAwaitingBroker,
+                    UpdatedAtUtc = _time.GetUtcNow(),
+                    Message = "Native cancel call returned. Refresh IB orders; a cancel request does not prove the order stopped working."
+                };
+                await Cancellations.TransitionAsync(sent, OrderCancellationState.TransmissionClaimed, CancellationToken.None);
+                return sent;
+            }
+            catch (Exception exception)
+            {
+                Disarm();
+                OrderCancellationIntent failed = claimed with
+                {
+                    State = invoked ? OrderCancellationState.Uncertain : OrderCancellationState.StoppedBeforeSend,
+                    UpdatedAtUtc = _time.GetUtcNow(),
+                    Message = (invoked ? "Cancellation outcome uncertain. Reconcile with IB. " : "Stopped before the transport call. ")
+                        + exception.Message
+                };
+                try { await Cancellations.TransitionAsync(failed, OrderCancellationState.TransmissionClaimed, CancellationToken.None); }
+                catch { }
+                throw new InvalidOperationException(failed.Message, exception);
+            }
+        }
+        finally { _gate.Release(); }
+    }
+
+    public async Task<OrderCancellationIntent> DiscardCancellationAsync(string id, CancellationToken cancellationToken = default)
+    {
+        await EnterCommandAsync(cancellationToken);
+        try
+        {
+            OrderCancellationIntent intent = await Cancellation(id, cancellationToken);
+            if (intent.State != OrderCancellationState.Prepared)
+                throw new InvalidOperationException("Only a never-claimed cancellation can be discarded.");
+            OrderCancellationIntent discarded = intent with
+            {
+                State = OrderCancellationState.Discarded,
+                UpdatedAtUtc = _time.GetUtcNow(),
+                Message = "Unsent cancellation discarded. No order was cancelled by this request."
+            };
+            await Cancellations.TransitionAsync(discarded, OrderCancellationState.Prepared, cancellationToken);
+            return discarded;
+        }
+        finally { _gate.Release(); }
+    }
+
+    /// <summary>
+    /// Settles a sent or uncertain cancellation from a snapshot that started after its claim: the
+    /// exact order must be reported cancelled or filled.
+    /// </summary>
+    public async Task<OrderCancellationIntent> ReconcileCancellationAsync(string id, CancellationToken cancellationToken = default)
+    {
+        await EnterCommandAsync(cancellationToken);
+        try
+        {
+            OrderCancellationIntent intent = await Cancellation(id, cancellationToken);
+            if (!intent.IsPending || intent.State == OrderCancellationState.Prepared)
+                throw new InvalidOperationException("Select a transmitted or uncertain cancellation.");
+            OrderRiskContext snapshot = await WithStoredIntents(cancellationToken);
+            RequireCancellationLedger(intent.Plan, snapshot);
+            if (intent.TransmissionClaimedAtUtc is null || snapshot.Ledger.StartedAtUtc <= intent.TransmissionClaimedAtUtc)
+                throw new InvalidOperationException("Refresh and complete the broker snapshot after this cancellation attempt.");
+            BrokerOrder expected = intent.Plan.Target.Order;
+            ObservedOrder[] matches = [.. snapshot.Ledger.Orders.Where(item =>
+                item.ObservedInCurrentSnapshot && item.Order.PermanentId == expected.PermanentId)];
+            if (matches.Length != 1 || !SameOrderIdentity(matches[0].Order, expected))
+                throw new InvalidOperationException("The exact order is absent or rebound. No resend is allowed.");
+            ObservedOrder observed = matches[0];
+            string state = observed.Order.Completed ? observed.Order.Status : observed.LastStatus?.Status ?? "";
+            OrderCancellationState result = state switch
+            {
+                "Cancelled" or "ApiCancelled" => OrderCancellationState.ConfirmedCancelled,
+                "Filled" => OrderCancellationState.FilledBeforeCancellation,
+                _ => throw new InvalidOperationException("IB has not reported the order cancelled or filled. A pending cancel or absence is not confirmation.")
+            };
+            OrderCancellationIntent reconciled = intent with
+            {
+                State = result,
+                UpdatedAtUtc = _time.GetUtcNow(),
+                Message = result == OrderCancellationState.ConfirmedCancelled
+                    ? "IB reports the exact order cancelled. Fills before the cancellation remain; inspect executions and protection."
+                    : "The exact order filled before it could be cancelled. Inspect the resulting exposure."
+            };
+            await Cancellations.TransitionAsync(reconciled, intent.State, cancellationToken);
+            return reconciled;
+        }
+        finally { _gate.Release(); }
+    }
+
+    private async Task CheckCancellationUnchanged(OrderCancellationIntent intent, ScheduledCloseTarget? target,
+        CancellationToken token)
+    {
+        if (target is not null) await CheckScheduledCancellationAsync(intent, target, token);
+        OrderRiskContext snapshot = await CancellationContext(intent.Id, token);
+        OrderCancellationPlan plan = intent.Plan;
+        OrderIntent parent = await Get(plan.ParentIntentId, token);
+        OrderCancellationPlan current = plan.ReplacementStop is { } stop
+            ? ReviewProtectionCancellation(await Protection(stop.Id, token), plan.LinkedOrderRiskAcknowledged, snapshot,
+                OrderProtectionContract.IsTarget(stop.Plan, plan.Target.Order))
+            : ReviewCancellation(parent, plan.Target.Order.OrderId - parent.Plan.Reservation.FirstOrderId,
+                plan.LinkedOrderRiskAcknowledged, snapshot);
+        if (current.Connection.Key != plan.Connection.Key || current.TradingGeneration != plan.TradingGeneration
+            || current.AccountPosition != plan.AccountPosition
+            || JsonSerializer.Serialize(current.Target) != JsonSerializer.Serialize(plan.Target))
+            throw new InvalidOperationException(
+                "Reviewed order, position or connection changed. Discard the unsent cancellation and review again.");
+    }
+
+    /// <summary>
+    /// A cancellation waits for every other pending command on the account; its own record is
+    /// excluded by id.
+    /// </summary>
+    private async Task<OrderRiskContext> CancellationContext(string? ownId, CancellationToken token)
+    {
+        OrderRiskContext snapshot = await WithStoredIntents(token);
+        string account = snapshot.Ledger.Account;
+        if (snapshot.Ledger.Cancellations.Any(item => item.Id != ownId && item.IsPending
+                && item.Plan.Target.Order.Account == account)
+            || snapshot.Ledger.Amendments.Any(item => item.IsPending && item.Plan.Target.Order.Account == account)
+            || snapshot.Ledger.Liquidations.Any(item => item.IsPending && item.Plan.Parent.Plan.Draft.Account == account)
+            || snapshot.Ledger.Protections.Any(item => item.IsPending && item.Plan.Exposure.Parent.Plan.Draft.Account == account))
+            throw new InvalidOperationException("Resolve other prepared or unresolved account commands before cancelling an order.");
+        return snapshot with
+        {
+            Ledger = snapshot.Ledger with
+            {
+                Cancellations = [.. snapshot.Ledger.Cancellations.Where(item => item.Id != ownId)]
+            }
+        };
+    }
+
+    private async Task<OrderCancellationIntent> Cancellation(string id, CancellationToken token)
+        => await Cancellations.GetAsync(id, token)
+            ?? throw new InvalidOperationException("Cancellation not found.");
 }

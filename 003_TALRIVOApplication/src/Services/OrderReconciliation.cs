@@ -26,8 +26,8 @@ public static class OrderReconciliation
         var first = intent.Plan.Reservation.FirstOrderId;
         if (!Enum.IsDefined(method))
             throw new InvalidDataException("Unsupported reconciliation method.");
-        var selectableState = intent.State is OrderIntentState.Submitted or OrderIntentState.Claimed
-            or OrderIntentState.ManualReviewRequired;
+        var selectableState = intent.State is OrderIntentState.SentAwaitingBroker or OrderIntentState.TransmissionClaimed
+            or OrderIntentState.Uncertain;
         if (!selectableState)
             reasons.Add("Select a submitted or uncertain intention.");
         // The snapshot must come from the same connection and account, start after both the
@@ -36,7 +36,7 @@ public static class OrderReconciliation
         var evidenceCurrent = session.State == BrokerConnectionState.Connected
             && session.ConnectedAtUtc.HasValue
             && BrokerConnectionIdentity.From(session).Key == intent.Plan.Connection.Key
-            && ledger.State == TradingLedgerState.Synchronized
+            && ledger.State == TradingLedgerState.Ready
             && ledger.OpenOrdersComplete && ledger.CompletedOrdersComplete
             && ledger.ExecutionsComplete && ledger.Account == draft.Account
             && ledger.Connection == intent.Plan.Connection.Key
@@ -78,8 +78,8 @@ public static class OrderReconciliation
                   || o.Order.Quantity is null or <= 0m || o.Order.Quantity > draft.Quantity))
             reasons.Add("Observed bracket links, sides or quantities differ from the prepared structure.");
         BracketProtectionAssessment? bracket = null;
-        if (method == OrderReconciliationMethod.AutomaticBrokerEvidence) {
-            if (intent.State != OrderIntentState.Submitted)
+        if (method == OrderReconciliationMethod.AutomaticProtectedBracketV1) {
+            if (intent.State != OrderIntentState.SentAwaitingBroker)
                 reasons.Add("Claimed or uncertain submissions require explicit operator reconciliation.");
             if (!(!(ledger.StartedAtUtc > now)
                   && (ledger.LastReceivedAtUtc.HasValue
@@ -170,7 +170,7 @@ public static class OrderReconciliation
         CombinedPaperContract.ValidateSource(intent);
         var proof = intent.Reconciliation;
         if (proof is null) return;
-        if (intent.State != OrderIntentState.Canceled || proof.Ledger.Intents.Count != 0
+        if (intent.State != OrderIntentState.Discarded || proof.Ledger.Intents.Count != 0
             || proof.Ledger.Journal.Count != 0 || proof.Ledger.RiskRejections.Count != 0
             || proof.Ledger.AmendmentRiskChecks is not null
             || proof.Ledger.StrategyPaperRuns is not null || proof.Ledger.ScheduledCloses.Count != 0
@@ -215,7 +215,7 @@ public static class OrderReconciliation
     public static void ValidateEvent(TradingEvent item)
     {
         // Events of other kinds, or without evidence, are skipped.
-        if (item.Kind != TradingEventKind.ManualReconciliationRecorded
+        if (item.Kind != TradingEventKind.OrderIntentChanged
             || item.Intent?.Reconciliation is null) return;
         Validate(item.Intent);
         // The event must carry the proof's time, account and connection.

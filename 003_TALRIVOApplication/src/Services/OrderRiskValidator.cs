@@ -48,13 +48,13 @@ public static class OrderRiskValidator
             reasons.Add("The expected account is not announced by the connected broker.");
         // A snapshot started before the current connection came up belongs to an earlier session
         // and is rejected.
-        if (portfolio.State != PortfolioState.Loaded || !portfolio.AccountReady || !portfolio.ValuesComplete || !portfolio.PositionsComplete
+        if (portfolio.State != PortfolioState.Ready || !portfolio.AccountReady || !portfolio.ValuesComplete || !portfolio.PositionsComplete
             || portfolio.Account != draft.Account || portfolio.Connection != connection
             || portfolio.StartedAtUtc is null || portfolio.StartedAtUtc < session.ConnectedAtUtc)
             reasons.Add("Load a complete portfolio for this account and connection.");
         if (portfolio.LastReceivedAtUtc is not { } valueTime || context.NowUtc - valueTime > policy.MaxAccountAge || valueTime > context.NowUtc)
             reasons.Add("Account data is missing, stale or future-dated.");
-        if (ledger.State != TradingLedgerState.Loaded || !ledger.OpenOrdersComplete || !ledger.CompletedOrdersComplete || !ledger.ExecutionsComplete
+        if (ledger.State != TradingLedgerState.Ready || !ledger.OpenOrdersComplete || !ledger.CompletedOrdersComplete || !ledger.ExecutionsComplete
             || ledger.Account != draft.Account || ledger.Connection != connection
             || ledger.StartedAtUtc is null || ledger.StartedAtUtc < session.ConnectedAtUtc)
             reasons.Add("Refresh the complete order/execution snapshot for this account and connection.");
@@ -98,8 +98,8 @@ public static class OrderRiskValidator
         var quote = market?.Quote;
         // Any missing piece of the book makes the quote unusable. An ask equal to the bid is
         // allowed, but a crossed book is rejected.
-        if (market is null || !market.IsSubscribed || market.IsStale || market.QuoteStatus.State != InstrumentFeedStateKind.Observed
-            || quote is null || !QuoteFreshness.Book(quote, context.NowUtc, policy.MaxQuoteAge) || quote.HaltState != TradingHaltState.TradingAllowed
+        if (market is null || !market.IsSubscribed || market.IsStale || market.QuoteStatus.State != InstrumentFeedStateKind.Live
+            || quote is null || !QuoteFreshness.Book(quote, context.NowUtc, policy.MaxQuoteAge) || quote.HaltState != TradingHaltState.NotHalted
             || quote.Bid <= 0m || quote.Ask < quote.Bid || quote.AskSize <= 0m || quote.BidSize <= 0m)
             reasons.Add("A fresh live bid/ask with sizes and a known non-halted status is required.");
         if (quote is not null && QuoteFreshness.MissingBookComponents(quote, context.NowUtc, policy.MaxQuoteAge) is { Count: > 0 } stale)

@@ -39,10 +39,10 @@ public static class PortfolioEquityHistory
                     var key = (portfolio.Account, portfolio.Generation);
                     // Connection bindings are tracked per account and generation, so an event only
                     // counts once its own generation has been bound to the requested connection.
-                    if (portfolio.Kind == PortfolioEventKind.ConnectionChanged) connections[key] = portfolio.Connection;
+                    if (portfolio.Kind == PortfolioEventKind.ConnectionRestored) connections[key] = portfolio.Connection;
                     // A ConnectionChanged onto the requested connection is kept even for another
                     // account, so that the account switch later breaks continuity.
-                    if (portfolio.Kind == PortfolioEventKind.ConnectionChanged && portfolio.Connection == connection ||
+                    if (portfolio.Kind == PortfolioEventKind.ConnectionRestored && portfolio.Connection == connection ||
                         (portfolio.Account == account && connections.GetValueOrDefault(key) == connection))
                         inputs.Add(new PortfolioEquityInput(portfolio, item.AvailableAtUtc));
                 }
@@ -89,12 +89,12 @@ public static class PortfolioEquityHistory
             coordinator.Apply(new ReplayEvent{ Kind = ReplayEventKind.Portfolio, Sequence = ordinal, AvailableAtUtc = portfolioEvent.ReceivedAtUtc, SourceRecordingId = input.SourceRecordingId, Portfolio = portfolioEvent });
             current = coordinator.Snapshot().Where(row => row.Portfolio.Account == input.Account && row.Portfolio.Connection == input.Connection)
                 .Select(row => row.Portfolio).FirstOrDefault();
-            if (portfolioEvent.Kind == PortfolioEventKind.ConnectionChanged) Break(available, portfolioEvent.Account == input.Account ? "New account snapshot; continuity must be re-established." : "Another account was selected on this connection.");
+            if (portfolioEvent.Kind == PortfolioEventKind.ConnectionRestored) Break(available, portfolioEvent.Account == input.Account ? "New account snapshot; continuity must be re-established." : "Another account was selected on this connection.");
             // Nothing is recorded while the account snapshot is incomplete. Only the change from
             // complete to incomplete opens a new segment.
-            if (current?.State != PortfolioState.Complete)
+            if (current?.State != PortfolioState.Ready)
             {
-                if (previous?.State == PortfolioState.Complete) Break(available, "Account snapshot is unavailable or incomplete.");
+                if (previous?.State == PortfolioState.Ready) Break(available, "Account snapshot is unavailable or incomplete.");
                 continue;
             }
             if (portfolioEvent.Generation != current.Generation || portfolioEvent.Account != input.Account) continue;
@@ -105,10 +105,10 @@ public static class PortfolioEquityHistory
             // Once the snapshot is already complete, only a NetLiquidation update from this event
             // counts. On the first complete snapshot, every NetLiquidation value it holds is taken
             // as the starting set.
-            var observationValues = previous?.State == PortfolioState.Complete
+            var observationValues = previous?.State == PortfolioState.Ready
                 ? portfolioEvent.Kind == PortfolioEventKind.AccountValue && portfolioEvent.Value?.Key == "NetLiquidation" ? [portfolioEvent.Value] : Enumerable.Empty<AccountValue>()
                 : current.Values.Where(value => value.Key == "NetLiquidation");
-            if (previous?.State != PortfolioState.Complete && !observationValues.Any()) Break(available, "Complete snapshot contains no NetLiquidation observation.");
+            if (previous?.State != PortfolioState.Ready && !observationValues.Any()) Break(available, "Complete snapshot contains no NetLiquidation observation.");
             foreach (var value in observationValues)
             {
                 // A value is rejected if its number doesn't match its raw text, it arrives after
@@ -130,7 +130,7 @@ public static class PortfolioEquityHistory
         }
         // The conditions are checked in order of precedence, so the first one that fails decides
         // the status text.
-        string status = current?.State != PortfolioState.Complete ? "Last account state is unavailable or incomplete; historical observations only."
+        string status = current?.State != PortfolioState.Ready ? "Last account state is unavailable or incomplete; historical observations only."
             : points.Count == 0 ? "No usable NetLiquidation observation in the captured prefix."
             : input.PositionUtc - points[^1].ValueReceivedAtUtc > gap ? "Last NetLiquidation observation is older than the configured gap; no value is extrapolated."
             : peaks.Count == 0 ? "Last NetLiquidation observation is unusable; historical observations only." : "Observed account value at the captured prefix; cash-flow effects are not separated.";

@@ -22,7 +22,7 @@ public static class PortfolioProjection
 
     public static PortfolioSnapshot Apply(PortfolioSnapshot snapshot, PortfolioEvent item)
     {
-        if (item.Kind == PortfolioEventKind.Started)
+        if (item.Kind == PortfolioEventKind.SnapshotStarted)
         {
             return new PortfolioSnapshot
             {
@@ -36,26 +36,26 @@ public static class PortfolioProjection
         }
 
         if (snapshot.Generation != item.Generation || snapshot.Account != item.Account ||
-            snapshot.State is PortfolioState.Idle or PortfolioState.Disabled)
+            snapshot.State is PortfolioState.Empty)
         {
             return snapshot;
         }
 
-        if (item.Kind == PortfolioEventKind.ReconciliationPending)
+        if (item.Kind == PortfolioEventKind.Reconciliation)
         {
-            return snapshot with { State = PortfolioState.Stale, Message = "Waiting for the recorded reconciliation snapshot." };
+            return snapshot with { State = PortfolioState.Unavailable, Message = "Waiting for the recorded reconciliation snapshot." };
         }
 
-        if (item.Kind is PortfolioEventKind.Invalidated or PortfolioEventKind.Failed)
+        if (item.Kind is PortfolioEventKind.Invalidated or PortfolioEventKind.Error)
         {
             return snapshot with
             {
-                State = item.Kind == PortfolioEventKind.Failed ? PortfolioState.Error : PortfolioState.Stale,
+                State = item.Kind == PortfolioEventKind.Error ? PortfolioState.Faulted : PortfolioState.Unavailable,
                 Message = item.Message
             };
         }
 
-        if (snapshot.State is PortfolioState.Stale or PortfolioState.Error)
+        if (snapshot.State is PortfolioState.Unavailable or PortfolioState.Faulted)
         {
             return snapshot;
         }
@@ -123,15 +123,15 @@ public static class PortfolioProjection
                     };
                 break;
 
-            case PortfolioEventKind.AccountEnd:
+            case PortfolioEventKind.ValuesComplete:
                 next = next with { ValuesComplete = true };
                 break;
 
-            case PortfolioEventKind.PositionEnd:
+            case PortfolioEventKind.PositionsComplete:
                 next = next with { PositionsComplete = true, PositionsCompletedAtUtc = item.ReceivedAtUtc };
                 break;
 
-            case PortfolioEventKind.Rejected:
+            case PortfolioEventKind.Error:
                 return snapshot;
 
             default:
@@ -142,7 +142,7 @@ public static class PortfolioProjection
         {
             return next with
             {
-                State = PortfolioState.Stale,
+                State = PortfolioState.Unavailable,
                 CompletedAtUtc = null,
                 Message = "IB reports that the account is not ready. Refresh after the broker reset completes."
             };
@@ -151,7 +151,7 @@ public static class PortfolioProjection
         var complete = next.ValuesComplete && next.PositionsComplete && next.AccountReady;
         return next with
         {
-            State = complete ? PortfolioState.Complete : PortfolioState.Loading,
+            State = complete ? PortfolioState.Ready : PortfolioState.Loading,
             CompletedAtUtc = complete ? next.CompletedAtUtc ?? item.ReceivedAtUtc : null,
             Message = complete
                 ? "Initial account values and positions received. Subsequent changes are streamed by IB."
@@ -163,7 +163,7 @@ public static class PortfolioProjection
     public static string BrokerPnlStatus(PortfolioSnapshot snapshot, BrokerPnl pnl, DateTimeOffset now)
     {
         if (pnl is null) return "No recorded P&L response.";
-        if (snapshot.State is not (PortfolioState.Loading or PortfolioState.Complete))
+        if (snapshot.State is not (PortfolioState.Loading or PortfolioState.Ready))
             return "Historical / unavailable account snapshot.";
         if (pnl.State == BrokerPnlState.Unavailable)
             return "Unavailable: " + pnl.Message;
@@ -196,7 +196,7 @@ public static class PortfolioProjection
 
         var quote = runtime?.Quote;
         if (quote is null || !runtime.IsSubscribed || runtime.IsStale
-            || runtime.QuoteStatus.State != InstrumentFeedStateKind.Streaming
+            || runtime.QuoteStatus.State != InstrumentFeedStateKind.Live
             || !QuoteFreshness.Last(quote, now, TimeSpan.FromSeconds(30)) || quote.Last <= 0
             || stockMultiplier is null || stockMultiplier <= 0 || currency.Length == 0
             || !string.Equals(runtime.Instrument.Currency, currency, StringComparison.Ordinal))

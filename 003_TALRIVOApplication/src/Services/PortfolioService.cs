@@ -41,12 +41,12 @@ public sealed class PortfolioService(
             {
                 return snapshot with
                 {
-                    State = ShutdownError is null ? Domain.PortfolioState.ReadOnly : Domain.PortfolioState.Failed,
+                    State = ShutdownError is null ? Domain.PortfolioState.Unavailable : Domain.PortfolioState.Faulted,
                     Message = ShutdownError is { } error ? $"Capture shutdown failed: {error.Message}" : "Capture is stopping; recorded values are historical."
                 };
             }
-            return snapshot.State is Domain.PortfolioState.Ready or Domain.PortfolioState.Partial && source.Snapshot.State != Domain.BrokerConnectionState.Connected
-                ? snapshot with { State = Domain.PortfolioState.ReadOnly, Message = "IB connection unavailable. Displayed rows are last known values." }
+            return snapshot.State is Domain.PortfolioState.Ready or Domain.PortfolioState.Loading && source.Snapshot.State != Domain.BrokerConnectionState.Connected
+                ? snapshot with { State = Domain.PortfolioState.Unavailable, Message = "IB connection unavailable. Displayed rows are last known values." }
                 : snapshot;
         }
     }
@@ -128,7 +128,7 @@ public sealed class PortfolioService(
             // The last saved snapshot is loaded before subscribing, so the first Ready projection
             // of this generation has something to reconcile against.
             _previous = await store.LoadSnapshotAsync(_selected, connection, token);
-            await store.AppendAsync(new() { Account = _selected, Generation = _snapshot.Generation, Connection = connection, Kind = Domain.PortfolioEventKind.Start, ReceivedAtUtc = _clock.GetUtcNow() }, token);
+            await store.AppendAsync(new() { Account = _selected, Generation = _snapshot.Generation, Connection = connection, Kind = Domain.PortfolioEventKind.SnapshotStarted, ReceivedAtUtc = _clock.GetUtcNow() }, token);
             await source.SubscribePortfolioAsync(_selected, _snapshot.Generation, token);
             LastError = "";
         }
@@ -159,7 +159,7 @@ public sealed class PortfolioService(
                         throw new InvalidDataException("Portfolio callback has no known capture generation.");
                     else continue;
                     if (item.Account != _snapshot.Account || item.Generation != _snapshot.Generation) continue;
-                    if (item.Kind == Domain.PortfolioEventKind.WatchdogExpired)
+                    if (item.Kind == Domain.PortfolioEventKind.Invalidated)
                     {
                         // The watchdog resubscribes with a fresh generation unless shutdown has
                         // begun, when a new capture would outlive the reader.
@@ -199,7 +199,7 @@ public sealed class PortfolioService(
                 LastError = error.Message;
                 // Snapshot is read through the property, so the failure message is layered on top
                 // of any read-only or stopping state it already reports.
-                Volatile.Write(ref _snapshot, Snapshot with { State = Domain.PortfolioState.Failed, Message = "Portfolio journal/stream failed: " + error.Message });
+                Volatile.Write(ref _snapshot, Snapshot with { State = Domain.PortfolioState.Faulted, Message = "Portfolio journal/stream failed: " + error.Message });
                 try
                 {
                     await InvalidateCoreAsync(Domain.PortfolioEventKind.Error, "Portfolio journal/stream failed: " + error.Message, CancellationToken.None);
@@ -255,7 +255,7 @@ public sealed class PortfolioService(
                 // Only Loading and Ready are invalidated, so repeated ticks while disconnected
                 // record one SessionLost rather than one per second.
                 if (_snapshot.State is Domain.PortfolioState.Loading or Domain.PortfolioState.Ready)
-                    await InvalidateCoreAsync(Domain.PortfolioEventKind.SessionLost, "IB connection/account unavailable. Displayed rows are last known values.", cancellationToken);
+                    await InvalidateCoreAsync(Domain.PortfolioEventKind.Invalidated, "IB connection/account unavailable. Displayed rows are last known values.", cancellationToken);
                 // Clearing the epoch makes the first tick after reconnect see a mismatch and
                 // resubscribe.
                 _epoch = "";
@@ -277,7 +277,7 @@ public sealed class PortfolioService(
         catch (Exception error) when (error is not OperationCanceledException)
         {
             LastError = error.Message;
-            _snapshot = _snapshot with { State = Domain.PortfolioState.Failed, Message = error.Message };
+            _snapshot = _snapshot with { State = Domain.PortfolioState.Faulted, Message = error.Message };
         }
         finally { _gate.Release(); }
     }
@@ -360,7 +360,7 @@ public sealed class PortfolioService(
                 await _gate.WaitAsync();
                 // The drained capture is closed with a SessionLost event so the journal records
                 // where it ended.
-                try { if (_snapshot.Generation.Length > 0) await InvalidateCoreAsync(Domain.PortfolioEventKind.SessionLost, "Portfolio capture stopped after draining accepted events.", CancellationToken.None); }
+                try { if (_snapshot.Generation.Length > 0) await InvalidateCoreAsync(Domain.PortfolioEventKind.Invalidated, "Portfolio capture stopped after draining accepted events.", CancellationToken.None); }
                 finally { _gate.Release(); }
                 CaptureDrainCompleted = true;
             }

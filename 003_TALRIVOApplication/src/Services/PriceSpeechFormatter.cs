@@ -22,14 +22,14 @@ public sealed class PriceSpeechFormatter
         // speech.
         decimal value = voice.ValueMode switch
         {
-            QuoteVoiceValueMode.DailyChangePoints
+            QuoteVoiceValueMode.DeltaPoints
                 => quote.PreviousClose is > 0 ? quote.Last - quote.PreviousClose.Value : 0m,
-            QuoteVoiceValueMode.DailyChangePercent
+            QuoteVoiceValueMode.DeltaPercent
                 => quote.PreviousClose is > 0 ? (quote.Last - quote.PreviousClose.Value) / quote.PreviousClose.Value * 100m : 0m,
             _ => quote.Last
         };
         // A zero change is not spoken, but a zero last price still is.
-        if (value == 0m && voice.ValueMode != QuoteVoiceValueMode.LastPrice)
+        if (value == 0m && voice.ValueMode != QuoteVoiceValueMode.Last)
         {
             return string.Empty;
         }
@@ -47,8 +47,8 @@ public sealed class PriceSpeechFormatter
         {
             string unit = voice.ValueMode switch
             {
-                QuoteVoiceValueMode.DailyChangePoints => "points",
-                QuoteVoiceValueMode.DailyChangePercent => "pour cent",
+                QuoteVoiceValueMode.DeltaPoints => "points",
+                QuoteVoiceValueMode.DeltaPercent => "pour cent",
                 _ => ResolveUnit(state.Instrument.Currency)
             };
             if (!string.IsNullOrWhiteSpace(unit))

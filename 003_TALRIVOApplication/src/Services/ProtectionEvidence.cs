@@ -42,7 +42,7 @@ public static partial class ProtectionEvidence
             // trail; a field the amendment left null keeps the target order's value.
             var amendment = ledger.Amendments
                 .Where(item => item.Plan.ReplacementStop?.Id == intent.Id
-                               && item.State == OrderAmendmentState.Applied)
+                               && item.State == OrderAmendmentState.ObservedRequestedParameters)
                 .OrderByDescending(item => item.Plan.ReplacementRevision)
                 .FirstOrDefault();
             var expectedStop = amendment is not null
@@ -113,6 +113,62 @@ public static partial class ProtectionEvidence
         }
         return result;
     }
+}
+
+public static partial class ProtectionEvidence
+{
+    /// <summary>
+    /// The stop and target of an OCA replacement, each found exactly once by reference or reserved
+    /// id. Both must share one OCA group, oppose the entry, size the full exposure and carry fills
+    /// that agree with their executions; requireWorking also refuses a terminal leg.
+    /// </summary>
+    public static IReadOnlyList<ObservedOrder> OcaOrders(
+        OrderProtectionIntent intent,
+        TradingLedgerSnapshot ledger,
+        bool requireWorking)
+    {
+        var plan = intent.Plan;
+        var target = plan.OcaTarget ?? throw new InvalidOperationException("This protection has no OCA target.");
+        var draft = plan.Exposure.Parent.Plan.Draft;
+        var clientId = plan.Exposure.Connection.ClientId;
+        ObservedOrder Leg(int orderId)
+        {
+            var claim = ledger.Orders.Where(item => item.Order.ClientId == clientId && item.Order.OrderId == orderId
+                && (item.Order.OrderReference == intent.Id || string.IsNullOrEmpty(item.Order.OrderReference))).ToArray();
+            if (claim.Length != 1)
+                throw new InvalidOperationException(
+                    "A previously claimed OCA exit is absent or ambiguous; absence never proves non-transmission.");
+            return claim[0];
+        }
+        ObservedOrder[] legs = [Leg(plan.Exposure.Reservation.FirstOrderId), Leg(target.Reservation.FirstOrderId)];
+        var side = draft.Direction == OrderDirection.Buy ? "SELL" : "BUY";
+        if (string.IsNullOrEmpty(legs[0].Order.OcaGroup) || legs.Any(item =>
+                item.Order.OcaGroup != legs[0].Order.OcaGroup || item.Order.Side != side
+                || item.Order.Account != draft.Account || item.Order.Instrument.ConId != draft.Instrument.ConId
+                || item.Order.Quantity != plan.Exposure.Quantity
+                || item.LastStatus?.Filled is not { } filled || filled != item.ExecutionQuantity
+                || requireWorking && OrderLiquidationContract.Terminal(item)))
+            throw new InvalidOperationException(
+                "OCA exit identity, group, quantity or cumulative fills disagree.");
+        return legs;
+    }
+
+    /// <summary>
+    /// The quantity an exit still works: nothing once terminal, otherwise its reported remaining.
+    /// </summary>
+    public static decimal OwnedRemaining(ObservedOrder order) =>
+        OrderLiquidationContract.Terminal(order) ? 0m : order.LastStatus?.Remaining ?? 0m;
+}
+
+/// <summary>
+/// Checks on the OCA exits observed after a replacement amendment.
+/// </summary>
+internal static class ProtectionOrderContract
+{
+    /// <summary>
+    /// An exit not seen in the current snapshot leaves the amended risk unproven.
+    /// </summary>
+    public static bool RiskAllowed(ObservedOrder order) => !order.ObservedInCurrentSnapshot;
 }
 
 /// <summary>

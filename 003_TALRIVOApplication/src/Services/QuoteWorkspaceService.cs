@@ -202,6 +202,33 @@ public sealed partial class QuoteWorkspaceService : IQuoteWorkspaceService, IAsy
         }
     }
 
+    /// <summary>
+    /// Subscribes each enabled market-pulse role as a system instrument; a role that cannot be
+    /// resolved or subscribed is reported and skipped.
+    /// </summary>
+    private async Task SubscribeMarketPulseAsync(MarketPulseLayoutDocument pulse, CancellationToken cancellationToken)
+    {
+        foreach (var item in pulse.Items.Where(item => item.Enabled).OrderBy(item => item.DisplayOrder))
+        {
+            var instrument = await ResolveMarketPulseInstrumentAsync(item, cancellationToken);
+            if (instrument is null)
+            {
+                await RecordMarketPulseDiagnosticAsync(item.Role, "No contract could be resolved.", BrokerDiagnosticSeverity.Warning, cancellationToken);
+                continue;
+            }
+
+            try
+            {
+                await SubscribeAsync(instrument, cancellationToken);
+                _runtime.SetInstrumentRole(instrument.StableKey, true);
+            }
+            catch (Exception exception) when (exception is not OperationCanceledException)
+            {
+                await RecordMarketPulseDiagnosticAsync(item.Role, "Subscription failed: " + exception.Message, BrokerDiagnosticSeverity.Warning, cancellationToken);
+            }
+        }
+    }
+
     private async Task<ResolvedInstrument?> ResolveMarketPulseInstrumentAsync(MarketPulseItemDefinition item, CancellationToken cancellationToken)
     {
         // A market-pulse item that is already resolved and tracked by the runtime reuses that
@@ -243,7 +270,7 @@ public sealed partial class QuoteWorkspaceService : IQuoteWorkspaceService, IAsy
             await _diagnostics.RecordAsync(new IBrokerDiagnosticsEvent
             {
                 TimestampUtc = DateTimeOffset.UtcNow,
-                Severity = BrokerDiagnosticSeverity.Debug,
+                Severity = BrokerDiagnosticSeverity.Trace,
                 Kind = BrokerDiagnosticKind.Market,
                 Source = "market-pulse",
                 InstrumentKey = seed.StableKey,
@@ -270,7 +297,7 @@ public sealed partial class QuoteWorkspaceService : IQuoteWorkspaceService, IAsy
         }
         catch (Exception exception) when (exception is not OperationCanceledException)
         {
-            await RecordMarketPulseDiagnosticAsync(role, "Search fallback failed: " + exception.Message, BrokerDiagnosticSeverity.Debug, cancellationToken);
+            await RecordMarketPulseDiagnosticAsync(role, "Search fallback failed: " + exception.Message, BrokerDiagnosticSeverity.Trace, cancellationToken);
             return null;
         }
     }
@@ -690,7 +717,7 @@ public sealed partial class QuoteWorkspaceService : IQuoteWorkspaceService, IAsy
                         new IBrokerDiagnosticsEvent
                         {
                             TimestampUtc = DateTimeOffset.UtcNow,
-                            Severity = BrokerDiagnosticSeverity.Debug,
+                            Severity = BrokerDiagnosticSeverity.Trace,
                             Kind = BrokerDiagnosticKind.Market,
                             Source = "intraday-bars-backfill",
                             InstrumentKey = instrument.StableKey,
@@ -945,7 +972,7 @@ public sealed partial class QuoteWorkspaceService : IQuoteWorkspaceService, IAsy
         {
             // Ticks that arrive while the broker is not Ready are skipped instead of stopping the
             // loop.
-            if (_broker.Snapshot.State != BrokerConnectionState.Ready)
+            if (_broker.Snapshot.State != BrokerConnectionState.Connected)
             {
                 continue;
             }
@@ -1011,7 +1038,7 @@ public sealed partial class QuoteWorkspaceService : IQuoteWorkspaceService, IAsy
         using var timer = new PeriodicTimer(FuturesRolloverCheckInterval, _timeProvider);
         while (await timer.WaitForNextTickAsync(cancellationToken))
         {
-            if (_broker.Snapshot.State != BrokerConnectionState.Ready)
+            if (_broker.Snapshot.State != BrokerConnectionState.Connected)
             {
                 continue;
             }
@@ -1057,8 +1084,8 @@ public sealed partial class QuoteWorkspaceService : IQuoteWorkspaceService, IAsy
         // any step stops the remaining replacements and skips the benchmark refresh.
         foreach (var replacement in LastFuturesRollover.Replacements)
         {
-            await _broker.UnsubscribeAsync(replacement.OldInstrument.StableKey, cancellationToken);
-            await SubscribeAsync(replacement.NewInstrument, cancellationToken);
+            await _broker.UnsubscribeAsync(replacement.Previous.StableKey, cancellationToken);
+            await SubscribeAsync(replacement.Replacement, cancellationToken);
         }
 
         var layout = await _workspace.LoadLayoutAsync(cancellationToken);

@@ -14,7 +14,7 @@ public sealed class RecordedFxRates(TimeSpan maximumAge)
 
     public void OnEvent(ReplayEvent item)
     {
-        if (item.Kind == ReplayEventKind.Contract
+        if (item.Kind == ReplayEventKind.Instrument
             && item.Definition is { } fxDefinition)
         {
             var fx = fxDefinition.Instrument;
@@ -40,10 +40,7 @@ public sealed class RecordedFxRates(TimeSpan maximumAge)
             // contract, so a later quote can restore conversion.
             if (fxDefinition.RuntimeStatus is { IsSubscribed: false }
                 or { IsStale: true }
-                or { QuoteStatus.State: InstrumentFeedStateKind.CompetingWriter
-                    or InstrumentFeedStateKind.Conflict
-                    or InstrumentFeedStateKind.Error
-                    or InstrumentFeedStateKind.MarketDataSubscriptionStopped })
+                or { QuoteStatus.State: InstrumentFeedStateKind.Error })
                 _quotes.Remove(item.InstrumentKey);
             return;
         }

@@ -18,7 +18,7 @@ internal static class RecordedMarketProjection
         }
         // Only capture events may carry a capture payload.
         if (item.Capture is not null) throw InvalidPayload();
-        if (item.Kind == ReplayEventKind.Contract)
+        if (item.Kind == ReplayEventKind.Instrument)
         {
             var recorded = item.Definition ?? throw InvalidPayload();
             runtime.EnsureInstrument(recorded.Instrument, recorded.Preferences,
@@ -46,18 +46,18 @@ internal static class RecordedMarketProjection
         switch (item.Kind)
         {
             case ReplayEventKind.Quote: runtime.ApplyQuote(item.Quote ?? throw InvalidPayload()); break;
-            case ReplayEventKind.Bar: runtime.ApplyRealtimeBar(item.Bar ?? throw InvalidPayload()); break;
+            case ReplayEventKind.RealtimeBar: runtime.ApplyRealtimeBar(item.Bar ?? throw InvalidPayload()); break;
             case ReplayEventKind.HistoricalRealtimeBar:
                 runtime.ApplyHistoricalRealtimeBar(item.Bar ?? throw InvalidPayload()); break;
-            case ReplayEventKind.HistoricalBars:
-                runtime.ApplyHistoricalBars(new(item.HistoricalBar ?? throw InvalidPayload())); break;
+            case ReplayEventKind.HistoricalBar:
+                runtime.ApplyHistoricalBars([item.HistoricalBar ?? throw InvalidPayload()]); break;
             case ReplayEventKind.DailyBar: runtime.ApplyDailyBar(item.DailyBar ?? throw InvalidPayload()); break;
-            case ReplayEventKind.Trade:
+            case ReplayEventKind.TradePrint:
                 // Context trades are applied as historical prints and not as live ones.
                 if (item.IsContext) runtime.ApplyHistoricalTradePrint(item.Trade ?? throw InvalidPayload());
                 else runtime.ApplyTradePrint(item.Trade ?? throw InvalidPayload());
                 break;
-            case ReplayEventKind.Depth: runtime.ApplyMarketDepth(item.Depth ?? throw InvalidPayload()); break;
+            case ReplayEventKind.MarketDepth: runtime.ApplyMarketDepth(item.Depth ?? throw InvalidPayload()); break;
             default: throw InvalidPayload();
         }
     }

@@ -21,7 +21,7 @@ public sealed class RecordedPortfolioCoordinator
         var key = (source, entry.Account, entry.Generation);
         // Recordings do not carry the original process generation. A new start
         // of snapshot is the only valid boundary for replacing state.
-        if (entry.Kind == PortfolioEventKind.SubscriptionRequested)
+        if (entry.Kind == PortfolioEventKind.SnapshotStarted)
         {
             _connections[key] = entry.Connection;
             // Snapshots of this account and recording under other generations keep their last
@@ -30,7 +30,7 @@ public sealed class RecordedPortfolioCoordinator
             {
                 _states[old] = _states[old] with
                 {
-                    State = PortfolioState.Degraded,
+                    State = PortfolioState.Unavailable,
                     Message = "Another account/generation was selected. These are last recorded values."
                 };
             }
@@ -47,7 +47,7 @@ public sealed class RecordedPortfolioCoordinator
             {
                 Account = entry.Account,
                 Generation = entry.Generation,
-                State = PortfolioState.Stale,
+                State = PortfolioState.Unavailable,
                 Message = $"No start of snapshot was recorded for this generation. {entry.Message}"
             };
             return;
@@ -56,7 +56,7 @@ public sealed class RecordedPortfolioCoordinator
         // Events whose generation no longer matches the stored snapshot are dropped. A close only
         // updates the message and keeps the last values.
         if (_states.TryGetValue(state, out var snapshot) && snapshot.Generation == entry.Generation)
-            _states[state] = entry.Kind == PortfolioEventKind.SubscriptionClosed
+            _states[state] = entry.Kind == PortfolioEventKind.Invalidated
                 ? snapshot with { Message = entry.Message }
                 : PortfolioProjection.Apply(snapshot, entry);
     }

@@ -42,13 +42,13 @@ public static class ReplayCoverageAnalyzer
                     if (item.IsContext) accumulator.ContextQuoteEvents++;
                     else accumulator.QuoteEvents++;
                     break;
-                case ReplayEventKind.Trade when item.Trade is not null:
+                case ReplayEventKind.TradePrint when item.Trade is not null:
                     if (item.IsContext) accumulator.ContextTradePrints++;
                     else accumulator.TradePrints++;
                     break;
                 // A bar event whose payload is null matches no case and is dropped uncounted. The
                 // same applies to quotes and trades.
-                case ReplayEventKind.RealtimeBar or ReplayEventKind.LiveBar when item.Bar is not null:
+                case ReplayEventKind.RealtimeBar when item.Bar is not null:
                     if (item.IsContext) accumulator.ContextBarEvents++;
                     else accumulator.AddBar(new BarSample(item.Bar.TimestampUtc.ToUniversalTime(), item.Bar.Open, item.Bar.High, item.Bar.Low, item.Bar.Close, item.Bar.Wap, item.Bar.Volume, item.Bar.TradeCount));
                     break;
@@ -133,12 +133,12 @@ public static class ReplayCoverageAnalyzer
         // off the grid make it Suspect, then gaps make it Incomplete. Duplicates that agreed only
         // downgrade Covered to DuplicatesCorrected.
         var status = invalid > 0 || accumulator.ConflictingBars > 0
-            ? ReplayCoverageStatus.Suspect
-            : !scheduledDay ? ReplayCoverageStatus.Inconclusive
-            : outside > 0 || offGrid > 0 ? ReplayCoverageStatus.Suspect
+            ? ReplayCoverageStatus.Incomplete
+            : !scheduledDay ? ReplayCoverageStatus.Unknown
+            : outside > 0 || offGrid > 0 ? ReplayCoverageStatus.Incomplete
             : missing > 0 ? ReplayCoverageStatus.Incomplete
-            : accumulator.DuplicateBars > 0 ? ReplayCoverageStatus.DuplicatesCorrected
-            : ReplayCoverageStatus.Covered;
+            : accumulator.DuplicateBars > 0 ? ReplayCoverageStatus.CompleteWithDuplicates
+            : ReplayCoverageStatus.Complete;
         // BarEvents counts every non-context bar received, including duplicates; UniqueBars is the
         // number of distinct timestamps.
         var detail = scheduledDay ? $"5 sec bars: {present:N0}/{expected:N0}; missing {missing:N0}; duplicates {accumulator.DuplicateBars:N0}." : $"No TradingHours schedule was available for the observed market date; {accumulator.BarEvents:N0} live bars and {accumulator.DuplicateBars:N0} duplicates were observed, so completeness is not verifiable.";

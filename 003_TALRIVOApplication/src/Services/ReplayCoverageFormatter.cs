@@ -16,8 +16,8 @@ public static class ReplayCoverageFormatter
         var complete = report.Instruments.Count(item => item.Status == ReplayCoverageStatus.Complete);
         var duplicateOnly = report.Instruments.Count(item => item.Status == ReplayCoverageStatus.CompleteWithDuplicates);
         var incomplete = report.Instruments.Count(item => item.Status == ReplayCoverageStatus.Incomplete);
-        var anomalous = report.Instruments.Count(item => item.Status == ReplayCoverageStatus.Anomalous);
-        var unverifiable = report.Instruments.Count(item => item.Status == ReplayCoverageStatus.Unverifiable);
+        var anomalous = report.Instruments.Count(item => item.Status == ReplayCoverageStatus.Invalid);
+        var unverifiable = report.Instruments.Count(item => item.Status == ReplayCoverageStatus.Unknown);
         // Any anomalous instrument outranks everything else, then incomplete or unverifiable ones,
         // then duplicates; "complete" needs all five counts to resolve to Complete.
         var overallLabel = anomalous > 0

@@ -214,3 +214,13 @@ public static class ReplayRecoverySessionPlanResolver
             || !string.IsNullOrWhiteSpace(entry.LiquidHoursOverride);
 
 }
+
+/// <summary>
+/// The instrument as the replay uses it, with its local session date and where its schedule came
+/// from.
+/// </summary>
+public sealed record ReplayRecoverySessionSelection(
+    ReplayInstrument Definition,
+    DateOnly SessionDate,
+    string ScheduleSource,
+    string ScheduleEvidence);

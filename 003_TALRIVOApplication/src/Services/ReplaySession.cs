@@ -21,7 +21,7 @@ public sealed class ReplaySession:IAsyncDisposable
  ReplayEvent? _next;CancellationTokenSource? _playCancellation;Task? _playTask;long _processed;
  bool _boundaryReached;
  bool _completionNotified;
- ReplayPlaybackState _state;ReplaySnapshot _snapshot=new(ReplayPlaybackState.Closed,default,0,[]);double _speed=1;int _disposeStarted;
+ ReplayPlaybackState _state;ReplaySnapshot _snapshot=new(ReplayPlaybackState.Empty,default,0,[]);double _speed=1;int _disposeStarted;
 
  /// <summary>Create an unopened session.</summary>
  public ReplaySession(IReplayArchive source,IReplayObserver? observer=null,DateTimeOffset? playbackEndUtc=null){_source=source;_observer=observer;_playbackEndUtc=playbackEndUtc;}
@@ -66,7 +66,7 @@ public sealed class ReplaySession:IAsyncDisposable
     descriptors.Sum(part=>part.EventCount),
     descriptors.All(part=>part.HasReceptionOrder),
     string.Join(" ",descriptors.Select(part=>part.QualityMessage).Distinct()))
-  {Parts=descriptors.ToArray(),Kind=ReplayRecordingKind.Queue};
+  {Parts=descriptors.ToArray(),Kind=ReplayRecordingKind.Combined};
   await LoadDescriptorAsync(archive,cancellationToken);
  }
 
@@ -155,7 +155,7 @@ public sealed class ReplaySession:IAsyncDisposable
  {
   await PauseAsync();
   await _gate.WaitAsync(cancellationToken);
-  try{await ResetAsync(cancellationToken);_state=Archive is null?ReplayPlaybackState.Closed:ReplayPlaybackState.Ready;Publish();}
+  try{await ResetAsync(cancellationToken);_state=Archive is null?ReplayPlaybackState.Empty:ReplayPlaybackState.Ready;Publish();}
   finally{_gate.Release();}
  }
 

@@ -23,8 +23,8 @@ public sealed class ScheduledCloseService {
     }
 
     public Task ObserveOccurrenceAsync(SessionTaskDefinition definition, SessionOccurrence occurrence, CancellationToken token = default) {
-        if (definition.Action != SessionTaskAction.ScheduledClose || occurrence.State == SessionRunState.Succeeded) return Task.CompletedTask;
-        return Record(definition, occurrence, ScheduledClosePhase.Armed, occurrence.Message, null, null, token);
+        if (definition.Action != SessionTaskAction.CloseBracket || occurrence.State == SessionRunState.Completed) return Task.CompletedTask;
+        return Record(definition, occurrence, ScheduledClosePhase.Occurrence, occurrence.Message, null, null, token);
     }
 
     public async Task ExecuteAsync(SessionTaskDefinition definition, SessionOccurrence occurrence, CancellationToken token = default) {
@@ -43,35 +43,35 @@ public sealed class ScheduledCloseService {
             // Completion needs both a flat position and every owned order terminal; a flat
             // position with a live order still goes on to cancel.
             if (review.Evidence.OpenQuantity == 0 && review.Evidence.Orders.All(OrderLiquidationContract.Terminal)) {
-                await Record(definition, occurrence, ScheduledClosePhase.Completed, "All owned orders are terminal and the fresh account position is flat.", null, review.Evidence, token);
+                await Record(definition, occurrence, ScheduledClosePhase.Closed, "All owned orders are terminal and the fresh account position is flat.", null, review.Evidence, token);
                 return;
             }
             // Cancellation takes priority over liquidation, so the market exit is only sized after
             // all owned orders are terminal.
             if (review.CancelLegOffset.HasValue || review.CancelProtectionId != null) {
                 var cancellation = review.CancelProtectionId != null
-                    ? await Commands.PrepareProtectionCancellationAsync(review.CancelProtectionId, allowScheduledWithinFreeze: true, token, review.CancelLegOffset == 1)
-                    : await Commands.PrepareCancellationAsync(target.ParentIntentId, review.CancelLegOffset!.Value, allowScheduledWithinFreeze: true, token);
+                    ? await Commands.PrepareProtectionCancellationAsync(review.CancelProtectionId, acknowledged: true, token, review.CancelLegOffset == 1)
+                    : await Commands.PrepareCancellationAsync(target.ParentIntentId, review.CancelLegOffset!.Value, linkedOrderRiskAcknowledged: true, token);
                 // The journal entry is written before the send, so a failure during sending still
                 // leaves the prepared command id on record.
-                await Record(definition, occurrence, ScheduledClosePhase.PreparingCancellation, "Prepared exact order cancellation; later steps wait for fresh broker confirmation.", cancellation.Id, review.Evidence, token);
+                await Record(definition, occurrence, ScheduledClosePhase.CancellationPrepared, "Prepared exact order cancellation; later steps wait for fresh broker confirmation.", cancellation.Id, review.Evidence, token);
                 await Commands.SendScheduledCancellationAsync(cancellation.Id, target, token);
                 await WaitForTerminal(target.Account, cancellation.Plan.Target.Order.OrderReference, cancellation.Plan.Target.Order.OrderId, cancellation.Plan.Target.Order.ClientId, token);
                 var reconciled = await Commands.ReconcileCancellationAsync(cancellation.Id, token);
                 // Evidence is null here because the next iteration refreshes and reviews again
                 // before anything else is decided.
-                await Record(definition, occurrence, ScheduledClosePhase.WaitingFlatConfirmation, reconciled.Message, reconciled.Id, null, token);
+                await Record(definition, occurrence, ScheduledClosePhase.CancellationObserved, reconciled.Message, reconciled.Id, null, token);
                 continue;
             }
             // The exit quantity is the open quantity from this iteration's review, taken after
             // refreshing.
             var liquidation = await Commands.PrepareLiquidationAsync(target.ParentIntentId, review.Evidence.OpenQuantity,
-                allowScheduledWithinFreeze: true, token);
-            await Record(definition, occurrence, ScheduledClosePhase.PreparingLiquidation, "Prepared one market exit for the freshly reconciled residual quantity.", liquidation.Id, review.Evidence, token);
+                unprotectedRiskAcknowledged: true, token);
+            await Record(definition, occurrence, ScheduledClosePhase.LiquidationPrepared, "Prepared one market exit for the freshly reconciled residual quantity.", liquidation.Id, review.Evidence, token);
             await Commands.SendLiquidationAsync(liquidation.Id, token);
             await WaitForTerminal(target.Account, liquidation.Id, liquidation.Plan.Reservation.FirstOrderId, liquidation.Plan.Connection.ClientId, token);
             var result = await Commands.ReconcileLiquidationAsync(liquidation.Id, token);
-            await Record(definition, occurrence, ScheduledClosePhase.LiquidationReconciled, result.Message, result.Id, null, token);
+            await Record(definition, occurrence, ScheduledClosePhase.LiquidationObserved, result.Message, result.Id, null, token);
             // A terminal exit that leaves exposure throws instead of continuing, so at most one
             // market exit is ever sent per run.
             if (result.RemainingExposure != 0) throw new InvalidOperationException(
@@ -105,10 +105,10 @@ public sealed class ScheduledCloseService {
         var now = _clock.GetUtcNow();
         // Only the Completed phase marks the occurrence Succeeded; every other phase records the
         // occurrence state unchanged.
-        if (phase == ScheduledClosePhase.Completed) occurrence = occurrence with { State = SessionRunState.Succeeded, UpdatedUtc = now, Message = message };
+        if (phase == ScheduledClosePhase.Closed) occurrence = occurrence with { State = SessionRunState.Completed, UpdatedUtc = now, Message = message };
         var progress = new ScheduledCloseProgress(definition, occurrence, phase, now, message) { CommandId = commandId, Evidence = evidence };
         var evt = new TradingEvent {
-            Kind = TradingEventKind.ScheduledCloseProgress, Account = definition.CloseTarget!.Account, Connection = definition.CloseTarget.Connection,
+            Kind = TradingEventKind.ScheduledCloseChanged, Account = definition.CloseTarget!.Account, Connection = definition.CloseTarget.Connection,
             Generation = "scheduled-close:" + occurrence.Id, ReceivedAtUtc = progress.UpdatedAtUtc, ScheduledClose = progress, Message = message
         };
         ScheduledCloseContract.Validate(evt);

@@ -100,7 +100,7 @@ public sealed class SessionRecoveryService(
             {
                 Publish(new(instrument.StableKey, instrument.DisplaySymbol, "BARS", $"Recovering 5-second bars: {missing.From:HH:mm}–{missing.To:HH:mm} UTC…", completed, chunks.Length, count, missing.From));
                 await Reserve($"{instrument.ConId}:BARS:{missing.From:O}:{missing.To:O}", 1, token);
-                var bars = await broker.BackfillHistoricalRealtimeBarsAsync(instrument, new()
+                var bars = await broker.BackfillHistoricalRealtimeBarsAsync(instrument, new HistoricalRealtimeBarBackfillRequest
                 {
                     InstrumentKey = instrument.StableKey, EndTimestampUtc = missing.To, Duration = missing.To - missing.From,
                     BarSize = "5 secs", WhatToShow = "TRADES", UseRegularTradingHours = false, TimeZoneId = "UTC", Reason = "session-recovery"

@@ -14,21 +14,25 @@ public sealed class SessionTaskScheduler(ISessionPlanStore store, Func<SessionTa
   private readonly Dictionary<string, DateTimeOffset> _claimed = new(StringComparer.Ordinal);
   private readonly TimeProvider _clock = clock ?? TimeProvider.System;
   /// <summary>
+  /// Returns why a task may not run on this computer, or null; the flag tells a manual run.
+  /// </summary>
+  public Func<SessionTaskDefinition, bool, string?> ExecutionBlock { get; set; } = (_, _) => null;
+  /// <summary>
   /// Raises versions 1 to 3 to the lowest version the tasks need: 3 for window positions, 2 for
   /// workstation backup, otherwise 1. It never lowers a version, and it leaves other versions
   /// unchanged so that Validate rejects them.
   /// </summary>
   public static SessionPlanDocument WithRequiredVersion(SessionPlanDocument plan) =>
     plan.Version is 1 or 2 or 3
-      ? plan with { Version = Math.Max(plan.Version, plan.Tasks.Any(t => t.Action == SessionTaskAction.WindowPositions) ? 3 :
-        plan.Tasks.Any(t => t.Action == SessionTaskAction.WorkstationBackup) ? 2 : 1) }
+      ? plan with { Version = Math.Max(plan.Version, plan.Tasks.Any(t => t.Action == SessionTaskAction.ApplyWindowPositions) ? 3 :
+        plan.Tasks.Any(t => t.Action == SessionTaskAction.BackupWorkstation) ? 2 : 1) }
       : plan;
   public static void ValidateTask(SessionTaskDefinition rule) => Validate(WithRequiredVersion(new() { Tasks = [rule] }));
   public static void ValidateWindowPositionOccurrence(SessionOccurrence occurrence)
   {
     if (occurrence.WindowPositionsTask is not { } task) return;
     ValidateTask(task);
-    if (task.Action != SessionTaskAction.WindowPositions || task.Id != occurrence.TaskId || task.Name != occurrence.Name || occurrence.BackupTask is not null || occurrence.BackupResult is not null)
+    if (task.Action != SessionTaskAction.ApplyWindowPositions || task.Id != occurrence.TaskId || task.Name != occurrence.Name || occurrence.BackupTask is not null || occurrence.BackupResult is not null)
       throw new ArgumentException("The window-position occurrence does not match its reviewed action.");
   }
   public static void Validate(SessionPlanDocument plan)
@@ -37,8 +41,8 @@ public sealed class SessionTaskScheduler(ISessionPlanStore store, Func<SessionTa
       throw new ArgumentException("The plan must use version 1, 2 or 3 and contain at most 100 uniquely identified tasks.");
     foreach (var rule in plan.Tasks)
     {
-      if (rule.Action == SessionTaskAction.WorkstationBackup && plan.Version < 2) throw new ArgumentException("Workstation backup tasks require session plan version 2.");
-      if (rule.Action == SessionTaskAction.WindowPositions)
+      if (rule.Action == SessionTaskAction.BackupWorkstation && plan.Version < 2) throw new ArgumentException("Workstation backup tasks require session plan version 2.");
+      if (rule.Action == SessionTaskAction.ApplyWindowPositions)
       {
         if (plan.Version < 3) throw new ArgumentException("Window-position tasks require session plan version 3.");
         // The fingerprint must be exactly 64 hexadecimal characters, in either case.
@@ -51,13 +55,13 @@ public sealed class SessionTaskScheduler(ISessionPlanStore store, Func<SessionTa
       if (string.IsNullOrWhiteSpace(rule.Id) || rule.Id.Length > 100 || string.IsNullOrWhiteSpace(rule.Name) || rule.Name.Length > 120 || rule.Message.Length > 2000 ||
         !Enum.IsDefined(rule.Action) || !Enum.IsDefined(rule.Trigger) || rule.MaximumLatenessMinutes is < 1 or > 1440 ||
         rule.OffsetMinutes is < -1440 or > 1440 || rule.Weekdays is < 1 or > 127 ||
-        (rule.Trigger == SessionTaskTrigger.EveryMinutes && (MarketSessionResolver.ResolveTimeZone(rule.TimeZoneId) is null || !TryParseLocalTime(rule.LocalTime, out _))))
+        (rule.Trigger == SessionTaskTrigger.LocalTime && (MarketSessionResolver.ResolveTimeZone(rule.TimeZoneId) is null || !TryParseLocalTime(rule.LocalTime, out _))))
         throw new ArgumentException($"Invalid schedule settings for {rule.Name}.");
       // Market-timed triggers always need an instrument. Fixed local-time tasks need one only for
       // actions numbered between the default and OpenPageSet.
-      if ((rule.Trigger != SessionTaskTrigger.EveryMinutes || rule.Action is > default(SessionTaskAction) and < SessionTaskAction.OpenPageSet) && string.IsNullOrWhiteSpace(rule.InstrumentKey)) throw new ArgumentException($"Select an instrument for {rule.Name}.");
-      if (rule.Action == SessionTaskAction.OpenPageSet && string.IsNullOrWhiteSpace(rule.PresetId)) throw new ArgumentException("Select a preset.");
-      if (rule.Action == SessionTaskAction.Close && !rule.RequiresReview)
+      if ((rule.Trigger != SessionTaskTrigger.LocalTime || rule.Action is > default(SessionTaskAction) and < SessionTaskAction.ApplyPreset) && string.IsNullOrWhiteSpace(rule.InstrumentKey)) throw new ArgumentException($"Select an instrument for {rule.Name}.");
+      if (rule.Action == SessionTaskAction.ApplyPreset && string.IsNullOrWhiteSpace(rule.PresetId)) throw new ArgumentException("Select a preset.");
+      if (rule.Action == SessionTaskAction.CloseBracket && !rule.RequiresReview)
         ScheduledCloseContract.ValidateTarget(rule);
     }
   }
@@ -81,7 +85,7 @@ public sealed class SessionTaskScheduler(ISessionPlanStore store, Func<SessionTa
       {
         cancellationToken.ThrowIfCancellationRequested();
         var instrument = instruments.FirstOrDefault(state => state.Instrument.StableKey.Equals(rule.InstrumentKey, StringComparison.OrdinalIgnoreCase))?.Instrument;
-        var timeZone = rule.Trigger == SessionTaskTrigger.EveryMinutes ? MarketSessionResolver.ResolveTimeZone(rule.TimeZoneId) : instrument is null ? null : MarketSessionResolver.ResolveTimeZone(instrument.TimeZoneId);
+        var timeZone = rule.Trigger == SessionTaskTrigger.LocalTime ? MarketSessionResolver.ResolveTimeZone(rule.TimeZoneId) : instrument is null ? null : MarketSessionResolver.ResolveTimeZone(instrument.TimeZoneId);
         if (timeZone is null) continue;
         var localToday = DateOnly.FromDateTime(TimeZoneInfo.ConvertTime(now, timeZone).Date);
         // Scans from three days before to two days after the local date. This catches up after
@@ -98,10 +102,10 @@ public sealed class SessionTaskScheduler(ISessionPlanStore store, Func<SessionTa
           if (planned is null || planned > now || planned < rule.CreatedAtUtc) continue;
           var expired = now - planned > TimeSpan.FromMinutes(rule.MaximumLatenessMinutes);
           candidates.Add((rule, new SessionOccurrence($"{rule.Id}:{date:yyyy-MM-dd}", rule.Id, rule.Name, date, planned.Value,
-            expired ? SessionRunState.Expired : SessionRunState.Claimed,
+            expired ? SessionRunState.Skipped : SessionRunState.Running,
             expired ? "Catch-up window expired." : "Execution started; outcome pending.", now)
-            { BackupTask = rule.Action == SessionTaskAction.WorkstationBackup ? rule : null,
-              WindowPositionsTask = rule.Action == SessionTaskAction.WindowPositions ? rule : null }));
+            { BackupTask = rule.Action == SessionTaskAction.BackupWorkstation ? rule : null,
+              WindowPositionsTask = rule.Action == SessionTaskAction.ApplyWindowPositions ? rule : null }));
         }
       }
       foreach (var candidate in candidates.OrderBy(item => item.Occurrence.PlannedUtc).ThenBy(item => item.Rule.Id, StringComparer.Ordinal))
@@ -121,7 +125,7 @@ public sealed class SessionTaskScheduler(ISessionPlanStore store, Func<SessionTa
         var expired = executionTime - candidate.Occurrence.PlannedUtc > TimeSpan.FromMinutes(candidate.Rule.MaximumLatenessMinutes);
         var occurrence = candidate.Occurrence with
         {
-          State = expired ? SessionRunState.Expired : SessionRunState.Claimed,
+          State = expired ? SessionRunState.Skipped : SessionRunState.Running,
           Message = expired ? "Catch-up window expired." : "Execution started; outcome pending.",
           UpdatedUtc = executionTime
         };
@@ -173,9 +177,9 @@ public sealed class SessionTaskScheduler(ISessionPlanStore store, Func<SessionTa
       var now = _clock.GetUtcNow();
       // A fresh id per manual run lets it be claimed even when the scheduled occurrence for the
       // same date already exists.
-      var occurrence = new SessionOccurrence("manual:" + Guid.NewGuid().ToString("N"), rule.Id, rule.Name, DateOnly.FromDateTime(now.UtcDateTime), now, SessionRunState.Claimed, "Manual execution started.", now)
-        { BackupTask = rule.Action == SessionTaskAction.WorkstationBackup ? rule : null,
-          WindowPositionsTask = rule.Action == SessionTaskAction.WindowPositions ? rule : null };
+      var occurrence = new SessionOccurrence("manual:" + Guid.NewGuid().ToString("N"), rule.Id, rule.Name, DateOnly.FromDateTime(now.UtcDateTime), now, SessionRunState.Running, "Manual execution started.", now)
+        { BackupTask = rule.Action == SessionTaskAction.BackupWorkstation ? rule : null,
+          WindowPositionsTask = rule.Action == SessionTaskAction.ApplyWindowPositions ? rule : null };
       if (await store.TryClaimAsync(occurrence, cancellationToken)) await ExecuteClaimedAsync(rule, occurrence, cancellationToken);
     } finally { _tickGate.Release(); }
   }
@@ -190,6 +194,8 @@ public sealed class SessionTaskScheduler(ISessionPlanStore store, Func<SessionTa
     string message;
     try
     {
+      if (ExecutionBlock(rule, occurrence.Id.StartsWith("manual:", StringComparison.Ordinal)) is { } blocked)
+        throw new InvalidOperationException(blocked);
       if (observeOccurrence != null) await observeOccurrence(rule, occurrence, actionCancellation.Token);
       if (executeDetailedOccurrence is not null)
       {
@@ -205,8 +211,8 @@ public sealed class SessionTaskScheduler(ISessionPlanStore store, Func<SessionTa
       }
       // Validates the finished occurrence before reporting success, so a backup result that does
       // not fit its occurrence is recorded as a failure instead.
-      ScheduledWorkstationBackup.ValidateOccurrence(occurrence with { State = SessionRunState.Succeeded, UpdatedUtc = _clock.GetUtcNow(), BackupResult = backup });
-      state = SessionRunState.Succeeded;
+      ScheduledWorkstationBackup.ValidateOccurrence(occurrence with { State = SessionRunState.Completed, UpdatedUtc = _clock.GetUtcNow(), BackupResult = backup });
+      state = SessionRunState.Completed;
     }
     catch (OperationCanceledException) when (actionCancellation.IsCancellationRequested)
     {
@@ -230,14 +236,14 @@ public sealed class SessionTaskScheduler(ISessionPlanStore store, Func<SessionTa
   public static DateTimeOffset? PlannedTime(SessionTaskDefinition rule, DateOnly date, ResolvedInstrument? instrument)
   {
     DateTimeOffset base_;
-    if (rule.Trigger != SessionTaskTrigger.EveryMinutes)
+    if (rule.Trigger != SessionTaskTrigger.LocalTime)
     {
       if (instrument == null) return null;
       var regularWindows = MarketSessionResolver.GetRegularSessionWindows(instrument, date);
       if (regularWindows.Count == 0) return null;
       // An opening trigger uses the start of the first regular window. A closing trigger uses the
       // end of the last one.
-      base_ = rule.Trigger == SessionTaskTrigger.Opening ? regularWindows[0].StartUtc : regularWindows[^1].EndUtc;
+      base_ = rule.Trigger == SessionTaskTrigger.MarketOpen ? regularWindows[0].StartUtc : regularWindows[^1].EndUtc;
     }
     else
     {
@@ -254,7 +260,7 @@ public sealed class SessionTaskScheduler(ISessionPlanStore store, Func<SessionTa
     base_ = base_.AddMinutes(rule.OffsetMinutes);
     // A fixed-time task that requires a trading day is suppressed when its instrument is missing
     // or has no regular session on the market date of the shifted time.
-    return rule.Trigger == SessionTaskTrigger.EveryMinutes && rule.RequireTradingDay && rule.InstrumentKey.Length > 0 &&
+    return rule.Trigger == SessionTaskTrigger.LocalTime && rule.RequireTradingDay && rule.InstrumentKey.Length > 0 &&
       (instrument == null || MarketSessionResolver.GetRegularSessionWindows(instrument, MarketAnalysisService.MarketDate(instrument, base_)).Count == 0) ? null : base_;
   }
   private static readonly string[] LocalTimeFormats = ["HH:mm", "HH:mm:ss"];

@@ -70,7 +70,7 @@ public sealed class SimulatedDisplayedLiquidity
         // capacity.
         if (item.IsContext || item.Kind != ReplayEventKind.Quote || item.Quote is not { } q ||
             q.TimestampUtc > item.AvailableAtUtc || q.FeedState is not (null or InstrumentFeedStateKind.Live) ||
-            q.HaltState != TradingHaltState.None) return;
+            q.HaltState != TradingHaltState.NotHalted) return;
         string identity = Identity(item.InstrumentKey);
         if (!_books.TryGetValue(identity, out var book)) _books[identity] = book = new();
         // Out-of-order quotes are dropped whole, counting both sides as stale.
@@ -105,7 +105,7 @@ public sealed class SimulatedDisplayedLiquidity
     {
         if (item.IsContext || item.Kind != ReplayEventKind.Quote || item.Quote is not { } q ||
             q.TimestampUtc > item.AvailableAtUtc || q.FeedState is not (null or InstrumentFeedStateKind.Live) ||
-            q.HaltState != TradingHaltState.None) return 0;
+            q.HaltState != TradingHaltState.NotHalted) return 0;
         // Capacity is offered only when this exact quote is the book's latest and the level was
         // written by this same event; otherwise zero.
         if ((buy ? item.Quote?.Ask : item.Quote?.Bid) is not { } price ||

@@ -50,7 +50,7 @@ public static class StrategyObservationAutoTradeEvidenceCsv
 
         // The header line uses the same Cell escaping as the data rows, so column names and values
         // are quoted by the same rules.
-        StringBuilder output = new(string.Join(',', Columns.Select(StrategyObservationCsv.Cell))).Append('\n');
+        StringBuilder output = new StringBuilder(string.Join(',', Columns.Select(StrategyObservationCsv.Cell))).Append('\n');
         // These values are repeated on every row so that each row can be read on its own after
         // filtering. Each row starts from a copy of this dictionary, so changes made for one row
         // never reach another.

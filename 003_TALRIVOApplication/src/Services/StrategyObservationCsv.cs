@@ -11,7 +11,7 @@ public static class StrategyObservationCsv
     {
         // The combined method adds four trailing columns, and each row appends exactly four extra
         // values to match them.
-        var expanded = report.Header.Method == StrategyObservationMethods.CombinedAccountPriorityV4;
+        var expanded = report.Header.Method == StrategyObservationMethods.CombinedAccountPriority;
         var builder = new StringBuilder("session,account,strategy,event_index,source_file,source_sequence,signal_utc,dispatch_utc,enabled,disposition,candidate,direction,quantity,entry,stop,target,order_notional,stop_risk,reasons,method,raw_market_candidate,account_selected_candidate,account_candidate_checks_json");
         if (expanded) builder.Append(",batch_priority,dispatch_order,reservations_before_json,account_gross_after");
         builder.Append('\n');

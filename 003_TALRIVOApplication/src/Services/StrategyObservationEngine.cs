@@ -22,7 +22,7 @@ public sealed class StrategyObservationEngine
     private DateTimeOffset? _lastDispatch;
     private bool _failed;
 
-    public StrategyObservationEngine(StrategyObservationConfiguration configuration, string method = StrategyObservationMethods.CommittedSignalDispatchRiskV1, IBenchmarkPriceIndex? benchmarkIndex = null)
+    public StrategyObservationEngine(StrategyObservationConfiguration configuration, string method = StrategyObservationMethods.Legacy, IBenchmarkPriceIndex? benchmarkIndex = null)
     {
         if (!StrategyObservationMethods.Supported(method)) throw new ArgumentException("Unsupported observation method.", nameof(method));
         _method = method;
@@ -32,14 +32,14 @@ public sealed class StrategyObservationEngine
         var strategy = _config.Signals;
         // The combined strategy delegates all processing to the combined engine and skips the
         // single-strategy checks below.
-        if (strategy.Strategy == BacktestStrategy.CombinedAccountPriority && method == StrategyObservationMethods.CombinedAccountPriorityV4)
+        if (strategy.Strategy == BacktestStrategy.CombinedAccountPriority && method == StrategyObservationMethods.CombinedAccountPriority)
         {
             _combined = new(_config, benchmarkIndex);
             return;
         }
         // Combined metadata is accepted only together with both the combined strategy and the
         // combined method.
-        if (method == StrategyObservationMethods.CombinedAccountPriorityV4 || _config.CombinedLabels is not null) throw new ArgumentException("Combined observation metadata requires the combined strategy and method.");
+        if (method == StrategyObservationMethods.CombinedAccountPriority || _config.CombinedLabels is not null) throw new ArgumentException("Combined observation metadata requires the combined strategy and method.");
         if (string.IsNullOrWhiteSpace(_config.Account) || _config.Connection is null ||
             string.IsNullOrWhiteSpace(_config.Connection.Host) || _config.Connection.Port <= 0 || _config.Connection.ClientId < 0 ||
             _config.Connection.ConnectedAtUtc == default || string.IsNullOrWhiteSpace(_config.StrategyLabel) || _config.StrategyLabel.Length > 80 ||
@@ -118,7 +118,7 @@ public sealed class StrategyObservationEngine
             if (!enabled) brokerReasons.Add("New proposals are disabled for this observation session.");
             // Dispositions are checked in priority order: market ineligibility, then disabled
             // proposals, then account blocking.
-            var accountDisposition = !marketEligible ? StrategyObservationDisposition.MarketIneligible : !enabled ? StrategyObservationDisposition.ObservationOnly : selected is null ? StrategyObservationDisposition.AccountBlocked : StrategyObservationDisposition.Permitted;
+            var accountDisposition = !marketEligible ? StrategyObservationDisposition.NoSignal : !enabled ? StrategyObservationDisposition.Disabled : selected is null ? StrategyObservationDisposition.Rejected : StrategyObservationDisposition.Eligible;
             return new(_index, _path, evt, enabled, inputs, new(ftf, auto, selected?.Draft, selected?.Risk, accountDisposition, [.. brokerReasons.Distinct()]) { AccountSelection = selection });
         }
         if (!enabled) brokerReasons.Add("New proposals are disabled for this observation session.");
@@ -149,7 +149,7 @@ public sealed class StrategyObservationEngine
             }
         }
         // Any collected reason blocks the signal, including risk reasons and pacing reasons.
-        var disposition = !historicalEligible ? StrategyObservationDisposition.MarketIneligible : !enabled ? StrategyObservationDisposition.ObservationOnly : brokerReasons.Count > 0 ? StrategyObservationDisposition.AccountBlocked : StrategyObservationDisposition.Permitted;
+        var disposition = !historicalEligible ? StrategyObservationDisposition.NoSignal : !enabled ? StrategyObservationDisposition.Disabled : brokerReasons.Count > 0 ? StrategyObservationDisposition.Rejected : StrategyObservationDisposition.Eligible;
         TALRIVO.Domain.ReplayEvent recordedEvent = evt;
         return new(_index, _path, recordedEvent, enabled, inputs, new(ftf, auto, draft, risk, disposition, [.. brokerReasons.Distinct()]));
     }

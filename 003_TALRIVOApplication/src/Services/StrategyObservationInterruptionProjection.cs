@@ -63,7 +63,7 @@ public static class StrategyObservationInterruptionProjection
 
         if (!AccountShapeReady(context, configuration))
             return Block(
-                StrategyObservationInterruptionKind.AccountSnapshotUnavailable,
+                StrategyObservationInterruptionKind.AccountUnavailable,
                 "Account snapshot unavailable",
                 "The bound account or order snapshot is not complete and ready for this connection. Automatic entries are revoked; do not infer that an empty or partial snapshot means the account is flat.",
                 positionSnapshotComplete,
@@ -91,7 +91,7 @@ public static class StrategyObservationInterruptionProjection
         var loss = ReportedLoss(context, configuration);
         if (loss is null)
             return Block(
-                StrategyObservationInterruptionKind.AccountRiskUnavailable,
+                StrategyObservationInterruptionKind.AccountRiskUnknown,
                 "Account risk valuation unavailable",
                 $"Fresh {configuration.Risk.Currency} RealizedPnL and UnrealizedPnL are not both available from the bound account snapshot. Automatic entries are revoked rather than inferring a loss of zero.",
                 positionSnapshotComplete,

@@ -68,26 +68,25 @@ public static class StrategyObservationLifecycleProjection
         // refresh pause before suspension, and suspension before Active/Ready.
         return observation.State switch
         {
-            StrategyObservationState.NotStarted =>
+            StrategyObservationState.Idle =>
                 busy ? Preparing() : NotStarted(),
-            StrategyObservationState.Error => Error(observation.Message),
-            StrategyObservationState.Stopping or
-                StrategyObservationState.Stopped => Stopped(observation.Message),
-            StrategyObservationState.Running when !observation.WarmupComplete =>
+            StrategyObservationState.Faulted => Error(observation.Message),
+            StrategyObservationState.Stopped => Stopped(observation.Message),
+            StrategyObservationState.Observing when !observation.WarmupComplete =>
                 Preloading(observation),
-            StrategyObservationState.Running when
+            StrategyObservationState.Observing when
                 snapshotsRefreshing &&
                 automaticPaperEnabled &&
-                paper?.State == StrategyPaperState.None =>
+                paper?.State == StrategyPaperState.Active =>
                 EntriesSuspended(
                     "Automatic paper entries are paused while owned account and order snapshots are refreshed. No catch-up entry is sent for the paused boundary.",
                     newProposalsEnabled: observation.ProposalsEnabled),
-            StrategyObservationState.Running when
+            StrategyObservationState.Observing when
                 !observation.ProposalsEnabled &&
                 proposalsWereEnabled =>
                 EntriesSuspended(
                     "New proposals and automatic paper entries are suspended; observation and recording continue."),
-            StrategyObservationState.Running =>
+            StrategyObservationState.Observing =>
                 observation.ProposalsEnabled
                     ? Active(paper, automaticPaperEnabled, running)
                     : Ready(),
@@ -100,8 +99,8 @@ public static class StrategyObservationLifecycleProjection
     /// id, Prepared does not block.
     /// </summary>
     private static bool PaperRequiresRecovery(StrategyPaperProgress? paper) =>
-        paper?.State == StrategyPaperState.Unknown ||
-        (paper?.State == StrategyPaperState.Prepared &&
+        paper?.State == StrategyPaperState.Faulted ||
+        (paper?.Outcome == StrategyPaperOutcome.Prepared &&
          paper.IntentId is not null);
 
     private static StrategyObservationLifecycleView NotStarted() => View(
@@ -149,7 +148,7 @@ public static class StrategyObservationLifecycleProjection
         // Automatic authority requires both the operator's paper choice and no outstanding paper
         // state. A paper state other than None still shows Active, but with proposals only.
         var automaticAuthority = automaticPaperEnabled &&
-                                 paper?.State == StrategyPaperState.None;
+                                 paper?.State == StrategyPaperState.Active;
         var newEntries = automaticAuthority
             ? "Automatic paper entries are enabled only within the recorded mandate, account binding, limits and expiry."
             : "New proposals may be recorded and reviewed; no automatic broker entry is authorized without a separate paper mandate.";

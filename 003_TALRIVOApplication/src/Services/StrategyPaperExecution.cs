@@ -104,7 +104,7 @@ public sealed class StrategyPaperExecution : IAsyncDisposable
             if (!_observationReady()) throw new InvalidOperationException(
                 ObservationBlockReason("Enable proposals on a running, fully warmed observation first."));
             var context = _commands.GetContext();
-            if (context.Session.State != BrokerConnectionState.Open ||
+            if (context.Session.State != BrokerConnectionState.Connected ||
                 context.Session.ConnectedAtUtc is null ||
                 BrokerConnectionIdentity.From(context.Session) != header.Configuration.Connection)
                 throw new InvalidOperationException(
@@ -127,15 +127,15 @@ public sealed class StrategyPaperExecution : IAsyncDisposable
                 RefreshMode = _snapshots is null
                     ? null
                     : _periodicRefresh
-                        ? StrategyPaperRefreshMode.Periodic
-                        : StrategyPaperRefreshMode.EntryOnly,
+                        ? StrategyPaperRefreshMode.OwnedSnapshotsPeriodicV2
+                        : StrategyPaperRefreshMode.OwnedSnapshotsAfterSubmissionV1,
                 RefreshInterval = _periodicRefresh
                     ? StrategyPaperAuthorityContract.PeriodicRefreshInterval(
                         header.Configuration.Risk.MaxAccountAge)
                     : null
             };
             var progress = new StrategyPaperProgress(mandate, StrategyPaperState.Active,
-                StrategyPaperOutcome.AwaitingObservation, 0, afterFrameIndex, null, now,
+                StrategyPaperOutcome.Activated, 0, afterFrameIndex, null, now,
                 "Automatic paper entries explicitly enabled for future committed decisions under a session-bounded authorization.");
             await WriteAsync(progress, token);
             lock (_sync)
@@ -239,7 +239,7 @@ public sealed class StrategyPaperExecution : IAsyncDisposable
                 {
                     await WriteAsync(progress with
                     {
-                        Outcome = StrategyPaperOutcome.ObservedOnly,
+                        Outcome = StrategyPaperOutcome.Skipped,
                         UpdatedAtUtc = Now(progress),
                         Message = "This decision was available before the owned snapshots completed. It is recorded without catch-up execution."
                     }, linked.Token);
@@ -257,7 +257,7 @@ public sealed class StrategyPaperExecution : IAsyncDisposable
                 {
                     await WriteAsync(progress with
                     {
-                        Outcome = StrategyPaperOutcome.ObservedOnly,
+                        Outcome = StrategyPaperOutcome.Skipped,
                         UpdatedAtUtc = Now(progress),
                         Message = "Recorded decision is not eligible: " + string.Join(" ", frame.Decision.Reasons)
                     }, linked.Token);
@@ -271,7 +271,7 @@ public sealed class StrategyPaperExecution : IAsyncDisposable
                 progress = progress with
                 {
                     Attempts = progress.Attempts + 1,
-                    Outcome = StrategyPaperOutcome.Attempted,
+                    Outcome = StrategyPaperOutcome.AttemptClaimed,
                     UpdatedAtUtc = Now(progress),
                     Message = "Attempt recorded before preparation or transmission."
                 };
@@ -291,7 +291,7 @@ public sealed class StrategyPaperExecution : IAsyncDisposable
                 await _commands.SendObservedPaperAsync(intent.Id, () => RequireAuthority(progress), linked.Token);
                 progress = progress with
                 {
-                    Outcome = StrategyPaperOutcome.Transmitted,
+                    Outcome = StrategyPaperOutcome.Submitted,
                     UpdatedAtUtc = Now(progress),
                     Message = "Transport returned. Broker acceptance and protection still require reconciliation."
                 };
@@ -301,7 +301,7 @@ public sealed class StrategyPaperExecution : IAsyncDisposable
                     RequireAuthority(progress);
                     progress = progress with
                     {
-                        Outcome = StrategyPaperOutcome.AwaitingReconciliation,
+                        Outcome = StrategyPaperOutcome.RefreshStarted,
                         Refresh = null,
                         IdleRefresh = null,
                         UpdatedAtUtc = Now(progress),
@@ -314,7 +314,7 @@ public sealed class StrategyPaperExecution : IAsyncDisposable
                     RequireAuthority(progress);
                     progress = progress with
                     {
-                        Outcome = StrategyPaperOutcome.ReconciliationCompleted,
+                        Outcome = StrategyPaperOutcome.RefreshCompleted,
                         Refresh = refresh,
                         ResumeAfterUtc = refresh.Context.NowUtc,
                         UpdatedAtUtc = Now(progress),
@@ -355,7 +355,7 @@ public sealed class StrategyPaperExecution : IAsyncDisposable
         {
             CombinedBatch = new CombinedPaperBatchEvidence(
                 CombinedPaperContract.BatchKey(header.SessionId, frame.Index), path, frame, 0),
-            Outcome = StrategyPaperOutcome.PrioritizationRecorded,
+            Outcome = StrategyPaperOutcome.CombinedBatchStarted,
             UpdatedAtUtc = Now(p),
             Message = "Combined batch recorded with both original decisions and explicit priority."
         };
@@ -377,7 +377,7 @@ public sealed class StrategyPaperExecution : IAsyncDisposable
                 {
                     p = p with
                     {
-                        Outcome = StrategyPaperOutcome.BatchMemberDeclined,
+                        Outcome = StrategyPaperOutcome.CombinedMemberSkipped,
                         UpdatedAtUtc = Now(p),
                         Message = member.StrategyLabel + ": recorded member is not eligible. " + string.Join(" ", member.Decision.Reasons)
                     };
@@ -387,7 +387,7 @@ public sealed class StrategyPaperExecution : IAsyncDisposable
                 p = p with
                 {
                     Attempts = p.Attempts + 1,
-                    Outcome = StrategyPaperOutcome.Attempted,
+                    Outcome = StrategyPaperOutcome.AttemptClaimed,
                     UpdatedAtUtc = Now(p),
                     Message = member.StrategyLabel + ": member attempt recorded before preparation or transmission."
                 };
@@ -407,7 +407,7 @@ public sealed class StrategyPaperExecution : IAsyncDisposable
                 await _commands.SendObservedPaperAsync(intent.Id, () => RequireAuthority(p), token);
                 p = p with
                 {
-                    Outcome = StrategyPaperOutcome.Transmitted,
+                    Outcome = StrategyPaperOutcome.Submitted,
                     UpdatedAtUtc = Now(p),
                     Message = member.StrategyLabel + ": transport returned; waiting for owned account reconciliation."
                 };
@@ -415,7 +415,7 @@ public sealed class StrategyPaperExecution : IAsyncDisposable
                 RequireAuthority(p);
                 p = p with
                 {
-                    Outcome = StrategyPaperOutcome.AwaitingReconciliation,
+                    Outcome = StrategyPaperOutcome.RefreshStarted,
                     Refresh = null,
                     IdleRefresh = null,
                     UpdatedAtUtc = Now(p),
@@ -427,7 +427,7 @@ public sealed class StrategyPaperExecution : IAsyncDisposable
                 RequireAuthority(p);
                 p = p with
                 {
-                    Outcome = StrategyPaperOutcome.ReconciliationCompleted,
+                    Outcome = StrategyPaperOutcome.RefreshCompleted,
                     Refresh = refresh,
                     ResumeAfterUtc = refresh.Context.NowUtc,
                     UpdatedAtUtc = Now(p),
@@ -438,7 +438,7 @@ public sealed class StrategyPaperExecution : IAsyncDisposable
             }
             p = p with
             {
-                Outcome = StrategyPaperOutcome.BatchProcessed,
+                Outcome = StrategyPaperOutcome.CombinedBatchCompleted,
                 UpdatedAtUtc = Now(p),
                 Message = "All recorded batch members were considered in priority order. Future batches require decisions after the latest owned snapshot."
             };
@@ -478,8 +478,8 @@ public sealed class StrategyPaperExecution : IAsyncDisposable
             .Where(intent => intent.StrategySource?.PaperMandateId != null &&
                 intent.Plan.Draft.Account == configuration.Account &&
                 intent.Plan.Connection == configuration.Connection &&
-                intent.State is OrderIntentState.Prepared or OrderIntentState.SendBegun or
-                    OrderIntentState.SendClaimed or OrderIntentState.TransmissionAmbiguous)
+                intent.State is OrderIntentState.Prepared or OrderIntentState.TransmissionClaimed or
+                    OrderIntentState.Uncertain)
             .OrderBy(intent => intent.CreatedAtUtc)
             .FirstOrDefault();
         if (unresolved is not null)
@@ -505,7 +505,7 @@ public sealed class StrategyPaperExecution : IAsyncDisposable
 
     private async Task WriteAsync(StrategyPaperProgress progress, CancellationToken token)
     {
-        if (progress.Mandate.RefreshMode == StrategyPaperRefreshMode.Periodic)
+        if (progress.Mandate.RefreshMode == StrategyPaperRefreshMode.OwnedSnapshotsPeriodicV2)
         {
             var previous = Snapshot;
             if (previous is not null && previous.Mandate.Id == progress.Mandate.Id)
@@ -516,7 +516,7 @@ public sealed class StrategyPaperExecution : IAsyncDisposable
         {
             await _journal.AppendAsync(new TradingEvent
             {
-                Kind = TradingEventKind.StrategyPaper,
+                Kind = TradingEventKind.StrategyPaperChanged,
                 Account = config.Account,
                 Connection = config.Connection.Key,
                 Generation = "strategy-paper:" + progress.Mandate.Id,
@@ -548,9 +548,9 @@ public sealed class StrategyPaperExecution : IAsyncDisposable
             IntentId = intentId ?? p.IntentId,
             Outcome = state switch
             {
-                StrategyPaperState.Completed => StrategyPaperOutcome.ScheduleCompleted,
+                StrategyPaperState.Completed => StrategyPaperOutcome.Completed,
                 StrategyPaperState.Stopped => StrategyPaperOutcome.Stopped,
-                _ => StrategyPaperOutcome.StopRequired
+                _ => StrategyPaperOutcome.Stopped
             },
             UpdatedAtUtc = Now(p),
             Message = reason
@@ -561,7 +561,7 @@ public sealed class StrategyPaperExecution : IAsyncDisposable
                 _progress = terminal with
                 {
                     State = StrategyPaperState.StopRequired,
-                    Outcome = StrategyPaperOutcome.StopRequired,
+                    Outcome = StrategyPaperOutcome.Stopped,
                     Message = reason +
                         " Journal completion is uncertain; no terminal event was appended from an older batch state. Inspect the durable prefix before starting a new mandate."
                 };
@@ -578,7 +578,7 @@ public sealed class StrategyPaperExecution : IAsyncDisposable
                 _progress = terminal with
                 {
                     State = StrategyPaperState.StopRequired,
-                    Outcome = StrategyPaperOutcome.StopRequired,
+                    Outcome = StrategyPaperOutcome.Stopped,
                     Message = reason + " Terminal journal write failed: " +
                         failure.Message
                 };
@@ -668,7 +668,7 @@ public sealed class StrategyPaperExecution : IAsyncDisposable
         RequireAuthority(p);
         p = p with
         {
-            Outcome = StrategyPaperOutcome.AwaitingPeriodicRefresh,
+            Outcome = StrategyPaperOutcome.IdleRefreshStarted,
             IntentId = null,
             Refresh = null,
             IdleRefresh = null,
@@ -682,7 +682,7 @@ public sealed class StrategyPaperExecution : IAsyncDisposable
         RequireAuthority(p);
         p = p with
         {
-            Outcome = StrategyPaperOutcome.PeriodicRefreshCompleted,
+            Outcome = StrategyPaperOutcome.IdleRefreshCompleted,
             IdleRefresh = refresh,
             ResumeAfterUtc = refresh.Context.NowUtc,
             UpdatedAtUtc = Now(p),

@@ -24,7 +24,7 @@ public static class StrategyPaperRefresh
             || intent.Plan.Draft.Account != configuration.Account
             || intent.Plan.Connection != configuration.Connection
             || reconciliation is null
-            || reconciliation.Method != OrderReconciliationMethod.FinalOwnedSnapshot
+            || reconciliation.Method != OrderReconciliationMethod.AutomaticProtectedBracketV1
             || reconciliation.Ledger.Generation != snapshot.Ledger.Generation
             || reconciliation.EvaluatedAtUtc > snapshot.NowUtc
             || reconciliation.EvaluatedAtUtc < evidence.RequestedAtUtc
@@ -50,13 +50,13 @@ public static class StrategyPaperRefresh
         var unreconciled = OrderReconciliation.Evaluate(
             intent with
             {
-                State = OrderIntentState.Armed,
+                State = OrderIntentState.Reconciled,
                 Reconciliation = null,
             },
             snapshot.Session,
             snapshot.Ledger,
             snapshot.NowUtc,
-            OrderReconciliationMethod.FinalOwnedSnapshot
+            OrderReconciliationMethod.AutomaticProtectedBracketV1
         );
         if (!unreconciled.Allowed)
             throw new InvalidDataException(
@@ -138,7 +138,7 @@ public static class StrategyPaperRefresh
             return;
         Validate(refresh, progress.Mandate.Observation.Configuration);
         if (
-            progress.Outcome == StrategyPaperOutcome.CombinedSubmissionUnresolved
+            progress.Outcome == StrategyPaperOutcome.RefreshCompleted
             && progress.CombinedBatch is not null
         )
             CombinedPaperContract.ValidateIntent(refresh.ReconciledIntent, progress);

@@ -108,7 +108,7 @@ public sealed class StrategyPaperSnapshotCoordinator(
         var tradingProcessing = trading.IsRequestOwnedBy(lease)
             && trading.RequestRevision == lease.TradingRevision + 1
             && (tradingSnapshot.State is TradingLedgerState.Loading or TradingLedgerState.Ready
-                || tradingSnapshot.State == TradingLedgerState.Blocked
+                || tradingSnapshot.State == TradingLedgerState.Unavailable
                 && tradingSnapshot.Generation == lease.TradingGeneration);
         // Settled without processing means the snapshot is Ready and unchanged in both generation
         // and revision since the lease began.
@@ -185,14 +185,14 @@ public sealed class StrategyPaperSnapshotCoordinator(
                     if (intent is null)
                         throw new InvalidOperationException("The submitted intention disappeared during refresh.");
                 }
-                // Any state other than Submitted or Acknowledged stops the refresh instead of
+                // Any state other than sent or reconciled stops the refresh instead of
                 // retrying.
-                if (intent is not null && intent.State is not (OrderIntentState.Submitted or OrderIntentState.Acknowledged))
+                if (intent is not null && intent.State is not (OrderIntentState.SentAwaitingBroker or OrderIntentState.Reconciled))
                     throw new InvalidOperationException("The refreshed intention is uncertain or changed; inspect its broker outcome before any further entry.");
                 // A submitted intent keeps the loop polling until both the store and the ledger
-                // snapshot show it Acknowledged.
-                if (intentId is not null && (intent!.State != OrderIntentState.Acknowledged
-                    || !trading.Snapshot.Intents.Any(i => i.Id == intentId && i.State == OrderIntentState.Acknowledged))) {
+                // snapshot show it reconciled.
+                if (intentId is not null && (intent!.State != OrderIntentState.Reconciled
+                    || !trading.Snapshot.Intents.Any(i => i.Id == intentId && i.State == OrderIntentState.Reconciled))) {
                     await Task.Delay(TimeSpan.FromMilliseconds(100), _time, linked.Token);
                     continue;
                 }

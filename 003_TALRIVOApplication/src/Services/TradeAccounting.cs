@@ -37,22 +37,22 @@ public static class TradeAccounting
             throw new InvalidDataException("Duplicate execution IDs in the accounting input.");
         }
         var latest = observed
-            .GroupBy(row => TradingLedger.CorrectionFamily(row.Execution.ExecutionId).Root)
+            .GroupBy(row => TradingLedger.CorrectionFamily(row.Execution.ExecutionId).Family)
             .ToDictionary(group => group.Key,
                 group => group.MaxBy(row =>
-                    TradingLedger.CorrectionFamily(row.Execution.ExecutionId).Revision)!.Execution.ExecutionId);
+                    TradingLedger.CorrectionFamily(row.Execution.ExecutionId).Suffix)!.Execution.ExecutionId);
         // Each row must be flagged superseded exactly when it is not the highest revision in its
         // correction family. A stored flag that disagrees with this derivation rejects the whole
         // input instead of guessing which one is right.
         if (observed.Any(row => row.Superseded !=
-            (latest[TradingLedger.CorrectionFamily(row.Execution.ExecutionId).Root] !=
+            (latest[TradingLedger.CorrectionFamily(row.Execution.ExecutionId).Family] !=
              row.Execution.ExecutionId)))
         {
             throw new InvalidDataException(
                 "Execution correction flags do not match the latest received revisions.");
         }
         var familyOrder = observed
-            .GroupBy(row => TradingLedger.CorrectionFamily(row.Execution.ExecutionId).Root)
+            .GroupBy(row => TradingLedger.CorrectionFamily(row.Execution.ExecutionId).Family)
             .ToDictionary(group => group.Key,
                 group => group.Min(row => row.FirstObservationOrdinal));
         var effective = observed.Where(row => !row.Superseded).ToArray();
@@ -127,7 +127,7 @@ public static class TradeAccounting
                     issues.Add(new(key, execution.ExecutionId,
                         "Original receipt evidence is missing; equal-time ordering cannot be proven."));
                 }
-                timed.Add(new(row, timestamp, familyOrder[TradingLedger.CorrectionFamily(execution.ExecutionId).Root],
+                timed.Add(new(row, timestamp, familyOrder[TradingLedger.CorrectionFamily(execution.ExecutionId).Family],
                     Strategy(strategies, execution, issues)));
             }
             if (brokenIdentity)

@@ -176,13 +176,13 @@ public sealed record TradeAccountingSelection(
             (filter.ThroughDay is not { } through || Day(lot) <= through)).ToArray();
         var remaining = report.OpenLots.Where(lot => Filtered(lot.Currency, lot.Strategy)).ToArray();
         var totals = closed.GroupBy(lot => lot.Currency).OrderBy(group => group.Key, StringComparer.Ordinal)
-            .Select(group => TradeAccounting.Aggregate(group, group.Key))
+            .Select(group => TradeAccounting.Aggregate(group, group.Key, null, null))
             .ToArray();
         // Daily groups are ordered by day first, then currency ordinally, so each day's currencies
         // stay together.
         var daily = closed.GroupBy(lot => (lot.Currency, Day: Day(lot)))
             .OrderBy(group => group.Key.Day).ThenBy(group => group.Key.Currency, StringComparer.Ordinal)
-            .Select(group => TradeAccounting.Aggregate(group, group.Key.Currency, group.Key.Day))
+            .Select(group => TradeAccounting.Aggregate(group, group.Key.Currency, group.Key.Day, null))
             .ToArray();
         var strategies = closed
             .GroupBy(lot => (lot.Currency, lot.OpeningStrategy))

@@ -46,11 +46,11 @@ public static class TradeClosureProjection
         // complete, fresh account view, and the net position in this contract must be zero with no
         // bracket leg still active.
         if (claimed is null || claimed < plan.Connection.ConnectedAtUtc || claimed > context.NowUtc ||
-            intent.State is not (OrderIntentState.PartiallyFilled or OrderIntentState.Filled) ||
+            intent.State is not OrderIntentState.Reconciled ||
             intent.SubmissionRisk?.Report.Allowed is not true ||
             intent.SubmissionRisk.EvaluatedAtUtc < plan.Connection.ConnectedAtUtc ||
             intent.CreatedAtUtc < plan.Connection.ConnectedAtUtc ||
-            session.State is not BrokerConnectionState.ConnectedSynchronized ||
+            session.State is not BrokerConnectionState.Connected ||
             session.ConnectedAtUtc != plan.Connection.ConnectedAtUtc ||
             BrokerConnectionIdentity.From(session).Key != plan.Connection.Key ||
             ledger.StartedAtUtc < plan.Connection.ConnectedAtUtc ||
@@ -133,8 +133,8 @@ public static class TradeClosureProjection
                 return false;
             var isDay = ReferenceEquals(order, day.Order);
             var expectedSide = isDay
-                ? draft.Direction == OrderDirection.BuyLong ? "BUY" : "SELL"
-                : draft.Direction == OrderDirection.BuyLong ? "SELL" : "BUY";
+                ? draft.Direction == OrderDirection.Buy ? "BUY" : "SELL"
+                : draft.Direction == OrderDirection.Buy ? "SELL" : "BUY";
             // Broker sides arrive as BOT or SLD; they are mapped to BUY or SELL before comparing
             // with the side the direction implies.
             var side = execution.Side switch { "BOT" => "BUY", "SLD" => "SELL", var other => other };
@@ -183,7 +183,7 @@ public static class TradeClosureProjection
         if (!completedTimestamps && !currentlyFlat) return false;
         // Example: long 2 futures at 100 out at 101 with multiplier 50 and 4 in fees gives (202 -
         // 200) * 50 - 4 = 96.
-        var sideProfit = draft.Direction == OrderDirection.BuyLong
+        var sideProfit = draft.Direction == OrderDirection.Buy
             ? exitValue - entryValue : entryValue - exitValue;
         closure = new(draft.Account, plan.Connection.Key, intent.Id, instrument,
             sideProfit * multiplier - commission, instrument.Currency, entryAt.Value);

@@ -10,10 +10,10 @@ public static class TradingAnalysisProjection
         // generation is projected; anything else gives null.
         if (entry.Event is not
             {
-                Kind: TradingEventKind.OrderExecuted,
+                Kind: TradingEventKind.Execution,
                 Execution: { } execution
             } tradeEvent ||
-            ledger.State != TradingLedgerState.Expected ||
+            ledger.State != TradingLedgerState.Ready ||
             ledger.Account != tradeEvent.Account ||
             ledger.Connection != tradeEvent.Connection ||
             ledger.Generation != tradeEvent.Generation ||
@@ -29,7 +29,7 @@ public static class TradingAnalysisProjection
         var role = order is null ? "Execution" : order.ParentId == 0 ? "Entry fill"
             : order.OrderType.Contains("STP", StringComparison.OrdinalIgnoreCase) ? "Exit fill (stop)" : "Exit fill";
         return new() {
-            Kind = MarketAnalysisKind.OrderExecuted,
+            Kind = MarketAnalysisKind.TradeExecution,
             InstrumentKey = execution.Instrument.StableKey, DisplaySymbol = execution.Instrument.DisplaySymbol,
             TimestampUtc = tradeEvent.ReceivedAtUtc, ObservedUtc = tradeEvent.ReceivedAtUtc,
             Message = FormattableString.Invariant($"{role} · {execution.Side} {execution.Quantity} × {execution.Price} · account {execution.Account} · execution {execution.ExecutionId} · broker time {execution.BrokerTime}")

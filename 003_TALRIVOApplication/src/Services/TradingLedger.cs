@@ -33,19 +33,19 @@ public sealed class TradingLedger
         // Every event, of any kind, goes to the combined paper journal before the kind is checked,
         // including events that fail validation afterwards.
         _combinedPaper.Apply(item);
-        if (item.Kind == TradingEventKind.StrategyPaper)
+        if (item.Kind == TradingEventKind.StrategyPaperChanged)
         {
             StrategyPaperContract.Validate(item);
             var progress = item.StrategyPaper!;
             StrategyPaperRefresh.Validate(progress);
             // Recorded events such as paper runs, intents and risk checks can open an idle ledger
             // as Recorded. They fix the account and connection but leave the generation unset.
-            if (_header.State == TradingLedgerState.Idle)
+            if (_header.State == TradingLedgerState.Empty)
                 _header = new TradingLedgerSnapshot
                 {
                     Account = item.Account,
                     Connection = item.Connection,
-                    State = TradingLedgerState.Recorded
+                    State = TradingLedgerState.Historical
                 };
             if (_header.Account != item.Account || _header.Connection != item.Connection)
                 throw new InvalidDataException("Strategy paper ledger identity changed.");
@@ -53,7 +53,7 @@ public sealed class TradingLedger
             // progress is checked against the previous record for that mandate.
             if (_paperRuns.TryGetValue(progress.Mandate.Id, out var previous))
                 StrategyPaperContract.ValidateProgress(previous, progress);
-            else if (progress.Mandate.RefreshMode is not null && progress.Outcome != StrategyPaperOutcome.None)
+            else if (progress.Mandate.RefreshMode is not null && progress.Outcome != StrategyPaperOutcome.Activated)
                 throw new InvalidDataException("The owned paper mandate has no recorded activation.");
             _paperRuns[progress.Mandate.Id] = progress;
             // A positive caller sequence replaces the counter, for example during replay.
@@ -64,16 +64,16 @@ public sealed class TradingLedger
             while (_journal.Count > 500) _journal.Dequeue();
             return;
         }
-        if (item.Kind == TradingEventKind.ScheduledClose)
+        if (item.Kind == TradingEventKind.ScheduledCloseChanged)
         {
             ScheduledCloseContract.Validate(item);
             var progress = item.ScheduledClose!;
-            if (_header.State == TradingLedgerState.Idle)
+            if (_header.State == TradingLedgerState.Empty)
                 _header = new TradingLedgerSnapshot
                 {
                     Account = item.Account,
                     Connection = item.Connection,
-                    State = TradingLedgerState.Recorded
+                    State = TradingLedgerState.Historical
                 };
             if (_header.Account != item.Account || _header.Connection != item.Connection)
                 throw new InvalidDataException("Scheduled close ledger identity changed.");
@@ -83,7 +83,7 @@ public sealed class TradingLedger
             while (_journal.Count > 500) _journal.Dequeue();
             return;
         }
-        if (item.Kind == TradingEventKind.OrderProtectionLifecycle)
+        if (item.Kind == TradingEventKind.OrderProtectionChanged)
         {
             var recovered = item.Protection ?? throw new InvalidDataException("Missing protection.");
             OrderProtectionContract.Validate(recovered);
@@ -92,12 +92,12 @@ public sealed class TradingLedger
             if (recovered.Plan.Exposure.Connection.Key != item.Connection ||
                 recovered.Plan.Exposure.Parent.Plan.Draft.Account != item.Account)
                 throw new InvalidDataException("Protection event identity mismatch.");
-            if (_header.State == TradingLedgerState.Idle)
+            if (_header.State == TradingLedgerState.Empty)
                 _header = new TradingLedgerSnapshot
                 {
                     Account = item.Account,
                     Connection = item.Connection,
-                    State = TradingLedgerState.Recorded
+                    State = TradingLedgerState.Historical
                 };
             if (_header.Account != item.Account || _header.Connection != item.Connection)
                 throw new InvalidDataException("Protection ledger identity changed.");
@@ -110,19 +110,19 @@ public sealed class TradingLedger
             while (_journal.Count > 500) _journal.Dequeue();
             return;
         }
-        if (item.Kind == TradingEventKind.OrderLiquidationLifecycle)
+        if (item.Kind == TradingEventKind.OrderLiquidationChanged)
         {
             var recovered = item.Liquidation ?? throw new InvalidDataException("Missing liquidation.");
             OrderLiquidationContract.Validate(recovered);
             if (recovered.Plan.Connection.Key != item.Connection ||
                 recovered.Plan.Parent.Plan.Draft.Account != item.Account)
                 throw new InvalidDataException("Liquidation event identity mismatch.");
-            if (_header.State == TradingLedgerState.Idle)
+            if (_header.State == TradingLedgerState.Empty)
                 _header = new TradingLedgerSnapshot
                 {
                     Account = item.Account,
                     Connection = item.Connection,
-                    State = TradingLedgerState.Recorded
+                    State = TradingLedgerState.Historical
                 };
             if (_header.Account != item.Account || _header.Connection != item.Connection)
                 throw new InvalidDataException("Liquidation ledger identity changed.");
@@ -135,12 +135,12 @@ public sealed class TradingLedger
         if (item.Kind == TradingEventKind.OrderAmendmentRiskChecked)
         {
             OrderAmendmentRiskCheckValidator.Validate(item);
-            if (_header.State == TradingLedgerState.Idle)
+            if (_header.State == TradingLedgerState.Empty)
                 _header = new TradingLedgerSnapshot
                 {
                     Account = item.Account,
                     Connection = item.Connection,
-                    State = TradingLedgerState.Recorded
+                    State = TradingLedgerState.Historical
                 };
             if (_header.Account != item.Account || _header.Connection != item.Connection)
                 throw new InvalidDataException("Amendment risk ledger identity changed.");
@@ -153,12 +153,12 @@ public sealed class TradingLedger
         if (item.Kind == TradingEventKind.OrderRiskRejected)
         {
             OrderRiskRejectionContract.Validate(item);
-            if (_header.State == TradingLedgerState.Idle)
+            if (_header.State == TradingLedgerState.Empty)
                 _header = new TradingLedgerSnapshot
                 {
                     Account = item.Account,
                     Connection = item.Connection,
-                    State = TradingLedgerState.Recorded,
+                    State = TradingLedgerState.Historical,
                     Message = "Recorded entry risk refusals; no broker snapshot is available at this position."
                 };
             if (_header.Account != item.Account || _header.Connection != item.Connection)
@@ -169,18 +169,18 @@ public sealed class TradingLedger
             while (_journal.Count > 500) _journal.Dequeue();
             return;
         }
-        if (item.Kind == TradingEventKind.OrderCancellation)
+        if (item.Kind == TradingEventKind.OrderCancellationChanged)
         {
             var recovered = item.Cancellation ?? throw new InvalidDataException("Missing recorded cancellation.");
             if (recovered.Plan.Connection.Key != item.Connection ||
                 recovered.Plan.Target.Order.Account != item.Account)
                 throw new InvalidDataException("Cancellation identity mismatch.");
-            if (_header.State == TradingLedgerState.Idle)
+            if (_header.State == TradingLedgerState.Empty)
                 _header = new TradingLedgerSnapshot
                 {
                     Account = item.Account,
                     Connection = item.Connection,
-                    State = TradingLedgerState.Recorded
+                    State = TradingLedgerState.Historical
                 };
             if (_header.Account != item.Account || _header.Connection != item.Connection)
                 throw new InvalidDataException("Cancellation ledger identity changed.");
@@ -190,18 +190,18 @@ public sealed class TradingLedger
             while (_journal.Count > 500) _journal.Dequeue();
             return;
         }
-        if (item.Kind == TradingEventKind.OrderAmendment)
+        if (item.Kind == TradingEventKind.OrderAmendmentChanged)
         {
             var recovered = item.Amendment ?? throw new InvalidDataException("Missing recorded amendment.");
             if (recovered.Plan.Connection.Key != item.Connection ||
                 recovered.Plan.Target.Order.Account != item.Account)
                 throw new InvalidDataException("Amendment identity mismatch.");
-            if (_header.State == TradingLedgerState.Idle)
+            if (_header.State == TradingLedgerState.Empty)
                 _header = new TradingLedgerSnapshot
                 {
                     Account = item.Account,
                     Connection = item.Connection,
-                    State = TradingLedgerState.Recorded
+                    State = TradingLedgerState.Historical
                 };
             if (_header.Account != item.Account || _header.Connection != item.Connection)
                 throw new InvalidDataException("Amendment ledger identity changed.");
@@ -211,7 +211,7 @@ public sealed class TradingLedger
             while (_journal.Count > 500) _journal.Dequeue();
             return;
         }
-        if (item.Kind == TradingEventKind.OrderIntent)
+        if (item.Kind == TradingEventKind.OrderIntentChanged)
         {
             var recovered = item.Intent ?? throw new InvalidDataException("Missing recorded order intent.");
             OrderReconciliation.ValidateEvent(item);
@@ -222,12 +222,12 @@ public sealed class TradingLedger
             if (recovered.Plan.Connection.Key != item.Connection ||
                 recovered.Plan.Draft.Account != item.Account)
                 throw new InvalidDataException("Intent identity mismatch.");
-            if (_header.State == TradingLedgerState.Idle)
+            if (_header.State == TradingLedgerState.Empty)
                 _header = new TradingLedgerSnapshot
                 {
                     Account = item.Account,
                     Connection = item.Connection,
-                    State = TradingLedgerState.Recorded,
+                    State = TradingLedgerState.Historical,
                     Message = "Recorded intentions; no broker snapshot is available at this position."
                 };
             if (_header.Account != item.Account || _header.Connection != item.Connection)
@@ -238,7 +238,7 @@ public sealed class TradingLedger
             while (_journal.Count > 500) _journal.Dequeue();
             return;
         }
-        if (item.Kind == TradingEventKind.Started)
+        if (item.Kind == TradingEventKind.SnapshotStarted)
         {
             // Only the first Started fixes the identity, because Connection is empty until then.
             // Any later Started must use the same connection and account, but it may start a new
@@ -250,13 +250,13 @@ public sealed class TradingLedger
                 Account = item.Account,
                 Connection = item.Connection,
                 Generation = item.Generation,
-                State = TradingLedgerState.Receiving,
+                State = TradingLedgerState.Loading,
                 StartedAtUtc = item.ReceivedAtUtc,
                 LastReceivedAtUtc = item.ReceivedAtUtc,
                 Message = "Receiving open orders, completed orders and the executions available from IB."
             };
         }
-        else if (_header.State == TradingLedgerState.Idle)
+        else if (_header.State == TradingLedgerState.Empty)
         {
             // A broker event with no prior Started still opens the ledger, but as Paused, so the
             // snapshot shows that the start was never recorded.
@@ -265,7 +265,7 @@ public sealed class TradingLedger
                 Account = item.Account,
                 Connection = item.Connection,
                 Generation = item.Generation,
-                State = TradingLedgerState.Paused,
+                State = TradingLedgerState.Unavailable,
                 Message = "No start of snapshot was recorded for this ledger."
             };
         }
@@ -280,7 +280,7 @@ public sealed class TradingLedger
         _header = _header with { LastReceivedAtUtc = item.ReceivedAtUtc };
         switch (item.Kind)
         {
-            case TradingEventKind.Order:
+            case TradingEventKind.OpenOrder:
                 var recovered = item.Order ?? throw new InvalidDataException("Missing order.");
                 if (recovered.Account != _header.Account) throw new InvalidDataException("Order account mismatch.");
                 // Orders with a permanent ID are keyed by "perm:<id>" and so survive reconnects.
@@ -345,31 +345,31 @@ public sealed class TradingLedger
             case TradingEventKind.OpenOrdersComplete:
                 // Completion markers count only during an active receive. After an Error or Paused
                 // state they are ignored.
-                if (_header.State is TradingLedgerState.Receiving or TradingLedgerState.Snapshot)
+                if (_header.State is TradingLedgerState.Loading or TradingLedgerState.Ready)
                     _header = _header with { OpenOrdersComplete = true };
                 break;
             case TradingEventKind.CompletedOrdersComplete:
-                if (_header.State is TradingLedgerState.Receiving or TradingLedgerState.Snapshot)
+                if (_header.State is TradingLedgerState.Loading or TradingLedgerState.Ready)
                     _header = _header with { CompletedOrdersComplete = true };
                 break;
             case TradingEventKind.ExecutionsComplete:
-                if (_header.State is TradingLedgerState.Receiving or TradingLedgerState.Snapshot)
+                if (_header.State is TradingLedgerState.Loading or TradingLedgerState.Ready)
                     _header = _header with { ExecutionsComplete = true };
                 break;
             case TradingEventKind.Error:
-                _header = _header with { State = TradingLedgerState.Error, Message = item.Message };
+                _header = _header with { State = TradingLedgerState.Faulted, Message = item.Message };
                 break;
-            case TradingEventKind.Disconnected:
-                _header = _header with { State = TradingLedgerState.Paused, Message = item.Message };
+            case TradingEventKind.Invalidated:
+                _header = _header with { State = TradingLedgerState.Unavailable, Message = item.Message };
                 break;
         }
         // The ledger becomes a Snapshot only after all three completion markers arrive while
         // Receiving. An Error or Disconnect in between stops the promotion.
-        if (_header.State == TradingLedgerState.Receiving && _header.OpenOrdersComplete &&
+        if (_header.State == TradingLedgerState.Loading && _header.OpenOrdersComplete &&
             _header.CompletedOrdersComplete && _header.ExecutionsComplete)
             _header = _header with
             {
-                State = TradingLedgerState.Snapshot,
+                State = TradingLedgerState.Ready,
                 Message = "IB snapshot received. Execution history is limited to what IB returned; absent orders are not inferred cancelled. Refresh to discover other clients' orders."
             };
     }

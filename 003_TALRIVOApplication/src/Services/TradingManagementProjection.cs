@@ -36,16 +36,16 @@ public static class TradingManagementProjection
                 Display(item.Plan.Target.Order.Instrument), item.State.ToString(),
                 CancellationConfirmation(item.State),
                 MayHaveTransmitted(item.State),
-                item.State is OrderCancellationState.BrokerCancelled
-                    or OrderCancellationState.FilledBeforeCancel, item.UpdatedAtUtc,
+                item.State is OrderCancellationState.ConfirmedCancelled
+                    or OrderCancellationState.FilledBeforeCancellation, item.UpdatedAtUtc,
                 item.Message))
             .Concat(ledger.Amendments.Select(item => new TradingManagementStatus(
                     "Amendment", item.Id,
                     Display(item.Plan.Target.Order.Instrument), item.State.ToString(),
                     AmendmentConfirmation(item.State), MayHaveTransmitted(item.State),
-                    (item.State is OrderAmendmentState.Confirmed
-                        or OrderAmendmentState.FilledBeforeConfirmation)
-                    || item.State == OrderAmendmentState.ConfirmedWithRemainingExposure,
+                    (item.State is OrderAmendmentState.ObservedRequestedParameters
+                        or OrderAmendmentState.TerminalBeforeConfirmation)
+                    || item.State == OrderAmendmentState.ObservedRebalancedQuantity,
                     item.UpdatedAtUtc, item.Message)))
             .Concat(ledger.Liquidations.Select(item =>
                 new TradingManagementStatus(
@@ -54,7 +54,7 @@ public static class TradingManagementProjection
                     LiquidationConfirmation(item.State),
                     MayHaveTransmitted(item.State),
                     item.State is OrderLiquidationState.Filled
-                        or OrderLiquidationState.TerminalWithResidual,
+                        or OrderLiquidationState.TerminalPartialOrUnfilled,
                     item.UpdatedAtUtc, item.Message)))
             .Concat(ledger.Protections.Select(item =>
                 new TradingManagementStatus(
@@ -62,8 +62,8 @@ public static class TradingManagementProjection
                     Display(item.Plan.Exposure.Parent.Plan.Draft.Instrument),
                     item.State.ToString(), ProtectionConfirmation(item.State),
                     MayHaveTransmitted(item.State),
-                    item.State is OrderProtectionState.Observed
-                        or OrderProtectionState.OriginalTerminalWithoutProtection,
+                    item.State is OrderProtectionState.ObservedProtection
+                        or OrderProtectionState.TerminalBeforeProtection,
                     item.UpdatedAtUtc,
                     item.Message)))
             .OrderByDescending(item => item.UpdatedAtUtc)
@@ -81,19 +81,19 @@ public static class TradingManagementProjection
         {
             OrderCancellationState.Prepared =>
                 "Prepared only; no broker call and no cancellation confirmed.",
-            OrderCancellationState.ClaimedForSend =>
+            OrderCancellationState.TransmissionClaimed =>
                 "Transmission claimed durably; broker outcome not confirmed.",
-            OrderCancellationState.Sent =>
+            OrderCancellationState.SentAwaitingBroker =>
                 "Native cancellation returned; refresh orders before calling it confirmed.",
-            OrderCancellationState.BrokerUncertain =>
+            OrderCancellationState.Uncertain =>
                 "Transport outcome uncertain; reconcile before any further action; never resend automatically.",
-            OrderCancellationState.BrokerCancelled =>
+            OrderCancellationState.ConfirmedCancelled =>
                 "Broker cancellation outcome observed in a fresh snapshot.",
-            OrderCancellationState.FilledBeforeCancel =>
+            OrderCancellationState.FilledBeforeCancellation =>
                 "Broker fill outcome observed before cancellation; reconcile the remaining exposure.",
             OrderCancellationState.Discarded =>
                 "Discarded before send; no broker cancellation was requested.",
-            OrderCancellationState.Stopped =>
+            OrderCancellationState.StoppedBeforeSend =>
                 "Stopped before send; no broker cancellation was requested.",
             _ => "Unknown cancellation lifecycle; refresh and review."
         };
@@ -108,21 +108,21 @@ public static class TradingManagementProjection
         {
             OrderAmendmentState.Prepared =>
                 "Prepared only; no broker call and no amendment confirmed.",
-            OrderAmendmentState.ClaimedForSend =>
+            OrderAmendmentState.TransmissionClaimed =>
                 "Transmission claimed durably; requested parameters are not confirmed.",
-            OrderAmendmentState.Sent =>
+            OrderAmendmentState.SentAwaitingBroker =>
                 "Native amendment returned; refresh orders before calling it confirmed.",
-            OrderAmendmentState.BrokerUncertain =>
+            OrderAmendmentState.Uncertain =>
                 "Transport outcome uncertain; reconcile before any further action; never resend automatically.",
-            OrderAmendmentState.Confirmed =>
+            OrderAmendmentState.ObservedRequestedParameters =>
                 "Requested native parameters observed in a fresh snapshot; this is not a fill.",
-            OrderAmendmentState.ConfirmedWithRemainingExposure =>
+            OrderAmendmentState.ObservedRebalancedQuantity =>
                 "Requested exit quantity observed in a fresh snapshot; review remaining exposure.",
-            OrderAmendmentState.FilledBeforeConfirmation =>
+            OrderAmendmentState.TerminalBeforeConfirmation =>
                 "Target became terminal before requested parameters were confirmed; amendment outcome was not accepted.",
             OrderAmendmentState.Discarded =>
                 "Discarded before send; no broker amendment was requested.",
-            OrderAmendmentState.Stopped =>
+            OrderAmendmentState.StoppedBeforeSend =>
                 "Stopped before send; no broker amendment was requested.",
             _ => "Unknown amendment lifecycle; refresh and review."
         };
@@ -136,19 +136,19 @@ public static class TradingManagementProjection
         {
             OrderLiquidationState.Prepared =>
                 "Prepared only; no broker call and no exit confirmed.",
-            OrderLiquidationState.ClaimedForSend =>
+            OrderLiquidationState.TransmissionClaimed =>
                 "Transmission claimed durably; execution is not confirmed.",
-            OrderLiquidationState.Sent =>
+            OrderLiquidationState.SentAwaitingBroker =>
                 "Native market exit returned; execution is not confirmed; refresh orders and portfolio before calling it executed.",
-            OrderLiquidationState.BrokerUncertain =>
+            OrderLiquidationState.Uncertain =>
                 "Transport outcome uncertain; reconcile orders and portfolio; never resend automatically.",
             OrderLiquidationState.Filled =>
                 "Full requested market exit observed; verify the portfolio is flat in a fresh snapshot.",
-            OrderLiquidationState.TerminalWithResidual =>
+            OrderLiquidationState.TerminalPartialOrUnfilled =>
                 "Terminal market exit observed, but residual exposure remains or the fill was partial.",
             OrderLiquidationState.Discarded =>
                 "Discarded before send; no broker exit was requested.",
-            OrderLiquidationState.Stopped =>
+            OrderLiquidationState.StoppedBeforeSend =>
                 "Stopped before send; no broker exit was requested.",
             _ => "Unknown liquidation lifecycle; refresh and review."
         };
@@ -162,19 +162,19 @@ public static class TradingManagementProjection
         {
             OrderProtectionState.Prepared =>
                 "Prepared only; no broker call and no protection confirmed.",
-            OrderProtectionState.ClaimedForSend =>
+            OrderProtectionState.TransmissionClaimed =>
                 "Transmission claimed durably; protection is not confirmed.",
-            OrderProtectionState.Sent =>
+            OrderProtectionState.SentAwaitingBroker =>
                 "Native protection returned; refresh orders before calling it observed.",
-            OrderProtectionState.BrokerUncertain =>
+            OrderProtectionState.Uncertain =>
                 "Transport outcome uncertain; reconcile before any further action; never resend automatically.",
-            OrderProtectionState.Observed =>
+            OrderProtectionState.ObservedProtection =>
                 "Protection observed in a fresh snapshot; price and execution are not guaranteed.",
-            OrderProtectionState.OriginalTerminalWithoutProtection =>
+            OrderProtectionState.TerminalBeforeProtection =>
                 "Prior order became terminal before replacement protection was observed; exposure may be unprotected.",
             OrderProtectionState.Discarded =>
                 "Discarded before send; no broker protection was requested.",
-            OrderProtectionState.Stopped =>
+            OrderProtectionState.StoppedBeforeSend =>
                 "Stopped before send; no broker protection was requested.",
             _ => "Unknown protection lifecycle; refresh and review."
         };
@@ -188,7 +188,7 @@ public static class TradingManagementProjection
     private static bool MayHaveTransmitted(OrderCancellationState state)
         => state != OrderCancellationState.Prepared
             && state is not OrderCancellationState.Discarded
-                and not OrderCancellationState.Stopped;
+                and not OrderCancellationState.StoppedBeforeSend;
 
     /// <summary>
     /// Follows the same rule as the cancellation overload: only Prepared, Discarded and Stopped
@@ -197,7 +197,7 @@ public static class TradingManagementProjection
     private static bool MayHaveTransmitted(OrderAmendmentState state)
         => state != OrderAmendmentState.Prepared
             && state is not OrderAmendmentState.Discarded
-                and not OrderAmendmentState.Stopped;
+                and not OrderAmendmentState.StoppedBeforeSend;
 
     /// <summary>
     /// Follows the same rule as the cancellation overload: only Prepared, Discarded and Stopped
@@ -206,7 +206,7 @@ public static class TradingManagementProjection
     private static bool MayHaveTransmitted(OrderLiquidationState state)
         => state != OrderLiquidationState.Prepared
             && state is not OrderLiquidationState.Discarded
-                and not OrderLiquidationState.Stopped;
+                and not OrderLiquidationState.StoppedBeforeSend;
 
     /// <summary>
     /// Follows the same rule as the cancellation overload: only Prepared, Discarded and Stopped
@@ -215,7 +215,7 @@ public static class TradingManagementProjection
     private static bool MayHaveTransmitted(OrderProtectionState state)
         => state != OrderProtectionState.Prepared
             && state is not OrderProtectionState.Discarded
-                and not OrderProtectionState.Stopped;
+                and not OrderProtectionState.StoppedBeforeSend;
 
     /// <summary>
     /// Picks the first non-blank label: DisplaySymbol, then Symbol, then StableKey. StableKey is

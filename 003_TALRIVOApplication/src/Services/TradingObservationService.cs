@@ -60,11 +60,11 @@ public sealed class TradingObservationService : IAsyncDisposable
             var value = Volatile.Read(ref _snapshot);
             // While stopping, the snapshot reports Stopped or Failed, so callers do not read
             // recorded values as current.
-            if (Volatile.Read(ref _stopping) != 0) return value with { State = ShutdownError is null ? TradingLedgerState.Stopped : TradingLedgerState.Failed, Message = ShutdownError is null ? "Capture is stopping; recorded values are historical." : "Capture shutdown failed: " + ShutdownError.Message };
+            if (Volatile.Read(ref _stopping) != 0) return value with { State = ShutdownError is null ? TradingLedgerState.Unavailable : TradingLedgerState.Faulted, Message = ShutdownError is null ? "Capture is stopping; recorded values are historical." : "Capture shutdown failed: " + ShutdownError.Message };
             // Ready or Streaming is shown as Stale when the broker session differs from the one
             // captured, including a reconnect on the same host.
-            return value.State is TradingLedgerState.Ready or TradingLedgerState.Streaming && !ConnectionMatches()
-                ? value with { State = TradingLedgerState.Stale, Message = "IB connection unavailable. Refresh after reconnecting." }
+            return value.State is TradingLedgerState.Ready && !ConnectionMatches()
+                ? value with { State = TradingLedgerState.Unavailable, Message = "IB connection unavailable. Refresh after reconnecting." }
                 : value;
         }
     }
@@ -94,7 +94,7 @@ public sealed class TradingObservationService : IAsyncDisposable
             Interlocked.Increment(ref _requestRevision);
             // A Stale marker closes the previous generation in the journal before a refresh or
             // account change starts a new one.
-            if (_ledger is not null && _generation.Length > 0) await RecordAsync(new TradingEvent { Kind = TradingEventKind.Stale, ReceivedAtUtc = _time.GetUtcNow(), Message = "Refreshing or changing the selected trading account." }, cancellationToken);
+            if (_ledger is not null && _generation.Length > 0) await RecordAsync(new TradingEvent { Kind = TradingEventKind.Invalidated, ReceivedAtUtc = _time.GetUtcNow(), Message = "Refreshing or changing the selected trading account." }, cancellationToken);
             // Observation stops and committed entries are read before the new generation is
             // issued, so entries from the old capture are applied under the old tags first.
             await source.StopObservingTradingAsync(cancellationToken);
@@ -112,7 +112,7 @@ public sealed class TradingObservationService : IAsyncDisposable
             _requestedAt = _time.GetUtcNow(); LastError = null;
             // The Replay event is recorded before observation begins, so every broker callback for
             // this generation follows it in the journal.
-            await RecordAsync(new TradingEvent { Kind = TradingEventKind.Replay, ReceivedAtUtc = _requestedAt }, cancellationToken);
+            await RecordAsync(new TradingEvent { Kind = TradingEventKind.SnapshotStarted, ReceivedAtUtc = _requestedAt }, cancellationToken);
             // The pump must be running before the broker is asked to observe, otherwise early
             // events could be missed.
             StartCore();
@@ -142,7 +142,7 @@ public sealed class TradingObservationService : IAsyncDisposable
             // An entry counts as live only when it is a Final event for the selected account,
             // connection and generation while the ledger is Streaming; replayed history, and
             // entries read before the first load, never notify observers.
-            var live = entry.Event.Kind == TradingEventKind.Final && _loaded && (object)ledger == _ledger && Volatile.Read(ref _snapshot).State == TradingLedgerState.Streaming &&
+            var live = entry.Event.Kind == TradingEventKind.Execution && _loaded && (object)ledger == _ledger && Volatile.Read(ref _snapshot).State == TradingLedgerState.Ready &&
                 entry.Event.Generation == _generation && entry.Event.Account == _account && entry.Event.Connection == _connection;
             ledger.Apply(entry.Event, entry.Sequence);
             _lastJournalSequence = entry.Sequence;
@@ -198,7 +198,7 @@ public sealed class TradingObservationService : IAsyncDisposable
         LastError = exception;
         // Recording the error is best effort; the store may be the thing that failed.
         try { if (_ledger is not null && _generation.Length > 0) await RecordAsync(new TradingEvent { Kind = TradingEventKind.Error, ReceivedAtUtc = _time.GetUtcNow(), Message = exception.Message }, CancellationToken.None); } catch { }
-        Volatile.Write(ref _snapshot, _snapshot with { State = TradingLedgerState.Failed, Message = exception.Message });
+        Volatile.Write(ref _snapshot, _snapshot with { State = TradingLedgerState.Faulted, Message = exception.Message });
         // Clearing the generation stops later Stale or Error markers from being recorded against a
         // failed capture.
         _generation = "";
@@ -220,8 +220,8 @@ public sealed class TradingObservationService : IAsyncDisposable
                     // snapshot.
                     if (_snapshot.State == TradingLedgerState.Loading && _time.GetUtcNow() - _requestedAt > TimeSpan.FromSeconds(30))
                     { await FailAsync(new TimeoutException("Trading snapshot incomplete after 30 seconds. Reconnect before refreshing untagged order requests.")); }
-                    else if (_snapshot.State is TradingLedgerState.Loading or TradingLedgerState.Streaming && !ConnectionMatches())
-                        await RecordAsync(new TradingEvent { Kind = TradingEventKind.Stale, ReceivedAtUtc = _time.GetUtcNow(), Message = "IB disconnected; refresh the trading snapshot after reconnecting." }, token);
+                    else if (_snapshot.State is TradingLedgerState.Loading or TradingLedgerState.Ready && !ConnectionMatches())
+                        await RecordAsync(new TradingEvent { Kind = TradingEventKind.Invalidated, ReceivedAtUtc = _time.GetUtcNow(), Message = "IB disconnected; refresh the trading snapshot after reconnecting." }, token);
                 }
                 catch (OperationCanceledException) when (token.IsCancellationRequested) { throw; }
                 catch (Exception ex) { await FailAsync(ex); }
@@ -245,7 +245,7 @@ public sealed class TradingObservationService : IAsyncDisposable
                 }
                 // Reconciliation runs outside the gate, but a failure takes the gate before it is
                 // recorded.
-                if (_reconcile is not null && Snapshot.State == TradingLedgerState.Streaming && LastError is null)
+                if (_reconcile is not null && Snapshot.State == TradingLedgerState.Ready && LastError is null)
                     try { await _reconcile(token); }
                     catch (OperationCanceledException) when (token.IsCancellationRequested) { throw; }
                     catch (Exception exception) { await _gate.WaitAsync(token); try { await FailAsync(exception); } finally { _gate.Release(); } }
@@ -334,7 +334,7 @@ public sealed class TradingObservationService : IAsyncDisposable
                 try
                 {
                     if (_ledger is not null && _generation.Length > 0)
-                        await RecordAsync(new TradingEvent { Kind = TradingEventKind.Stale, ReceivedAtUtc = _time.GetUtcNow(), Message = "Trading capture stopped after draining accepted events." }, CancellationToken.None);
+                        await RecordAsync(new TradingEvent { Kind = TradingEventKind.Invalidated, ReceivedAtUtc = _time.GetUtcNow(), Message = "Trading capture stopped after draining accepted events." }, CancellationToken.None);
                 }
                 finally { _gate.Release(); }
                 CaptureDrainCompleted = true;

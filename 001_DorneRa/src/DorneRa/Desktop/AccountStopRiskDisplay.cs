@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 using DorneRa.Desktop.Localization;
 
 namespace DorneRa.Desktop;

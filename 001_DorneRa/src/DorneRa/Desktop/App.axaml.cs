@@ -2,21 +2,21 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Markup.Xaml;
-using DorneRa.Application.Commercial;
+using TALRIVO.Application.Commercial;
 using System.Text.Json;
 using AvaloniaApplication = Avalonia.Application;
-using DorneRa.Application.Abstractions;
-using DorneRa.Application.Coordinators;
-using DorneRa.Application.Services;
+using TALRIVO.Application.Abstractions;
+using TALRIVO.Application.Coordinators;
+using TALRIVO.Application.Services;
 using DorneRa.Desktop.Commercial;
-using DorneRa.Commercial;
+using TALRIVO.Commercial;
 using DorneRa.Desktop.Localization;
 using DorneRa.Desktop.ViewModels;
 using DorneRa.Desktop.Updates;
-using DorneRa.Application.Updates;
-using DorneRa.Domain;
-using DorneRa.Persistence;
-using DorneRa.Updater;
+using TALRIVO.Application.Updates;
+using TALRIVO.Domain;
+using TALRIVO.Persistence;
+using TALRIVO.Updater;
 
 namespace DorneRa.Desktop;
 
@@ -26,14 +26,14 @@ public class App : AvaloniaApplication
         IQuoteWorkspaceService WorkspaceService,
         IRuntimeTraceStore TraceStore,
         CloudSynchronizedSettingsStore? CloudSettings,
-        DorneRa.Application.Abstractions.IBrokerSessionClient SessionClient,
+        TALRIVO.Application.Abstractions.IBrokerSessionClient SessionClient,
         PortfolioService PortfolioService,
         TradingObservationService TradingService,
         OrderCommandService OrderCommands,
-        DorneRa.Application.Abstractions.IManualOrderAmountsStore ManualOrderAmounts,
+        TALRIVO.Application.Abstractions.IManualOrderAmountsStore ManualOrderAmounts,
         ITradingDeskStore TradingDesk,
         CloudSessionDesk? SessionDesk,
-        DorneRa.Application.Abstractions.IPrimedCommittedMarketSource MarketRecorder,
+        TALRIVO.Application.Abstractions.IPrimedCommittedMarketSource MarketRecorder,
         DailySqliteMarketDataArchiveStore MarketArchive,
         TradeClosureNotifier TradeClosures);
 
@@ -343,7 +343,7 @@ public class App : AvaloniaApplication
         }
     }
 
-    private static MainWindow CreateMainWindow(
+    internal static MainWindow CreateMainWindow(
         IClassicDesktopStyleApplicationLifetime desktop,
         string applicationDataDirectory,
         CommercialBootstrapResult? commercial,
@@ -403,7 +403,7 @@ public class App : AvaloniaApplication
         }
         workspace.SessionRecovery = new SessionRecoveryService(
             runtime.SessionClient,
-            (DorneRa.Application.Abstractions.IMarketDataArchiveStore)runtime.MarketRecorder,
+            (TALRIVO.Application.Abstractions.IMarketDataArchiveStore)runtime.MarketRecorder,
             workspace.RestoreSessionEventsAsync,
             marketCloudSync,
             onVerifiedEmptyBars: workspace.ApplySessionEmptyCoverage,
@@ -420,7 +420,7 @@ public class App : AvaloniaApplication
         mainWindow.ConfigureTrading(runtime.TradingService, () =>
         {
             var observationStore = Path.Combine(applicationDataDirectory, "observations");
-            var snapshots = new DorneRa.Application.Services.StrategyPaperSnapshotCoordinator(
+            var snapshots = new TALRIVO.Application.Services.StrategyPaperSnapshotCoordinator(
                 runtime.PortfolioService,
                 runtime.TradingService,
                 runtime.OrderCommands);
@@ -428,7 +428,7 @@ public class App : AvaloniaApplication
             var observations = new StrategyObservationController(
                 observationStore,
                 runtime.MarketRecorder,
-                () => DorneRa.Application.Services.ObservationAccountCapture.Capture(
+                () => TALRIVO.Application.Services.ObservationAccountCapture.Capture(
                     () => runtime.WorkspaceService.Session,
                     () => runtime.PortfolioService.Snapshot,
                     () => runtime.TradingService.Snapshot),
@@ -444,7 +444,7 @@ public class App : AvaloniaApplication
                 snapshots,
                 desk is null
                     ? null
-                    : () => DorneRa.Application.Services.SessionExecutionPolicy.AutomaticTradingBlock(desk.IsExecutor, desk.ExecutorName));
+                    : () => TALRIVO.Application.Services.SessionExecutionPolicy.AutomaticTradingBlock(desk.IsExecutor, desk.ExecutorName));
             return new StrategyObservationWindow(
                 observations,
                 runtime.WorkspaceService.GetRuntimeSnapshot,
@@ -568,13 +568,13 @@ public class App : AvaloniaApplication
             || session == BrokerConnectionState.Error)
             && workspaceService.GetOperationsSnapshot()
                 .All(operation =>
-                    operation.State != DorneRa.Domain.BrokerOperationState.Starting
-                    && operation.State != DorneRa.Domain.BrokerOperationState.Running);
+                    operation.State != TALRIVO.Domain.BrokerOperationState.Starting
+                    && operation.State != TALRIVO.Domain.BrokerOperationState.Running);
     }
 
     private static string GetApplicationDataDirectory() => LocalDataDirectory.Root;
 
-    private static DorneRa.Application.Commercial.IConnectionSelection? CreateConnectionSelection(
+    private static TALRIVO.Application.Commercial.IConnectionSelection? CreateConnectionSelection(
         CommercialBootstrapResult? commercial,
         string applicationDataDirectory)
     {
@@ -588,7 +588,7 @@ public class App : AvaloniaApplication
             new HttpClient { Timeout = TimeSpan.FromSeconds(20) },
             new CommercialApiOptions { BaseUri = apiOrigin },
             credentials,
-            resources: DorneRa.Commercial.CloudSettingsResource.ConnectionEndpointCatalog);
+            resources: TALRIVO.Commercial.CloudSettingsResource.ConnectionEndpointCatalog);
         return new CloudConnectionSelection(
             resources,
             Path.Combine(applicationDataDirectory, "cloud", "connection-selection.json"),
@@ -641,7 +641,7 @@ public class App : AvaloniaApplication
 
         var credentials = PlatformInstallationCredentialStore.CreateDefault(applicationDataDirectory);
         return new CloudStrategyProfileSync(
-            new DorneRa.Commercial.StrategyProfilesApiClient(
+            new TALRIVO.Commercial.StrategyProfilesApiClient(
                 new HttpClient { Timeout = TimeSpan.FromSeconds(60) },
                 new CommercialApiOptions { BaseUri = apiOrigin },
                 credentials),
@@ -676,8 +676,8 @@ public class App : AvaloniaApplication
 
     private static AppRuntime CreateRuntime(
         string basePath,
-        DorneRa.Application.Commercial.ICloudSettingsClient? cloudSettingsClient,
-        DorneRa.Application.Commercial.IConnectionSelection? connectionSelection = null,
+        TALRIVO.Application.Commercial.ICloudSettingsClient? cloudSettingsClient,
+        TALRIVO.Application.Commercial.IConnectionSelection? connectionSelection = null,
         CloudStrategyProfileSync? strategyProfiles = null,
         CloudSessionDesk? sessionDesk = null,
         CloudWorkspacePresetSync? workspacePresets = null)
@@ -731,7 +731,7 @@ public class App : AvaloniaApplication
             marketArchive,
             onTrace: trace => RecordArchiveTrace(diagnosticsCoordinator, trace),
             maximumArchiveBytes: 1024L * 1024 * 1024);
-        var sessionClient = new IB.Session.OfficialBrokerSessionClient();
+        var sessionClient = new TALRIVO.IB.Session.OfficialBrokerSessionClient();
         var tradingStore = new SqliteTradingStore(Path.Combine(basePath, "trading.sqlite"), useWalJournal: true);
         var tradingService = new TradingObservationService(sessionClient, tradingStore)
         {
@@ -807,10 +807,10 @@ public class App : AvaloniaApplication
                     tradeClosureError = error.Message;
                     try
                     {
-                        await diagnosticsCoordinator.RecordAsync(new DorneRa.Domain.IBrokerDiagnosticsEvent
+                        await diagnosticsCoordinator.RecordAsync(new TALRIVO.Domain.IBrokerDiagnosticsEvent
                         {
-                            Severity = DorneRa.Domain.BrokerDiagnosticSeverity.Warning,
-                            Kind = DorneRa.Domain.BrokerDiagnosticKind.State,
+                            Severity = TALRIVO.Domain.BrokerDiagnosticSeverity.Warning,
+                            Kind = TALRIVO.Domain.BrokerDiagnosticKind.State,
                             Source = "TradeClosureNotifier",
                             Message = "Trade closure notification deferred: " + error.Message
                         }, token);
@@ -855,11 +855,11 @@ public class App : AvaloniaApplication
     {
         try
         {
-            await diagnostics.RecordAsync(new DorneRa.Domain.IBrokerDiagnosticsEvent
+            await diagnostics.RecordAsync(new TALRIVO.Domain.IBrokerDiagnosticsEvent
             {
                 TimestampUtc = trace.TimestampUtc,
                 Severity = trace.Severity,
-                Kind = DorneRa.Domain.BrokerDiagnosticKind.State,
+                Kind = TALRIVO.Domain.BrokerDiagnosticKind.State,
                 Source = trace.EventName,
                 Message = trace.Message,
                 Payload = JsonSerializer.Serialize(new

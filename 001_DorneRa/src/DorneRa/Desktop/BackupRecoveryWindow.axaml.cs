@@ -2,7 +2,7 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Media;
 using DorneRa.Desktop.Localization;
-using DorneRa.Persistence;
+using TALRIVO.Persistence;
 using System.Linq;
 
 namespace DorneRa.Desktop;

@@ -9,7 +9,7 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.Platform.Storage;
-using DorneRa.Persistence;
+using TALRIVO.Persistence;
 using DorneRa.Desktop.Localization;
 
 namespace DorneRa.Desktop;

@@ -1,5 +1,5 @@
-using DorneRa.Application.Services;
-using DorneRa.Domain;
+using TALRIVO.Application.Services;
+using TALRIVO.Domain;
 using DorneRa.Desktop.ViewModels;
 
 namespace DorneRa.Desktop;

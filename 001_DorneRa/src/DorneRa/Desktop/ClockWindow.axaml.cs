@@ -5,7 +5,7 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Threading;
 using DorneRa.Desktop.ViewModels;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -5,7 +5,7 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Platform.Storage;
-using DorneRa.Commercial;
+using TALRIVO.Commercial;
 using DorneRa.Desktop.Localization;
 
 namespace DorneRa.Desktop;

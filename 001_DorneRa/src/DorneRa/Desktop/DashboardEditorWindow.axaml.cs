@@ -1,9 +1,9 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using DorneRa.Application.Services;
+using TALRIVO.Application.Services;
 using DorneRa.Desktop.Localization;
-using DorneRa.Domain;
-using DorneRa.Persistence;
+using TALRIVO.Domain;
+using TALRIVO.Persistence;
 using Loc = DorneRa.Desktop.Localization.Loc;
 
 namespace DorneRa.Desktop;

@@ -6,7 +6,7 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 using DorneRa.Desktop.Localization;
 using DorneRa.Desktop.ViewModels;
 

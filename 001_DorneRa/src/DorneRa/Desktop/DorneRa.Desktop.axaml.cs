@@ -15,11 +15,11 @@ using Avalonia.Media;
 using Avalonia.Platform.Storage;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using DorneRa.Commercial;
+using TALRIVO.Commercial;
 using DorneRa.Desktop.Localization;
-using DorneRa.Domain;
-using DorneRa.IB.Session;
-using DorneRa.Persistence;
+using TALRIVO.Domain;
+using TALRIVO.IB.Session;
+using TALRIVO.Persistence;
 
 namespace DorneRa.Desktop;
 

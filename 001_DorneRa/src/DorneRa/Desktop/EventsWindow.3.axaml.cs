@@ -15,7 +15,7 @@ public partial class EventsWindow : Window
         if (_events == null)
             return;
 
-        _settings = new DorneRa.Domain.EventsWindowSettings { ActiveTab = CurrentTab, LegendVisible = EventsLegendInput.IsChecked == true, NewsVisible = EventsNewsInput.IsChecked == true, SmartTab = EventsSmartTabInput.IsChecked == true, AutoScrollEvents = EventsAutoScrollInput.IsChecked == true, AutoScrollLogs = EventsLogsAutoScrollInput.IsChecked == true };
+        _settings = new TALRIVO.Domain.EventsWindowSettings { ActiveTab = CurrentTab, LegendVisible = EventsLegendInput.IsChecked == true, NewsVisible = EventsNewsInput.IsChecked == true, SmartTab = EventsSmartTabInput.IsChecked == true, AutoScrollEvents = EventsAutoScrollInput.IsChecked == true, AutoScrollLogs = EventsLogsAutoScrollInput.IsChecked == true };
         _settings = _settings with { EventsScrollbar = EventsScrollbarInput.IsChecked == true, LogsScrollbar = EventsLogsScrollbarInput.IsChecked == true };
         ApplySettings();
         // Disabled during the await so repeated clicks cannot start overlapping saves; finally

@@ -1,5 +1,5 @@
 using DorneRa.Desktop.Localization;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop;
 

@@ -8,7 +8,7 @@ using Avalonia.Interactivity;
 using Avalonia.Input;
 using DorneRa.Desktop.Localization;
 using DorneRa.Desktop.ViewModels;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop;
 

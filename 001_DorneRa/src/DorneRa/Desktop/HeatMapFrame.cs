@@ -2,7 +2,7 @@
 
 using System;
 using System.Collections.Generic;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop;
 

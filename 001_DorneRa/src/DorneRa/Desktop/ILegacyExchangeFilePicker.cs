@@ -1,6 +1,6 @@
 using System.Threading;
 using System.Threading.Tasks;
-using DorneRa.Persistence;
+using TALRIVO.Persistence;
 
 namespace DorneRa.Desktop;
 

@@ -7,21 +7,21 @@ namespace DorneRa.Desktop;
 
 public partial class LegacyFutureContractsWindow : Window
 {
-    private sealed record RowChoice(DorneRa.Persistence.LegacyFutureContractRequest Request, string ChoiceLabel)
+    private sealed record RowChoice(TALRIVO.Persistence.LegacyFutureContractRequest Request, string ChoiceLabel)
     {
         public override string ToString()
             => Loc.Format("Replay_Row_0_1_2_7b741ad", Request.Source.Row, Request.Source.Stock, ChoiceLabel);
     }
 
-    private sealed record CandidateChoice(DorneRa.Domain.ResolvedInstrument Instrument)
+    private sealed record CandidateChoice(TALRIVO.Domain.ResolvedInstrument Instrument)
     {
         public override string ToString() => Desktop.ViewModels.StrategyContractSelection.Describe(Instrument) + " · " + Instrument.MarketCode;
     }
 
-    private IReadOnlyList<DorneRa.Persistence.LegacyFutureContractRequest> _requests = Array.Empty<DorneRa.Persistence.LegacyFutureContractRequest>();
-    private readonly Dictionary<int, DorneRa.Persistence.LegacyFutureContractChoice> _choices = new();
+    private IReadOnlyList<TALRIVO.Persistence.LegacyFutureContractRequest> _requests = Array.Empty<TALRIVO.Persistence.LegacyFutureContractRequest>();
+    private readonly Dictionary<int, TALRIVO.Persistence.LegacyFutureContractChoice> _choices = new();
     private Func<bool> _connected = static () => false;
-    private Func<DorneRa.Domain.ResolvedInstrument, CancellationToken, Task<IReadOnlyList<DorneRa.Domain.ResolvedInstrument>>>? _find;
+    private Func<TALRIVO.Domain.ResolvedInstrument, CancellationToken, Task<IReadOnlyList<TALRIVO.Domain.ResolvedInstrument>>>? _find;
     private CancellationToken _parentToken;
     private CancellationTokenRegistration _parentCancellation;
     private CancellationTokenSource? _operation;
@@ -32,8 +32,8 @@ public partial class LegacyFutureContractsWindow : Window
     /// <summary>
     /// Returns a copy, so callers can't change the dialog's choices or see later edits through it.
     /// </summary>
-    public IReadOnlyDictionary<int, DorneRa.Persistence.LegacyFutureContractChoice> Choices => new Dictionary<int, DorneRa.Persistence.LegacyFutureContractChoice>(_choices);
-    private DorneRa.Persistence.LegacyFutureContractRequest? Request => (FutureRowsList.SelectedItem as RowChoice)?.Request;
+    public IReadOnlyDictionary<int, TALRIVO.Persistence.LegacyFutureContractChoice> Choices => new Dictionary<int, TALRIVO.Persistence.LegacyFutureContractChoice>(_choices);
+    private TALRIVO.Persistence.LegacyFutureContractRequest? Request => (FutureRowsList.SelectedItem as RowChoice)?.Request;
 
     public LegacyFutureContractsWindow()
     {
@@ -67,9 +67,9 @@ public partial class LegacyFutureContractsWindow : Window
     }
 
     public LegacyFutureContractsWindow(
-        IReadOnlyList<DorneRa.Persistence.LegacyFutureContractRequest> requests,
-        IReadOnlyDictionary<int, DorneRa.Persistence.LegacyFutureContractChoice> choices,
-        Func<DorneRa.Domain.ResolvedInstrument, CancellationToken, Task<IReadOnlyList<DorneRa.Domain.ResolvedInstrument>>>? find,
+        IReadOnlyList<TALRIVO.Persistence.LegacyFutureContractRequest> requests,
+        IReadOnlyDictionary<int, TALRIVO.Persistence.LegacyFutureContractChoice> choices,
+        Func<TALRIVO.Domain.ResolvedInstrument, CancellationToken, Task<IReadOnlyList<TALRIVO.Domain.ResolvedInstrument>>>? find,
         Func<bool> connected,
         CancellationToken parentToken) : this()
     {
@@ -79,7 +79,7 @@ public partial class LegacyFutureContractsWindow : Window
             {
                 // Each incoming choice is validated against its request before it is kept. A
                 // choice for a row not in requests is dropped, not carried over.
-                DorneRa.Persistence.LegacyFutureContractChoices.Validate(request, choice);
+                TALRIVO.Persistence.LegacyFutureContractChoices.Validate(request, choice);
                 _choices.Add(request.Source.Row, choice);
             }
         RefreshRows(requests.FirstOrDefault()?.Source.Row);
@@ -159,7 +159,7 @@ public partial class LegacyFutureContractsWindow : Window
         FutureCandidatesList.ItemsSource = Array.Empty<CandidateChoice>();
         // The search clears the contract id, expiry, local symbol and key, so the lookup returns
         // every listed contract on the exchange, not only the seed's.
-        var searchSeed = DorneRa.Persistence.LegacyFutureContractChoices.NormalizeFceLookup(request.Seed) with
+        var searchSeed = TALRIVO.Persistence.LegacyFutureContractChoices.NormalizeFceLookup(request.Seed) with
         {
             Exchange = exchange,
             ConId = 0,
@@ -177,8 +177,8 @@ public partial class LegacyFutureContractsWindow : Window
         // near midnight follows the workspace calendar.
         var today = DateOnly.FromDateTime(TimeZoneInfo.ConvertTime(
             DateTimeOffset.UtcNow,
-            DorneRa.Domain.WorkspaceTimeZone.Resolve(DorneRa.Domain.WorkspaceTimeZone.DefaultId)).DateTime);
-        candidates = DorneRa.Persistence.LegacyFutureContractChoices.Candidates(request, candidates, today);
+            TALRIVO.Domain.WorkspaceTimeZone.Resolve(TALRIVO.Domain.WorkspaceTimeZone.DefaultId)).DateTime);
+        candidates = TALRIVO.Persistence.LegacyFutureContractChoices.Candidates(request, candidates, today);
         // Set only after a lookup succeeds. ExchangeChanged compares against this value, so a
         // failed or cancelled lookup leaves no exchange that keeps the list alive.
         _candidateExchange = exchange;
@@ -192,12 +192,12 @@ public partial class LegacyFutureContractsWindow : Window
     {
         if (FutureCandidatesList.SelectedItem is not CandidateChoice candidate)
             throw new ArgumentException(Loc.Text("Replay_Select_an_IB_contract_first_f08b587"));
-        return DorneRa.Persistence.LegacyFutureContractChoices.BrokerContract(request, candidate.Instrument, DateTimeOffset.UtcNow);
+        return TALRIVO.Persistence.LegacyFutureContractChoices.BrokerContract(request, candidate.Instrument, DateTimeOffset.UtcNow);
     });
 
     private void UseExpiry(object? sender, RoutedEventArgs e) => SelectChoice(request =>
     {
-        var choice = DorneRa.Persistence.LegacyFutureContractChoices.ExactExpiry(
+        var choice = TALRIVO.Persistence.LegacyFutureContractChoices.ExactExpiry(
             request,
             FutureExactExpiryInput.Text ?? "",
             FutureExchangeInput.Text ?? "",
@@ -206,8 +206,8 @@ public partial class LegacyFutureContractsWindow : Window
         // only earlier dates are rejected.
         var minimumValidDate = TimeZoneInfo.ConvertTime(
             DateTimeOffset.UtcNow,
-            DorneRa.Domain.WorkspaceTimeZone.Resolve(DorneRa.Domain.WorkspaceTimeZone.DefaultId)).DateTime.Date;
-        if (!DorneRa.Application.Services.FuturesRolloverService.TryResolveFutureExpiryDate(
+            TALRIVO.Domain.WorkspaceTimeZone.Resolve(TALRIVO.Domain.WorkspaceTimeZone.DefaultId)).DateTime.Date;
+        if (!TALRIVO.Application.Services.FuturesRolloverService.TryResolveFutureExpiryDate(
                 choice.Instrument,
                 out var expiry)
             || expiry.Date < minimumValidDate)
@@ -215,7 +215,7 @@ public partial class LegacyFutureContractsWindow : Window
         return choice;
     });
 
-    private void SelectChoice(Func<DorneRa.Persistence.LegacyFutureContractRequest, DorneRa.Persistence.LegacyFutureContractChoice> select)
+    private void SelectChoice(Func<TALRIVO.Persistence.LegacyFutureContractRequest, TALRIVO.Persistence.LegacyFutureContractChoice> select)
     {
         // No row choice can be made while a lookup runs or after close, which keeps _choices
         // unchanged during Work.
@@ -232,8 +232,8 @@ public partial class LegacyFutureContractsWindow : Window
         catch (Exception error) { ReplayLocalization.BindText(FutureChoiceStatusLabel, TextBlock.TextProperty, ReplayLocalization.Text(error.Message)); }
     }
 
-    private static string Describe(DorneRa.Persistence.LegacyFutureContractChoice choice)
-        => Desktop.ViewModels.StrategyContractSelection.Describe(choice.Instrument) + " · " + choice.Instrument.Exchange + (choice.Method == DorneRa.Persistence.LegacyFutureChoiceMethod.PreparedExpiry ? Loc.Text("Replay_lookup_awaiting_IB_identity_18688a9") : Loc.Text("Replay_identified_IB_contract_7cbf301"));
+    private static string Describe(TALRIVO.Persistence.LegacyFutureContractChoice choice)
+        => Desktop.ViewModels.StrategyContractSelection.Describe(choice.Instrument) + " · " + choice.Instrument.Exchange + (choice.Method == TALRIVO.Persistence.LegacyFutureChoiceMethod.PreparedExpiry ? Loc.Text("Replay_lookup_awaiting_IB_identity_18688a9") : Loc.Text("Replay_identified_IB_contract_7cbf301"));
 
     private void ClearChoice(object? sender, RoutedEventArgs e)
     {

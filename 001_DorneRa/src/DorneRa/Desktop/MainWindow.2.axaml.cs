@@ -22,14 +22,14 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Threading;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 using DorneRa.Desktop.Controls;
 using DorneRa.Desktop.ViewModels;
-using DorneRa.Application.Commercial;
-using DorneRa.Application.Announcements;
-using DorneRa.Application.Trading;
-using DorneRa.Application.Authentication;
-using DorneRa.Application.Account;
+using TALRIVO.Application.Commercial;
+using TALRIVO.Application.Announcements;
+using TALRIVO.Application.Trading;
+using TALRIVO.Application.Authentication;
+using TALRIVO.Application.Account;
 using DesktopTradingChartControl = DorneRa.Desktop.Controls.TradingChartControl;
 using DesktopMagnetMode = DorneRa.Desktop.Controls.MagnetMode;
 using DesktopChartLanguage = DorneRa.Desktop.Controls.ChartLanguage;
@@ -40,9 +40,9 @@ using DesktopMultipleTrendlineMode = DorneRa.Desktop.Controls.MultipleTrendlineM
 using DesktopThemeStyle = DorneRa.Desktop.Controls.ThemeStyle;
 using DorneRa.Desktop.Localization;
 using DorneRa.Localization;
-using DorneRa.Persistence;
-using DorneRa.Persistence.Commercial;
-using DorneRa.Updater;
+using TALRIVO.Persistence;
+using TALRIVO.Persistence.Commercial;
+using TALRIVO.Updater;
 
 namespace DorneRa.Desktop;
 

@@ -9,17 +9,17 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Platform.Storage;
 using Avalonia.Threading;
-using DorneRa.Application.LegacyImport;
-using DorneRa.Application.Updates;
-using DorneRa.Application.Services;
-using DorneRa.Commercial;
+using TALRIVO.Application.LegacyImport;
+using TALRIVO.Application.Updates;
+using TALRIVO.Application.Services;
+using TALRIVO.Commercial;
 using DorneRa.Desktop.Controls;
 using DorneRa.Desktop.Authentication;
 using DorneRa.Desktop.ViewModels;
 using DorneRa.Desktop.WebView;
-using DorneRa.Domain;
-using DorneRa.Persistence;
-using DorneRa.Updater;
+using TALRIVO.Domain;
+using TALRIVO.Persistence;
+using TALRIVO.Updater;
 using DorneRa.Desktop.Localization;
 using Velopack;
 using System.Collections.Generic;
@@ -261,7 +261,7 @@ public partial class MainWindow : Window
         // step list does not change mid-shutdown.
         if (step == 0)
             _shutdownIncludesCloud = _marketCloud is not null || _tradeSync is not null || _cloudSettings is not null;
-        LifecycleOverlay.ShowClosingStep(step, _updateRestartRequested ? LifecycleProgressMode.Updating : LifecycleProgressMode.Closing, _shutdownIncludesCloud, detailKey);
+        LifecycleOverlay.ShowClosingStep(step, _updateRestartRequested ? LifecycleProgressMode.Restart : LifecycleProgressMode.Shutdown, _shutdownIncludesCloud, detailKey);
         await PresentLifecycleProgressAsync();
     }
     async Task ShowStartupStepAsync(

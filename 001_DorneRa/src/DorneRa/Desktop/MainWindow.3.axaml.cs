@@ -12,11 +12,11 @@ using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.Platform;
 using Avalonia.Threading;
-using DorneRa.Application.Services;
-using DorneRa.Commercial;
+using TALRIVO.Application.Services;
+using TALRIVO.Commercial;
 using DorneRa.Desktop.Localization;
 using DorneRa.Desktop.ViewModels;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop;
 

@@ -1,11 +1,11 @@
 using Avalonia.Controls;
 using Avalonia.Threading;
-using DorneRa.Application.Updates;
+using TALRIVO.Application.Updates;
 using DorneRa.Desktop.Controls;
 using DorneRa.Desktop.Localization;
 using DorneRa.Desktop.ViewModels;
 using DorneRa.Desktop.Views;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 using System;
 using System.Threading;
 using System.Threading.Tasks;
@@ -67,8 +67,7 @@ public partial class MainWindow : Window
         }
     }
 
-    private async Task PreparePresentationAsync(
-        WindowLayoutDocument? saved,
+    internal async Task PreparePresentationAsync(
         CancellationToken cancellationToken)
     {
         if (_initialPresentationApplied) return;
@@ -126,12 +125,12 @@ public partial class MainWindow : Window
                 _updateCloseInProgress = true;
                 DesktopUpdateSnapshot snapshot = await _updateController.ApplyAfterShutdownAsync(
                     true,
-                    () => TryShutdownAsync());
-                // The status here decides the path: only RestartRequired falls through to mark
+                    () => PrepareShutdownAsync());
+                // The status here decides the path: only Applying falls through to mark
                 // shutdown complete and close the window.
-                if (snapshot.Status != DesktopUpdateStatus.RestartRequired)
+                if (snapshot.Status != DesktopUpdateStatus.Applying)
                 {
-                    // Any result other than restart-required means this
+                    // Any result other than Applying means this
                     // attempted restart ended and ordinary close handling may continue.
                     _updateRestartRequested = false;
                     ResetLifecycleProgress();
@@ -140,7 +139,7 @@ public partial class MainWindow : Window
                 }
                 PresentUpdate(snapshot);
             }
-            else if (!await TryShutdownAsync())
+            else if (!await PrepareShutdownAsync())
                 return;
             _shutdownCompleted = true;
             if (_returnToActivationAfterShutdown)
@@ -154,7 +153,7 @@ public partial class MainWindow : Window
             // During an update restart the flags stay set and the failure is reported through the
             // update dialog, not the status bar.
             if (_updateRestartRequested)
-                await ShowUpdateRestartFailureAsync(Loc.Text("Core_ShutdownOrUpdaterStartupFailed_7749e3") + ex.Message);
+                await PresentUpdateRestartFailureAsync(Loc.Text("Core_ShutdownOrUpdaterStartupFailed_7749e3") + ex.Message);
             else
             {
                 // Clearing the flag and re-enabling the window lets the user retry closing after a

@@ -16,9 +16,9 @@ using Avalonia.Platform.Storage;
 using Avalonia.Platform;
 using Avalonia.Threading;
 using Avalonia.Controls.Documents;
-using DorneRa.Application.Services;
-using DorneRa.Domain.Enums;
-using DorneRa.IB.Session;
+using TALRIVO.Application.Services;
+using TALRIVO.Domain.Enums;
+using TALRIVO.IB.Session;
 using Avalonia.Styling;
 
 namespace DorneRa.Desktop;

@@ -9,10 +9,10 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Platform.Storage;
-using DorneRa.Application.Services;
+using TALRIVO.Application.Services;
 using DorneRa.Desktop.Localization;
-using DorneRa.Domain;
-using DorneRa.Updater;
+using TALRIVO.Domain;
+using TALRIVO.Updater;
 
 namespace DorneRa.Desktop;
 

@@ -7,9 +7,10 @@ using Avalonia.Controls.Shapes;
 using Avalonia.Input;
 using Avalonia.Media;
 using Avalonia.VisualTree;
-using DorneRa.Application.Updates;
+using TALRIVO.Application.Updates;
 using DorneRa.Desktop.Controls;
 using DorneRa.Desktop.ViewModels;
+using DorneRa.Desktop.Updates;
 using System;
 using Avalonia.Interactivity;
 using System.ComponentModel;
@@ -26,9 +27,9 @@ using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Avalonia.Threading;
-using DorneRa.Domain;
-using DorneRa.Persistence;
-using DorneRa.IB.Session;
+using TALRIVO.Domain;
+using TALRIVO.Persistence;
+using TALRIVO.IB.Session;
 
 namespace DorneRa.Desktop;
 
@@ -36,13 +37,13 @@ public partial class MainWindow
 {
     private string ResolveUpdateStatusText(DesktopUpdateSnapshot snapshot) => snapshot.Status switch
     {
-        DesktopUpdateStatus.UpdatesDisabled => Localization.Loc.Text("Shell_UpdateCardDisabled"),
+        DesktopUpdateStatus.Disabled => Localization.Loc.Text("Shell_UpdateCardDisabled"),
         DesktopUpdateStatus.NotInstalled => Localization.Loc.Text("Shell_UpdateCardNotInstalled"),
         DesktopUpdateStatus.Checking => Localization.Loc.Text("Shell_UpdateCardChecking"),
-        DesktopUpdateStatus.Current => Localization.Loc.Text("Shell_UpdateCardCurrent"),
+        DesktopUpdateStatus.UpToDate => Localization.Loc.Text("Shell_UpdateCardCurrent"),
         DesktopUpdateStatus.Available => Localization.Loc.Text("Shell_UpdateCardAvailable"),
         DesktopUpdateStatus.Downloading => Localization.Loc.Format("Shell_UpdateCardDownloading", _downloadProgress),
-        DesktopUpdateStatus.Ready => Localization.Loc.Text("Shell_UpdateCardReady"),
+        DesktopUpdateStatus.ReadyToApply => Localization.Loc.Text("Shell_UpdateCardReady"),
         DesktopUpdateStatus.Applying => Localization.Loc.Text("Shell_UpdateCardApplying"),
         DesktopUpdateStatus.Failed => Localization.Loc.Text("Shell_UpdateCardFailed"),
         _ => Localization.Loc.Text("Shell_UpdateCardIdle"),
@@ -75,7 +76,7 @@ public partial class MainWindow
     {
         // A current install needs no explanation, so the tooltip is cleared rather than left
         // showing a stale message from an earlier check.
-        if (_presentedUpdateSnapshot?.Status is DesktopUpdateStatus.Current)
+        if (_presentedUpdateSnapshot?.Status is DesktopUpdateStatus.UpToDate)
         {
             ToolTip.SetTip(UpdateStatusCard, null);
             return;
@@ -113,6 +114,74 @@ public partial class MainWindow
             ProgressPercent = 0,
             UserMessage = message,
         });
+
+    private DesktopUpdateShellController? _updateController;
+    private DesktopUpdateSnapshot? _presentedUpdateSnapshot;
+    private CancellationTokenSource? _updateCancellation;
+    private int _downloadProgress;
+    private bool _updateRestartRequested;
+
+    private void PresentUpdate(DesktopUpdateSnapshot snapshot)
+    {
+        _presentedUpdateSnapshot = snapshot;
+        _downloadProgress = Math.Clamp(snapshot.ProgressPercent, 0, 100);
+        UpdateStatusText.Text = ResolveUpdateStatusText(snapshot);
+        SetUpdateBadgeState(snapshot.Status);
+        // The card acts only where a check, a download or a restart can follow.
+        UpdateActionButton.IsEnabled = snapshot.Status is DesktopUpdateStatus.Idle
+            or DesktopUpdateStatus.UpToDate or DesktopUpdateStatus.Available
+            or DesktopUpdateStatus.ReadyToApply or DesktopUpdateStatus.Failed;
+        RefreshUpdateCardToolTip(snapshot.UserMessage);
+    }
+
+    private void SetUpdateBadgeState(DesktopUpdateStatus status)
+    {
+        var (background, foreground) = status switch
+        {
+            DesktopUpdateStatus.Failed => ("ThemeNegativeMutedBrush", "ThemeWarningBrush"),
+            DesktopUpdateStatus.Available or DesktopUpdateStatus.Downloading or DesktopUpdateStatus.ReadyToApply
+                or DesktopUpdateStatus.Applying => ("ThemePositiveMutedBrush", "ThemeAccentBrush"),
+            _ => ("ThemeSurface2Brush", "ThemeTextSecondaryBrush"),
+        };
+        UpdateStatusBadge.Background = this.FindResource(background) as IBrush;
+        UpdateStatusText.Foreground = this.FindResource(foreground) as IBrush;
+    }
+
+    /// <summary>
+    /// The update card's one button: it checks, downloads a verified update, or, once the update
+    /// is ready and the user confirms, closes the desk so the update applies after shutdown.
+    /// </summary>
+    private async void OnUpdateActionClick(object? sender, RoutedEventArgs e)
+    {
+        if (_updateController is null || _shutdownStarted)
+            return;
+        var snapshot = _updateController.Snapshot;
+        if (snapshot.Status == DesktopUpdateStatus.Available)
+        {
+            await DownloadUpdateAsync();
+        }
+        else if (snapshot.Status == DesktopUpdateStatus.ReadyToApply)
+        {
+            if (await new UpdateConfirmationWindow(snapshot.Candidate?.Version).ShowDialog<bool>(this))
+            {
+                _updateRestartRequested = true;
+                Close();
+            }
+        }
+        else
+        {
+            ResetUpdateCancellation();
+            UpdateActionButton.IsEnabled = false;
+            try
+            {
+                PresentUpdate(await _updateController.CheckAsync(_updateCancellation!.Token));
+            }
+            catch (OperationCanceledException)
+            {
+                PresentUpdate(_updateController.Snapshot);
+            }
+        }
+    }
 
     private async void OnInstrumentPointerReleased(object? sender, PointerReleasedEventArgs e)
     {

@@ -4,19 +4,19 @@ using Avalonia.Controls;
 using Avalonia.Collections;
 using Avalonia.Media;
 using Avalonia.Threading;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 using DorneRa.Desktop.Localization;
 using DorneRa.Desktop.ViewModels;
-using DorneRa.Application;
-using DorneRa.Application.Commercial;
-using DorneRa.Commercial;
+using TALRIVO.Application;
+using TALRIVO.Application.Commercial;
+using TALRIVO.Commercial;
 using System.Net.Http.Json;
 using System.IO.Compression;
-using DorneRa.Application.Updates;
+using TALRIVO.Application.Updates;
 using DorneRa.Desktop.Trading;
 using DorneRa.Desktop.Updates;
-using DorneRa.Domain;
-using DorneRa.IB.Session;
+using TALRIVO.Domain;
+using TALRIVO.IB.Session;
 
 namespace DorneRa.Desktop;
 

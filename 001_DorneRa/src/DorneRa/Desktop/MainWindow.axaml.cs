@@ -12,19 +12,19 @@ using Avalonia.Interactivity;
 using Avalonia.Media;
 using Avalonia.Platform.Storage;
 using Avalonia.Threading;
-using DorneRa.Application.Abstractions;
-using DorneRa.Application.Commercial;
-using DorneRa.Application.IBKR;
-using DorneRa.Application.Services;
-using DorneRa.Application.Updates;
+using TALRIVO.Application.Abstractions;
+using TALRIVO.Application.Commercial;
+using TALRIVO.Application.IBKR;
+using TALRIVO.Application.Services;
+using TALRIVO.Application.Updates;
 using DorneRa.Desktop.Localization;
 using DorneRa.Desktop.ViewModels;
-using DorneRa.Domain;
-using DorneRa.Commercial;
+using TALRIVO.Domain;
+using TALRIVO.Commercial;
 using DorneRa.IBKR.Historical;
-using DorneRa.Persistence;
-using DorneRa.Updater;
-using InstrumentDefinitionRecord = DorneRa.Domain.InstrumentDefinition;
+using TALRIVO.Persistence;
+using TALRIVO.Updater;
+using InstrumentDefinitionRecord = TALRIVO.Domain.InstrumentDefinition;
 
 namespace DorneRa.Desktop;
 
@@ -65,8 +65,137 @@ public partial class MainWindow : Window
         Opened += OnOpened;
         // With Manual closing behaviour, Closing alone decides whether the window closes.
         ClosingBehavior = WindowClosingBehavior.Manual;
-        Closing += OnClosing;
+        Closing += MainWindow_Closing;
         UpdateVersionText.Text = BuildIdentity.Version;
+    }
+
+    private Task? _openingTask;
+    private bool _startupLayoutApplied;
+
+    /// <summary>
+    /// The workspace opens once the prepared window is on screen: the view model loads its cards
+    /// under the startup overlay, the desk windows left open reopen, and the desk becomes usable.
+    /// </summary>
+    private void OnOpened(object? sender, EventArgs e)
+    {
+        Opened -= OnOpened;
+        if (DataContext is not MainWindowViewModel viewModel)
+        {
+            ResetLifecycleProgress();
+            return;
+        }
+
+        viewModel.PropertyChanged += OnViewModelPropertyChanged;
+        viewModel.WorkspaceCardRevealRequested += OnWorkspaceCardRevealRequested;
+        viewModel.RecoveryControlRequested += OnRecoveryControlRequested;
+        viewModel.Instruments.CollectionChanged += OnTradeUniverseChanged;
+        viewModel.DisplayProfileChanged += OnDisplayProfileChanged;
+        _openingTask = OpenWorkspaceAsync(viewModel);
+    }
+
+    private async Task OpenWorkspaceAsync(MainWindowViewModel viewModel)
+    {
+        var includeTws = viewModel.StartupAutoConnectPlanned;
+        var token = _openingCancellation.Token;
+        try
+        {
+            // Cards load on the thread pool, so their progress is shown from the UI thread.
+            await viewModel.InitializeAsync(
+                token,
+                onCardsProgress: (_, _) => Dispatcher.UIThread.InvokeAsync(
+                    () => ShowStartupStepAsync(StartupProgressStep.Cards, includeTws)),
+                onAutoConnect: () => ShowStartupStepAsync(StartupProgressStep.Tws, includeTws));
+            await ShowStartupStepAsync(StartupProgressStep.Dashboard, includeTws);
+            foreach (var (key, layout) in viewModel.SavedDeskWindows.ToArray())
+            {
+                if (layout.IsOpen)
+                    OpenDeskWindow(key);
+            }
+            _startupLayoutApplied = true;
+            StartConnectionCatalogSynchronization();
+            StartAutoShutdown(viewModel);
+            _tradeSync?.Start();
+        }
+        catch (OperationCanceledException) when (token.IsCancellationRequested)
+        {
+            return;
+        }
+        catch (Exception error)
+        {
+            // A failed opening leaves the desk usable and says why in the status line.
+            viewModel.StatusMessage = error.Message;
+        }
+
+        WorkspaceHeaderBand.Opacity = 1;
+        ResetLifecycleProgress();
+        SyncWorkspaceViewport(viewModel);
+    }
+
+    /// <summary>
+    /// A prepared window that is never shown releases what it holds through the same shutdown as
+    /// a close, without waiting for a user.
+    /// </summary>
+    internal async Task CancelBeforeFirstShowAsync()
+    {
+        _openingCancellation.Cancel();
+        if (await PrepareShutdownAsync())
+        {
+            _shutdownCompleted = true;
+            Close();
+        }
+    }
+
+    private Task PresentLifecycleProgressAsync() =>
+        Dispatcher.UIThread.InvokeAsync(static () => { }, DispatcherPriority.Background).GetTask();
+
+    private void OnWorkspaceCardRevealRequested(InstrumentCardViewModel card)
+    {
+        if (DataContext is not MainWindowViewModel viewModel)
+            return;
+        var scale = ResolveWorkspaceScale(viewModel);
+        WorkspaceScrollViewer.Offset = new Avalonia.Vector(card.CanvasLeft * scale, Math.Max(0, card.CanvasTop) * scale);
+    }
+
+    /// <summary>
+    /// The recovery button pauses a running session recovery and resumes a paused one.
+    /// </summary>
+    private void OnRecoveryControlRequested()
+    {
+        if (_sessionRecovery is null || DataContext is not MainWindowViewModel viewModel)
+            return;
+        if (_sessionRecovery.IsPaused)
+            _sessionRecovery.Resume();
+        else
+            _sessionRecovery.Pause();
+        viewModel.RecoveryControlText = _sessionRecovery.IsPaused ? Loc.Text("Core_Resume_d640c7") : Loc.Text("Core_Pause_858e4b");
+    }
+
+    /// <summary>
+    /// A trade window belongs to a listed instrument, so one whose instrument left the workspace
+    /// closes.
+    /// </summary>
+    private void OnTradeUniverseChanged(object? sender, System.Collections.Specialized.NotifyCollectionChangedEventArgs e)
+    {
+        if (DataContext is not MainWindowViewModel viewModel)
+            return;
+        var listed = viewModel.Instruments.Select(card => card.Instrument.StableKey).ToHashSet(StringComparer.OrdinalIgnoreCase);
+        foreach (var (key, window) in _manualTradeWindows.ToArray())
+        {
+            if (!listed.Contains(key))
+                window.Close();
+        }
+    }
+
+    /// <summary>
+    /// A display profile with a market region moves the markets and heat-map layouts to that
+    /// market, so the open windows take the new layouts.
+    /// </summary>
+    private void OnDisplayProfileChanged(WorkspaceDisplayMode previousMode, bool resolved)
+    {
+        if (DataContext is not MainWindowViewModel viewModel)
+            return;
+        _marketsWindow?.ApplyLayout(viewModel.MarketsLayout);
+        _heatMapWindow?.ApplyLayout(viewModel.HeatMapLayout);
     }
 
     private void OnOpenClock(object? sender, RoutedEventArgs e)

@@ -14,29 +14,29 @@ using Avalonia.Media.Imaging;
 using Avalonia.Threading;
 using Avalonia.Themes.Fluent;
 using CommunityToolkit.Mvvm.Input;
-using DorneRa.Application.Abstractions;
-using DorneRa.Application.Adapters.InteractiveBrokers;
-using DorneRa.Application.Adapters.InteractiveBrokers.Sfp;
-using DorneRa.Application.Adapters.TradingView;
-using DorneRa.Application.Commercial;
-using DorneRa.Application.Diagnostics;
-using DorneRa.Domain.Backup;
-using DorneRa.Application.ExcelRtd;
-using DorneRa.Application.Updates;
-using DorneRa.Application.Normalization;
-using DorneRa.Application.Services;
-using DorneRa.Application.UseCases;
+using TALRIVO.Application.Abstractions;
+using TALRIVO.Application.Adapters.InteractiveBrokers;
+using TALRIVO.Application.Adapters.InteractiveBrokers.Sfp;
+using TALRIVO.Application.Adapters.TradingView;
+using TALRIVO.Application.Commercial;
+using TALRIVO.Application.Diagnostics;
+using TALRIVO.Domain.Backup;
+using TALRIVO.Application.ExcelRtd;
+using TALRIVO.Application.Updates;
+using TALRIVO.Application.Normalization;
+using TALRIVO.Application.Services;
+using TALRIVO.Application.UseCases;
 using DorneRa.SessionData;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 using DorneRa.Desktop.Controls;
 using DorneRa.Desktop.Desktop;
 using DorneRa.Desktop.Options;
 using DorneRa.Desktop.ReadOnlyReview;
 using DorneRa.Desktop.Shutdown;
 using DorneRa.Desktop.ViewModels;
-using DorneRa.IB.Session;
-using DorneRa.Persistence;
-using DorneRa.Commercial;
+using TALRIVO.IB.Session;
+using TALRIVO.Persistence;
+using TALRIVO.Commercial;
 
 namespace DorneRa.Desktop;
 
@@ -185,12 +185,12 @@ public partial class MainWindow : Window
 
 public partial class MainWindow
 {
-    private DorneRa.Application.Services.OrderCommandService? _orderCommands;
+    private TALRIVO.Application.Services.OrderCommandService? _orderCommands;
     private IManualOrderAmountsStore? _manualOrderAmounts;
     private OrderDeskWindow? _orderDeskWindow;
 
     public void ConfigureOrderDesk(
-        DorneRa.Application.Services.OrderCommandService service,
+        TALRIVO.Application.Services.OrderCommandService service,
         IManualOrderAmountsStore? manualOrderAmounts = null)
     {
         _orderCommands = service;
@@ -234,7 +234,7 @@ public partial class MainWindow
     private System.Func<StrategyObservationWindow>? _createStrategyObservation;
 
     public void ConfigureTrading(
-        DorneRa.Application.Services.TradingObservationService service,
+        TALRIVO.Application.Services.TradingObservationService service,
         System.Func<StrategyObservationWindow>? observation = null)
     {
         ConfigureTradingAnalyses(service);
@@ -324,7 +324,7 @@ public partial class MainWindow
             () =>
             {
                 var projection = DeskAutoTradeRuntime.SignalProjection;
-                return new DorneRa.Application.Services.AutoTradeLegacySignalProjection.DashboardCapacity(
+                return new TALRIVO.Application.Services.AutoTradeLegacySignalProjection.DashboardCapacity(
                     projection.CapacityDecisionMaximum,
                     projection.AutoTradeEnabled);
             });

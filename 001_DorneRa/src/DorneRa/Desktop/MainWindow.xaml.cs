@@ -13,12 +13,79 @@ using DorneRa.Desktop.Controls;
 using DorneRa.Desktop.Localization;
 using DorneRa.Desktop.ViewModels;
 using DorneRa.Desktop.Views;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop;
 
 public partial class MainWindow : Window
 {
+    internal global::Avalonia.Controls.Window RootWindow;
+    internal global::Avalonia.Controls.Grid RootLayoutGrid;
+    internal global::Avalonia.Controls.Border WorkspaceHeaderBand;
+    internal global::DorneRa.Desktop.Controls.WorkspaceHeaderControl HeaderBlocks;
+    internal global::Avalonia.Controls.Border UpdateStatusCard;
+    internal global::Avalonia.Controls.Button UpdateActionButton;
+    internal global::Avalonia.Controls.TextBlock UpdateVersionText;
+    internal global::Avalonia.Controls.Border UpdateStatusBadge;
+    internal global::Avalonia.Controls.TextBlock UpdateStatusText;
+    internal global::Avalonia.Controls.Border DisplayProfileCard;
+    internal global::Avalonia.Controls.Button DisplayProfileSelector;
+    internal global::Avalonia.Controls.TextBlock StartupTwsStatus;
+    internal global::Avalonia.Controls.ScrollViewer WorkspaceScrollViewer;
+    internal global::Avalonia.Controls.Border WorkspaceSurfaceHost;
+    internal global::DorneRa.Desktop.Controls.EventsCardControl EventsCardView;
+    internal global::Avalonia.Controls.Border ChartPaneHost;
+    internal global::Avalonia.Controls.ContentControl ChartWebViewHost;
+    internal global::Avalonia.Controls.GridSplitter ToolPaneSplitter;
+    internal global::Avalonia.Controls.Border ToolPaneHost;
+    internal global::Avalonia.Controls.Border ToolPaneTabStrip;
+    internal global::Avalonia.Controls.Menu DeskWindowsMenu;
+    internal global::Avalonia.Controls.MenuItem OpenDeskWindowsMenuItem;
+    internal global::Avalonia.Controls.MenuItem OpenMarketsButton;
+    internal global::Avalonia.Controls.MenuItem OpenSessionDeskButton;
+    internal global::Avalonia.Controls.MenuItem OpenStorageMenuItem;
+    internal global::Avalonia.Controls.MenuItem OpenEventsButton;
+    internal global::Avalonia.Controls.MenuItem ToggleEventsCardMenuItem;
+    internal global::Avalonia.Controls.MenuItem OpenDebugButton;
+    internal global::Avalonia.Controls.MenuItem OpenAudioButton;
+    internal global::Avalonia.Controls.MenuItem CustomizeHeaderMenuItem;
+    internal global::Avalonia.Controls.Button OpenParametersButton;
+    internal global::Avalonia.Controls.Button DrawerCycleButton;
+    internal global::Avalonia.Controls.Border ToolPaneContentHost;
+    internal global::Avalonia.Controls.Border InstrumentSelectionPanel;
+    internal global::Avalonia.Controls.Border InstrumentSelectionHeader;
+    internal global::Avalonia.Controls.StackPanel InstrumentSessionHeading;
+    internal global::Avalonia.Controls.Grid InstrumentQuickControls;
+    internal global::Avalonia.Controls.Primitives.ToggleButton QuickDepthInput;
+    internal global::Avalonia.Controls.Primitives.ToggleButton QuickTapeInput;
+    internal global::Avalonia.Controls.Primitives.ToggleButton QuickTrendInput;
+    internal global::Avalonia.Controls.Primitives.ToggleButton QuickChartInput;
+    internal global::Avalonia.Controls.Grid InstrumentSettingsTabs;
+    internal global::Avalonia.Controls.Button InstrumentGeneralTab;
+    internal global::Avalonia.Controls.Button InstrumentChartTab;
+    internal global::Avalonia.Controls.Button InstrumentAudioTab;
+    internal global::Avalonia.Controls.ScrollViewer InstrumentGeneralScroll;
+    internal global::Avalonia.Controls.StackPanel InstrumentAcquisitionHoursPanel;
+    internal global::Avalonia.Controls.ComboBox InstrumentAcquisitionHoursInput;
+    internal global::Avalonia.Controls.TextBlock LiquidHoursReadout;
+    internal global::Avalonia.Controls.TextBlock TradingHoursReadout;
+    internal global::Avalonia.Controls.ComboBox InstrumentPriceDisplayInput;
+    internal global::Avalonia.Controls.ComboBox InstrumentPriceDecimalsInput;
+    internal global::Avalonia.Controls.TextBlock InstrumentPricePreview;
+    internal global::Avalonia.Controls.ScrollViewer InstrumentChartScroll;
+    internal global::Avalonia.Controls.ToggleSwitch InstrumentTrendChannelInput;
+    internal global::Avalonia.Controls.ToggleSwitch InstrumentPriceChannelInput;
+    internal global::Avalonia.Controls.ComboBox InstrumentChartModeInput;
+    internal global::Avalonia.Controls.ComboBox InstrumentChartBarIntervalInput;
+    internal global::Avalonia.Controls.ToggleSwitch ChartHighInput;
+    internal global::Avalonia.Controls.ToggleSwitch ChartLowInput;
+    internal global::Avalonia.Controls.ToggleSwitch ChartPreviousCloseInput;
+    internal global::Avalonia.Controls.ToggleSwitch ChartCurrentPriceInput;
+    internal global::Avalonia.Controls.ScrollViewer InstrumentAudioScroll;
+    internal global::DorneRa.Desktop.Controls.WorkspaceSettingsView DeskSettings;
+    internal global::Avalonia.Controls.Button FloatingDrawerHandle;
+    internal global::DorneRa.Desktop.Controls.LifecycleProgressOverlay LifecycleOverlay;
+
     [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.1.6.0")]
     [global::System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]
     public void InitializeComponent(bool loadXaml = true)
@@ -99,7 +166,7 @@ public partial class MainWindow : Window
 
     private async Task OnCoreShutdownRequestedAsync()
     {
-        var stopped = await TryShutdownAsync();
+        var stopped = await PrepareShutdownAsync();
         if (!stopped)
             throw new InvalidOperationException((DataContext as MainWindowViewModel)?.StatusMessage ??
                 Loc.Text("Core_ActiveWorkHasNotStopped_f6962c"));

@@ -3,10 +3,10 @@ using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
-using DorneRa.Application.Abstractions;
-using DorneRa.Application.Services;
+using TALRIVO.Application.Abstractions;
+using TALRIVO.Application.Services;
 using DorneRa.Desktop.ViewModels;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 using DorneRa.Desktop.Controls;
 using DorneRa.Desktop.Localization;
 using System.Collections.ObjectModel;
@@ -21,7 +21,7 @@ public partial class MarketsWindow : Window
     private readonly CancellationTokenSource _lifetime = new();
     private readonly ObservableCollection<CompactMarketRow> _compactRows = new();
     private Dictionary<string,DeskPriceFormat> _compactPriceFormats = new(StringComparer.Ordinal);
-    private DorneRa.Application.Services.LegacyMarketsTapeSnapshot? _compactSnapshot;
+    private TALRIVO.Application.Services.LegacyMarketsTapeSnapshot? _compactSnapshot;
     private LegacyMarketsPage _page = LegacyMarketsPage.FutureMarket;
     private bool _detailed;
     private MarketsLayoutDocument _columns = new();
@@ -475,7 +475,7 @@ public partial class MarketsWindow : Window
     }
 
     private void UpdateCompact(
-        DorneRa.Application.Services.LegacyMarketsTapeSnapshot snapshot,
+        TALRIVO.Application.Services.LegacyMarketsTapeSnapshot snapshot,
         IReadOnlyList<InstrumentRuntimeState> instruments)
     {
         // ToDictionary throws if two runtime states share a StableKey.

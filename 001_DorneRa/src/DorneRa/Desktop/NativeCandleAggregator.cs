@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 using System.Linq;
 using System.Net.Http;
 using System.Net.Sockets;

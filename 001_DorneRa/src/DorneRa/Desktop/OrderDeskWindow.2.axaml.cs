@@ -1,10 +1,10 @@
 using Avalonia.Controls;
 using Avalonia.Layout;
 using Avalonia.Media;
-using DorneRa.Domain;
-using LegacyTradingSettings = DorneRa.Application.TradingSettings;
-using DorneRa.Application;
-using DorneRa.Application.Services;
+using TALRIVO.Domain;
+using LegacyTradingSettings = TALRIVO.Application.TradingSettings;
+using TALRIVO.Application;
+using TALRIVO.Application.Services;
 using Avalonia.Threading;
 using System.Text.Json;
 using DorneRa.Desktop.Localization;

@@ -1,10 +1,10 @@
 using System.Linq;
 using System.Text.Json;
 using Avalonia.Controls;
-using DorneRa.Application.Abstractions;
-using DorneRa.Application.Services;
+using TALRIVO.Application.Abstractions;
+using TALRIVO.Application.Services;
 using DorneRa.Desktop.Localization;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop;
 

@@ -17,10 +17,10 @@ using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Media.Immutable;
 using Avalonia.Styling;
-using Domain = DorneRa.Domain;
-using Persistence = DorneRa.Persistence;
-using DorneRa.Commercial;
-using DorneRa.Updater;
+using Domain = TALRIVO.Domain;
+using Persistence = TALRIVO.Persistence;
+using TALRIVO.Commercial;
+using TALRIVO.Updater;
 using DorneRa.Desktop.Localization;
 using DorneRa.Desktop.Diagnostics;
 

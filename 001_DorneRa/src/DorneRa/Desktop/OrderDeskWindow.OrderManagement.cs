@@ -1,8 +1,8 @@
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Themes.Fluent;
-using DorneRa.Application.Services;
-using DorneRa.Domain;
+using TALRIVO.Application.Services;
+using TALRIVO.Domain;
 using DorneRa.Desktop.Localization;
 using Avalonia.Threading;
 

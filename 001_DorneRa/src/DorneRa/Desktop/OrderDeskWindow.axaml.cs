@@ -4,8 +4,8 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
-using DorneRa.Application.Services;
-using DorneRa.Domain;
+using TALRIVO.Application.Services;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop;
 

@@ -3,14 +3,14 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
-using DorneRa.Application.Abstractions;
-using DorneRa.Application.Contracts;
-using DorneRa.Application.Preview;
-using DorneRa.Application.Services;
-using DorneRa.Commercial;
+using TALRIVO.Application.Abstractions;
+using TALRIVO.Application.Contracts;
+using TALRIVO.Application.Preview;
+using TALRIVO.Application.Services;
+using TALRIVO.Commercial;
 using DorneRa.Desktop.Localization;
-using DorneRa.Domain;
-using DorneRa.Persistence;
+using TALRIVO.Domain;
+using TALRIVO.Persistence;
 
 namespace DorneRa.Desktop;
 

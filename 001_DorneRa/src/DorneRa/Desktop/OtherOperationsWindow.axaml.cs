@@ -7,7 +7,7 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Platform.Storage;
 using Avalonia.Threading;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 using DorneRa.Desktop.ViewModels;
 using DorneRa.Desktop.Localization;
 

@@ -1,15 +1,15 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Platform.Storage;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Text.Json;
 using System.Linq;
-using DorneRa.Application.Services;
+using TALRIVO.Application.Services;
 using DorneRa.Desktop.Localization;
-using DorneRa.Persistence;
+using TALRIVO.Persistence;
 
 namespace DorneRa.Desktop;
 

@@ -4,12 +4,12 @@ using Avalonia.Media;
 using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 using Avalonia.Styling;
-using DorneRa.Application.Abstractions;
-using DorneRa.Application.Services;
+using TALRIVO.Application.Abstractions;
+using TALRIVO.Application.Services;
 using DorneRa.Desktop.Controls;
 using DorneRa.Desktop.Localization;
-using DorneRa.Domain;
-using DorneRa.Persistence;
+using TALRIVO.Domain;
+using TALRIVO.Persistence;
 using System.IO;
 using System.Text.Json;
 

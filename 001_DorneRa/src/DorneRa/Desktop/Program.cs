@@ -2,7 +2,7 @@ using Avalonia;
 using Avalonia.Logging;
 using Velopack;
 using DorneRa.Desktop.Localization;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 using System.Diagnostics;
 
 namespace DorneRa.Desktop;

@@ -1,6 +1,6 @@
 using Avalonia.Threading;
-using DorneRa.Application.Services;
-using DorneRa.Domain;
+using TALRIVO.Application.Services;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop;
 

@@ -1,6 +1,6 @@
-using DorneRa.Application.Abstractions;
-using DorneRa.Application.Services;
-using DorneRa.Domain;
+using TALRIVO.Application.Abstractions;
+using TALRIVO.Application.Services;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop;
 

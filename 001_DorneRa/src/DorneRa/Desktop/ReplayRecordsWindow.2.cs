@@ -3,13 +3,13 @@ using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Platform.Storage;
-using DorneRa.Application.Abstractions;
-using DorneRa.Application.Services;
-using DorneRa.Commercial;
+using TALRIVO.Application.Abstractions;
+using TALRIVO.Application.Services;
+using TALRIVO.Commercial;
 using DorneRa.Desktop.ViewModels;
-using DorneRa.Domain;
-using DorneRa.Persistence;
-using DorneRa.Updater;
+using TALRIVO.Domain;
+using TALRIVO.Persistence;
+using TALRIVO.Updater;
 
 namespace DorneRa.Desktop;
 

@@ -6,15 +6,15 @@ using Avalonia.Input.Platform;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
-using DorneRa.Application.Abstractions;
-using DorneRa.Application.Services;
+using TALRIVO.Application.Abstractions;
+using TALRIVO.Application.Services;
 using DorneRa.Desktop.Controls;
 using DorneRa.Desktop.ViewModels;
 using DorneRa.Desktop.Localization;
-using DorneRa.Domain;
-using DorneRa.Persistence;
-using DorneRa.Persistence.MarketStore;
-using DorneRa.Commercial;
+using TALRIVO.Domain;
+using TALRIVO.Persistence;
+using TALRIVO.Persistence.MarketStore;
+using TALRIVO.Commercial;
 namespace DorneRa.Desktop;
 public partial class ReplayRecordsWindow : Window
     {

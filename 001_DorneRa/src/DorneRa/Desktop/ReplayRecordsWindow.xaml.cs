@@ -10,18 +10,18 @@ using Avalonia.Media;
 using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
-using DorneRa.Domain;
-using DorneRa.Application.Services;
+using TALRIVO.Domain;
+using TALRIVO.Application.Services;
 using DorneRa.Desktop.Localization;
 using DorneRa.Desktop.Services;
 using DorneRa.Desktop.Views;
-using DorneRa.Persistence;
-using DorneRa.Commercial;
+using TALRIVO.Persistence;
+using TALRIVO.Commercial;
 using Notifications = global::Avalonia.Controls.Notifications;
 using DorneRa.Desktop.Composition;
 using DorneRa.Desktop.Diagnostics;
 using DorneRa.Desktop.ViewModels;
-using DorneRa.Updater;
+using TALRIVO.Updater;
 using Avalonia.Controls.Primitives;
 using Avalonia.LogicalTree;
 using System.IO.Compression;
@@ -58,7 +58,7 @@ public partial class ReplayRecordsWindow : Window
         /// The "~" prefix marks an event count taken from a preview archive. Cloud summaries slice
         /// SourceId to its first 8 characters, so a shorter id throws.
         /// </summary>
-        public string Summary => Cloud is null ? Loc.Format("Replay_0_1_N0_events_2_HH_mm_ss_3_HH_mm_ss_UTC_4_33173ce", DorneRa.Persistence.ReplayPreviewArchive.IsPreview(Descriptor) ? "~" : "", Descriptor.EventCount,
+        public string Summary => Cloud is null ? Loc.Format("Replay_0_1_N0_events_2_HH_mm_ss_3_HH_mm_ss_UTC_4_33173ce", TALRIVO.Persistence.ReplayPreviewArchive.IsPreview(Descriptor) ? "~" : "", Descriptor.EventCount,
             Descriptor.StartUtc, Descriptor.EndUtc, System.IO.Path.GetRelativePath(RootDirectory, Descriptor.Path))
             : Loc.Format("Replay_0_events_1_source_2_57d0d0b", Cloud.EventCount,
                 Cloud.Origin == "COLLECTOR" ? Loc.Text("Replay_Collector_bars_ee8719a") : Loc.Text("Replay_Desktop_market_data_b0d80c1"),

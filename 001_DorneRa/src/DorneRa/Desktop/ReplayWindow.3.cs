@@ -6,11 +6,11 @@ using Avalonia.Media;
 using Avalonia.Platform.Storage;
 using Avalonia.Rendering;
 using Avalonia.Threading;
-using DorneRa.Application.Abstractions;
-using DorneRa.Application.Services;
+using TALRIVO.Application.Abstractions;
+using TALRIVO.Application.Services;
 using DorneRa.Desktop.Localization;
-using DorneRa.Domain;
-using DorneRa.Persistence;
+using TALRIVO.Domain;
+using TALRIVO.Persistence;
 
 namespace DorneRa.Desktop;
 

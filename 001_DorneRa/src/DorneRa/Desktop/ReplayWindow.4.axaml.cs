@@ -4,14 +4,14 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 using Avalonia.Platform.Storage;
 using DorneRa.Desktop.Controls;
 using Avalonia.Media;
 using System.Threading;
 using Avalonia.Threading;
-using DorneRa.Application.Services;
-using DorneRa.Persistence;
+using TALRIVO.Application.Services;
+using TALRIVO.Persistence;
 
 namespace DorneRa.Desktop;
 

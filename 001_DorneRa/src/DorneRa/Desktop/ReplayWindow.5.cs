@@ -1,10 +1,10 @@
 using Avalonia.Controls;
 using Avalonia.Controls.Shapes;
 using Avalonia.Input;
-using DorneRa.Commercial;
+using TALRIVO.Commercial;
 using DorneRa.Desktop.Localization;
-using DorneRa.Domain;
-using DorneRa.Persistence;
+using TALRIVO.Domain;
+using TALRIVO.Persistence;
 using System.Text.Json;
 namespace DorneRa.Desktop;
 

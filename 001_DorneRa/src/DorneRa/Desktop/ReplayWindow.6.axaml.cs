@@ -5,11 +5,11 @@ using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
-using DorneRa.Application.Replay;
+using TALRIVO.Application.Replay;
 using DorneRa.Desktop.Localization;
-using DorneRa.Domain;
-using DorneRa.Domain.Backtesting.Events;
-using DorneRa.Persistence.Backtesting;
+using TALRIVO.Domain;
+using TALRIVO.Domain.Backtesting.Events;
+using TALRIVO.Persistence.Backtesting;
 using Avalonia.LogicalTree;
 
 namespace DorneRa.Desktop;

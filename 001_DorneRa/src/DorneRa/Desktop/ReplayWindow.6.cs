@@ -5,14 +5,14 @@ using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Platform.Storage;
 using Avalonia.Input.Platform;
-using DorneRa.Application.Services;
-using DorneRa.Commercial;
+using TALRIVO.Application.Services;
+using TALRIVO.Commercial;
 using DorneRa.Desktop.Controls;
 using DorneRa.Desktop.Localization;
 using DorneRa.Desktop.ViewModels;
-using DorneRa.Domain;
-using DorneRa.Persistence;
-using DorneRa.Updater;
+using TALRIVO.Domain;
+using TALRIVO.Persistence;
+using TALRIVO.Updater;
 
 namespace DorneRa.Desktop;
 

@@ -9,16 +9,16 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
-using DorneRa.Application.Services;
+using TALRIVO.Application.Services;
 using DorneRa.Desktop.Conversion;
 using DorneRa.Desktop.Controls;
 using DorneRa.Desktop.Localization;
 using System.Threading.Tasks;
 using DorneRa.Desktop.Views;
 using DorneRa.Desktop.ViewModels;
-using DorneRa.Domain;
-using DorneRa.Persistence;
-using DorneRa.Persistence.Databases;
+using TALRIVO.Domain;
+using TALRIVO.Persistence;
+using TALRIVO.Persistence.Databases;
 
 namespace DorneRa.Desktop;
 

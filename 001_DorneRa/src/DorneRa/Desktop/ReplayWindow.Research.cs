@@ -5,10 +5,10 @@ using System.Text.Json;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Platform.Storage;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 using DorneRa.Desktop.Controls;
 using DorneRa.Desktop.Localization;
-using DorneRa.Application.Services;
+using TALRIVO.Application.Services;
 using DorneRa.Desktop.ViewModels;
 
 namespace DorneRa.Desktop;

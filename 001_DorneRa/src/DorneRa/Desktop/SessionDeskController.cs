@@ -1,12 +1,12 @@
 using System.Collections.Concurrent;
 using System.Linq;
 using Avalonia.Threading;
-using DorneRa.Domain;
-using DorneRa.Application.Abstractions;
-using DorneRa.Application.Services;
-using DorneRa.Application.Commercial;
+using TALRIVO.Domain;
+using TALRIVO.Application.Abstractions;
+using TALRIVO.Application.Services;
+using TALRIVO.Application.Commercial;
 using DorneRa.Desktop.ViewModels;
-using DorneRa.Persistence;
+using TALRIVO.Persistence;
 using Loc = DorneRa.Desktop.Localization.Loc;
 using ReplayLocalization = DorneRa.Desktop.Localization.ReplayLocalization;
 

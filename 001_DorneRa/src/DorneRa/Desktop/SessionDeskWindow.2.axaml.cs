@@ -7,10 +7,10 @@ using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.Platform.Storage;
 using Avalonia.Threading;
-using DorneRa.Application.Contracts;
-using DorneRa.Application.Orders;
-using DorneRa.Domain;
-using DorneRa.Updater;
+using TALRIVO.Application.Contracts;
+using TALRIVO.Application.Orders;
+using TALRIVO.Domain;
+using TALRIVO.Updater;
 
 using DorneRa.Desktop.Localization;
 

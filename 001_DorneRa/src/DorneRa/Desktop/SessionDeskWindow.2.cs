@@ -8,9 +8,9 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Platform.Storage;
 using DorneRa.Desktop.Localization;
 using DorneRa.Desktop.ViewModels;
-using DorneRa.Domain;
-using DorneRa.Commercial;
-using DorneRa.Persistence;
+using TALRIVO.Domain;
+using TALRIVO.Commercial;
+using TALRIVO.Persistence;
 
 namespace DorneRa.Desktop;
 

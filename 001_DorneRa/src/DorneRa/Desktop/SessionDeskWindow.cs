@@ -4,8 +4,8 @@ using Avalonia.Controls;
 using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
-using DorneRa.Domain;
-using DorneRa.Persistence;
+using TALRIVO.Domain;
+using TALRIVO.Persistence;
 
 /// <summary>
 /// Edits one workstation's scheduled session tasks and shows their run history.

@@ -1,6 +1,6 @@
-using DorneRa.Application;
-using DorneRa.Domain;
-using DorneRa.Persistence;
+using TALRIVO.Application;
+using TALRIVO.Domain;
+using TALRIVO.Persistence;
 
 namespace DorneRa.Desktop;
 

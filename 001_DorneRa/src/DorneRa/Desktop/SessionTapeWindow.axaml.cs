@@ -3,7 +3,7 @@ using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
 using DorneRa.Desktop.ViewModels;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

@@ -7,7 +7,7 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Presenters;
 using Avalonia.Markup.Xaml;
 using Avalonia.Threading;
-using DorneRa.Application.Abstractions;
+using TALRIVO.Application.Abstractions;
 using DorneRa.Desktop.Localization;
 
 namespace DorneRa.Desktop;

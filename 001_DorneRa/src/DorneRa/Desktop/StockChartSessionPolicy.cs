@@ -1,6 +1,6 @@
 using System.Runtime.Versioning;
 using DorneRa.Desktop.ViewModels;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop;
 public sealed class StockChartSessionPolicy

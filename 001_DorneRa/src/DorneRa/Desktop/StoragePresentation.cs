@@ -1,5 +1,5 @@
 using System.Runtime.Versioning;
-using DorneRa.Application.Abstractions;
+using TALRIVO.Application.Abstractions;
 using DorneRa.Desktop.Localization;
 
 namespace DorneRa.Desktop;

@@ -3,9 +3,9 @@ using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
-using DorneRa.Application.Abstractions;
-using DorneRa.Commercial;
-using DorneRa.Persistence;
+using TALRIVO.Application.Abstractions;
+using TALRIVO.Commercial;
+using TALRIVO.Persistence;
 using DorneRa.Desktop.Localization;
 
 namespace DorneRa.Desktop;

@@ -6,11 +6,11 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.Json;
-using DorneRa.Application.Abstractions;
-using DorneRa.Application.Services;
-using DorneRa.Domain;
+using TALRIVO.Application.Abstractions;
+using TALRIVO.Application.Services;
+using TALRIVO.Domain;
 using DorneRa.Desktop.Localization;
-using DorneRa.Persistence;
+using TALRIVO.Persistence;
 
 public sealed class StrategyObservationController : IAsyncDisposable {
   private readonly SemaphoreSlim _operation = new(1, 1);

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using Avalonia.Controls;
-using DorneRa.Desktop.Localization;using DorneRa.Desktop.ViewModels;using DorneRa.Domain;
+using DorneRa.Desktop.Localization;using DorneRa.Desktop.ViewModels;using TALRIVO.Domain;
 
 namespace DorneRa.Desktop;
 

@@ -7,8 +7,8 @@ using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
-using DorneRa.Application.Services;
-using DorneRa.Domain;
+using TALRIVO.Application.Services;
+using TALRIVO.Domain;
 using DorneRa.Desktop.Localization;
 using System.Text.Json;
 
@@ -22,7 +22,7 @@ public partial class StrategyObservationWindow:Window
     private void RefreshCore ()
     {   if (_controller is null||_closing)return;
         _controller.CheckAccountBinding ();
-        DorneRa.Domain.OrderRiskContext current = _controller.CaptureAccount ();
+        TALRIVO.Domain.OrderRiskContext current = _controller.CaptureAccount ();
         // A disconnected session yields an empty account list, whatever ManagedAccounts holds.
         // Empty and blank entries are dropped from the comma-separated list.
         string[] currentAccounts = current.Session.State == BrokerConnectionState.Connected?current.Session.ManagedAccounts.Split (',',StringSplitOptions.RemoveEmptyEntries|StringSplitOptions.TrimEntries):[];
@@ -81,7 +81,7 @@ public partial class StrategyObservationWindow:Window
         LifecycleEffectsLabel.IsVisible=state is not null||paper is not null||busy;
         RenderSessionOverview (lifecycle,interruption,_controller.Configuration,_controller.OwnedPaperCapturePaused);
         AutomaticPaperTab.IsVisible=_controller.SupportsAutomaticPaper;
-        DorneRa.Domain.StrategyObservationConfiguration? paperConfig = _controller.Configuration;
+        TALRIVO.Domain.StrategyObservationConfiguration? paperConfig = _controller.Configuration;
         bool detectedPaper = paperConfig is not null&&BrokerAccountAccess.IsDetectedDemoAccount (current.Session,paperConfig.Account);
         // Arming automatic paper needs all of the following: a detected demo account for the bound
         // configuration, a running session that is not busy, no active mandate, no recovery
@@ -95,7 +95,7 @@ public partial class StrategyObservationWindow:Window
         StopPaperButton.IsEnabled=paperActive||busy&&_controller.SupportsAutomaticPaper;StopPaperButton.IsVisible=_controller.SupportsAutomaticPaper&&(paper is not null||busy);
         PaperAttemptsInput.IsEnabled=PaperDurationInput.IsEnabled=PaperTypedAccountInput.IsEnabled=PaperConfirmedInput.IsEnabled=!busy&&!paperActive;
         TradingLocalization.SetText (PaperLimitsLabel,TextBlock.TextProperty,() => {
-            DorneRa.Domain.StrategyObservationConfiguration? active = _controller.Configuration;
+            TALRIVO.Domain.StrategyObservationConfiguration? active = _controller.Configuration;
             if (active is null) return Loc.Text("Trade_CS_Start_an_observation_to_bind_its_account_and_l_637793");
             return Loc.Format ("Trade_CS_Bound_account_0_1_2_connected_3_yyyy_MM_dd_HH__039998",new object?[]{
                 active.Account,active.StrategyLabel,active.Connection.Key,active.Connection.ConnectedAtUtc,active.Risk.Currency,active.Risk.MaxOrderNotional,active.Risk.MaxAccountGrossNotional,active.Risk.MaxStopRisk,
@@ -107,7 +107,7 @@ public partial class StrategyObservationWindow:Window
         TradingLocalization.AppendText (PaperLimitsLabel,TextBlock.TextProperty,() => _controller.SupportsOwnedPaperSnapshots
             ?Loc.Text("Trade_CS_Account_order_snapshots_refresh_periodically_e_5f9dc6")
             :Loc.Text("Trade_CS_Automatic_account_order_refresh_is_not_configu_cbe74b"),"Trade_");
-        DorneRa.Domain.StrategyObservationConfiguration? combinedConfig = _controller.Configuration;
+        TALRIVO.Domain.StrategyObservationConfiguration? combinedConfig = _controller.Configuration;
         if (combinedConfig?.Signals is { Strategy:BacktestStrategy.Combined })
             TradingLocalization.AppendText (PaperLimitsLabel,TextBlock.TextProperty,() => Loc.Format ("Trade_CS_Combined_priority_0_Members_1_2_The_attempt_li_cec8ce",new object?[]{
                 combinedConfig.Signals.StrategyPriority,combinedConfig.CombinedLabels.FutureTrend,combinedConfig.CombinedLabels.AutoTrade}),"Trade_");
@@ -145,7 +145,7 @@ public partial class StrategyObservationWindow:Window
         // 150 of 600 gives 25. A warm-up count of zero shows 100 rather than dividing by zero.
         WarmupProgress.Value=state is null?0:state.WarmupEventCount==0?100:Math.Min(100,100.0*state.EventsCommitted/state.WarmupEventCount);
         Loc.BindExpression (BoundLabel,TextBlock.TextProperty,() => {
-            DorneRa.Domain.StrategyObservationConfiguration? active = _controller.Configuration;
+            TALRIVO.Domain.StrategyObservationConfiguration? active = _controller.Configuration;
             return active is null?"":Loc.Format("Trade_CS_0_1_2_3_Order_stop_risk_cap_4_N2_Account_stop__c541ee",new object?[]{
                 active.Account,active.StrategyLabel,active.Signals.SourceKey,active.Signals.BenchmarkKey,
                 active.Risk.MaxStopRisk,active.Risk.MaxAccountStopRisk?.ToString("N2")??Loc.Text("Trade_CS_not_configured_67f214"),active.Risk.Currency,active.Risk.MaxOrderNotional,active.Risk.MaxPositionSlots});

@@ -7,10 +7,10 @@ using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Avalonia.Platform.Storage;
-using DorneRa.Application.Services;
-using DorneRa.Domain;
+using TALRIVO.Application.Services;
+using TALRIVO.Domain;
 using DorneRa.Desktop.Localization;
-using DorneRa.IB.Session;
+using TALRIVO.IB.Session;
 using System;
 using System.Threading.Tasks;
 

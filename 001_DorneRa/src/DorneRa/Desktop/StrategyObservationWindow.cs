@@ -3,10 +3,10 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using Avalonia.Controls;
 using Avalonia.Threading;
-using DorneRa.Application;
-using DorneRa.Commercial;
-using DorneRa.Domain;
-using DorneRa.Persistence;
+using TALRIVO.Application;
+using TALRIVO.Commercial;
+using TALRIVO.Domain;
+using TALRIVO.Persistence;
 
 namespace DorneRa.Desktop;
 

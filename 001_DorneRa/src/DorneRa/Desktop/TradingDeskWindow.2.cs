@@ -8,13 +8,13 @@ using Avalonia.Controls;
 using Avalonia.Layout;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Avalonia.Media;
-using DorneRa.Application.Services;
-using DorneRa.Commercial;
-using DorneRa.Domain;
+using TALRIVO.Application.Services;
+using TALRIVO.Commercial;
+using TALRIVO.Domain;
 using Avalonia.Interactivity;
 using DorneRa.Desktop.Localization;
 using DorneRa.Desktop.ViewModels;
-using DorneRa.Persistence.Services;
+using TALRIVO.Persistence.Services;
 
 namespace DorneRa.Desktop;
 

@@ -2,9 +2,9 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Layout;
 using Avalonia.Media;
-using DorneRa.Application.Services;
+using TALRIVO.Application.Services;
 using DorneRa.Desktop.Localization;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop;
 

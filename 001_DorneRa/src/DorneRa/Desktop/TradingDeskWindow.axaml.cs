@@ -11,9 +11,9 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Threading;
 using DorneRa.Desktop.Localization;
-using DorneRa.Application.Services;
-using DorneRa.Domain;
-using DorneRa.Persistence;
+using TALRIVO.Application.Services;
+using TALRIVO.Domain;
+using TALRIVO.Persistence;
 
 namespace DorneRa.Desktop;
 

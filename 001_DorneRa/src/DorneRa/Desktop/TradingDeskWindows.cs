@@ -1,8 +1,8 @@
 namespace DorneRa.Desktop;
 
 using System;
-using DorneRa.Application.Services;
-using DorneRa.Domain;
+using TALRIVO.Application.Services;
+using TALRIVO.Domain;
 using DorneRa.Desktop.Localization;
 using Avalonia;
 using Avalonia.Automation;

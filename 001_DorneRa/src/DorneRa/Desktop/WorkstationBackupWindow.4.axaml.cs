@@ -5,8 +5,8 @@ using Avalonia.Platform.Storage;
 using Avalonia.Media;
 using DorneRa.Desktop.Localization;
 using DorneRa.Desktop.ViewModels;
-using DorneRa.Domain;
-using DorneRa.Persistence;
+using TALRIVO.Domain;
+using TALRIVO.Persistence;
 
 namespace DorneRa.Desktop;
 

@@ -7,11 +7,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using DorneRa.Application.Abstractions;
-using DorneRa.Commercial;
-using DorneRa.Domain;
+using TALRIVO.Application.Abstractions;
+using TALRIVO.Commercial;
+using TALRIVO.Domain;
 using DorneRa.Desktop.Localization;
-using DorneRa.Persistence;
+using TALRIVO.Persistence;
 
 namespace DorneRa.Desktop;
 

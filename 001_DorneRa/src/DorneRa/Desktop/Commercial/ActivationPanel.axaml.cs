@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using Avalonia.Controls;
 using Avalonia.Input.Platform;
 using Avalonia.Interactivity;
-using DorneRa.Application.Commercial;
+using TALRIVO.Application.Commercial;
 using DorneRa.Desktop.Localization;
 
 namespace DorneRa.Desktop.Commercial;

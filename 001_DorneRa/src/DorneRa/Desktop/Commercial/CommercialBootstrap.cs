@@ -3,8 +3,8 @@ using System.Reflection;
 using System.Runtime.InteropServices;
 using System.Text.Json;
 using System.Text.RegularExpressions;
-using DorneRa.Application.Commercial;
-using DorneRa.Commercial;
+using TALRIVO.Application.Commercial;
+using TALRIVO.Commercial;
 using LocalizationService = DorneRa.Desktop.Localization.LocalizationService;
 
 namespace DorneRa.Desktop.Commercial;

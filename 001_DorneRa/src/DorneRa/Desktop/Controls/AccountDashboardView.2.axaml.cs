@@ -9,10 +9,10 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Platform.Storage;
 using Avalonia.Styling;
 using Avalonia.Media;
-using DorneRa.Application.Services;
+using TALRIVO.Application.Services;
 using DorneRa.Desktop.Localization;
 using DorneRa.Desktop.ViewModels;
-using DorneRa.Persistence;
+using TALRIVO.Persistence;
 
 namespace DorneRa.Desktop.Controls;
 
@@ -185,6 +185,50 @@ public partial class AccountDashboardView : UserControl
     }
 
     private void OpenResults(object? sender, RoutedEventArgs e) => RealizedResultsRequested?.Invoke();
+
+    internal ScrollViewer DashboardScroll;
+    internal TextBlock StatusLabel;
+    internal TextBlock SourceLabel;
+    internal ComboBox PortfolioInput;
+    internal TextBlock GlobalHeading;
+    internal Button StrategyOverviewButton;
+    internal Button RealizedResultsButton;
+    internal TextBlock NetValueLabel;
+    internal TextBlock AvailableFundsLabel;
+    internal TextBlock UnrealizedLabel;
+    internal TextBlock RealizedLabel;
+    internal TextBlock SlotsLabel;
+    internal TextBlock RiskLabel;
+    internal TabControl SummaryTabs;
+    internal TabControl DashboardTabs;
+    internal TextBlock PositionsStatusLabel;
+    internal AccountingRows PositionsRows;
+    internal TextBlock OrdersStatusLabel;
+    internal AccountingRows OrdersRows;
+    internal AccountingRows ValuesRows;
+    internal TabControl AnalysisTabs;
+    internal AccountingRows StrategiesRows;
+    internal AccountingRows ComponentsRows;
+    internal AccountingRows BracketsRows;
+    internal AccountingRows IssuesRows;
+    internal TabItem StrategyOverviewTab;
+    internal TextBlock StrategyScopeLabel;
+    internal TextBlock StrategyEmptyLabel;
+    internal ItemsControl StrategyCards;
+    internal Button StrategyPreviousButton;
+    internal TextBlock StrategyPageLabel;
+    internal Button StrategyNextButton;
+    internal Button StrategyDetailsButton;
+    internal Expander SettingsExpander;
+    internal TextBox CurrencyInput;
+    internal NumericUpDown SlotsInput;
+    internal NumericUpDown BudgetInput;
+    internal NumericUpDown FeeInput;
+    internal NumericUpDown AgeInput;
+    internal Button ApplyButton;
+    internal Expander SourcesExpander;
+    internal TextBlock EvidenceLabel;
+    internal Button ExportButton;
 
     [GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.1.6.0")]
     [ExcludeFromCodeCoverage]

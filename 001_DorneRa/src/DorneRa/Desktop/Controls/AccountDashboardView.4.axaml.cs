@@ -1,4 +1,4 @@
-using DorneRa.Domain;
+using TALRIVO.Domain;
 using Avalonia.Controls;
 
 namespace DorneRa.Desktop.Controls;

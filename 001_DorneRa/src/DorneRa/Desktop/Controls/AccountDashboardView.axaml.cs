@@ -7,10 +7,10 @@ using System.Threading.Tasks;
 using Avalonia.Controls;
 using Avalonia.Controls.Documents;
 using Avalonia.Data.Converters;
-using DorneRa.Application.Services;
+using TALRIVO.Application.Services;
 using DorneRa.Desktop.Localization;
 using DorneRa.Desktop.ViewModels;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.Controls;
 
@@ -47,7 +47,8 @@ public partial class AccountDashboardView : UserControl
 
     public AccountDashboardView()
     {
-        InitializeComponent(); TradingLocalization.Attach(this);
+        // The view is built in code; the name lookup then fills the named fields from its scope.
+        BuildLayout(); InitializeComponent(loadXaml: false); TradingLocalization.Attach(this);
         PortfolioInput.DisplayMemberBinding=new Avalonia.Data.Binding(nameof(PortfolioChoice.Label));
         // Changing ItemsSource or SelectedItem programmatically raises SelectionChanged. The
         // _updatingChoices flag keeps that from adopting a half-updated selection; AdoptInput runs

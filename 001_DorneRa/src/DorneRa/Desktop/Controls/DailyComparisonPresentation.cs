@@ -1,6 +1,6 @@
 using DorneRa.Desktop.Controls;
 using DorneRa.Desktop.Localization;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 using System;
 
 namespace DorneRa.Desktop.Controls;

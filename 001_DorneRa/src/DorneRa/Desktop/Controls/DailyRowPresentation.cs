@@ -1,7 +1,7 @@
 using DorneRa.Desktop.Controls;
 using DorneRa.Desktop.Localization;
 using DorneRa.Desktop.ViewModels;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 using System;
 
 namespace DorneRa.Desktop.Controls;

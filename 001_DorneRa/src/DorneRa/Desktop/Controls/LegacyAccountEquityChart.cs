@@ -3,9 +3,9 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Media;
-using DorneRa.Persistence;
+using TALRIVO.Persistence;
 using DorneRa.Desktop.Localization;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.Controls;
 

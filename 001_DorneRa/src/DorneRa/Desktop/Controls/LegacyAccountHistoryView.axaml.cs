@@ -1,7 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Media;
 using DorneRa.Desktop.Localization;
-using DorneRa.Persistence;
+using TALRIVO.Persistence;
 using System.IO;
 
 namespace DorneRa.Desktop.Controls;

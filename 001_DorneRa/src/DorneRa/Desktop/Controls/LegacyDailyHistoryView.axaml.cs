@@ -1,6 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using DorneRa.Persistence;
+using TALRIVO.Persistence;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -127,7 +127,7 @@ public sealed class LifecycleProgressOverlay : UserControl
         // Without TWS the row list drops the fourth entry, so every later step moves up one row.
         // For example, the cards step lands on row 3 instead of row 4, and the windows step on row
         // 4 instead of row 5. Steps before TWS keep their value.
-        var ordinal = !includeTws && (int)step >= (int)StartupProgressStep.TodayCards
+        var ordinal = !includeTws && (int)step >= (int)StartupProgressStep.Cards
             ? (int)step - 1
             : (int)step;
         ShowStep(ordinal, LifecycleProgressMode.Startup, includeTws, detailKey, detailArgs);

@@ -6,11 +6,11 @@ using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.Media;
 using Avalonia.Threading;
-using DorneRa.Application.Services;
-using DorneRa.Application.ViewModels;
-using DorneRa.Commercial;
+using TALRIVO.Application.Services;
+using TALRIVO.Application.ViewModels;
+using TALRIVO.Commercial;
 using DorneRa.Desktop.Localization;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.Controls;
 

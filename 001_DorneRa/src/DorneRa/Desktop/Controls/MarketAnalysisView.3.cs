@@ -1,7 +1,7 @@
 #pragma warning disable CS0618
 using System.Globalization;
-using DorneRa.Application.Services;
-using DorneRa.Domain;
+using TALRIVO.Application.Services;
+using TALRIVO.Domain;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Interactivity;
@@ -101,7 +101,7 @@ public partial class MarketAnalysisView : UserControl
         // same byte array is written.
         return publisher is not null
             ? publisher(path, (stream, writeToken) => stream.WriteAsync(bytes, writeToken).AsTask(), token)
-            : DorneRa.Persistence.SnapshotFileExport.PublishAsync(
+            : TALRIVO.Persistence.SnapshotFileExport.PublishAsync(
                 path, ".csv",
                 (stream, writeToken) => stream.WriteAsync(bytes, writeToken).AsTask(),
                 System.Array.Empty<string>(), null, token);
@@ -321,7 +321,7 @@ public partial class MarketAnalysisView : UserControl
                 stream.WriteAsync(bytes, writeToken).AsTask(), token);
         // The default path writes to a temporary file handed to the callback, so the target is
         // never left half-written.
-        return DorneRa.Persistence.AtomicFileExport.PublishAsync(path,
+        return TALRIVO.Persistence.AtomicFileExport.PublishAsync(path,
             (temporary, exportToken) => File.WriteAllBytesAsync(temporary, bytes, exportToken),
             System.Array.Empty<string>(), true, token);
     }

@@ -8,9 +8,9 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
-using DorneRa.Application.Services;
+using TALRIVO.Application.Services;
 using DorneRa.Desktop.Localization;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 using DorneRa.Desktop.ViewModels;
 
 namespace DorneRa.Desktop.Controls;

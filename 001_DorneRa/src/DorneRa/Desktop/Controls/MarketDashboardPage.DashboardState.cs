@@ -1,9 +1,9 @@
 using System.Text.Json;
 using Avalonia.Controls;
 using Avalonia.Threading;
-using DorneRa.Application.Services;
-using DorneRa.Commercial.Licensing;
-using DorneRa.Domain;
+using TALRIVO.Application.Services;
+using TALRIVO.Commercial.Licensing;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.Controls;
 

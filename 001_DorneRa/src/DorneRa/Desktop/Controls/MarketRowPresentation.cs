@@ -2,7 +2,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using DorneRa.Desktop.Controls;
 using DorneRa.Desktop.Localization;
 using DorneRa.Desktop.ViewModels;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 using System;
 using System.Linq;
 

@@ -1,6 +1,6 @@
 using Avalonia;
 using Avalonia.Media;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.Controls;
 

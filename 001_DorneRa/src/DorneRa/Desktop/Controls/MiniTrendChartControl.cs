@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Media;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 namespace DorneRa.Desktop.Controls;
 
 public sealed class MiniTrendChartControl : Control {

@@ -6,7 +6,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using DorneRa.Desktop.ViewModels;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.Controls;
 

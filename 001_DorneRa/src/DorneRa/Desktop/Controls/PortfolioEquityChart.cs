@@ -4,7 +4,7 @@ using Avalonia.Media;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.Controls;
 

@@ -19,7 +19,7 @@ namespace DorneRa.Desktop.Controls
     using Avalonia.Media;
     using Avalonia.Data;
     using DorneRa.Desktop.Localization;
-    using DorneRa.Domain;
+    using TALRIVO.Domain;
     public partial class TradeAccountingView : UserControl
     {
         private async Task RenderAsync(TradeAccountingReport report)

@@ -1,8 +1,8 @@
 using Avalonia.Controls;
-using DorneRa.Application.Services;
+using TALRIVO.Application.Services;
 using DorneRa.Desktop.Localization;
 using DorneRa.Desktop.ViewModels;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 using System;
 using System.Collections.Generic;
 using System.Globalization;

@@ -1,9 +1,9 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Platform.Storage;
-using DorneRa.Application.Services;
-using DorneRa.Domain;
-using DorneRa.Persistence;
+using TALRIVO.Application.Services;
+using TALRIVO.Domain;
+using TALRIVO.Persistence;
 using System.Text.Json;
 
 namespace DorneRa.Desktop.Controls;

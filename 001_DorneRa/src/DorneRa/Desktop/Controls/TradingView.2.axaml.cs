@@ -3,8 +3,8 @@ using System.Globalization;
 using System.Linq;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using DorneRa.Application.Services;
-using DorneRa.Domain;
+using TALRIVO.Application.Services;
+using TALRIVO.Domain;
 using DorneRa.Desktop.Localization;
 namespace DorneRa.Desktop.Controls;
 

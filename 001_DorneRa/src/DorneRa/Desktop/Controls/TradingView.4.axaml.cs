@@ -6,11 +6,11 @@ using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using DorneRa.Desktop.Presentation;
 using DorneRa.Desktop.Facts;
-using DorneRa.Application.Trading;
-using DorneRa.Commercial;
-using DorneRa.Domain;
-using DorneRa.IB.Session;
-using DorneRa.Persistence;
+using TALRIVO.Application.Trading;
+using TALRIVO.Commercial;
+using TALRIVO.Domain;
+using TALRIVO.IB.Session;
+using TALRIVO.Persistence;
 using DorneRa.Desktop.Localization;
 
 namespace DorneRa.Desktop.Controls;

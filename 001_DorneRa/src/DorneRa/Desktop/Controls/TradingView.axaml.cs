@@ -10,10 +10,10 @@ using System.Threading.Tasks;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Microsoft.Win32;
-using DorneRa.Application.Observation;
-using DorneRa.Application.Services;
-using DorneRa.Domain;
-using DorneRa.Persistence;
+using TALRIVO.Application.Observation;
+using TALRIVO.Application.Services;
+using TALRIVO.Domain;
+using TALRIVO.Persistence;
 using DorneRa.Desktop.Localization;
 using DorneRa.Desktop.ViewModels;
 
@@ -310,7 +310,7 @@ public partial class TradingView : UserControl
         TradingLedgerSnapshot? ledger,
         IReadOnlyList<RecordedPortfolioSnapshot> portfolios,
         BrokerSessionSnapshot? session = null,
-        DorneRa.Application.Services.AutoTradeLegacySignalProjection.DashboardObservation? signal = null) =>
+        TALRIVO.Application.Services.AutoTradeLegacySignalProjection.DashboardObservation? signal = null) =>
         AccountDashboard.SetObservation(
             source, now, ledgerSource, ledger, portfolios, session, signal);
 }

@@ -1,11 +1,11 @@
 using Avalonia.Controls;
 using Avalonia.Interactivity;
-using DorneRa.Application.Services;
-using DorneRa.Domain;
+using TALRIVO.Application.Services;
+using TALRIVO.Domain;
 using DorneRa.Desktop.Localization;
 using DorneRa.Desktop.Windows;
-using DorneRa.Updater;
-using Rejection = DorneRa.Domain.OrderRiskRejection;
+using TALRIVO.Updater;
+using Rejection = TALRIVO.Domain.OrderRiskRejection;
 
 namespace DorneRa.Desktop.Controls;
 

@@ -1,14 +1,11 @@
 using Avalonia.Controls;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
-using Avalonia.Markup.Xaml;
 
 namespace DorneRa.Desktop.Controls;
 
 public partial class WorkspaceSettingsView : UserControl
 {
-    public WorkspaceSettingsView() => AvaloniaXamlLoader.Load(this);
-
     /// <summary>
     /// One shared template builds a new TextBlock per item; the item argument is unused because the
     /// binding resolves against DataContext.

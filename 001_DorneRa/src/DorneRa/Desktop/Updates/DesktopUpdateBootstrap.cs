@@ -1,7 +1,7 @@
 using System.Net.Http;
 using System.Reflection;
-using DorneRa.Application.Updates;
-using DorneRa.Updater;
+using TALRIVO.Application.Updates;
+using TALRIVO.Updater;
 
 namespace DorneRa.Desktop.Updates;
 

@@ -3,12 +3,12 @@ using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Threading;
-using DorneRa.Application.Updates;
+using TALRIVO.Application.Updates;
 using DorneRa.Desktop.Commercial;
 using DorneRa.Desktop.Controls;
 using DorneRa.Desktop.Localization;
 using DorneRa.Desktop.ViewModels;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 using System;
 using System.IO;
 using System.Linq;
@@ -25,6 +25,7 @@ internal sealed partial class StartupWindow : Window
     private readonly Action _exitForUpdate;
     private readonly CancellationTokenSource _lifetime = new();
     private ActivationPanel? _access;
+    private readonly Button QuitButton, RetryButton;
     private bool _busy, _closed, _includeTws = true;
     public StartupWindow(StartupUpdateController? updates, Action continueToAccess, Action exitForUpdate)
     {
@@ -72,7 +73,7 @@ internal sealed partial class StartupWindow : Window
             // hand off or exit.
             if(_closed)return; Present(result);
             if(result.Status==DesktopUpdateStatus.NotInstalled) _continueToAccess();
-            else if(result.Status==DesktopUpdateStatus.RestartRequired) _exitForUpdate();
+            else if(result.Status==DesktopUpdateStatus.Applying) _exitForUpdate();
         }
         catch(OperationCanceledException) when(_lifetime.IsCancellationRequested)
         { }

@@ -1,6 +1,6 @@
 using System.Globalization;
-using DorneRa.Application.Services;
-using DorneRa.Domain;
+using TALRIVO.Application.Services;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.ViewModels;
 
@@ -57,12 +57,12 @@ public sealed record AutoTradeDecisionReadout(
         // With no account selection, a handed-off decision still marks the draft's instrument as
         // selected. A selection that names no candidate leaves the key null, so nothing is
         // selected.
-        var selectedKey = selection?.SelectedCandidateKey ?? (selection is null && member.Disposition == StrategyObservationDisposition.HandoffIssued ? member.Draft?.Instrument.StableKey : null);
+        var selectedKey = selection?.SelectedCandidateKey ?? (selection is null && member.Disposition == StrategyObservationDisposition.Eligible ? member.Draft?.Instrument.StableKey : null);
         var proposalStatus = member.Disposition switch
         {
-            StrategyObservationDisposition.HandoffIssued => "Proposal passed recorded checks",
-            StrategyObservationDisposition.Denied => "Proposal rejected by recorded checks",
-            StrategyObservationDisposition.Blocked => "New proposals disabled",
+            StrategyObservationDisposition.Eligible => "Proposal passed recorded checks",
+            StrategyObservationDisposition.Rejected => "Proposal rejected by recorded checks",
+            StrategyObservationDisposition.Disabled => "New proposals disabled",
             _ => "No entry proposal"
         };
         var draft = member.Draft;
@@ -73,7 +73,7 @@ public sealed record AutoTradeDecisionReadout(
               (draft.TrailingAmount is { } trailingAmount ? $"Trailing distance {Price(draft.Instrument.StableKey, trailingAmount)} · " : "") +
               $"Entry expires {Stamp(draft.GoodTillUtc)}";
         // Recorded reasons take priority over the generic pass or no-reason text.
-        var checks = member.Reasons.Count > 0 ? string.Join("\n", member.Reasons) : member.Disposition == StrategyObservationDisposition.HandoffIssued ? "Passed its captured checks. Observation alone does not transmit an order." : "No additional account check reason recorded.";
+        var checks = member.Reasons.Count > 0 ? string.Join("\n", member.Reasons) : member.Disposition == StrategyObservationDisposition.Eligible ? "Passed its captured checks. Observation alone does not transmit an order." : "No additional account check reason recorded.";
         var market = proposalStatus;
         var decisionReason = ReasonText(auto.Reason);
         var recorded = $"Recorded {Stamp(auto.AvailableAtUtc)} · event {auto.Sequence}";
@@ -166,7 +166,7 @@ public sealed record AutoTradeDecisionReadout(
 
         // A null formatter, or one that returns no format for this key, falls back to invariant
         // plain-number text.
-        string? Price(string key, decimal? price) => priceFormat?.Invoke(key)?.Format(price, placeholder: "—") ?? Number(price);
+        string? Price(string key, decimal? price) => priceFormat?.Invoke(key)?.Format(price, missing: "—") ?? Number(price);
     }
 
     /// <summary>

@@ -1,4 +1,4 @@
-using DorneRa.Domain;
+using TALRIVO.Domain;
 using System.Runtime.CompilerServices;
 
 namespace DorneRa.Desktop.ViewModels;

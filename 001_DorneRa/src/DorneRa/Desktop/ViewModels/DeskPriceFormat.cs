@@ -1,5 +1,5 @@
 using System.Globalization;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.ViewModels;
 
@@ -92,7 +92,7 @@ public readonly record struct DeskPriceFormat(int? Decimals, bool Truncate = fal
     }
 
     private static IEnumerable<decimal> RecentPrices(InstrumentRuntimeState state) =>
-        state.Preferences.Tape.DisplayMode == QuoteTapeDisplayMode.Bars
+        state.Preferences.Tape.DisplayMode == QuoteTapeDisplayMode.FiveSecondBars
             ? state.Bars.Where(bar => bar.Volume > 0).Take(8).Select(bar => bar.Close)
             : state.Tape.Take(8).Select(trade => trade.Price);
 

@@ -1,4 +1,4 @@
-using DorneRa.Domain;
+using TALRIVO.Domain;
 using WindowState = Avalonia.Controls.WindowState;
 
 namespace DorneRa.Desktop.ViewModels;

@@ -1,5 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.ViewModels;
 
@@ -31,7 +31,6 @@ public sealed partial class DiagnosticEntryViewModel : ObservableObject
     {
         BrokerDiagnosticSeverity.Error => "#FF8A8A",
         BrokerDiagnosticSeverity.Warning => "#F5C66C",
-        BrokerDiagnosticSeverity.Debug => "#83D5E8",
         BrokerDiagnosticSeverity.Trace => "#89A6C7",
         _ => "#98DBAE"
     };

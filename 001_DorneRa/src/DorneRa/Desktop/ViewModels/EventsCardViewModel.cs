@@ -1,6 +1,6 @@
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.ViewModels;
 public sealed partial class EventsCardViewModel(ObservableCollection<MarketAnalysisEntryViewModel> rows):ObservableObject{

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.ViewModels;
 
@@ -42,9 +42,9 @@ public sealed record FutureTrendDecisionReadout(
         // Any disposition not listed, including future ones, reads as "No entry signal".
         var status = member!.Disposition switch
         {
-            StrategyObservationDisposition.AdmittedForObservation => "Proposal passed recorded checks",
+            StrategyObservationDisposition.Eligible => "Proposal passed recorded checks",
             StrategyObservationDisposition.Rejected => "Proposal rejected",
-            StrategyObservationDisposition.NewEntriesDisabled => "New proposals disabled",
+            StrategyObservationDisposition.Disabled => "New proposals disabled",
             _ => "No entry signal"
         };
         var sourceName = Name(configuration?.Signals.SourceKey, "FCE / CAC40", instruments, member);
@@ -67,7 +67,7 @@ public sealed record FutureTrendDecisionReadout(
         // Recorded reasons always win over the default text, even for an admitted proposal.
         var checks = member.Reasons.Count > 0
             ? string.Join("\n", member.Reasons.Select(reason => "• " + reason))
-            : member.Disposition == StrategyObservationDisposition.AdmittedForObservation
+            : member.Disposition == StrategyObservationDisposition.Eligible
                 ? "The proposal passed its captured checks. Observation alone does not transmit an order."
                 : "No additional account check reason was recorded.";
         return new FutureTrendDecisionReadout(

@@ -1,8 +1,8 @@
 using Avalonia.Media;
 using CommunityToolkit.Mvvm.ComponentModel;
-using DorneRa.Application;
-using DorneRa.Commercial;
-using DorneRa.Domain;
+using TALRIVO.Application;
+using TALRIVO.Commercial;
+using TALRIVO.Domain;
 using DorneRa.Desktop.Controls;
 using System.Globalization;
 using System.Linq;
@@ -43,8 +43,6 @@ public partial class InstrumentCardViewModel
         _lastAutoHideLastAtUtc = LatestState.Quote?.Components?.Last;
         OnPropertyChanged(nameof(IsCardVisible));
     }
-
-    private static readonly NumberFormatInfo DeskNumberFormat = CreateDeskNumberFormat();
 
     private static readonly TimeSpan OptionalPanelRefreshMinimumInterval = TimeSpan.FromSeconds(1);
     private static readonly TimeSpan ExtremeSignalPulseInterval = TimeSpan.FromMilliseconds(500);
@@ -112,7 +110,7 @@ public partial class InstrumentCardViewModel
     private IReadOnlyList<T> GetCalendarDisplayedRows<T>(
         IReadOnlyList<T> source,
         Func<T, DateTimeOffset> timestamp,
-        RenderState state,
+        InstrumentRuntimeState state,
         DateTimeOffset now) => _sessionCalendar.SelectDisplayed(
             state.Preferences.Feeds,
             now,

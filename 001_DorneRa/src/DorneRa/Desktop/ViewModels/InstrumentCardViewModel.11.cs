@@ -1,12 +1,7 @@
-using DorneRa.Desktop.Analysis;
-using DorneRa.Desktop.Analysis.SessionProfile;
-using DorneRa.Desktop.Analysis.SessionProfile.Models;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using DorneRa.Application.MarketData.Contracts;
-using DorneRa.Desktop.Services;
-using DorneRa.Domain;
-using StartProgress = DorneRa.Desktop.Services.StartProgress;
+using TALRIVO.Application.MarketData.Contracts;
+using TALRIVO.Domain;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -17,7 +12,6 @@ namespace DorneRa.Desktop.ViewModels;
 
 public partial class InstrumentCardViewModel : ObservableObject
 {
-    private readonly partial record struct TrendRenderSignature;
 
     /// <summary>
     /// Equal signatures mean the chart needs no redraw; any change in bars, interval, volume

@@ -1,14 +1,12 @@
 using System.Collections.ObjectModel;
-using DorneRa.Application.Commands;
+using TALRIVO.Application.Commands;
 using DorneRa.Desktop.Controls;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Avalonia.Collections;
 using Avalonia;
-using DorneRa.Application.Queries;
-using DorneRa.Application.Sessions;
-using DorneRa.Desktop.Layout;
-using DorneRa.Desktop.Services;
+using TALRIVO.Application.Queries;
+using TALRIVO.Application.Sessions;
 using DorneRa.Desktop.Localization;
 
 namespace DorneRa.Desktop.ViewModels;
@@ -28,7 +26,7 @@ public partial class InstrumentCardViewModel : ObservableObject
     [ObservableProperty] private string outerBorderBrush = "#263442";
     [ObservableProperty] private string chartPositiveBrush = "#85BFFF";
     [ObservableProperty] private string chartCurrentBrush = "#ECF1F6";
-    private QuoteHighlightMode _highlightMode = QuoteHighlightMode.Both;
+    private QuoteHighlightMode _highlightMode = QuoteHighlightMode.Background;
     private int _highlightDurationMs = 1000;
 
     public IReadOnlyList<TapePrintRowViewModel> TapeRows { get; } = Array.AsReadOnly((from _ in Enumerable.Range(0, 8)

@@ -6,7 +6,7 @@ using Avalonia;
 using Avalonia.Media;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.ViewModels;
 
@@ -478,9 +478,9 @@ public partial class InstrumentCardViewModel : ObservableObject
 
     private string ResolveMoveBrush(int direction)
     {
-        // Full and ValueFull fill a whole area, so they use the muted brushes. Direction 0 is
+        // Background and ValueBackground fill a whole area, so they use the muted brushes. Direction 0 is
         // treated as positive.
-        bool isMuted = _highlightMode is QuoteHighlightMode.Full or QuoteHighlightMode.ValueFull;
+        bool isMuted = _highlightMode is QuoteHighlightMode.Background or QuoteHighlightMode.ValueBackground;
 
         if (direction >= 0)
             return isMuted ? _appearanceTheme.PositiveMutedBrush : _appearanceTheme.PositiveBrush;
@@ -496,16 +496,16 @@ public partial class InstrumentCardViewModel : ObservableObject
     {
         switch (_highlightMode)
         {
-            case QuoteHighlightMode.ValueFull:
+            case QuoteHighlightMode.ValueBackground:
                 setValueBackground(brush);
                 break;
-            case QuoteHighlightMode.ForegroundColorChange:
+            case QuoteHighlightMode.Foreground:
                 setForeground(brush);
                 break;
-            case QuoteHighlightMode.BorderLine:
+            case QuoteHighlightMode.Line:
                 setBorder(brush);
                 break;
-            // Every mode not listed here, Full included, paints the field background.
+            // Every mode not listed here, Background included, paints the field background.
             default:
                 setBackground(brush);
                 break;
@@ -601,7 +601,7 @@ public partial class InstrumentCardViewModel : ObservableObject
     {
         // While suspended, the header shows only the warning color and no price direction.
         // Pre-open also suppresses the direction.
-        var suspended = _appearanceHaltState is TradingHaltState.Halted or TradingHaltState.VolatilityHalt;
+        var suspended = _appearanceHaltState is TradingHaltState.GeneralHalt or TradingHaltState.VolatilityHalt;
         var priceDirection = !suspended &&
                              !IsPreOpen &&
                              state.Quote?.PreviousClose is { } previousClose &&
@@ -635,7 +635,7 @@ public partial class InstrumentCardViewModel : ObservableObject
         if (haltState == TradingHaltState.Unknown &&
             Instrument.StableKey == state.Instrument.StableKey &&
             Instrument.ConId == state.Instrument.ConId &&
-            _appearanceHaltState is TradingHaltState.Halted or TradingHaltState.VolatilityHalt)
+            _appearanceHaltState is TradingHaltState.GeneralHalt or TradingHaltState.VolatilityHalt)
         {
             haltState = _appearanceHaltState;
         }
@@ -647,7 +647,7 @@ public partial class InstrumentCardViewModel : ObservableObject
         }
 
         _appearanceHaltState = haltState;
-        var suspended = haltState is TradingHaltState.Halted or TradingHaltState.VolatilityHalt;
+        var suspended = haltState is TradingHaltState.GeneralHalt or TradingHaltState.VolatilityHalt;
         string Tint(string surface, double amount)
         {
             if (!suspended)
@@ -720,7 +720,7 @@ public partial class InstrumentCardViewModel : ObservableObject
     private static string FormatHaltBadge(TradingHaltState haltState)
         => haltState switch
         {
-            TradingHaltState.Halted => "HALT",
+            TradingHaltState.GeneralHalt => "HALT",
             TradingHaltState.VolatilityHalt => "VOL HALT",
             _ => string.Empty
         };

@@ -4,8 +4,8 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Avalonia.Collections;
 using CommunityToolkit.Mvvm.ComponentModel;
-using DorneRa.Application.Services;
-using DorneRa.Domain;
+using TALRIVO.Application.Services;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.ViewModels;
 
@@ -131,7 +131,7 @@ public partial class InstrumentCardViewModel : ObservableObject
             {
                 InstrumentFeedStateKind.Pending => "Awaiting 5 sec bars",
                 InstrumentFeedStateKind.Delayed => "5 sec delayed",
-                InstrumentFeedStateKind.Unavailable => "5 sec unavailable",
+                InstrumentFeedStateKind.Unsupported => "5 sec unavailable",
                 InstrumentFeedStateKind.Error => FormatFeedError(state.BarsStatus, "5 sec"),
                 _ => "5 sec inactive"
             };

@@ -3,30 +3,15 @@ using Avalonia;
 using Avalonia.Collections;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using DorneRa.Application.Commands;
+using TALRIVO.Application.Commands;
 using DorneRa.Desktop.Controls;
-using DorneRa.Desktop.Windows;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.ViewModels;
 
 public partial class InstrumentCardViewModel : ObservableObject
 {
-    private const double PriceChartWidth = 416d;
-    private const double PriceChartHeight = 132d;
-    private const double PriceChartPriceHeight = 102d;
-    private const double PriceChartVolumeHeight = 25d;
-    private const int PriceChartMaximumRenderedBuckets = 404;
-    private const int ExtremeSignalPulseSteps = 10;
-    private TapeRowsSignature? _lastTapeRowsSignature;
-    private TrendRenderSignature? _lastTrendRenderSignature;
-    private PriceChartRenderSignature? _lastPriceChartRenderSignature;
-    private AppearanceThemeOption _appearanceTheme;
-    private IReadOnlyList<MiniPriceChartBucket> _priceChartBuckets = Array.Empty<MiniPriceChartBucket>();
-    private bool _priceChartShowVolume;
     private static readonly System.Globalization.NumberFormatInfo DeskNumberFormat = CreateDeskNumberFormat();
-    public ObservableCollection<RangeDotViewModel> RangeDots { get; }
-    public DeskPriceFormat PriceDisplayFormat { get; }
 
     public DeskPriceFormat DepthPriceFormat
     {
@@ -42,48 +27,6 @@ public partial class InstrumentCardViewModel : ObservableObject
             return new DeskPriceFormat(Math.Max(deepest, ManualPriceLimit), false);
         }
     }
-
-    public IReadOnlyList<MiniPriceTrendChannel> PriceTrendChannels { get; set; } = Array.Empty<MiniPriceTrendChannel>();
-
-    public string RangeStripText { get; set; } = string.Empty;
-
-    public IReadOnlyList<PriceChartCandleViewModel> ChartCandles { get; set; } = Array.Empty<PriceChartCandleViewModel>();
-
-    public IReadOnlyList<PriceChartVolumeViewModel> ChartVolumes { get; set; } = Array.Empty<PriceChartVolumeViewModel>();
-
-    public IReadOnlyList<RealtimeBarSnapshot> ChartBars { get; set; } = Array.Empty<RealtimeBarSnapshot>();
-
-    public IReadOnlyList<MiniPriceChartBucket> ChartBuckets { get; set; } = Array.Empty<MiniPriceChartBucket>();
-
-    public IReadOnlyList<PriceChartLineSegmentViewModel> ChartCloseLineSegments { get; set; } = Array.Empty<PriceChartLineSegmentViewModel>();
-
-    public IReadOnlyList<PriceChartAxisLabelViewModel> ChartTimeLabels { get; set; } = Array.Empty<PriceChartAxisLabelViewModel>();
-
-    public IReadOnlyList<PriceChartGridLineViewModel> ChartGridLines { get; set; } = Array.Empty<PriceChartGridLineViewModel>();
-
-    public string ChartHighText { get; set; } = "-";
-
-    public string ChartLowText { get; set; } = "-";
-
-    public string ChartLastText { get; set; } = "-";
-
-    public string ChartTimeRangeText { get; set; } = string.Empty;
-
-    public string ChartEmptyText { get; set; } = "No chart bars";
-
-    public IReadOnlyList<RelativeStrengthPoint> TrendPoints { get; set; } = Array.Empty<RelativeStrengthPoint>();
-
-    public IReadOnlyList<TrendBarViewModel> TrendBars { get; set; } = Array.Empty<TrendBarViewModel>();
-
-    public AvaloniaList<Point> TrendPolylinePoints { get; set; } = new();
-
-    public IReadOnlyList<TrendLineSegmentViewModel> TrendPolylineSegments { get; set; } = Array.Empty<TrendLineSegmentViewModel>();
-
-    public double TrendZeroTop { get; set; } = TrendPanelLayout.ZeroTop;
-
-    public string PositiveBrush { get; set; } = AppearanceThemes.Default.PositiveBrush;
-
-    public string NegativeBrush { get; set; } = AppearanceThemes.Default.NegativeBrush;
     private void RenderPriceChartPanel()
     {
         IReadOnlyList<MiniPriceChartBucket> rawBuckets = _priceChartBuckets;

@@ -5,8 +5,7 @@ using System.Linq;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using DorneRa.Desktop.Controls;
-using DorneRa.Desktop.Views;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.ViewModels;
 
@@ -22,17 +21,17 @@ public partial class InstrumentCardViewModel : ObservableObject
 		// otherwise only UnsupportedBySource and WarmingUp hide an enabled book.
 		var depthReadable = state.Preferences.Feeds.DepthEnabled &&
 			(state.DepthStatus.ErrorCode == 2152 ||
-			state.DepthStatus.State is not InstrumentFeedStateKind.UnsupportedBySource and not InstrumentFeedStateKind.WarmingUp);
+			state.DepthStatus.State is not InstrumentFeedStateKind.Unsupported and not InstrumentFeedStateKind.Pending);
 
 		DepthPanelVisible = depthReadable;
 
 		// Rows are built only for these four feed states on a subscribed instrument; any other
 		// state leaves the rows empty and the placeholder text in charge.
 		var wasReadable = DepthPanelVisible && state.IsSubscribed
-			&& state.DepthStatus.State is InstrumentFeedStateKind.Degraded
-				or InstrumentFeedStateKind.Disconnected
-				or InstrumentFeedStateKind.Recovering
-				or InstrumentFeedStateKind.Stale;
+			&& state.DepthStatus.State is InstrumentFeedStateKind.Frozen
+				or InstrumentFeedStateKind.Error
+				or InstrumentFeedStateKind.Pending
+				or InstrumentFeedStateKind.Frozen;
 
 		var snapshot = state.MarketDepth;
 		DepthEmptyText = !state.IsSubscribed
@@ -95,74 +94,6 @@ public partial class InstrumentCardViewModel : ObservableObject
 	}
 
 	[ObservableProperty]
-	[NotifyPropertyChangedFor(nameof(IsTradingHalted))]
-	private string haltStatusText = "";
-
-	[ObservableProperty]
-	private bool isPreOpen;
-
-	[ObservableProperty]
-	private string outerBorderBrush = "#59494f61";
-
-	[ObservableProperty]
-	private string chartPositiveBrush = "#2edd9a";
-
-	[ObservableProperty]
-	[NotifyPropertyChangedFor(nameof(ChartReferenceText))]
-	private decimal? chartPreviousClose;
-
-	[ObservableProperty]
-	private string chartCurrentBrush = "#12b76a";
-
-	[ObservableProperty]
-	private string liquidHoursDescription = "";
-
-	[ObservableProperty]
-	private string tradingHoursDescription = "";
-
-	[ObservableProperty]
-	private string sessionScheduleContext = "";
-
-	[ObservableProperty]
 	[NotifyPropertyChangedFor(nameof(CanSelectChartBarInterval))]
 	private QuoteChartRenderMode chartRenderMode = QuoteChartRenderMode.Line;
-
-	[ObservableProperty] private bool chartHighVisible;
-	[ObservableProperty] private bool chartLowVisible;
-	[ObservableProperty] private bool chartPreviousCloseVisible;
-	[ObservableProperty] private bool chartCurrentPriceVisible;
-	[ObservableProperty] private bool priceChannelVisible;
-
-	[ObservableProperty]
-	private IReadOnlyList<MiniPriceTrendChannel> priceTrendChannels = Array.Empty<MiniPriceTrendChannel>();
-
-	[ObservableProperty]
-	private string chartSessionDescription = "";
-
-	[ObservableProperty]
-	private TimeSpan nativeChartInterval = TimeSpan.FromMinutes(1);
-
-	[ObservableProperty]
-	private string nativeChartIntervalText = "1 minute";
-
-	[ObservableProperty]
-	private string displaySymbol = "";
-
-	[ObservableProperty]
-	private bool extendedSessionAvailable;
-
-	[ObservableProperty]
-	private bool extendedSessionEnabled;
-
-	[ObservableProperty]
-	private string longName = "";
-
-	[ObservableProperty]
-	private string panelTitle = "";
-
-	[ObservableProperty]
-	private string lastText = "—";
-
-	[ObservableProperty]
-	private string deltaText = "—";
 }

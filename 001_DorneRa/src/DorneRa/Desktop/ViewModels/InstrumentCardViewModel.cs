@@ -1,7 +1,7 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using Avalonia.Controls;
 using Avalonia.Media;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.ViewModels;
 
@@ -49,8 +49,6 @@ public partial class InstrumentCardViewModel : CommunityToolkit.Mvvm.ComponentMo
     private InstrumentRuntimeState _sessionDisplayProjection;
     private (DateTimeOffset TradingStart, DateTimeOffset ChartEnd, int UnixOffset)? _sessionDisplayWindows;
     private (string WeekMarkerZone, string ClosedOpen, string ClosedClose, string WeekendClose)? _stockSessionDefinition;
-    [ObservableProperty, NotifyPropertyChangedFor(nameof(CanSelectChartBarInterval))]
-    private QuoteChartRenderMode chartRenderMode;
 
     [CommunityToolkit.Mvvm.ComponentModel.ObservablePropertyAttribute]
     private bool priceChannelVisible;
@@ -62,8 +60,6 @@ public partial class InstrumentCardViewModel : CommunityToolkit.Mvvm.ComponentMo
     [CommunityToolkit.Mvvm.ComponentModel.ObservablePropertyAttribute]
     private bool cardHeaderUsesName;
     [CommunityToolkit.Mvvm.ComponentModel.ObservablePropertyAttribute]
-    private bool tapeLegendVisible;
-    [CommunityToolkit.Mvvm.ComponentModel.ObservablePropertyAttribute]
     private double canvasLeft;
     [CommunityToolkit.Mvvm.ComponentModel.ObservablePropertyAttribute]
     private double canvasTop;
@@ -74,11 +70,7 @@ public partial class InstrumentCardViewModel : CommunityToolkit.Mvvm.ComponentMo
     [CommunityToolkit.Mvvm.ComponentModel.ObservablePropertyAttribute]
     private bool trendPanelVisible;
     [CommunityToolkit.Mvvm.ComponentModel.ObservablePropertyAttribute]
-    private bool trendLegendVisible;
-    [CommunityToolkit.Mvvm.ComponentModel.ObservablePropertyAttribute]
     private bool chartPanelVisible;
-    [CommunityToolkit.Mvvm.ComponentModel.ObservablePropertyAttribute]
-    private bool chartLegendVisible;
     [CommunityToolkit.Mvvm.ComponentModel.ObservablePropertyAttribute]
     private bool chartHoverVisible;
     [CommunityToolkit.Mvvm.ComponentModel.ObservablePropertyAttribute]
@@ -144,7 +136,7 @@ public partial class InstrumentCardViewModel : CommunityToolkit.Mvvm.ComponentMo
         _precisionRejected ||
         (TransactionPrecisionEnabled &&
          _precisionBadgeText == "Precision waiting" &&
-         LatestState.TapeStatus.State is InstrumentFeedStateKind.Rejected or InstrumentFeedStateKind.Unavailable)
+         LatestState.TapeStatus.State is InstrumentFeedStateKind.Error or InstrumentFeedStateKind.Unsupported)
             ? "Precision refused"
             : _precisionBadgeText;
     /// <summary>

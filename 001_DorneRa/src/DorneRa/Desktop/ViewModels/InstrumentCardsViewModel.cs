@@ -4,7 +4,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using Avalonia;
 using Avalonia.Automation;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.ViewModels;
 
@@ -35,7 +35,7 @@ public sealed class InstrumentCardsViewModel
             dynamicAppearanceEnabled ? CardHeaderColorMode.DynamicStatus : CardHeaderColorMode.Standard,
             CardHeaderContent.Standard,
             quoteLegendVisible: true,
-            highlightMode: QuoteHighlightMode.ColorAndBolding,
+            highlightMode: QuoteHighlightMode.Foreground,
             highlightDurationMs: 1000,
             selectedInstrument);
 
@@ -141,7 +141,7 @@ public sealed class InstrumentCardsViewModel
             dynamicAppearanceEnabled ? CardHeaderColorMode.DynamicStatus : CardHeaderColorMode.Standard,
             CardHeaderContent.Standard,
             quoteLegendVisible: true,
-            highlightMode: QuoteHighlightMode.ColorAndBolding,
+            highlightMode: QuoteHighlightMode.Foreground,
             highlightDurationMs: 1000);
     }
 

@@ -1,29 +1,24 @@
 using System.Globalization;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using DorneRa.Application.Configuration;
-using DorneRa.Application.Services;
-using DorneRa.Application.Versioning;
-using DorneRa.Commercial;
-using DorneRa.Domain;
-using DorneRa.IB.Session;
-using DorneRa.Updater;
+using TALRIVO.Application.Configuration;
+using TALRIVO.Application.Services;
+using TALRIVO.Application.Versioning;
+using TALRIVO.Commercial;
+using TALRIVO.Domain;
+using TALRIVO.IB.Session;
+using TALRIVO.Updater;
 using Avalonia;
 using Avalonia.Media;
 using Avalonia.Threading;
 using DorneRa.Desktop.Localization;
-using DorneRa.Desktop.Services;
-using DorneRa.Persistence;
+using TALRIVO.Persistence;
 
 namespace DorneRa.Desktop.ViewModels;
 
 public sealed partial class MainWindowViewModel
 {
     [ObservableProperty] private bool _exchangeHoursShown;
-    [ObservableProperty] private int _quoteHighlightDurationMs = DorneRa.Desktop.Services.AppearanceService.DefaultQuoteHighlightDuration;
-    [ObservableProperty] private bool _quoteBidAskPriceHighlightEnabled = true;
-    [ObservableProperty] private bool _quoteBidAskSizeHighlightEnabled = true;
-    [ObservableProperty] private bool _quoteLastPriceHighlightEnabled = true;
     [ObservableProperty] private MarketAnalysisEntryViewModel? _selectedMarketAnalysis;
 
     /// <summary>
@@ -109,7 +104,7 @@ public sealed partial class MainWindowViewModel
             // changed elsewhere since the card was last refreshed are kept.
             var saved = change(persisted);
             await _workspaceService.SavePreferencesAsync(saved);
-            ApplySavedInstrumentPresentation(saved, card, key);
+            ApplySavedInstrumentPresentation(saved, card, key, optimistic);
             StatusMessage = status;
         }
         catch (Exception error)
@@ -118,7 +113,7 @@ public sealed partial class MainWindowViewModel
             // reload also fails, the prior in-memory value captured before the change is restored
             // instead.
             try { prior = await _workspaceService.LoadPreferencesAsync(key); } catch { }
-            ApplySavedInstrumentPresentation(prior, card, key);
+            ApplySavedInstrumentPresentation(prior, card, key, optimistic);
             StatusMessage = card.Instrument.DisplaySymbol + ": instrument settings failed: " + error.Message;
         }
         finally { _instrumentPresentationUpdates.Release(); }
@@ -400,27 +395,27 @@ public sealed partial class MainWindowViewModel
         }
     }
 
-    public void RecordTradingAnalysis(DorneRa.Domain.TradingJournalEntry entry,
-        DorneRa.Domain.TradingLedgerSnapshot ledger)
+    public void RecordTradingAnalysis(TALRIVO.Domain.TradingJournalEntry entry,
+        TALRIVO.Domain.TradingLedgerSnapshot ledger)
     {
-        var projected = DorneRa.Application.Services.TradingAnalysisProjection.FromExecution(entry, ledger);
+        var projected = TALRIVO.Application.Services.TradingAnalysisProjection.FromExecution(entry, ledger);
         if (projected is not null) AddTradeAnalysis(
             $"execution/{entry.Event.Connection}/{entry.Event.Account}/{entry.Event.Execution.ExecutionId}",
             projected);
     }
-    private void AddTradeAnalysis(string key, DorneRa.Domain.MarketAnalysisEvent entry)
+    private readonly HashSet<string> _marketAnalysisKeys = new(StringComparer.Ordinal);
+
+    private void AddTradeAnalysis(string key, TALRIVO.Domain.MarketAnalysisEvent entry)
     {
         void operation()
         {
             // Host and floating workspaces receive terminal events on their own UI threads,
             // so collection changes are queued to the Avalonia owner.
-            foreach (var existing in MarketAnalyses) existing.Dispose();
-            // The list is cleared before adding, so it only ever holds the latest analysis, and
-            // old entries are disposed first.
+            // The list is cleared before adding, so it only ever holds the latest analysis.
             MarketAnalyses.Clear();
             _marketAnalysisKeys.Clear();
             _marketAnalysisKeys.Add(key);
-            MarketAnalyses.Add(new MarketAnalysisEntryViewModel(entry));
+            MarketAnalyses.Add(new MarketAnalysisEntryViewModel(entry, ResolveDisplayTimeZone()));
         }
 
         // When already on the UI thread the change runs at once; otherwise it is posted and
@@ -428,8 +423,8 @@ public sealed partial class MainWindowViewModel
         if (Dispatcher.UIThread.CheckAccess()) operation();
         else Dispatcher.UIThread.Post(operation);
     }
-    public DorneRa.Domain.EventsWindowSettings EventsSettings => (_layout.Window.EventsSettings ?? new()).Normalize();
-    public DorneRa.Domain.DebugWindowSettings DebugSettings => (_layout.Window.DebugSettings ?? new()).Normalize();
+    public TALRIVO.Domain.EventsWindowSettings EventsSettings => (_layout.Window.EventsSettings ?? new()).Normalize();
+    public TALRIVO.Domain.DebugWindowSettings DebugSettings => (_layout.Window.DebugSettings ?? new()).Normalize();
 
     public IReadOnlyList<InstrumentRuntimeState> OtherOperationsSnapshot() =>
         _workspaceService.GetRuntimeSnapshot();
@@ -447,8 +442,8 @@ public sealed partial class MainWindowViewModel
     public IReadOnlyList<MarketCaptureQueueSnapshot> CaptureHealth => _workspaceService.GetCaptureHealth();
 
     public async Task SaveOperatorSettingsAsync(
-        DorneRa.Domain.EventsWindowSettings? events = null,
-        DorneRa.Domain.DebugWindowSettings? debug = null,
+        TALRIVO.Domain.EventsWindowSettings? events = null,
+        TALRIVO.Domain.DebugWindowSettings? debug = null,
         bool? runtimeTrace = null)
     {
         if (events is not null) _layout = _layout with{Window=_layout.Window with{EventsSettings=events.Normalize()}};

@@ -2,15 +2,13 @@ using Avalonia.Controls;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using DorneRa.Application.Events;
-using DorneRa.Application.IB;
-using DorneRa.Application.Presentation;
-using DorneRa.Application.Services;
-using DorneRa.Application.Workspace;
-using DorneRa.Commercial;
-using DorneRa.Domain;
-using DorneRa.Desktop.Events;
-using DorneRa.Desktop.Services;
+using TALRIVO.Application.Events;
+using TALRIVO.Application.IB;
+using TALRIVO.Application.Presentation;
+using TALRIVO.Application.Services;
+using TALRIVO.Application.Workspace;
+using TALRIVO.Commercial;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.ViewModels;
 
@@ -198,56 +196,4 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
         WorkspaceUndoBlocked = false;
         UndoWorkspaceArrangementCommand.NotifyCanExecuteChanged();
     }
-
-    [ObservableProperty]
-    public partial string AudioStatusMessage { get; set; }
-    [ObservableProperty]
-    public partial string AudioSaveStatusMessage { get; set; }
-    [ObservableProperty]
-    public partial string StatusMessage { get; set; }
-    [ObservableProperty]
-    public partial string WorkspaceTitle { get; set; }
-    [ObservableProperty]
-    public partial InstrumentCardViewModel? SelectedInstrument { get; set; }
-    [ObservableProperty]
-    public partial double WorkspaceZoom { get; set; }
-    [ObservableProperty]
-    public partial bool LayoutLocked { get; set; }
-    [ObservableProperty]
-    public partial WorkspaceDisplayMode DisplayMode { get; set; }
-    [ObservableProperty]
-    public partial TimeZoneOptionViewModel SelectedTimeZone { get; set; }
-    [ObservableProperty]
-    public partial bool ChartPaneVisible { get; set; }
-    [ObservableProperty]
-    public partial string ChartPaneTitle { get; set; }
-    [ObservableProperty]
-    public partial string ChartPaneEngine { get; set; }
-    [ObservableProperty]
-    public partial string Base100BackfillQueueIntervalSecondsText { get; set; }
-    [ObservableProperty]
-    public partial double IbRequestRateSeconds { get; set; }
-    [ObservableProperty]
-    public partial bool AudioEnabled { get; set; }
-    [ObservableProperty]
-    public partial double AudioVolume { get; set; }
-    [ObservableProperty]
-    public partial string DisplayProfileName { get; set; }
-    [ObservableProperty]
-    public partial string DisplayProfileIcon { get; set; }
-    [ObservableProperty]
-    public partial bool DisplayProfileScheduled { get; set; }
-    [ObservableProperty]
-    public partial TimeSpan? DisplayProfileStartTime { get; set; }
-    [ObservableProperty]
-    [NotifyPropertyChangedFor(nameof(DisplayProfileHasMessage))]
-    public partial string DisplayProfileEditorMessage { get; set; }
-    [ObservableProperty]
-    public partial bool ExecutionComputerVisible { get; set; }
-    [ObservableProperty]
-    public partial bool IsExecutionComputer { get; set; }
-    [ObservableProperty]
-    public partial string ExecutionComputerText { get; set; }
-    [ObservableProperty]
-    public partial bool WorkspaceUndoBlocked { get; set; }
 }

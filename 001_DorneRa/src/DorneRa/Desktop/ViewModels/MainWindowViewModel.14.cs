@@ -4,7 +4,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.ComponentModel;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.ViewModels;
 
@@ -55,7 +55,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
     /// <summary>
     /// Runs only once per instance; repeated calls return early after the first full load succeeds.
     /// </summary>
-    private async Task LoadPresentationStateAsync(CancellationToken cancellationToken)
+    internal async Task PreparePresentationAsync(CancellationToken cancellationToken)
     {
         if (_presentationLoaded)
             return;

@@ -1,15 +1,12 @@
 using Avalonia.Media;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using DorneRa.Desktop.Services;
-using DorneRa.Desktop.ChartTab;
-using DorneRa.Desktop.FxMapTab;
-using DorneRa.Application;
-using DorneRa.Commercial;
-using DorneRa.Domain;
-using DorneRa.IB.Session;
-using DorneRa.Persistence;
-using QuoteHighlightMode = DorneRa.Domain.QuoteHighlightMode;
+using TALRIVO.Application;
+using TALRIVO.Commercial;
+using TALRIVO.Domain;
+using TALRIVO.IB.Session;
+using TALRIVO.Persistence;
+using QuoteHighlightMode = TALRIVO.Domain.QuoteHighlightMode;
 
 namespace DorneRa.Desktop.ViewModels;
 

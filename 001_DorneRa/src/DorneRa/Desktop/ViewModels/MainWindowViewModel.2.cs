@@ -1,6 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.ViewModels;
 
@@ -46,7 +46,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
     [RelayCommand]
     private Task TestDefaultVoiceAsync() => PreviewAudioAsync(new AudioCue
     {
-        Kind = AudioCueKind.DefaultTest,
+        Kind = AudioCueKind.TestSpeech,
         SpeechText = "trois cent soixante-sept virgule neuf cinq un",
         VoiceId = _layout.Audio.DefaultVoiceId,
         Volume = _layout.Audio.Volume,
@@ -61,9 +61,9 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
         }
         var path = option.Kind switch
         {
-            AudioCueKind.MarketEventSound => _layout.Audio.MarketEventSoundPath,
-            AudioCueKind.MarketAlertSound => _layout.Audio.MarketAlertSoundPath,
-            AudioCueKind.AlertBell => _layout.Audio.MarketBellSoundPath,
+            AudioCueKind.MarketEvent => _layout.Audio.MarketEventSoundPath,
+            AudioCueKind.MarketAlert => _layout.Audio.MarketAlertSoundPath,
+            AudioCueKind.MarketBell => _layout.Audio.MarketBellSoundPath,
             AudioCueKind.TradeEntry => _layout.Audio.TradeEntrySoundPath,
             AudioCueKind.TradeExitWin => _layout.Audio.TradeExitWinSoundPath,
             AudioCueKind.TradeExitLoss => _layout.Audio.TradeExitLossSoundPath,
@@ -78,7 +78,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
         }
         return PreviewAudioAsync(new AudioCue
         {
-            Kind = AudioCueKind.Custom,
+            Kind = AudioCueKind.TestSound,
             SoundPath = path,
             Volume = _layout.Audio.Volume,
             TimestampUtc = DateTimeOffset.UtcNow
@@ -169,7 +169,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
         RememberArrangement(before, ActiveLayout);
         // History is recorded by RememberArrangement just above, so persisting must not add a
         // second entry.
-        await PersistLayoutOnlyAsync(recordHistory: false);
+        await PersistLayoutOnlyAsync(reportAudio: false);
         return true;
     }
     /// <summary>Cancel a manual drag and restore the committed active projection.</summary>

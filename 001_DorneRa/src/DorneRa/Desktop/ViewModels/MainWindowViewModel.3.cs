@@ -1,18 +1,17 @@
 using System.Collections.ObjectModel;
 using System.Text.Json;
-using DorneRa.Application.Abstractions;
-using DorneRa.Application.Services;
-using DorneRa.Desktop.Windowing;
-using DorneRa.Commercial;
-using DorneRa.Commercial.Telemetry;
-using DorneRa.IB.Session;
-using DorneRa.Updater;
+using TALRIVO.Application.Abstractions;
+using TALRIVO.Application.Services;
+using TALRIVO.Commercial;
+using TALRIVO.Commercial.Telemetry;
+using TALRIVO.IB.Session;
+using TALRIVO.Updater;
 using Avalonia.Controls;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using System.Diagnostics;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 using DorneRa.Desktop.Localization;
 
 namespace DorneRa.Desktop.ViewModels;
@@ -84,7 +83,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
 
     public IReadOnlyList<TapeDisplayModeOptionViewModel> SelectedInstrumentTapeDisplayModeOptions { get; } =
     [
-        new(QuoteTapeDisplayMode.Transactions, "Transactions"),
+        new(QuoteTapeDisplayMode.Trades, "Transactions"),
         new(QuoteTapeDisplayMode.FiveSecondBars, "5 sec bars")
     ];
     public IReadOnlyList<ChartBarIntervalOptionViewModel> SelectedInstrumentChartBarIntervalOptions { get; } =
@@ -100,27 +99,27 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
     [
         new(QuoteVoiceMode.None, "None"),
         new(QuoteVoiceMode.RealTime, "Real time"),
-        new(QuoteVoiceMode.Rounded, "Rounded"),
-        new(QuoteVoiceMode.Each, "Each")
+        new(QuoteVoiceMode.RoundedOnly, "Rounded"),
+        new(QuoteVoiceMode.Timer, "Each")
     ];
     public IReadOnlyList<VoiceValueModeOptionViewModel> SelectedInstrumentVoiceValueModeOptions { get; } =
     [
         new(QuoteVoiceValueMode.Last, "Last"),
-        new(QuoteVoiceValueMode.Points, "Points"),
-        new(QuoteVoiceValueMode.Percent, "%")
+        new(QuoteVoiceValueMode.DeltaPoints, "Points"),
+        new(QuoteVoiceValueMode.DeltaPercent, "%")
     ];
     public IReadOnlyList<AudioSoundOptionViewModel> SelectedInstrumentSoundTestOptions { get; } =
     [
-        new(AudioCueKind.Price, "Price"),
-        new(AudioCueKind.Quantity, "Quantity"),
-        new(AudioCueKind.High, "High"),
-        new(AudioCueKind.Low, "Low")
+        new(AudioCueKind.PriceMove, "Price"),
+        new(AudioCueKind.QuantityMove, "Quantity"),
+        new(AudioCueKind.NewHigh, "High"),
+        new(AudioCueKind.NewLow, "Low")
     ];
     public IReadOnlyList<WorkspaceAudioSoundOptionViewModel> WorkspaceAudioSoundOptions { get; } =
     [
-        new(AudioCueKind.Event, "Event"),
-        new(AudioCueKind.Alert, "Alert"),
-        new(AudioCueKind.Bell, "Bell")
+        new(AudioCueKind.MarketEvent, "Event"),
+        new(AudioCueKind.MarketAlert, "Alert"),
+        new(AudioCueKind.MarketBell, "Bell")
     ];
 
     private readonly WorkspaceFacadePropertyRouter _propertyRouter = new();
@@ -212,8 +211,8 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
     public IReadOnlyList<WorkspaceAudioSoundOptionViewModel> TradeAudioSoundOptions { get; } =
     [
         new(AudioCueKind.TradeEntry, "Trade entry"),
-        new(AudioCueKind.TradeWin, "Winning exit"),
-        new(AudioCueKind.TradeLoss, "Losing exit")
+        new(AudioCueKind.TradeExitWin, "Winning exit"),
+        new(AudioCueKind.TradeExitLoss, "Losing exit")
     ];
 
     private readonly Dictionary<string, Arrangement> _workspaceArrangementUndo = [];
@@ -227,7 +226,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
         // Session markers exist only when a market archive is given; without one they stay unset.
         if (marketArchive is not null)
         {
-            _marketSessionMarkers = new DorneRa.Application.Services.MarketSessionMarkers(marketArchive, TimeZoneInfo.Local);
+            _marketSessionMarkers = new TALRIVO.Application.Services.MarketSessionMarkers(marketArchive, TimeZoneInfo.Local);
         }
         // Missing audio services fall back to no-op implementations, so audio commands can run
         // without null checks.

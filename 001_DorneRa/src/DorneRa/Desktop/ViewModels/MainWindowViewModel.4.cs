@@ -6,11 +6,10 @@ using System.Linq;
 using System.Threading.Tasks;
 using Avalonia.Media;
 using Avalonia.Platform.Storage;
-using DorneRa.Application.Abstractions;
-using DorneRa.Domain;
+using TALRIVO.Application.Abstractions;
+using TALRIVO.Domain;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using DorneRa.Desktop.Services;
 
 namespace DorneRa.Desktop.ViewModels;
 

@@ -1,12 +1,10 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using DorneRa.Application.Abstractions;
-using DorneRa.Application.Commercial;
-using DorneRa.Application.Services;
-using DorneRa.Domain;
-using DorneRa.Desktop.Configuration;
-using DorneRa.Desktop.Platforms;
-using DorneRa.IB.Session;
+using TALRIVO.Application.Abstractions;
+using TALRIVO.Application.Commercial;
+using TALRIVO.Application.Services;
+using TALRIVO.Domain;
+using TALRIVO.IB.Session;
 
 namespace DorneRa.Desktop.ViewModels;
 
@@ -303,7 +301,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
             // synchronized.
             ApplyAudioSettings(
                 _layout.Audio with { DefaultVoiceId = voiceId },
-                synchronizePublication: true);
+                persist: true);
         }
     }
 
@@ -564,7 +562,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
         }
 
         RefreshLayoutConfiguration();
-        await PersistLayoutOnlyAsync(synchronizePublication: false);
+        await PersistLayoutOnlyAsync(reportAudio: false);
     }
 
     private Task<bool> PersistConnectionCatalogAsync()
@@ -673,8 +671,10 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
                 connection = _serverSession.TryCreateOptions(
                     out var options,
                     out var message)
-                    ? Task.Run(() => _workspaceService.ConnectAsync(
+                    ? Task.Run(() => _sessionCommands.ConnectAsync(
                         options!,
+                        _workspaceService.ConnectAsync,
+                        () => _workspaceService.Session,
                         opening.Token))
                     : Task.FromResult(WorkspaceSessionCommandResult.Failure(message));
             }
@@ -799,7 +799,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
                 ResolveDisplayTimeZone());
             // Runtime cards are upserted with save enabled, and any change marks the layout for
             // persistence below.
-            layoutChanged |= UpsertCard(runtime, save: true);
+            layoutChanged |= UpsertCard(runtime, refreshAggregateUi: true);
         }
 
         var existingDiagnostics = Diagnostics
@@ -850,12 +850,12 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
             new { Instruments = Instruments.Count, Diagnostics = Diagnostics.Count, Operations = Operations.Count });
         // A client id that is not automatic also forces the layout to be saved.
         var generatedSession =
-            !DorneRa.Domain.BrokerClientIds.IsAutomatic(
+            !TALRIVO.Domain.BrokerClientIds.IsAutomatic(
                 _layout.Connection.LocalClientId);
         if (_initialization.ShouldPersistLayoutAfterSnapshot(
             (layoutChanged || _startupDisplayMarketsChanged) || generatedSession))
         {
-            await PersistLayoutOnlyAsync(synchronizePublication: false);
+            await PersistLayoutOnlyAsync(reportAudio: false);
         }
 
         cancellationToken.ThrowIfCancellationRequested();

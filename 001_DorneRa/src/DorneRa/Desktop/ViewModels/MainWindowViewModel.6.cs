@@ -5,12 +5,12 @@ using Avalonia.Controls;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using DorneRa.Application.Abstractions;
-using DorneRa.Application.Services;
-using DorneRa.Commercial.Connections;
-using DorneRa.Domain;
-using DorneRa.Persistence;
-using DorneRa.Updater;
+using TALRIVO.Application.Abstractions;
+using TALRIVO.Application.Services;
+using TALRIVO.Commercial.Connections;
+using TALRIVO.Domain;
+using TALRIVO.Persistence;
+using TALRIVO.Updater;
 
 namespace DorneRa.Desktop.ViewModels;
 
@@ -31,7 +31,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
         StatusMessage = message;
         return _audioService.PlayAsync(new AudioCue
         {
-            Kind = AudioCueKind.SessionTask,
+            Kind = AudioCueKind.Speech,
             SpeechText = message,
             VoiceId = _layout.Audio.DefaultVoiceId,
             Volume = _layout.Audio.Volume,
@@ -613,7 +613,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
         object? sender,
         PropertyChangedEventArgs e)
     {
-        if (e.PropertyName == nameof(InstrumentCardViewModel.FeedRows))
+        if (e.PropertyName == nameof(SelectedInstrumentDetailViewModel.FeedRows))
         {
             OnPropertyChanged(nameof(SelectedInstrumentQuoteFeed));
             OnPropertyChanged(nameof(SelectedInstrumentBarsFeed));
@@ -666,6 +666,30 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
     }
 
     private Task ConnectAsync() => ConnectCoreAsync();
+
+    /// <summary>
+    /// Connects with the options of the selected server profile; a successful connect brings the
+    /// workspace in line with the service, as after a rollover.
+    /// </summary>
+    private async Task ConnectCoreAsync(CancellationToken cancellationToken = default)
+    {
+        if (!_serverSession.TryCreateOptions(out var options, out var message))
+        {
+            StatusMessage = message;
+            return;
+        }
+
+        var result = await _sessionCommands.ConnectAsync(
+            options,
+            _workspaceService.ConnectAsync,
+            () => _workspaceService.Session,
+            cancellationToken);
+        StatusMessage = result.StatusMessage;
+        if (result.Succeeded)
+        {
+            await SynchronizeWorkspaceAfterConnectAsync();
+        }
+    }
 
     public async Task RefreshWorkspaceAfterRolloverAsync()
     {
@@ -761,10 +785,10 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
         // Layout cards with no runtime instrument are removed, and the layout is flagged so the
         // pruned result gets saved.
         foreach (var item in _layout.Items.Where(
-            item => Domain.WorkspaceLayouts.IsCard(item)
+            item => TALRIVO.Domain.WorkspaceLayouts.IsCard(item)
                 && !runtimeKeys.Contains(item.ReferenceKey)).ToArray())
         {
-            _layout = Domain.WorkspaceLayouts.RemoveCard(_layout, item.ReferenceKey);
+            _layout = TALRIVO.Domain.WorkspaceLayouts.RemoveCard(_layout, item.ReferenceKey);
             cardCollectionChanged = true;
         }
         if (selectedKey is not null && !runtimeKeys.Contains(selectedKey))

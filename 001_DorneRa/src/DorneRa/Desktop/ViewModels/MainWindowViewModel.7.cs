@@ -3,11 +3,10 @@ using System.Linq;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using DorneRa.Desktop.Services;
-using DorneRa.Application.InstrumentRegistry;
-using DorneRa.Application.Historical;
+using TALRIVO.Application.InstrumentRegistry;
+using TALRIVO.Application.Historical;
 
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.ViewModels;
 
@@ -59,27 +58,20 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
     /// CloseAwayAsync runs before the synchronizing flag is set. While the flag is set, runtime
     /// flushes discard their states.
     /// </summary>
+    /// <summary>
+    /// The workspace listeners keep running across the disconnect (their lifecycle ends with the
+    /// view model), so the disconnected UI keeps receiving updates.
+    /// </summary>
     private async Task DisconnectAsync()
     {
-        await _workspaceAutomation.CloseAwayAsync();
         _synchronizingWorkspace = true;
         try
         {
-            // Subscriptions are cleared both before and after the service disconnect, so that any
-            // subscription re-added during the awaited teardown is also removed.
-            _workspaceCommand.ClearRuntimeSubscriptions();
-            _runtimeUpdateCancellation?.Cancel();
-            _sessionUpdateCancellation?.Cancel();
-            _diagnosticsCancellation?.Cancel();
-            _operationsCancellation?.Cancel();
-            _nativeChartRenderCancellation?.Cancel();
-            _runtimeCards.ClearRuntimeIdentity();
-            EventLog.Clear();
             MarketAnalyses.Clear();
-            _eventLifecycle.Clear();
-            await _workspaceService.DisconnectAsync();
-            MarketSummary = _workspaceService.Session.MarketDataSummary;
-            StatusMessage = "TALRIVO App disconnected from IB.";
+            var result = await _sessionCommands.DisconnectAsync(
+                _workspaceService.DisconnectAsync,
+                () => _workspaceService.Session);
+            StatusMessage = result.StatusMessage;
         }
         catch (Exception exception)
         {
@@ -87,55 +79,35 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
         }
         finally
         {
-            CommandState.RefreshAll();
+            RefreshSessionDetails();
             _synchronizingWorkspace = false;
-            _workspaceCommand.ClearRuntimeSubscriptions();
         }
-        // New cancellation sources are created after teardown, whether or not the disconnect
-        // threw. Session, diagnostics and operations listeners restart so the disconnected UI
-        // keeps receiving updates. The runtime listener is not restarted here, although a fresh
-        // source is created for it.
-        _runtimeUpdateCancellation = new CancellationTokenSource();
-        _sessionUpdateCancellation = new CancellationTokenSource();
-        _diagnosticsCancellation = new CancellationTokenSource();
-        _operationsCancellation = new CancellationTokenSource();
-        _ = ListenSessionAsync(_sessionUpdateCancellation.Token);
-        _ = ListenDiagnosticsAsync(_diagnosticsCancellation.Token);
-        _ = ListenOperationsAsync(_operationsCancellation.Token);
     }
 
     private bool CanConnect() => _workspaceService.Session.State is
-        BrokerConnectionState.Disconnected or BrokerConnectionState.Failed;
+        BrokerConnectionState.Disconnected or BrokerConnectionState.Faulted;
 
     private bool CanDisconnect() => _workspaceService.Session.State is
         BrokerConnectionState.Connecting or BrokerConnectionState.Connected or
-        BrokerConnectionState.Reconnecting or BrokerConnectionState.Failed;
+        BrokerConnectionState.Reconnecting or BrokerConnectionState.Faulted;
 
     private async Task SearchAsync()
     {
-        _search.BeginSearch(SearchQuery);
-        SearchStatus = _search.StatusMessage;
-        try
-        {
-            var instruments = await _search.SearchAsync(
-                _layout.Window.RecentlyChosenSearchInstrumentKeys);
-            SearchResults.Clear();
-            foreach (var instrument in instruments)
-                SearchResults.Add(instrument);
-            EmptyMessage = _search.EmptyMessage;
-        }
-        catch (Exception exception)
-        {
-            SearchStatus = exception.Message;
-        }
+        StatusMessage = await _searchCommand.SearchAsync(_search, _workspaceService.SearchAsync);
     }
 
     private async Task AddSelectedSearchResultAsync()
     {
         var result = await _workspaceAddSelected.AddSelectedAsync(
             SelectedSearchResult,
-            ResolveSelectedSearchResultAsync,
-            AddResolvedInstrumentAsync);
+            () => _search.ResolveSelectedAsync(_workspaceService.ResolveAsync),
+            resolved => _workspaceAdd.AddResolvedAsync(
+                resolved,
+                Instruments,
+                _instrumentCards.Cards,
+                _workspaceService.Session.State,
+                _workspaceService.SaveWatchlistAsync,
+                _workspaceService.SubscribeAsync));
         if (!result.HasStatusMessage)
             return;
 
@@ -155,7 +127,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
             SelectedInstrument = selectedInstrument;
 
         if (materialization.ShouldPersistLayout)
-            await PersistLayoutOnlyAsync(scheduleSnapshot: false);
+            await PersistLayoutOnlyAsync(reportAudio: false);
         StatusMessage = materialization.StatusMessage;
     }
 
@@ -166,39 +138,26 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
             return;
 
         var key = card.Instrument.StableKey;
-        // The column count is at least 1, so the region math never sees zero columns when no card
-        // is visible.
-        var columns = Math.Max(Instruments.Count(item => item.IsCardVisible), 1);
-        var removedRegion = _layoutMath.GetRegion(
-            0,
-            0,
-            VisiblePlacementLaneCount: columns,
-            VisiblePlacementColumnCount: columns,
-            IsZoomed: IsZoomed);
-        var plan = WorkspaceLayouts.RemoveCard(
-            _layout,
-            _workspaceProfile,
-            _activeDisplayProfileId,
-            key,
-            removedRegion);
         // The flag suppresses runtime flushes while the card is removed and the layout persisted,
         // so a late update cannot recreate the removed card.
         _synchronizingWorkspace = true;
-        _instrumentCards.Remove(card);
         try
         {
-            await _workspaceCommand.RemoveCardAsync(key, plan.PersistedLayout);
+            await _workspaceRemove.RemoveAsync(
+                card,
+                Instruments,
+                _workspaceService.Session.State,
+                _workspaceService.UnsubscribeAsync,
+                _workspaceService.SaveWatchlistAsync);
+            _instrumentCards.Remove(card);
+            _layout = WorkspaceLayouts.RemoveCard(_layout, key);
+            await PersistLayoutOnlyAsync();
         }
         finally
         {
             _synchronizingWorkspace = false;
         }
-        // The next selection is used only if that card still exists; otherwise selection is
-        // cleared.
-        SelectedInstrument = plan.NextSelectedInstrument is { } nextKey &&
-            _instrumentCards.TryGet(nextKey, out var nextCard)
-                ? nextCard
-                : null;
+        SelectedInstrument = _instrumentCards.FirstOrDefault();
         RefreshWorkspaceSummary();
         StatusMessage = $"{card.Instrument.DisplaySymbol} stream unsubscribed and card removed from the workspace.";
     }
@@ -220,7 +179,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
         _layout = _layout with { MarketPulse = existing with { Items = disabledItems } };
         _marketPulse.ApplyLayout(_layout.MarketPulse);
         RefreshHeaderLayout();
-        await PersistLayoutOnlyAsync(scheduleSnapshot: false);
+        await PersistLayoutOnlyAsync(reportAudio: false);
 
         // Only system instruments are unsubscribed. A pulse entry whose key is also a workspace
         // card keeps its stream for that card.
@@ -343,10 +302,10 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
         // The events panel sorts after every other frame because false orders before true. The
         // remaining frames are ordered by display symbol; frames without a card fall back to their
         // own key.
-        await ChangeLayoutsAsync(document => DorneRa.Domain.WorkspaceLayouts.Arrange(
+        await ChangeLayoutsAsync(document => TALRIVO.Domain.WorkspaceLayouts.Arrange(
             document,
             _activeDisplayProfileId,
-            layout => DorneRa.Domain.WorkspaceCardLayout.Pack(
+            layout => TALRIVO.Domain.WorkspaceCardLayout.Pack(
                 layout.Frames.OrderBy(frame => frame.Key.Equals(
                         "panel:events",
                         StringComparison.OrdinalIgnoreCase))

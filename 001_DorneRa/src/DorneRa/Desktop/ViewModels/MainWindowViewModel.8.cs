@@ -1,10 +1,9 @@
 using System.Text.Json;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using DorneRa.Application.Services;
-using DorneRa.Domain;
+using TALRIVO.Application.Services;
+using TALRIVO.Domain;
 using Avalonia.Threading;
-using DorneRa.Desktop.Models;
 
 namespace DorneRa.Desktop.ViewModels;
 
@@ -41,7 +40,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
         AvailableSpeechVoices.Clear();
         // The "System default" entry is always first and has an empty id. The list is never empty,
         // even if no voices are returned.
-        AvailableSpeechVoices.Add(new SpeechVoiceViewModel(string.Empty, "System default", string.Empty, isDefault: true));
+        AvailableSpeechVoices.Add(new SpeechVoiceViewModel(string.Empty, "System default", string.Empty, IsDefault: true));
         foreach (SpeechVoice voice in voices)
             AvailableSpeechVoices.Add(SpeechVoiceViewModel.FromVoice(voice));
 
@@ -133,7 +132,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
     {
         // Only intents the broker has confirmed as working get an analysis entry and an entry
         // sound. Pending or rejected states are ignored.
-        if (intent.State != OrderIntentState.WorkingAuthoritative) return;
+        if (intent.State != OrderIntentState.Reconciled) return;
         BracketDraft draft = intent.Plan.Draft;
         // The key combines connection, account and intent id, so it identifies this one bracket
         // submission.
@@ -141,7 +140,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
             $"submission/{intent.Plan.Connection.Key}/{draft.Account}/{intent.Id}",
             new MarketAnalysisEvent
             {
-                Kind = MarketAnalysisKind.Risk, InstrumentKey = draft.Instrument.StableKey,
+                Kind = MarketAnalysisKind.TradeSubmission, InstrumentKey = draft.Instrument.StableKey,
                 DisplaySymbol = draft.Instrument.DisplaySymbol, TimestampUtc = intent.UpdatedAtUtc,
                 ObservedUtc = DateTimeOffset.UtcNow,
                 Message = FormattableString.Invariant($"Bracket sent · {draft.Strategy} · {draft.Direction} {draft.Quantity} × {draft.EntryLimit} · account {draft.Account} · awaiting broker execution"),
@@ -238,8 +237,8 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
         await ApplySelectedInstrumentAudioAsync(
             audio => option.Kind switch
             {
-                AudioCueKind.Price => audio with { Sounds = audio.Sounds with { PriceMovePath = selectedPath } },
-                AudioCueKind.Quantity => audio with { Sounds = audio.Sounds with { QuantityMovePath = selectedPath } },
+                AudioCueKind.PriceMove => audio with { Sounds = audio.Sounds with { PriceMovePath = selectedPath } },
+                AudioCueKind.QuantityMove => audio with { Sounds = audio.Sounds with { QuantityMovePath = selectedPath } },
                 AudioCueKind.NewHigh => audio with { Sounds = audio.Sounds with { NewHighPath = selectedPath } },
                 AudioCueKind.NewLow => audio with { Sounds = audio.Sounds with { NewLowPath = selectedPath } },
                 _ => audio
@@ -255,8 +254,8 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
         // settings unchanged.
         string currentPath = option.Kind switch
         {
-            AudioCueKind.EventFeed => AudioMarketEventSoundPath,
-            AudioCueKind.AnalysisAlert => AudioMarketAlertSoundPath,
+            AudioCueKind.MarketEvent => AudioMarketEventSoundPath,
+            AudioCueKind.MarketAlert => AudioMarketAlertSoundPath,
             AudioCueKind.MarketBell => AudioMarketBellSoundPath,
             AudioCueKind.TradeEntry => AudioTradeEntrySoundPath,
             AudioCueKind.TradeExitWin => AudioTradeExitWinSoundPath,
@@ -268,8 +267,8 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
 
         WorkspaceAudioSettings audio = option.Kind switch
         {
-            AudioCueKind.EventFeed => _layout.Audio with { MarketEventSoundPath = selectedPath },
-            AudioCueKind.AnalysisAlert => _layout.Audio with { MarketAlertSoundPath = selectedPath },
+            AudioCueKind.MarketEvent => _layout.Audio with { MarketEventSoundPath = selectedPath },
+            AudioCueKind.MarketAlert => _layout.Audio with { MarketAlertSoundPath = selectedPath },
             AudioCueKind.MarketBell => _layout.Audio with { MarketBellSoundPath = selectedPath },
             AudioCueKind.TradeEntry => _layout.Audio with { TradeEntrySoundPath = selectedPath },
             AudioCueKind.TradeExitWin => _layout.Audio with { TradeExitWinSoundPath = selectedPath },
@@ -295,8 +294,8 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
 
     private string GetSelectedInstrumentSoundPath(AudioCueKind kind) => kind switch
     {
-        AudioCueKind.Price => SelectedInstrumentPriceMoveSoundPath,
-        AudioCueKind.Quantity => SelectedInstrumentQuantityMoveSoundPath,
+        AudioCueKind.PriceMove => SelectedInstrumentPriceMoveSoundPath,
+        AudioCueKind.QuantityMove => SelectedInstrumentQuantityMoveSoundPath,
         AudioCueKind.NewHigh => SelectedInstrumentNewHighSoundPath,
         AudioCueKind.NewLow => SelectedInstrumentNewLowSoundPath,
         _ => string.Empty
@@ -572,8 +571,8 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
             bool refreshOpenSubscription =
                 enabled
                 && selected.LatestState.Preferences.Feeds.DepthEnabled
-                && selected.LatestState.DepthStatus.State is InstrumentFeedStateKind.Closed
-                    or InstrumentFeedStateKind.Unavailable;
+                && selected.LatestState.DepthStatus.State is InstrumentFeedStateKind.Inactive
+                    or InstrumentFeedStateKind.Unsupported;
 
             if (refreshOpenSubscription)
                 await _workspaceService.RetryMarketDepthAsync(selected.Instrument.StableKey);

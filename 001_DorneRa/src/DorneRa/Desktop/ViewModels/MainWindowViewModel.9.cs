@@ -4,17 +4,17 @@ using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using DorneRa.Application.Abstractions;
-using DorneRa.Application.Connection;
-using DorneRa.Application.Maintenance;
-using DorneRa.Application.Operations;
-using DorneRa.Application.RuntimeContext;
-using DorneRa.Application.Services;
+using TALRIVO.Application.Abstractions;
+using TALRIVO.Application.Connection;
+using TALRIVO.Application.Maintenance;
+using TALRIVO.Application.Operations;
+using TALRIVO.Application.RuntimeContext;
+using TALRIVO.Application.Services;
 using DorneRa.Desktop.Controls;
-using DorneRa.Domain;
-using DorneRa.Updater;
-using ReferenceImporter = DorneRa.Application.SymbolCatalog.SymbolReferenceFileImporter;
-using SymbolReference = DorneRa.Application.SymbolCatalog.SymbolReference;
+using TALRIVO.Domain;
+using TALRIVO.Updater;
+using ReferenceImporter = TALRIVO.Application.SymbolCatalog.SymbolReferenceFileImporter;
+using SymbolReference = TALRIVO.Application.SymbolCatalog.SymbolReference;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Globalization;
@@ -200,7 +200,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
         // Only profiles with a region are aligned. A manually chosen US profile keeps whatever
         // market page the user saved.
         if (ActiveDisplayProfile.Region is not { } region ||
-            (!AutomaticDisplayProfile && region == WorkspaceDisplayMode.Us))
+            (!AutomaticDisplayProfile && region == WorkspaceDisplayMode.US))
         {
             return false;
         }
@@ -286,7 +286,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
                 // "auto" is always stored with Europe as its legacy display mode. A named profile
                 // without a region keeps the current mode.
                 var mode = requested == "auto"
-                    ? WorkspaceDisplayMode.Europe
+                    ? WorkspaceDisplayMode.FR
                     : profiles.Find(requested)!.Region ?? _activeDisplayMode;
                 SetLegacyDisplayMode(mode);
                 _layout = _layout with
@@ -461,7 +461,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
         // No clock is shown without a parsed anchor, or while the session is Disconnected or
         // Failed. Callers then fall back to formatting the raw session text.
         if (_serverClockAnchorUtc is not { } anchorUtc || _workspaceService.Session.State is
-            BrokerConnectionState.Disconnected or BrokerConnectionState.Failed)
+            BrokerConnectionState.Disconnected or BrokerConnectionState.Faulted)
         {
             return false;
         }
@@ -659,6 +659,42 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
             Payload = payloadJson
         });
     }
+
+    /// <summary>
+    /// Counts every flush and traces one whose queue wait passed the threshold, with the process
+    /// CPU share since the previous traced flush.
+    /// </summary>
+    private void TraceRuntimeFlush(int batchCount, TimeSpan elapsed, TimeSpan queueDelay)
+    {
+        var flushes = Interlocked.Increment(ref _runtimeFlushCount);
+        if (queueDelay < RuntimeUiFlushWaitTraceThreshold)
+            return;
+
+        var now = DateTimeOffset.UtcNow;
+        var processorTime = Process.GetCurrentProcess().TotalProcessorTime;
+        var wallMs = (now - _lastRuntimeTraceTimestampUtc).TotalMilliseconds;
+        var cpuPercent = wallMs > 0
+            ? (processorTime - _lastRuntimeTraceProcessorTime).TotalMilliseconds * 100 / wallMs / Environment.ProcessorCount
+            : 0;
+        _lastRuntimeTraceTimestampUtc = now;
+        _lastRuntimeTraceProcessorTime = processorTime;
+        TraceRuntime(
+            "ui-runtime",
+            "flush",
+            nameof(BrokerDiagnosticSeverity.Warning),
+            $"Runtime flush of {batchCount} updates waited {queueDelay.TotalMilliseconds:0.#} ms.",
+            new
+            {
+                batchCount,
+                elapsedMs = Round(elapsed.TotalMilliseconds),
+                queueDelayMs = Round(queueDelay.TotalMilliseconds),
+                flushes,
+                updatesReceived = Interlocked.Read(ref _runtimeUpdatesReceived),
+                cpuPercent = Round(cpuPercent)
+            });
+    }
+
+    private static double Round(double value) => Math.Round(value, 1);
 
     private static bool IsPerformanceRuntimeTrace(string component)
         => component is "process" or "ui-runtime" or "ui-dispatcher" or "ui-clock";

@@ -6,10 +6,9 @@ using Avalonia.Controls;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using DorneRa.Application.Commercial;
-using DorneRa.Desktop.Infrastructure;
-using DorneRa.Domain;
-using DorneRa.Persistence;
+using TALRIVO.Application.Commercial;
+using TALRIVO.Domain;
+using TALRIVO.Persistence;
 
 namespace DorneRa.Desktop.ViewModels;
 

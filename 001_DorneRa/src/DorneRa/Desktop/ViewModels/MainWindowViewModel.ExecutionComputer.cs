@@ -3,8 +3,7 @@ using System.Threading.Tasks;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using DorneRa.Application.Commercial;
-using DorneRa.Desktop.Infrastructure;
+using TALRIVO.Application.Commercial;
 using DorneRa.Desktop.Localization;
 
 namespace DorneRa.Desktop.ViewModels;

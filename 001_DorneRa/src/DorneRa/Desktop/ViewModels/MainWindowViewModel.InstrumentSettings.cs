@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using CommunityToolkit.Mvvm.Input;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.ViewModels;
 

@@ -12,16 +12,16 @@ using Avalonia;
 using Avalonia.Media;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using DorneRa.Application.Abstractions;
-using DorneRa.Application.Localization;
-using DorneRa.Application.Services;
-using DorneRa.Application.Commercial;
-using DorneRa.Commercial;
+using TALRIVO.Application.Abstractions;
+using TALRIVO.Application.Localization;
+using TALRIVO.Application.Services;
+using TALRIVO.Application.Commercial;
+using TALRIVO.Commercial;
 using DorneRa.Desktop.Localization;
-using DorneRa.Domain;
-using DorneRa.Domain.Market;
-using DorneRa.IB.Session;
-using DorneRa.Updater;
+using TALRIVO.Domain;
+using TALRIVO.Domain.Market;
+using TALRIVO.IB.Session;
+using TALRIVO.Updater;
 
 namespace DorneRa.Desktop.ViewModels;
 
@@ -315,14 +315,14 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
     /// These radio-style setters act only on true. Clearing one option when another is picked does
     /// not reset the mode.
     /// </summary>
-    public bool InstrumentVoiceOff { get => _selectedDetail.VoiceMode == QuoteVoiceMode.Off; set { if (value) SetInstrumentVoiceMode(QuoteVoiceMode.Off); } }
+    public bool InstrumentVoiceOff { get => _selectedDetail.VoiceMode == QuoteVoiceMode.None; set { if (value) SetInstrumentVoiceMode(QuoteVoiceMode.None); } }
     public bool InstrumentVoiceRealTime { get => _selectedDetail.VoiceMode == QuoteVoiceMode.RealTime; set { if (value) SetInstrumentVoiceMode(QuoteVoiceMode.RealTime); } }
-    public bool InstrumentVoiceRounded { get => _selectedDetail.VoiceMode == QuoteVoiceMode.Rounded; set { if (value) SetInstrumentVoiceMode(QuoteVoiceMode.Rounded); } }
+    public bool InstrumentVoiceRounded { get => _selectedDetail.VoiceMode == QuoteVoiceMode.RoundedOnly; set { if (value) SetInstrumentVoiceMode(QuoteVoiceMode.RoundedOnly); } }
     public bool InstrumentVoiceTimer { get => _selectedDetail.VoiceMode == QuoteVoiceMode.Timer; set { if (value) SetInstrumentVoiceMode(QuoteVoiceMode.Timer); } }
-    public bool InstrumentVoiceActive => _selectedDetail.VoiceMode != QuoteVoiceMode.Off;
+    public bool InstrumentVoiceActive => _selectedDetail.VoiceMode != QuoteVoiceMode.None;
     public bool InstrumentVoiceValueLast { get => _selectedDetail.VoiceValueMode == QuoteVoiceValueMode.Last; set { if (value) SetInstrumentVoiceValueMode(QuoteVoiceValueMode.Last); } }
-    public bool InstrumentVoiceValuePoints { get => _selectedDetail.VoiceValueMode == QuoteVoiceValueMode.Points; set { if (value) SetInstrumentVoiceValueMode(QuoteVoiceValueMode.Points); } }
-    public bool InstrumentVoiceValuePercent { get => _selectedDetail.VoiceValueMode == QuoteVoiceValueMode.Percent; set { if (value) SetInstrumentVoiceValueMode(QuoteVoiceValueMode.Percent); } }
+    public bool InstrumentVoiceValuePoints { get => _selectedDetail.VoiceValueMode == QuoteVoiceValueMode.DeltaPoints; set { if (value) SetInstrumentVoiceValueMode(QuoteVoiceValueMode.DeltaPoints); } }
+    public bool InstrumentVoiceValuePercent { get => _selectedDetail.VoiceValueMode == QuoteVoiceValueMode.DeltaPercent; set { if (value) SetInstrumentVoiceValueMode(QuoteVoiceValueMode.DeltaPercent); } }
     /// <summary>
     /// First throws if the options list has no entry for the mode, so every enum value used here
     /// must have an option.

@@ -1,6 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using DorneRa.Desktop.Localization;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 using System.Collections.ObjectModel;
 
 namespace DorneRa.Desktop.ViewModels;

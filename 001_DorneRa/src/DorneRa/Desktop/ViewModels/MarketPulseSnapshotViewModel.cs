@@ -1,13 +1,13 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.ViewModels;
 
 public sealed record ObservationSessionReadout(string Identity, string Authority, string Positions, bool OwnedCapturePaused)
 {
     public static ObservationSessionReadout Project(
-        DorneRa.Application.Services.StrategyObservationLifecycleView lifecycle,
-        DorneRa.Application.Services.StrategyObservationInterruptionView? interruption,
+        TALRIVO.Application.Services.StrategyObservationLifecycleView lifecycle,
+        TALRIVO.Application.Services.StrategyObservationInterruptionView? interruption,
         StrategyObservationConfiguration? configuration,
         bool ownedCapturePaused = false)
     {
@@ -19,11 +19,11 @@ public sealed record ObservationSessionReadout(string Identity, string Authority
             && configuration is not null
             && !lifecycle.RequiresRecovery
             && lifecycle.NewProposalsEnabled
-            && lifecycle.Phase == DorneRa.Application.Services.StrategyObservationLifecyclePhase.NoNewDecisions
-            && interruption?.Kind is DorneRa.Application.Services.StrategyObservationInterruptionKind.BenchmarkProvenanceUnavailable
-                or DorneRa.Application.Services.StrategyObservationInterruptionKind.BenchmarkUnavailableWhileObserving
-                or DorneRa.Application.Services.StrategyObservationInterruptionKind.BenchmarkUnreadableWhileObserving
-                or DorneRa.Application.Services.StrategyObservationInterruptionKind.BenchmarkStaleWhileObserving;
+            && lifecycle.Phase == TALRIVO.Application.Services.StrategyObservationLifecyclePhase.EntriesSuspended
+            && interruption?.Kind is TALRIVO.Application.Services.StrategyObservationInterruptionKind.BenchmarkProvenanceUnavailable
+                or TALRIVO.Application.Services.StrategyObservationInterruptionKind.BenchmarkUnavailableWhileObserving
+                or TALRIVO.Application.Services.StrategyObservationInterruptionKind.BenchmarkUnreadableWhileObserving
+                or TALRIVO.Application.Services.StrategyObservationInterruptionKind.BenchmarkStaleWhileObserving;
         // && binds tighter than ||, so RequiresRecovery always forces review, even when
         // displayOnlyStop is true. Only the interruption's BlocksAutomaticEntries is suppressed by
         // displayOnlyStop.
@@ -39,7 +39,7 @@ public sealed record ObservationSessionReadout(string Identity, string Authority
             ? "enabled within the paper mandate"
             : reviewRequired
                 ? "blocked · review required"
-                : lifecycle.Phase == DorneRa.Application.Services.StrategyObservationLifecyclePhase.NoNewDecisions && proposalsActive
+                : lifecycle.Phase == TALRIVO.Application.Services.StrategyObservationLifecyclePhase.EntriesSuspended && proposalsActive
                     ? "paused for account capture"
                     : "disabled";
         return new ObservationSessionReadout(
@@ -175,10 +175,10 @@ public sealed partial class MarketPulseItemViewModel : ObservableObject
 
         // A delayed or stale quote feed says little about the session, so the bars feed state
         // decides open or closed in that case.
-        var sessionState = state.QuoteStatus.State is InstrumentFeedStateKind.DelayedOnly or InstrumentFeedStateKind.Stale
+        var sessionState = state.QuoteStatus.State is InstrumentFeedStateKind.Delayed or InstrumentFeedStateKind.Frozen
             ? state.BarsStatus.State
             : state.QuoteStatus.State;
-        var closed = sessionState is InstrumentFeedStateKind.MarketClosed or InstrumentFeedStateKind.OutsideRegularHours;
+        var closed = sessionState is InstrumentFeedStateKind.Frozen or InstrumentFeedStateKind.Frozen;
         // Example: previous close 100 and display price 101.5 give a delta of 1.5 and deltaPercent
         // of 1.5, shown as "+1.50%". A missing or non-positive previous close, or no price, leaves
         // both null.
@@ -186,7 +186,7 @@ public sealed partial class MarketPulseItemViewModel : ObservableObject
             ? displayPrice.Value - quote.PreviousClose.Value
             : (decimal?)null;
         var deltaPercent = delta is null || quote?.PreviousClose is null or <= 0m
-            ? null
+            ? (decimal?)null
             : delta.Value / quote.PreviousClose.Value * 100m;
         // When the market is closed or outside regular hours, the change is hidden and a "closed"
         // badge is shown. The value colour still follows deltaPercent, so a closed tile keeps its
@@ -199,13 +199,13 @@ public sealed partial class MarketPulseItemViewModel : ObservableObject
         {
             InstrumentFeedStateKind.Live => "#85BFFF",
             InstrumentFeedStateKind.DelayedFrozen
-                or InstrumentFeedStateKind.OutsideRegularHours
-                or InstrumentFeedStateKind.MarketClosed => "#FFBA76",
-            InstrumentFeedStateKind.EntitlementInsufficient
-                or InstrumentFeedStateKind.Unavailable => "#FFBA76",
+                or InstrumentFeedStateKind.Frozen
+                or InstrumentFeedStateKind.Frozen => "#FFBA76",
+            InstrumentFeedStateKind.Unsupported
+                or InstrumentFeedStateKind.Error => "#FFBA76",
             _ => "#A9B4C2",
         };
-        this.AccentBrush = sessionState is InstrumentFeedStateKind.EntitlementInsufficient or InstrumentFeedStateKind.Unavailable
+        this.AccentBrush = sessionState is InstrumentFeedStateKind.Unsupported or InstrumentFeedStateKind.Error
             ? "#FFBA76"
             : "#354350";
         this.StateBadgeVisible = closed;
@@ -226,9 +226,9 @@ public sealed partial class MarketPulseItemViewModel : ObservableObject
         }
 
         if (state.BarsStatus.State is InstrumentFeedStateKind.Live
-            or InstrumentFeedStateKind.MarketClosed
+            or InstrumentFeedStateKind.Frozen
             or InstrumentFeedStateKind.DelayedFrozen
-            or InstrumentFeedStateKind.OutsideRegularHours)
+            or InstrumentFeedStateKind.Frozen)
         {
             var lastBar = state.Bars.LastOrDefault();
             if (lastBar is not null && lastBar.Close > 0m && lastBar.TimestampUtc <= state.LastUpdatedUtc)
@@ -237,7 +237,7 @@ public sealed partial class MarketPulseItemViewModel : ObservableObject
             }
         }
 
-        if (state.QuoteStatus.State is InstrumentFeedStateKind.MarketClosed or InstrumentFeedStateKind.OutsideRegularHours
+        if (state.QuoteStatus.State is InstrumentFeedStateKind.Frozen or InstrumentFeedStateKind.Frozen
             && state.Quote?.PreviousClose is > 0m)
         {
             return state.Quote.PreviousClose;

@@ -14,6 +14,11 @@ public sealed record PriceChartVolumeViewModel(double Left, double Top, double W
 
 public sealed record PriceChartLineSegmentViewModel(AvaloniaList<Point> Points, string Brush);
 
+public sealed record TrendLineSegmentViewModel(AvaloniaList<Point> Points, string Brush);
+
+/// <summary>A bar of the trend panel; the panel keeps an empty list of them.</summary>
+public sealed record TrendBarViewModel;
+
 /// <summary>
 /// Left is the label's horizontal pixel position.
 /// </summary>

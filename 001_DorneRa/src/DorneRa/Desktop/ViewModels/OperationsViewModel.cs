@@ -1,6 +1,6 @@
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.ViewModels;
 
@@ -28,10 +28,10 @@ public sealed partial class OperationEntryViewModel : ObservableObject
     public string StateBrush =>
         _snapshot.State switch
         {
-            BrokerOperationState.Processing => "#89A6C7",
+            BrokerOperationState.Running => "#89A6C7",
             BrokerOperationState.Succeeded => "#98DBAE",
             BrokerOperationState.Failed => "#FF8A8A",
-            BrokerOperationState.Cancelled => "#F5C66C",
+            BrokerOperationState.Skipped => "#F5C66C",
             _ => "#B9C5D1"
         };
 

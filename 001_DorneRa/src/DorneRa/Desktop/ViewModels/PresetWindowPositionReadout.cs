@@ -1,7 +1,7 @@
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text.Json;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.ViewModels;
 

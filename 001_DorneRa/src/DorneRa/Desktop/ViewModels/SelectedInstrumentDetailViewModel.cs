@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CommunityToolkit.Mvvm.ComponentModel;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.ViewModels;
 
@@ -111,10 +111,10 @@ public sealed partial class SelectedInstrumentDetailViewModel : ObservableObject
     private bool chartPanelEnabled;
 
     [ObservableProperty]
-    private DorneRa.Domain.QuoteTapeDisplayMode tapeDisplayMode = DorneRa.Domain.QuoteTapeDisplayMode.Print;
+    private TALRIVO.Domain.QuoteTapeDisplayMode tapeDisplayMode = TALRIVO.Domain.QuoteTapeDisplayMode.Trades;
 
     [ObservableProperty]
-    private DorneRa.Domain.QuoteChartBarInterval chartBarInterval = DorneRa.Domain.QuoteChartBarInterval.FiveMinutes;
+    private TALRIVO.Domain.QuoteChartBarInterval chartBarInterval = TALRIVO.Domain.QuoteChartBarInterval.FiveMinutes;
 
     [ObservableProperty]
     private bool chartVolumeEnabled = true;
@@ -126,10 +126,10 @@ public sealed partial class SelectedInstrumentDetailViewModel : ObservableObject
     private bool depthToggleEnabled;
 
     [ObservableProperty]
-    private DorneRa.Domain.QuoteVoiceMode voiceMode = DorneRa.Domain.QuoteVoiceMode.Off;
+    private TALRIVO.Domain.QuoteVoiceMode voiceMode = TALRIVO.Domain.QuoteVoiceMode.None;
 
     [ObservableProperty]
-    private DorneRa.Domain.QuoteVoiceValueMode voiceValueMode = DorneRa.Domain.QuoteVoiceValueMode.Integer;
+    private TALRIVO.Domain.QuoteVoiceValueMode voiceValueMode = TALRIVO.Domain.QuoteVoiceValueMode.Last;
 
     [ObservableProperty]
     private string voiceId = string.Empty;
@@ -213,13 +213,13 @@ public sealed partial class SelectedInstrumentDetailViewModel : ObservableObject
         TapeEnabled = false;
         TrendPanelEnabled = false;
         ChartPanelEnabled = false;
-        TapeDisplayMode = DorneRa.Domain.QuoteTapeDisplayMode.Print;
-        ChartBarInterval = DorneRa.Domain.QuoteChartBarInterval.FiveMinutes;
+        TapeDisplayMode = TALRIVO.Domain.QuoteTapeDisplayMode.Trades;
+        ChartBarInterval = TALRIVO.Domain.QuoteChartBarInterval.FiveMinutes;
         ChartVolumeEnabled = true;
         DepthEnabled = false;
         DepthToggleEnabled = false;
-        VoiceMode = DorneRa.Domain.QuoteVoiceMode.Off;
-        VoiceValueMode = DorneRa.Domain.QuoteVoiceValueMode.Integer;
+        VoiceMode = TALRIVO.Domain.QuoteVoiceMode.None;
+        VoiceValueMode = TALRIVO.Domain.QuoteVoiceValueMode.Last;
         VoiceId = string.Empty;
         VoiceTimerSeconds = 60;
         VoiceIncludeInstrumentName = false;
@@ -236,7 +236,7 @@ public sealed partial class SelectedInstrumentDetailViewModel : ObservableObject
         NewLowSoundPath = string.Empty;
     }
 
-    public void ApplyAudio(DorneRa.Domain.QuoteAudioPreferences audio)
+    public void ApplyAudio(TALRIVO.Domain.QuoteAudioPreferences audio)
     {
         VoiceMode = audio.Voice.Mode;
         VoiceValueMode = audio.Voice.ValueMode;
@@ -304,7 +304,7 @@ public sealed partial class SelectedInstrumentDetailViewModel : ObservableObject
         // matching how IsPermissionLimit treats 2152.
         DepthEnabled = state.Preferences.Feeds.DepthEnabled
             && (state.DepthStatus.ErrorCode == 2152
-                || state.DepthStatus.State is not (InstrumentFeedStateKind.Unavailable or InstrumentFeedStateKind.Error));
+                || state.DepthStatus.State is not (InstrumentFeedStateKind.Unsupported or InstrumentFeedStateKind.Error));
         ApplyAudio(state.Preferences.Audio);
         LastText = card.LastText;
         DeltaText = card.DeltaText;
@@ -358,7 +358,7 @@ public sealed partial class SelectedInstrumentDetailViewModel : ObservableObject
     /// The benchmark counts as present when it has either a key or a display symbol. The display
     /// symbol is preferred, and the key is used when the symbol is blank.
     /// </summary>
-    private void ApplyBenchmark(DorneRa.Domain.InstrumentRuntimeState state)
+    private void ApplyBenchmark(TALRIVO.Domain.InstrumentRuntimeState state)
     {
         var indicators = state.Indicators;
         BenchmarkVisible = !string.IsNullOrWhiteSpace(indicators.BenchmarkInstrumentKey)
@@ -404,23 +404,23 @@ public sealed partial class SelectedInstrumentDetailViewModel : ObservableObject
     /// stale. ResolveFeedBrush and FormatFeedDetailState match on these exact strings, so renaming
     /// a label here changes their output too.
     /// </summary>
-    internal static string FormatFeedState(DorneRa.Domain.InstrumentFeedStatus status, bool isStale)
+    internal static string FormatFeedState(TALRIVO.Domain.InstrumentFeedStatus status, bool isStale)
         => status.State switch
         {
-            InstrumentFeedStateKind.Active when isStale => "Stale",
-            InstrumentFeedStateKind.Active => "Live",
+            InstrumentFeedStateKind.Live when isStale => "Stale",
+            InstrumentFeedStateKind.Live => "Live",
             InstrumentFeedStateKind.Frozen => "Frozen",
             InstrumentFeedStateKind.Delayed when isStale => "Stale",
             InstrumentFeedStateKind.Delayed => "Delayed",
             InstrumentFeedStateKind.DelayedFrozen => "Delayed frozen",
             InstrumentFeedStateKind.Pending => "Pending",
-            InstrumentFeedStateKind.Unavailable => "Unavailable",
+            InstrumentFeedStateKind.Unsupported => "Unavailable",
             InstrumentFeedStateKind.Error when IsPermissionLimit(status) => "Permission",
             InstrumentFeedStateKind.Error => "Error",
             _ => "Inactive"
         };
 
-    private static FeedStatusRowViewModel BuildFeedRow(string label, DorneRa.Domain.InstrumentFeedStatus status, bool isStale)
+    private static FeedStatusRowViewModel BuildFeedRow(string label, TALRIVO.Domain.InstrumentFeedStatus status, bool isStale)
     {
         var state = FormatFeedState(status, isStale);
         return new FeedStatusRowViewModel(label, state, ResolveFeedBrush(status, state), state == "Live");
@@ -430,7 +430,7 @@ public sealed partial class SelectedInstrumentDetailViewModel : ObservableObject
     /// Colours are chosen from the formatted label, not from the feed state, so Stale falls through
     /// to the default grey. The status parameter is not read.
     /// </summary>
-    private static string ResolveFeedBrush(DorneRa.Domain.InstrumentFeedStatus status, string state)
+    private static string ResolveFeedBrush(TALRIVO.Domain.InstrumentFeedStatus status, string state)
         => state switch
         {
             "Live" => "#41D17D",
@@ -443,10 +443,10 @@ public sealed partial class SelectedInstrumentDetailViewModel : ObservableObject
     /// <summary>
     /// An error code, when present, is added after the state, for example "Depth: error (309)".
     /// </summary>
-    internal static string BuildEmptyFeedText(string label, DorneRa.Domain.InstrumentFeedStatus status, bool isStale)
+    internal static string BuildEmptyFeedText(string label, TALRIVO.Domain.InstrumentFeedStatus status, bool isStale)
         => $"{label}: {FormatFeedDetailState(status, isStale)}{(status.ErrorCode is { } code ? $" ({code})" : string.Empty)}";
 
-    private static string BuildBrokerMessage(DorneRa.Domain.InstrumentRuntimeState state)
+    private static string BuildBrokerMessage(TALRIVO.Domain.InstrumentRuntimeState state)
     {
         // A depth error 309 comes before every other message, because it tells the user which
         // action frees a book slot. The quote-state messages below would hide it.
@@ -458,7 +458,7 @@ public sealed partial class SelectedInstrumentDetailViewModel : ObservableObject
         // A usable quote that has permission errors on bars, trades or depth gets a combined
         // message. It has to be checked before the plain frozen or delayed branch below, or that
         // branch would hide the optional-feed warning.
-        if (state.QuoteStatus.State is InstrumentFeedStateKind.Active or InstrumentFeedStateKind.Frozen or InstrumentFeedStateKind.Delayed or InstrumentFeedStateKind.DelayedFrozen
+        if (state.QuoteStatus.State is InstrumentFeedStateKind.Live or InstrumentFeedStateKind.Frozen or InstrumentFeedStateKind.Delayed or InstrumentFeedStateKind.DelayedFrozen
             && HasOptionalPermissionLimit(state))
         {
             var state_text = state.QuoteStatus.State switch
@@ -489,10 +489,10 @@ public sealed partial class SelectedInstrumentDetailViewModel : ObservableObject
             : $"Broker: {state.LastBrokerMessage}";
     }
 
-    private static bool HasOptionalPermissionLimit(DorneRa.Domain.InstrumentRuntimeState state)
+    private static bool HasOptionalPermissionLimit(TALRIVO.Domain.InstrumentRuntimeState state)
         => IsPermissionLimit(state.BarsStatus) || IsPermissionLimit(state.TapeStatus) || IsPermissionLimit(state.DepthStatus);
 
-    private static bool IsPermissionLimit(DorneRa.Domain.InstrumentFeedStatus status)
+    private static bool IsPermissionLimit(TALRIVO.Domain.InstrumentFeedStatus status)
         => status.ErrorCode != 2152
            && status.State == InstrumentFeedStateKind.Error
            && (status.ErrorCode is 354 or 420 or 10089 or 10189
@@ -500,13 +500,13 @@ public sealed partial class SelectedInstrumentDetailViewModel : ObservableObject
                || status.Message.Contains("not subscribed", StringComparison.OrdinalIgnoreCase)
                || status.Message.Contains("market data subscription", StringComparison.OrdinalIgnoreCase));
 
-    private static bool IsDelayedModeDisabled(DorneRa.Domain.InstrumentFeedStatus status)
+    private static bool IsDelayedModeDisabled(TALRIVO.Domain.InstrumentFeedStatus status)
         => status.Message.Contains("delayed market data is not enabled", StringComparison.OrdinalIgnoreCase);
 
     /// <summary>
     /// The lowercase label is used inside sentences. "Permission" is widened to "permission limit".
     /// </summary>
-    private static string FormatFeedDetailState(DorneRa.Domain.InstrumentFeedStatus status, bool isStale)
+    private static string FormatFeedDetailState(TALRIVO.Domain.InstrumentFeedStatus status, bool isStale)
     {
         var label = FormatFeedState(status, isStale);
         return label == "Permission" ? "permission limit" : label.ToLowerInvariant();
@@ -517,14 +517,14 @@ public sealed partial class SelectedInstrumentDetailViewModel : ObservableObject
     /// staleness, and staleness beats the raw feed state. A quote in Error skips the phase badges
     /// so that ERROR or PERMISSION shows up.
     /// </summary>
-    private static StatusBadge ResolveStatusBadge(DorneRa.Domain.InstrumentRuntimeState state, TrackedSessionPhase phase)
+    private static StatusBadge ResolveStatusBadge(TALRIVO.Domain.InstrumentRuntimeState state, TrackedSessionPhase phase)
     {
-        if (state.Quote?.HaltState == TradingHaltState.TradingHalt)
+        if (state.Quote?.HaltState == TradingHaltState.GeneralHalt)
         {
             return new StatusBadge("HALTED", "#6F1D1B", "#FFE0DE");
         }
 
-        if (state.Quote?.HaltState == TradingHaltState.NewOrderPlacementsOnly)
+        if (state.Quote?.HaltState == TradingHaltState.VolatilityHalt)
         {
             return new StatusBadge("VOL HALT", "#7A4F00", "#FFE7B0");
         }
@@ -547,14 +547,14 @@ public sealed partial class SelectedInstrumentDetailViewModel : ObservableObject
 
         // Only Active and Delayed can show as stale, as in FormatFeedState. Frozen quotes keep
         // their own badge even when IsStale is set.
-        if (state.IsStale && state.QuoteStatus.State is InstrumentFeedStateKind.Active or InstrumentFeedStateKind.Delayed)
+        if (state.IsStale && state.QuoteStatus.State is InstrumentFeedStateKind.Live or InstrumentFeedStateKind.Delayed)
         {
             return new StatusBadge("STALE", "#503B13", "#FFE3A3");
         }
 
         return state.QuoteStatus.State switch
         {
-            InstrumentFeedStateKind.Active => new StatusBadge("LIVE", "#143C2A", "#90E0B5"),
+            InstrumentFeedStateKind.Live => new StatusBadge("LIVE", "#143C2A", "#90E0B5"),
             InstrumentFeedStateKind.Frozen => new StatusBadge("FROZEN", "#20364C", "#B9D7F4"),
             InstrumentFeedStateKind.Delayed => new StatusBadge("DELAYED", "#3D3216", "#F2D384"),
             InstrumentFeedStateKind.DelayedFrozen => new StatusBadge("D-FROZEN", "#342B43", "#D8C5FF"),
@@ -565,7 +565,7 @@ public sealed partial class SelectedInstrumentDetailViewModel : ObservableObject
         };
     }
 
-    private static string BuildStatusBadgeToolTip(DorneRa.Domain.InstrumentRuntimeState state, TrackedSessionPhase phase)
+    private static string BuildStatusBadgeToolTip(TALRIVO.Domain.InstrumentRuntimeState state, TrackedSessionPhase phase)
     {
         var sessionLabel = phase switch
         {
@@ -685,7 +685,7 @@ public sealed partial class SelectedInstrumentDetailViewModel : ObservableObject
     /// volume and trade count.
     /// </summary>
     private static string FormatBars(
-        DorneRa.Domain.InstrumentRuntimeState state,
+        TALRIVO.Domain.InstrumentRuntimeState state,
         Func<DateTimeOffset, DateTimeOffset> formatDisplayTime,
         DeskPriceFormat priceFormat)
     {

@@ -8,7 +8,7 @@ using System.Net;
 using System.Net.Sockets;
 using Avalonia.Media;
 using CommunityToolkit.Mvvm.ComponentModel;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 using DorneRa.Desktop.Localization;
 
 /// <summary>Edits and applies a reusable broker connection profile while keeping session identity/status visible.</summary>

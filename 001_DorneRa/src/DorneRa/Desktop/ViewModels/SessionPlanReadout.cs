@@ -1,6 +1,6 @@
 using System.Globalization;
-using DorneRa.Application.Services;
-using DorneRa.Domain;
+using TALRIVO.Application.Services;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.ViewModels;
 
@@ -28,7 +28,7 @@ public sealed record SessionPlanReadout(
         return new SessionPlanReadout(
             rows,
             $"{rows.Length} saved actions · {enabled} enabled · {rows.Length - enabled - review} disabled · {review} requiring review",
-            $"Recent history ({runs.Count} loaded, up to 200): {runs.Count(run => run.State == SessionRunState.Pending)} pending · " +
+            $"Recent history ({runs.Count} loaded, up to 200): {runs.Count(run => run.State == SessionRunState.Running)} pending · " +
             $"{runs.Count(run => run.State == SessionRunState.Failed)} failed · " +
             $"{runs.Count(run => run.State == SessionRunState.Interrupted)} interrupted · " +
             $"{runs.Count(run => run.State == SessionRunState.Skipped)} skipped. Open History to review outcomes.");
@@ -51,16 +51,16 @@ public sealed record SessionPlanReadout(
         var scope = rule.InstrumentKey.Length == 0 ? "Workspace" :
             instrument is null ? "Missing instrument · " + rule.InstrumentKey :
             instrument.DisplaySymbol + " · " + instrument.StableKey;
-        if (rule.Action is SessionTaskAction.ApplyWorkspacePreset or SessionTaskAction.ApplyReviewedWindowPositions)
+        if (rule.Action is SessionTaskAction.ApplyPreset or SessionTaskAction.ApplyWindowPositions)
         {
             var preset = presets.FirstOrDefault(preset => preset.Id == rule.PresetId);
             scope += preset is not null ? " · Preset " + preset.Name : " · Preset unavailable · " + rule.PresetId;
         }
-        if (rule.Action == SessionTaskAction.ApplyReviewedWindowPositions)
+        if (rule.Action == SessionTaskAction.ApplyWindowPositions)
         {
             scope += " · Reviewed window positions only";
         }
-        if (rule.Action == SessionTaskAction.CloseSelectedBracket &&
+        if (rule.Action == SessionTaskAction.CloseBracket &&
             rule.CloseTarget is { } target)
         {
             scope += $" · Account {target.Account} · Bracket {target.ParentIntentId}";
@@ -72,10 +72,10 @@ public sealed record SessionPlanReadout(
         }
         // Fixed-time tasks use their own zone; market-relative tasks use the instrument's zone,
         // falling back to a label that will not resolve to a zone.
-        var timezone = rule.Trigger == SessionTaskTrigger.FixedTime
+        var timezone = rule.Trigger == SessionTaskTrigger.LocalTime
             ? rule.TimeZoneId
             : instrument?.TimeZoneId ?? "Unknown zone";
-        var timing = rule.Trigger == SessionTaskTrigger.FixedTime
+        var timing = rule.Trigger == SessionTaskTrigger.LocalTime
             ? rule.LocalTime + " " + timezone
             : (rule.Trigger == SessionTaskTrigger.MarketOpen ? "Market open" : "Market close") + " · " + timezone;
         // Bit n of Weekdays selects DayOfWeek n, Sunday being 0; e.g. 0b0111110 lists Mon through
@@ -101,7 +101,7 @@ public sealed record SessionPlanReadout(
             // Window-position actions must match the preset's current layout fingerprint; a
             // missing preset or changed positions is reported through the same ArgumentException
             // path as invalid settings.
-            if (rule.Action == SessionTaskAction.ApplyReviewedWindowPositions)
+            if (rule.Action == SessionTaskAction.ApplyWindowPositions)
             {
                 var preset = presets.FirstOrDefault(preset => preset.Id == rule.PresetId) ??
                              throw new ArgumentException("The selected preset is unavailable. Reload and review this action.");
@@ -172,14 +172,14 @@ public sealed record SessionPlanReadout(
 
     public static string ActionText(SessionTaskAction action) => action switch
     {
-        SessionTaskAction.DesktopNotification => "Notification",
-        SessionTaskAction.SubscribeInstrument => "Subscribe instrument",
-        SessionTaskAction.UnsubscribeInstrument => "Unsubscribe instrument",
-        SessionTaskAction.RefreshDailyHistory => "Refresh daily history",
-        SessionTaskAction.ApplyWorkspacePreset => "Apply workspace preset",
-        SessionTaskAction.CloseSelectedBracket => "Close selected bracket (paper)",
+        SessionTaskAction.Notification => "Notification",
+        SessionTaskAction.Subscribe => "Subscribe instrument",
+        SessionTaskAction.Unsubscribe => "Unsubscribe instrument",
+        SessionTaskAction.RefreshDaily => "Refresh daily history",
+        SessionTaskAction.ApplyPreset => "Apply workspace preset",
+        SessionTaskAction.CloseBracket => "Close selected bracket (paper)",
         SessionTaskAction.BackupWorkstation => "Back up workstation",
-        SessionTaskAction.ApplyReviewedWindowPositions => "Apply reviewed window positions",
+        SessionTaskAction.ApplyWindowPositions => "Apply reviewed window positions",
         _ => "Unknown action"
     };
 }

@@ -1,6 +1,6 @@
 using System.Globalization;
-using DorneRa.Application.Services;
-using DorneRa.Domain;
+using TALRIVO.Application.Services;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.ViewModels;
 

@@ -9,7 +9,7 @@ public sealed class WorkspaceAddResultMaterializer
     public WorkspaceAddMaterializationResult Materialize(
         WorkspaceAddWorkflowResult addResult,
         Func<string, bool> containsInstrument,
-        Func<DorneRa.Domain.InstrumentRuntimeState, bool> upsertCard,
+        Func<TALRIVO.Domain.InstrumentRuntimeState, bool> upsertCard,
         Func<string, InstrumentCardViewModel?> findCard)
     {
         if (addResult.Kind == WorkspaceAddWorkflowResultKind.Duplicate)

@@ -8,8 +8,8 @@ public sealed class WorkspaceAddSelectedCommandWorkflow
 {
     public async Task<WorkspaceAddSelectedCommandResult> AddSelectedAsync(
         SearchResultViewModel? selected,
-        Func<Task<DorneRa.Domain.ResolvedInstrument?>> resolveSelectedAsync,
-        Func<DorneRa.Domain.ResolvedInstrument, Task<WorkspaceAddWorkflowResult>> addResolvedAsync)
+        Func<Task<TALRIVO.Domain.ResolvedInstrument?>> resolveSelectedAsync,
+        Func<TALRIVO.Domain.ResolvedInstrument, Task<WorkspaceAddWorkflowResult>> addResolvedAsync)
     {
         // No selection, or a selection that resolves to null, is a silent no-op with no status
         // message.

@@ -1,4 +1,4 @@
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.ViewModels;
 
@@ -30,7 +30,7 @@ public sealed class WorkspaceAddWorkflow
         await saveWatchlistAsync(persisted, cancellationToken);
 
         var entitlementConfirmed = false;
-        if (sessionState == BrokerConnectionState.Active)
+        if (sessionState == BrokerConnectionState.Connected)
         {
             var subscription = await subscribeAsync(resolved, cancellationToken);
             // Only a usable Quote feed confirms entitlement; other feed kinds, or an empty feed
@@ -39,7 +39,7 @@ public sealed class WorkspaceAddWorkflow
         }
 
         return WorkspaceAddWorkflowResult.Added(resolved, entitlementConfirmed,
-            sessionState == BrokerConnectionState.Active);
+            sessionState == BrokerConnectionState.Connected);
     }
 
     private static bool IsSameWorkspaceInstrument(ResolvedInstrument existing, ResolvedInstrument candidate)

@@ -32,30 +32,30 @@ public sealed class WorkspaceAppearanceCommandWorkflow
     {
         // A theme change applies cards but never asks to persist here; persisting a theme happens
         // through ApplyPreset.
-        if (propertyName == nameof(WorkspaceViewModel.SelectedTheme))
+        if (propertyName == nameof(AppearanceViewModel.SelectedTheme))
             return WorkspaceAppearanceCommandResult.ApplyCards(
                 initialized ? $"Appearance: {selectedThemeLabel}." : null);
 
-        if (propertyName is nameof(WorkspaceViewModel.CardHeaderColor)
-            or nameof(WorkspaceViewModel.CardHeaderContent))
+        if (propertyName is nameof(AppearanceViewModel.CardHeaderColor)
+            or nameof(AppearanceViewModel.CardHeaderContent))
         {
             return initialized
                 ? WorkspaceAppearanceCommandResult.ApplyCardsAndPersist("Appearance: card header settings saved.")
                 : WorkspaceAppearanceCommandResult.ApplyCards();
         }
 
-        if (propertyName == nameof(WorkspaceViewModel.QuoteLegendVisible))
+        if (propertyName == nameof(AppearanceViewModel.QuoteLegendVisible))
         {
             return initialized
                 ? WorkspaceAppearanceCommandResult.ApplyCardsAndPersist("Appearance: quote legends saved.")
                 : WorkspaceAppearanceCommandResult.ApplyCards();
         }
 
-        if (propertyName is nameof(WorkspaceViewModel.HighlightMode)
-            or nameof(WorkspaceViewModel.HighlightDurationMs)
-            or nameof(WorkspaceViewModel.QuoteBidAskPriceHighlightEnabled)
-            or nameof(WorkspaceViewModel.QuoteBidAskSizeHighlightEnabled)
-            or nameof(WorkspaceViewModel.QuoteLastPriceHighlightEnabled))
+        if (propertyName is nameof(AppearanceViewModel.HighlightMode)
+            or nameof(AppearanceViewModel.HighlightDurationMs)
+            or nameof(AppearanceViewModel.QuoteBidAskPriceHighlightEnabled)
+            or nameof(AppearanceViewModel.QuoteBidAskSizeHighlightEnabled)
+            or nameof(AppearanceViewModel.QuoteLastPriceHighlightEnabled))
         {
             return initialized
                 ? WorkspaceAppearanceCommandResult.ApplyCardsAndPersist("Appearance: quote highlight settings saved.")

@@ -1,4 +1,4 @@
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.ViewModels;
 
@@ -15,9 +15,9 @@ public static class WorkspaceDisplayLayout
     public static bool? TradeWindowVisible(string currency, WorkspaceDisplayMode active)
     {
         if (string.Equals(currency, "EUR", StringComparison.OrdinalIgnoreCase))
-            return active == WorkspaceDisplayMode.Eur;
+            return active == WorkspaceDisplayMode.FR;
         if (string.Equals(currency, "USD", StringComparison.OrdinalIgnoreCase))
-            return active == WorkspaceDisplayMode.Usd;
+            return active == WorkspaceDisplayMode.US;
 
         return null;
     }
@@ -30,7 +30,7 @@ public static class WorkspaceDisplayLayout
         HeatMapLayoutDocument layout,
         WorkspaceDisplayMode active) => active switch
         {
-            WorkspaceDisplayMode.Usd => layout with
+            WorkspaceDisplayMode.US => layout with
             {
                 Width = layout.AlternativeWidth ?? layout.Width,
                 Height = layout.AlternativeHeight ?? layout.Height,
@@ -50,7 +50,7 @@ public static class WorkspaceDisplayLayout
         HeatMapLayoutDocument current,
         WorkspaceDisplayMode active) => active switch
         {
-            WorkspaceDisplayMode.Usd => current with
+            WorkspaceDisplayMode.US => current with
             {
                 Width = saved.Width,
                 Height = saved.Height,

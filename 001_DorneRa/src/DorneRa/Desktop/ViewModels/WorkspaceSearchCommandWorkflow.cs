@@ -4,7 +4,7 @@ public sealed class WorkspaceSearchCommandWorkflow
 {
     public async Task<string> SearchAsync(
         SearchWorkflowViewModel search,
-        Func<string, CancellationToken, Task<IReadOnlyList<DorneRa.Domain.ResolvedInstrument>>> searchAsync,
+        Func<string, CancellationToken, Task<IReadOnlyList<TALRIVO.Domain.ResolvedInstrument>>> searchAsync,
         CancellationToken cancellationToken = default)
     {
         try

@@ -1,4 +1,4 @@
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.ViewModels;
 
@@ -35,7 +35,7 @@ public sealed class WorkspaceStatusPromotionViewModel
         // failure state.
         return snapshot.State is BrokerConnectionState.Disconnected
             or BrokerConnectionState.Reconnecting
-            or BrokerConnectionState.Failed
+            or BrokerConnectionState.Faulted
             || snapshot.StatusMessage.Contains("Reconnected", StringComparison.OrdinalIgnoreCase);
     }
 }

@@ -1,5 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.ViewModels;
 
@@ -52,7 +52,7 @@ public sealed partial class WorkspaceSummaryViewModel : ObservableObject
 
         // Unlike the delayed count, this one also includes stale cards.
         var quoteIssueCount = instruments.Count(card =>
-            card.LatestState.QuoteStatus.State is InstrumentFeedStateKind.Disabled or InstrumentFeedStateKind.Unsupported);
+            card.LatestState.QuoteStatus.State is InstrumentFeedStateKind.Inactive or InstrumentFeedStateKind.Unsupported);
         if (quoteIssueCount > 0)
         {
             parts.Add($"Q issues {quoteIssueCount}");
@@ -77,8 +77,8 @@ public sealed partial class WorkspaceSummaryViewModel : ObservableObject
 
     private static bool HasOptionalFeedLimit(InstrumentRuntimeState state)
     {
-        return state.BarsStatus.State is InstrumentFeedStateKind.Disabled or InstrumentFeedStateKind.Unsupported
-            || state.TapeStatus.State is InstrumentFeedStateKind.Disabled or InstrumentFeedStateKind.Unsupported
-            || state.DepthStatus.State is InstrumentFeedStateKind.Disabled or InstrumentFeedStateKind.Unsupported;
+        return state.BarsStatus.State is InstrumentFeedStateKind.Inactive or InstrumentFeedStateKind.Unsupported
+            || state.TapeStatus.State is InstrumentFeedStateKind.Inactive or InstrumentFeedStateKind.Unsupported
+            || state.DepthStatus.State is InstrumentFeedStateKind.Inactive or InstrumentFeedStateKind.Unsupported;
     }
 }

@@ -1,5 +1,5 @@
 using System.Globalization;
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.ViewModels;
 

@@ -1,4 +1,4 @@
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.ViewModels;
 
@@ -23,7 +23,7 @@ public sealed class WorkspaceLayoutConfigurationViewModel
         TimeZoneOptionViewModel? selectedTimeZone,
         BrokerOperationSettings operationSettings,
         bool quoteLegendVisible = true,
-        QuoteHighlightMode quoteHighlightMode = QuoteHighlightMode.BackgroundAndBorder,
+        QuoteHighlightMode quoteHighlightMode = QuoteHighlightMode.Background,
         int quoteHighlightDurationMs = 1000,
         bool quoteBidAskPriceHighlightEnabled = true,
         bool quoteBidAskSizeHighlightEnabled = true,

@@ -1,4 +1,4 @@
-using DorneRa.Domain;
+using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.ViewModels;
 
@@ -36,9 +36,9 @@ public sealed class WorkspaceWindowRecoveryWorkflow
         };
 
         // Positions are applied one at a time so each Set sees the result of the previous one.
-        foreach (var position in FloatingWindowPositions.Read(saved))
+        foreach (var floating in FloatingWindowPositions.Read(saved))
         {
-            current = FloatingWindowPositions.Set(current, position);
+            current = FloatingWindowPositions.Set(current, floating);
         }
 
         // X and Y are replaced together only when a saved position exists, keeping the window from

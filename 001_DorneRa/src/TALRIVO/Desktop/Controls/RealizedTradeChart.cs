@@ -6,7 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-namespace TALRIVO.Desktop.Controls;
+namespace DorneRa.Desktop.Controls;
 
 /// <summary>Kept in bounded columns so history size does not create a Visual per fill.</summary>
 public sealed class RealizedTradeChart : Control

@@ -1,0 +1,46 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Controls.ApplicationLifetimes;
+using Avalonia.Headless;
+using Avalonia.Headless.XUnit;
+using Avalonia.Threading;
+using DorneRa.Desktop;
+using DorneRa.Desktop.ViewModels;
+
+[assembly: AvaloniaTestApplication(typeof(TALRIVO.Tests.Desktop.DesktopTestApp))]
+
+namespace TALRIVO.Tests.Desktop;
+
+public static class DesktopTestApp
+{
+    public static AppBuilder BuildAvaloniaApp() =>
+        AppBuilder.Configure<App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+}
+
+public sealed class MainWindowTests
+{
+    /// <summary>
+    /// Behind the gate, with no commercial result: the window the program builds opens on its
+    /// workspace, with its menus, and an empty instrument list for a fresh data folder.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task MainWindowWithoutCommercialResultOpensOnEmptyWorkspace()
+    {
+        var data = Directory.CreateTempSubdirectory("talrivo-desktop-").FullName;
+        var window = App.CreateMainWindow(new ClassicDesktopStyleApplicationLifetime(), data, null, null, null);
+        await window.PreparePresentationAsync(CancellationToken.None);
+        window.Show();
+        var viewModel = Assert.IsType<MainWindowViewModel>(window.DataContext);
+        for (var i = 0; i < 200 && !window.RootLayoutGrid.IsEnabled; i++)
+        {
+            await Task.Delay(50);
+            Dispatcher.UIThread.RunJobs();
+        }
+
+        Assert.True(window.RootLayoutGrid.IsEnabled);
+        Assert.True(window.WorkspaceScrollViewer.IsVisible);
+        Assert.NotEmpty(window.OpenDeskWindowsMenuItem.Items);
+        Assert.Empty(viewModel.Instruments);
+        Assert.False(window.LifecycleOverlay.IsVisible);
+    }
+}
