@@ -1,6 +1,9 @@
 namespace TALRIVO.Domain;
 
-/// <summary>Why a daily row's relative change against its benchmark is or is not calculated.</summary>
+/// <summary>
+/// Why a daily row's relative change against its benchmark is or is not calculated. The display's
+/// spellings are aliases of the value they name.
+/// </summary>
 public enum DailyRelativeStatus
 {
     NotAssigned,
@@ -12,7 +15,16 @@ public enum DailyRelativeStatus
     InvalidBenchmarkReference,
     ReferenceCalendarMismatch,
     StaleRealtimeInput,
-    StaleBenchmarkInput
+    StaleBenchmarkInput,
+    Valid = Calculated,
+    NoBenchmark = NotAssigned,
+    InstrumentPriceUnavailable = StaleRealtimeInput,
+    BenchmarkPriceUnavailable = StaleBenchmarkInput,
+    InstrumentCloseUnavailable = InvalidPrice,
+    BenchmarkCloseUnavailable = InvalidBenchmark,
+    InstrumentReferenceUnavailable = InvalidReference,
+    BenchmarkReferenceUnavailable = InvalidBenchmarkReference,
+    ReferenceDateMismatch = ReferenceCalendarMismatch
 }
 
 /// <summary>The benchmark side of one daily row.</summary>

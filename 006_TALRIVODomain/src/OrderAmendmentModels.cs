@@ -78,7 +78,7 @@ public static class OrderAmendmentContract
 
     /// <summary>
     /// Throws InvalidDataException unless the change sets at least one positive value that the
-    /// order type carries: a limit price for limit orders, a stop or trailing amount for stops.
+    /// order carries: a limit price for limit orders, a stop or trailing amount for stop orders.
     /// </summary>
     public static void ValidateChange(BrokerOrder order, OrderAmendmentChange change)
     {
@@ -86,8 +86,7 @@ public static class OrderAmendmentContract
             || change is { LimitPrice: null, StopPrice: null, TrailingAmount: null, TotalQuantity: null }
             || new[] { change.LimitPrice, change.StopPrice, change.TrailingAmount, change.TotalQuantity }.Any(value => value is <= 0m)
             || change.LimitPrice is not null && order.LimitPrice is null
-            || change.StopPrice is not null && order.StopPrice is null
-            || change.TrailingAmount is not null && order.TrailingAmount is null)
+            || (change.StopPrice is not null || change.TrailingAmount is not null) && order.StopPrice is null && order.TrailingAmount is null)
             throw new InvalidDataException("The amendment must change a positive price, trailing amount or quantity that the order carries.");
     }
 

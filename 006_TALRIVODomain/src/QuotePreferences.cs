@@ -66,6 +66,7 @@ public enum QuoteChartRenderMode
     PriceLine,
     Ticks,
     IbLiveBar1Min,
+    Standard = Candles,
     Line = PriceLine
 }
 

@@ -268,8 +268,11 @@ public sealed class CollectorWindow : Window
         }
         catch (OperationCanceledException) when (run.IsCancellationRequested && !stop.IsCancellationRequested)
         {
-            // Paused: the session keeps its lease and checkpoint, so the next run resumes it.
-            Ui(() => { _progress.Pause(); _queue.Live(_last with { Stage = CollectionStage.Paused }); });
+            // Paused: the session keeps its lease and checkpoint, so the next run resumes it; the
+            // queue shows it as paused on this device.
+            var paused = _last with { Stage = CollectionStage.Paused };
+            await _backend.ReportProgressAsync(job, paused, stop);
+            Ui(() => { _progress.Pause(); _queue.Live(paused); });
             return TimeSpan.Zero;
         }
         catch (InvalidDataException e)

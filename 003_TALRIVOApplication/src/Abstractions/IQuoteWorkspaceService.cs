@@ -69,6 +69,96 @@ public interface IQuoteWorkspaceService
     IAsyncEnumerable<InstrumentRuntimeState> ReadRuntimeUpdatesAsync(CancellationToken cancellationToken = default);
     IAsyncEnumerable<IBrokerDiagnosticsEvent> ReadDiagnosticsAsync(CancellationToken cancellationToken = default);
     IAsyncEnumerable<BrokerOperationSnapshot> ReadOperationsAsync(CancellationToken cancellationToken = default);
+
+    /// <summary>
+    /// The futures-rollover revision: layout and watchlist saves name the revision they were
+    /// built from, and a save from an older revision, or one made while a rollover runs, is
+    /// refused.
+    /// </summary>
+    WorkspaceRolloverState RolloverState { get; }
+    Task SaveLayoutAtRolloverRevisionAsync(WorkspaceLayoutDocument document, long revision, CancellationToken cancellationToken = default);
+    Task SaveWatchlistAtRolloverRevisionAsync(IReadOnlyList<ResolvedInstrument> instruments, long revision, CancellationToken cancellationToken = default);
+    Task<DashboardLayoutDocument> SaveDashboardAsync(DashboardLayoutDocument dashboard, long revision, CancellationToken cancellationToken = default);
+    /// <summary>
+    /// Sets the intraday (base-100) benchmark of one instrument; a blank benchmark key removes it.
+    /// </summary>
+    Task SetIntradayBenchmarkAsync(string instrumentKey, string benchmarkKey, long revision, CancellationToken cancellationToken = default);
+    Task ApplyPresetAsync(WorkspacePreset preset, CancellationToken cancellationToken = default);
+    Task<IReadOnlyList<ResolvedInstrument>> FindFutureChainAsync(ResolvedInstrument seed, CancellationToken cancellationToken = default);
+    bool ContainsRuntimeInstrument(string instrumentKey);
+
+    /// <summary>
+    /// Startup: while the read lease is held, LoadStartupCardsAsync records its timings into
+    /// LastStartupCardLoading; while the recovery deferral is held, scheduled session recoveries
+    /// wait and start when it is released.
+    /// </summary>
+    IDisposable HoldStartupReads();
+    IDisposable DeferSessionRecovery();
+    /// <summary>
+    /// Each key is "conId\0primaryExchange\0routingExchange\0currency\0secondaryExchanges\0symbol\0securityType"
+    /// of a watchlist instrument; its capabilities and archived session are loaded into the runtime.
+    /// </summary>
+    Task LoadStartupCardsAsync(IReadOnlyList<string> cardKeys, CancellationToken cancellationToken = default);
+    StartupCardLoading LastStartupCardLoading { get; }
+
+    /// <summary>
+    /// Archived five-second bars of the session range, or the bars the session already holds.
+    /// </summary>
+    Task<IReadOnlyList<RealtimeBarSnapshot>> LoadSessionBarsAsync(ResolvedInstrument instrument, DateTimeOffset fromUtc, DateTimeOffset toUtc, int maxBars, CancellationToken cancellationToken = default);
+    /// <summary>False when no session recovery is configured.</summary>
+    bool ScheduleSessionBarRecovery(ResolvedInstrument instrument);
+    /// <summary>
+    /// Recovers the instrument's session now, reporting each step; returns the final status.
+    /// </summary>
+    Task<string> RecoverTransactionsAsync(string instrumentKey, IProgress<string>? progress = null, CancellationToken cancellationToken = default);
+    Task RefreshHeaderSubscriptionsAsync(CancellationToken cancellationToken = default);
+    Task RetryMarketDepthAsync(string instrumentKey, CancellationToken cancellationToken = default);
+    /// <summary>
+    /// Depth runs while the instrument's trade window is visible, whatever its saved preference.
+    /// </summary>
+    Task SetTradeDepthVisibleAsync(string instrumentKey, bool visible, CancellationToken cancellationToken = default);
+    Task SetApiWritesEnabledAsync(BrokerConnectionIdentity connection, string managedAccounts, bool enabled, CancellationToken cancellationToken = default);
+    void ConfigureDiagnosticRecording(DebugWindowSettings settings);
+    IReadOnlyList<MarketCaptureQueueSnapshot> GetCaptureHealth();
+}
+
+/// <summary>Revision counts the rollovers that changed the workspace.</summary>
+public sealed record WorkspaceRolloverState(long Revision, bool IsRunning);
+
+/// <summary>Timings of the startup card loads made under one read lease, in milliseconds.</summary>
+public sealed record StartupCardLoading
+{
+    public static StartupCardLoading Empty { get; } = new();
+
+    public IReadOnlyList<StartupCardLoadingEntry> Cards { get; init; } = [];
+    public double TotalMs { get; init; }
+    /// <summary>Flushing captured market data to the archive before the first read.</summary>
+    public double CaptureFlushMs { get; init; }
+    public double DailyBarsReadMs { get; init; }
+    /// <summary>Time spent loading cards after the broker session connected.</summary>
+    public double AfterConnectionMs { get; init; }
+    public double BenchmarksMs { get; init; }
+}
+
+/// <summary>
+/// One card's startup load. The lock waits are the time spent waiting for the shared archive
+/// read gate.
+/// </summary>
+public sealed record StartupCardLoadingEntry
+{
+    public string Symbol { get; init; } = string.Empty;
+    public string InstrumentKey { get; init; } = string.Empty;
+    public double TotalMs { get; init; }
+    public double RuntimeContextMs { get; init; }
+    public double CapabilitiesMs { get; init; }
+    public double SessionBarsMs { get; init; }
+    public double SessionBarsLockWaitMs { get; init; }
+    public double HistoryMs { get; init; }
+    public double DailyBarsMs { get; init; }
+    public double TradesMs { get; init; }
+    public double TradesLockWaitMs { get; init; }
+    public int TradesRead { get; init; }
+    public double ScreenUpdateMs { get; init; }
 }
 
 /// <summary>

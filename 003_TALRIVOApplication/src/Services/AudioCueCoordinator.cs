@@ -142,6 +142,35 @@ public sealed class AudioCueCoordinator
             : null;
     }
 
+    /// <summary>
+    /// The sound of a bracket reaching the broker: needs audio and trade sounds enabled and an
+    /// entry sound path, otherwise null.
+    /// </summary>
+    public AudioCue? CreateTradeEntryCue(ResolvedInstrument instrument, DateTimeOffset nowUtc)
+        => CreateTradeCue(AudioCueKind.TradeEntry, _settings.TradeEntrySoundPath, instrument, nowUtc);
+
+    /// <summary>
+    /// The sound of a closed trade: the win sound for a net profit above zero, the loss sound
+    /// otherwise (a flat trade counts as a loss). Null under the same conditions as the entry cue.
+    /// </summary>
+    public AudioCue? CreateTradeExitCue(CompletedTradeClosure closure, DateTimeOffset nowUtc)
+        => closure.NetProfit > 0m
+            ? CreateTradeCue(AudioCueKind.TradeExitWin, _settings.TradeExitWinSoundPath, closure.Instrument, nowUtc)
+            : CreateTradeCue(AudioCueKind.TradeExitLoss, _settings.TradeExitLossSoundPath, closure.Instrument, nowUtc);
+
+    private AudioCue? CreateTradeCue(AudioCueKind kind, string path, ResolvedInstrument instrument, DateTimeOffset nowUtc)
+        => _settings.Enabled && _settings.TradeSoundsEnabled && !string.IsNullOrWhiteSpace(path)
+            ? new AudioCue
+            {
+                Kind = kind,
+                InstrumentKey = instrument.StableKey,
+                DisplaySymbol = instrument.DisplaySymbol,
+                SoundPath = path,
+                Volume = _settings.Volume,
+                TimestampUtc = nowUtc
+            }
+            : null;
+
     private void AddSoundCues(List<AudioCue> cues, InstrumentRuntimeState? previous, InstrumentRuntimeState state, DateTimeOffset nowUtc)
     {
         // Both snapshots need a quote. Missing either one gives no sound cues.

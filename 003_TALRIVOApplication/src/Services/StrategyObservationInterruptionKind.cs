@@ -11,5 +11,13 @@ public enum StrategyObservationInterruptionKind
     AccountSnapshotStale,
     AccountRiskUnknown,
     LossLimitReached,
-    MarketQuotesStale
+    MarketQuotesStale,
+    /// <summary>
+    /// The benchmark interruptions: the benchmark's origin cannot be shown, or its feed is
+    /// unavailable, unreadable or stale while the observation runs.
+    /// </summary>
+    BenchmarkProvenanceUnavailable,
+    BenchmarkUnavailableWhileObserving,
+    BenchmarkUnreadableWhileObserving,
+    BenchmarkStaleWhileObserving
 }

@@ -2,6 +2,7 @@ using System.Net.Sockets;
 using System.Text.Json;
 using IbGateway;
 using TALRIVO.Collector;
+using Xunit;
 
 namespace TALRIVO.Tests.Collector;
 

@@ -1,6 +1,7 @@
 using System.Text.Json;
 using TALRIVO.Domain;
 using TALRIVO.Persistence;
+using Xunit;
 
 namespace TALRIVO.Tests.Persistence;
 

@@ -4,7 +4,6 @@ using TALRIVO.Application.Updates;
 using DorneRa.Desktop.Controls;
 using DorneRa.Desktop.Localization;
 using DorneRa.Desktop.ViewModels;
-using DorneRa.Desktop.Views;
 using TALRIVO.Domain;
 using System;
 using System.Threading;
@@ -14,10 +13,10 @@ namespace DorneRa.Desktop;
 
 public partial class MainWindow : Window
 {
-    private void OnHeatMapLayoutChanged(HeatMapWindow window, HeatMapWindowLayout? closingLayout) =>
+    private void OnHeatMapLayoutChanged(HeatMapWindow window, HeatMapLayoutDocument? closingLayout) =>
         TrackFloatingWindowTaskAsync(HeatMapLayoutSaveAsync(window, closingLayout));
 
-    private void OnHeatMapWindowClosed(HeatMapWindow window, HeatMapWindowLayout? closingLayout)
+    private void OnHeatMapWindowClosed(HeatMapWindow window, HeatMapLayoutDocument? closingLayout)
     {
         // Cleared before saving so a new heat map window can be opened while the save is still
         // pending.
@@ -25,7 +24,7 @@ public partial class MainWindow : Window
         TrackFloatingWindowTaskAsync(HeatMapLayoutSaveAsync(window, closingLayout, true));
     }
 
-    private async Task HeatMapLayoutSaveAsync(HeatMapWindow window, HeatMapWindowLayout? closingLayout, bool closing = false)
+    private async Task HeatMapLayoutSaveAsync(HeatMapWindow window, HeatMapLayoutDocument? closingLayout, bool closing = false)
     {
         // While backup positions are being recovered, layout events are ignored so recovery does
         // not persist intermediate layouts.

@@ -17,7 +17,6 @@ using Avalonia.Platform;
 using Avalonia.Threading;
 using Avalonia.Controls.Documents;
 using TALRIVO.Application.Services;
-using TALRIVO.Domain.Enums;
 using TALRIVO.IB.Session;
 using Avalonia.Styling;
 

@@ -13,7 +13,6 @@ using TALRIVO.Commercial;
 using System.Net.Http.Json;
 using System.IO.Compression;
 using TALRIVO.Application.Updates;
-using DorneRa.Desktop.Trading;
 using DorneRa.Desktop.Updates;
 using TALRIVO.Domain;
 using TALRIVO.IB.Session;

@@ -14,17 +14,15 @@ using Avalonia.Platform.Storage;
 using Avalonia.Threading;
 using TALRIVO.Application.Abstractions;
 using TALRIVO.Application.Commercial;
-using TALRIVO.Application.IBKR;
 using TALRIVO.Application.Services;
 using TALRIVO.Application.Updates;
 using DorneRa.Desktop.Localization;
 using DorneRa.Desktop.ViewModels;
+using DorneRa.Desktop.Updates;
 using TALRIVO.Domain;
 using TALRIVO.Commercial;
-using DorneRa.IBKR.Historical;
 using TALRIVO.Persistence;
 using TALRIVO.Updater;
-using InstrumentDefinitionRecord = TALRIVO.Domain.InstrumentDefinition;
 
 namespace DorneRa.Desktop;
 

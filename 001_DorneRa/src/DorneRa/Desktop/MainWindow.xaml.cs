@@ -12,7 +12,6 @@ using Avalonia.Threading;
 using DorneRa.Desktop.Controls;
 using DorneRa.Desktop.Localization;
 using DorneRa.Desktop.ViewModels;
-using DorneRa.Desktop.Views;
 using TALRIVO.Domain;
 
 namespace DorneRa.Desktop;

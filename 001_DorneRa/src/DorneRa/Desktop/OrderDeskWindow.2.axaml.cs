@@ -2,7 +2,6 @@ using Avalonia.Controls;
 using Avalonia.Layout;
 using Avalonia.Media;
 using TALRIVO.Domain;
-using LegacyTradingSettings = TALRIVO.Application.TradingSettings;
 using TALRIVO.Application;
 using TALRIVO.Application.Services;
 using Avalonia.Threading;

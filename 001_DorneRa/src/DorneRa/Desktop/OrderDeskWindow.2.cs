@@ -107,11 +107,11 @@ public partial class OrderDeskWindow
         timer.Start();
         // The language handler is attached on open and detached on close, together with stopping
         // the timer, so a closed window is not kept alive or refreshed.
-        Opened += (_, _) => Loc.LanguageChanged += OnLanguageChanged;
+        Opened += (_, _) => LocalizationService.Current.LanguageChanged += OnLanguageChanged;
         Closed += (_, _) =>
         {
             timer.Stop();
-            Loc.LanguageChanged -= OnLanguageChanged;
+            LocalizationService.Current.LanguageChanged -= OnLanguageChanged;
         };
     }
 
@@ -243,7 +243,7 @@ public partial class OrderDeskWindow
         EstimatedFeePerUnitPerSide = FeeInput.Value ?? 0
     };
 
-    private async void AccountChanged(object? sender, SelectionChangedEventArgs e) => await PersistTicketAmountsAsync();
+    private void AccountChanged(object? sender, SelectionChangedEventArgs e) => Arm();
 
     private void InstrumentChanged(object? sender, SelectionChangedEventArgs e)
     {

@@ -22,7 +22,6 @@ using Persistence = TALRIVO.Persistence;
 using TALRIVO.Commercial;
 using TALRIVO.Updater;
 using DorneRa.Desktop.Localization;
-using DorneRa.Desktop.Diagnostics;
 
 namespace DorneRa.Desktop
 {
@@ -30,7 +29,7 @@ namespace DorneRa.Desktop
     {
         private void AdoptObservedEntry(Domain.ObservedOrder selected, string connection)
         {
-            Application.Services.ObservedOrderTicketSeed seed = Application.Services.ObservedOrderTicketProjection.FromCurrentRootLimit(selected, connection, _service.GetContext());
+            TALRIVO.Application.Services.ObservedOrderTicketSeed seed = TALRIVO.Application.Services.ObservedOrderTicketProjection.FromCurrentRootLimit(selected, connection, _service.GetContext());
             // Checked before touching any input, so an oversize observed order throws and leaves
             // the ticket unchanged instead of being clamped by the numeric controls.
             if (seed.Quantity > QuantityInput.Maximum || seed.EntryLimit > EntryInput.Maximum) throw new InvalidOperationException(Loc.Text("Trade_CS_The_observed_entry_exceeds_this_ticket_s_quant_a31fa1"));
@@ -105,44 +104,23 @@ namespace DorneRa.Desktop
         private void RenderReview(Domain.OrderIntent i)
         {
             Domain.BracketDraft d = i.Plan.Draft;
-            // Child order ids follow the reserved first id: the stop is first+1, and the target is
-            // first+2 or first+1 when there is no stop. With first = 100 and both legs, stop is
-            // 101 and target 102.
             int first = i.Plan.Reservation.FirstOrderId;
             _reviewIntent = i;
-            Loc.BindExpression(ReviewStateLabel, TextBlock.TextProperty, () => TradingLocalization.PersistedState(i.State), "Trade_");
+            Loc.BindExpression(ReviewStateLabel, TextBlock.TextProperty, () => IntentStateText(i), "Trade_");
             Loc.Bind(ReviewSummaryLabel, TextBlock.TextProperty,
                 "Trade_CS_0_1_2_3_4_entry_limit_5_Stop_6_target_7_traili_0c1614",
                  d.Account, d.Instrument.DisplaySymbol, d.Instrument.Currency,
                  d.Direction == Domain.OrderDirection.Buy ? "BUY" : "SELL",
                  F(d.Quantity), F(d.EntryLimit), F(d.StopPrice), F(d.TargetPrice), F(d.TrailingAmount), d.GoodTillUtc,
                  F(i.PreparationRisk?.Report.StopRisk), i.Policy.Currency);
-            TradingLocalization.SetText(ReviewLabel, TextBlock.TextProperty, () =>
-            {
-                var stop = i.Plan.Protection.Stop;
-                var target = i.Plan.Protection.Target;
-                string protection = stop != null || target != null
-                    ? Loc.Format("Trade_CS_The_same_step_sends_a_bracket_1_2_3_license_0_128_98fdc0",
-                        (stop != null ? Loc.Format("Trade_CS_Stop_order_0_at_1_875a00", first + 1, F(stop.StopPrice)) : "") +
-                        (stop != null && target != null ? Loc.Text("Trade_CS__and_c48da9") : "") +
-                        (target != null ? Loc.Format("Trade_CS_target_1_at_2_2fa3d3", first + 2 + (stop == null ? 0 : 1), F(target.TargetPrice)) : ""),
-                        d.Quantity)
-                    : Loc.Text("Trade_CS_This_reviewed_entry_will_not_create_automatic_pro_4e8968");
-                return Loc.Format("Trade_CS_Review_prepared_order_1_2_3_4_5_transmissible_x_6_2e6988",
-                    d.Account, d.Instrument.DisplaySymbol, d.Instrument.Currency,
-                    d.Direction == Domain.OrderDirection.Buy ? "BUY" : "SELL",
-                    d.Quantity,
-                    protection);
-            }, "Trade_");
+            TradingLocalization.SetText(ReviewLabel, TextBlock.TextProperty, () => IntentDetails(i, d, first), "Trade_");
             var source = i.StrategySource;
             if (source is not null)
-                TradingLocalization.AppendText(ReviewLabel, TextBlock.TextProperty, () => TradingLocalization.AppendStrategyAttachment(source), "Trade_");
+                TradingLocalization.AppendText(ReviewLabel, TextBlock.TextProperty, () => StrategyDecisionDetails(d, source), "Trade_");
             var proof = i.Reconciliation;
             if (proof is not null)
-                TradingLocalization.AppendText(ReviewLabel, TextBlock.TextProperty, () => TradingLocalization.AppendUnknownReconciliation(proof, i.ReconciliationProof), "Trade_");
-            Loc.BindExpression(ReviewLabel, ToolTip.TipProperty, () => Loc.Format("Trade_CS_Prepared_review_for_0_1_account_2_3_5611ad",
-                d.Instrument.DisplaySymbol,
-                Loc.Text(TradingLocalization.MachineText(i.State).Replace("Local record", Loc.Text("Trade_CS_Local_record_ca3eba")))) + TradingLocalization.AppendUnknownReconciliation(i.Reconciliation, i.ReconciliationProof), "Trade_");
+                TradingLocalization.AppendText(ReviewLabel, TextBlock.TextProperty, () => ReconciliationProofDetails(proof), "Trade_");
+            ToolTip.SetTip(ReviewLabel, StrategySourceDetails(i));
         }
 
         private async void Reload(object sender, RoutedEventArgs e) => await Perform(ReloadAsync);
@@ -293,7 +271,7 @@ namespace DorneRa.Desktop
         private bool IsLegacyAmountInput(object? sender) =>
             sender == LegacyAutoSizeInput || sender == LegacyAutoStopInput || sender == LegacyAutoTargetInput ||
             sender == LegacyFutureStopInput || sender == LegacyFutureTargetInput;
-        private Application.Services.LegacyManualOrderAmounts ReadLegacyAmounts() => new()
+        private TALRIVO.Application.Services.LegacyManualOrderAmounts ReadLegacyAmounts() => new()
         {
             AutoTradeSize = LegacyAutoSizeInput.Value ?? 0,
             AutoTradeStop = LegacyAutoStopInput.Value ?? 0,
@@ -301,7 +279,7 @@ namespace DorneRa.Desktop
             FutureTrendStop = LegacyFutureStopInput.Value ?? 0,
             FutureTrendTarget = LegacyFutureTargetInput.Value ?? 0
         };
-        private void SetLegacyAmounts(Application.Services.LegacyManualOrderAmounts amounts)
+        private void SetLegacyAmounts(TALRIVO.Application.Services.LegacyManualOrderAmounts amounts)
         {
             // The flag lets LegacyInputChanged tell programmatic writes from user edits, so
             // loading amounts does not mark them unsaved or bump the revision.

@@ -22,14 +22,7 @@ public partial class OrderDeskWindow : Avalonia.Controls.Window
         RefreshProtection();
     }
 
-    private async void ArmProtection(object sender, Avalonia.Interactivity.RoutedEventArgs e) => await Perform(async () =>
-    {
-        var id = SelectedProtection().Id;
-        // The finally reloads even when the service call throws, so the list shows the intent's
-        // current state after a failed arm and the same row stays selected by id.
-        try { await _service.ArmProtectionAsync(id, _lifetime.Token); }
-        finally { await ReloadProtectionsAsync(id); }
-    });
+    private void ArmProtection(object sender, Avalonia.Interactivity.RoutedEventArgs e) => OnConfirmProtectionPaperClick(e);
 
     private async void SendProtection(object sender, Avalonia.Interactivity.RoutedEventArgs e) => await Perform(async () =>
     {
@@ -112,7 +105,7 @@ public partial class OrderDeskWindow : Avalonia.Controls.Window
         UseMarketButton.IsEnabled = serviceReady && InstrumentInput.SelectedItem is ResolvedInstrument;
         CopyObservedButton.IsEnabled = serviceReady && ObservedOrderInput.SelectedItem is not null;
         var intent = _reviewIntent;
-        var hasUnsentIntent = intent is not null && intent.State == OrderIntentState.Draft;
+        var hasUnsentIntent = intent is not null && intent.State == OrderIntentState.Prepared;
         ArmPaperButton.IsEnabled = serviceReady && hasUnsentIntent;
         DiscardIntentionButton.IsEnabled = serviceReady && hasUnsentIntent;
         // Reconcile is allowed for any reviewed intent, sent or not, unlike Arm and Discard which

@@ -34,7 +34,7 @@ public partial class OrderDeskWindow : Window
     /// empty string; the service decides whether they confirm the selected draft's account. The
     /// selected plan is read when the action runs, not when the dialog opened.
     /// </summary>
-    private async void ConfirmPaperSession()
+    private async void ConfirmPaperSession(object? sender, Avalonia.Interactivity.RoutedEventArgs e)
     {
         await Perform(() =>
         {
@@ -60,7 +60,7 @@ public partial class OrderDeskWindow : Window
     /// Confirms against the account of the order being cancelled, using the cancellation tab's own
     /// inputs.
     /// </summary>
-    private async void ConfirmCancelPaperSession()
+    private async void ConfirmCancelPaperSession(object? sender, Avalonia.Interactivity.RoutedEventArgs e)
     {
         await Perform(() =>
         {
@@ -101,11 +101,11 @@ public partial class OrderDeskWindow : Window
         {
             OrderIntentState.Prepared => Loc.Text("Trade_CS_Prepared_for_review_nothing_transmitted_42f7c3"),
             OrderIntentState.TransmissionClaimed => Loc.Text("Trade_CS_Transmission_claimed_broker_outcome_not_confir_06d457"),
-            OrderIntentState.Sent => Loc.Text("Trade_CS_Sent_waiting_for_broker_observation_2c1e47"),
+            OrderIntentState.SentAwaitingBroker => Loc.Text("Trade_CS_Sent_waiting_for_broker_observation_2c1e47"),
             OrderIntentState.Uncertain => Loc.Text("Trade_CS_Transmission_outcome_uncertain_reconcile_do_no_a1134d"),
-            OrderIntentState.BrokerObserved => Loc.Text("Trade_CS_Broker_bracket_observed_inspect_its_position_a_825e5c"),
+            OrderIntentState.Reconciled => Loc.Text("Trade_CS_Broker_bracket_observed_inspect_its_position_a_825e5c"),
             OrderIntentState.Discarded => Loc.Text("Trade_CS_Discarded_before_transmission_455fa2"),
-            OrderIntentState.Stopped => Loc.Text("Trade_CS_Stopped_before_transmission_589f52"),
+            OrderIntentState.StoppedBeforeSend => Loc.Text("Trade_CS_Stopped_before_transmission_589f52"),
             _ => Loc.Text("Trade_CS_Unknown_recorded_state_review_the_details_ac2d30")
         };
     }
@@ -207,7 +207,7 @@ public partial class OrderDeskWindow : Window
     private static string CancellationDetails(CancellationChoice choice)
     {
         var i = choice.Intent;
-        var p = choice.Plan;
+        var p = i.Plan;
         var o = p.Target.Order;
         return Loc.Format("Trade_CS_0_1_Account_2_3_4_5_6_order_ID_7_permanent_ID__35e5e3",
             i.Id, i.State, o.Account, p.Connection.Key,
@@ -260,12 +260,12 @@ public partial class OrderDeskWindow : Window
     private static string LiquidationDetails(LiquidationChoice choice)
     {
         var item = choice.Intent;
-        var draft = item.Plan.Draft;
-        var plan = choice.Plan;
+        var plan = item.Plan;
+        var draft = plan.Parent.Plan.Draft;
         return Loc.Format("Trade_CS_0_1_Account_2_3_4_5_MKT_DAY_6_units_order_ID_7_e6723f",
             item.Id, item.State, draft.Account, plan.Connection.Key,
             draft.Instrument.DisplaySymbol,
-            draft.Direction == OrderDirection.Long ? "SELL" : "BUY",
+            draft.Direction == OrderDirection.Buy ? "SELL" : "BUY",
             AmendmentNumber(plan.Quantity),
             plan.Reservation.FirstOrderId,
             AmendmentNumber(plan.OpenQuantity),

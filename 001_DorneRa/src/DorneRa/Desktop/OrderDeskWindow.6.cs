@@ -14,7 +14,7 @@ public partial class OrderDeskWindow : Window
     /// Runs through Perform like the desk actions, so a failing confirmation is handled the same
     /// way as a failing action.
     /// </summary>
-    private async void OnConfirmLiquidationPaperClick(RoutedEventArgs routedEventArgs)
+    private async void OnConfirmLiquidationPaperClick(object? sender, RoutedEventArgs routedEventArgs)
     {
         await Perform(() =>
         {
@@ -36,7 +36,7 @@ public partial class OrderDeskWindow : Window
         });
     }
 
-    private async void OnImportLegacyAmountsClick(RoutedEventArgs _)
+    private async void OnImportLegacyAmountsClick(object? sender, RoutedEventArgs _)
     {
         LegacyManualOrderImportPreview importedSettings = _legacyImportPreview;
         // The import runs only while the preview still matches the selected account and the
@@ -84,42 +84,32 @@ public partial class OrderDeskWindow : Window
         }
     }
 
-    private async void OnPerformAction1Click(RoutedEventArgs e)
+    private async void OnPerformAction1Click(object? sender, RoutedEventArgs e)
     {
-        await Perform(fmg);
+        await Perform(CancelParentAsync);
     }
 
-    private async void OnPerformAction2Click(RoutedEventArgs e)
+    private async void OnPerformAction2Click(object? sender, RoutedEventArgs e)
     {
-        await Perform(fmv);
+        await Perform(PrepareProtectionAsync);
     }
 
-    private async void OnPerformAction3Click(RoutedEventArgs e)
+    private async void OnPerformAction3Click(object? sender, RoutedEventArgs e)
     {
-        await Perform(fmh);
+        await Perform(PrepareProtectionCancellationAsync);
     }
 
-    private async void OnPerformAction4Click(RoutedEventArgs e)
+    private async void OnPerformAction4Click(object? sender, RoutedEventArgs e)
     {
-        await Perform(fnd);
+        await Perform(PrepareProtectionAmendmentAsync);
     }
 
-    private async void OnPerformAction5Click(RoutedEventArgs e)
+    private async void OnPerformAction5Click(object? sender, RoutedEventArgs e)
     {
-        await Perform(fnk);
+        await Perform(PrepareLiquidationAsync);
     }
 
-    private async void OnPerformAction6Click(RoutedEventArgs e)
-    {
-        await Perform(fnn);
-    }
-
-    private async void OnPerformAction7Click(RoutedEventArgs e)
-    {
-        await Perform(fnl);
-    }
-
-    private async void OnSaveLegacyAmountsClick(RoutedEventArgs _)
+    private async void OnSaveLegacyAmountsClick(object? sender, RoutedEventArgs _)
     {
         if (_manualOrderAmounts != null)
         {
@@ -194,7 +184,7 @@ public partial class OrderDeskWindow : Window
                 // Reading works without storage, but importing needs it, so the button stays
                 // disabled when no store is available.
                 ImportLegacyAmountsButton.IsEnabled = !(_manualOrderAmounts == null);
-                Loc.BindExpression(LegacyImportLabel, TextBlock.TextProperty, () => GL.O0("Trade_", new string[] { "Trade_", "Trade_Imported_five_Manual_amounts_for_0_Save_checks_and_repla_77f3a3 (", preview.Account!, ")" }), "Trade_");
+                Loc.BindExpression(LegacyImportLabel, TextBlock.TextProperty, () => LegacyAmountsSummary(path, account, preview), "Trade_");
                 return true;
             }
             return false;

@@ -24,11 +24,11 @@ public partial class OrderDeskWindow : Window
         // An unchecked target box passes null so no target leg is requested; a checked box with an
         // empty field sends 0.
         var target = ProtectionWithTarget.IsChecked == true ? ProtectionTarget.Value ?? 0m : (decimal?)null;
-        var item = await _service.PrepareProtectionAsync(
+        var item = await _service.ApplyProtectionAsync(
             parent.Id,
             ProtectionStop.Value ?? 0m,
             ProtectionTrailing.Value is > 0m ? ProtectionTrailing.Value : null,
-            ProtectionRisk.IsChecked == true, _lifetime.Token, target);
+            ProtectionRisk.IsChecked == true, target, _lifetime.Token);
         // The risk acknowledgement is cleared after each successful prepare, so every new action
         // needs a fresh tick; if the service throws, the tick stays.
         ProtectionRisk.IsChecked = false;

@@ -4,8 +4,6 @@ using Avalonia.Controls;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using TALRIVO.Application.Abstractions;
-using TALRIVO.Application.Contracts;
-using TALRIVO.Application.Preview;
 using TALRIVO.Application.Services;
 using TALRIVO.Commercial;
 using DorneRa.Desktop.Localization;
@@ -87,63 +85,9 @@ public partial class OrderDeskWindow : Window
     RefreshAmendment();
   }
 
-  private async void PrepareAmendment(object? sender, RoutedEventArgs e)
-  {
-    // Amendments are only allowed after the original entry intent has reached Sent; anything
-    // earlier has no live order to change.
-    if (_reviewIntent?.State != OrderIntentState.Sent)
-    {
-      StatusLabel.Text = TradingLocalization.Text("Trade_CS_Send_and_reconcile_the_original_protected_entry_befo_c59775");
-      return;
-    }
-    // The loss budget is checked before any service call; when blocked, the first reason is shown
-    // and the risk details are opened instead of preparing.
-    if (RiskAmendment.Evaluate(Money(LossInput), StopBudgetAfterFees(_reviewIntent), FundsInput.Value) is
-      { Blocked: true, Reasons.Count: > 0 } budgetRisk)
-    {
-      RiskDetailsExpander.IsExpanded = true;
-      StatusLabel.Text = StopRiskRepairText(budgetRisk.Reasons[0]);
-      RiskSummaryLabel.Text = TradingLocalization.Text("Trade_CS_Risk_settings_Adjust_budget_grade_funds_or_equity_slo_2ed58d");
-      return;
-    }
-    await Perform(async () =>
-    {
-      var intent = new OrderAmendmentIntent(
-        RediscoveredOrderId(AmendParentInput), (AmendLegInput.SelectedItem as LabeledValue<OrderRole?>)?.Value,
-        AmendLimitInput.Value, AmendStopInput.Value, AmendTrailingInput.Value);
-      var prepared = await _service.PrepareAmendmentAsync(intent, GuardedAccountConsent(AmendTypedAccountInput, AmendPaperConfirmation), _lifetime.Token);
-      StatusLabel.Text = prepared.Message;
-      await ReloadAmendmentsAsync(prepared.Intent.Id);
-    });
-  }
+  private async void PrepareAmendment(object? sender, RoutedEventArgs e) => await Perform(AmendParentAsync);
 
-  private async void PrepareExitQuantityRepair(object? sender, RoutedEventArgs e)
-  {
-    if (_reviewIntent?.State != OrderIntentState.Sent)
-    {
-      StatusLabel.Text = TradingLocalization.Text("Trade_CS_Send_and_reconcile_the_original_protected_entry_befo_c59775");
-      return;
-    }
-    // Same budget gate as price amendments; an exit-quantity repair can still be refused on budget
-    // grounds.
-    if (RiskAmendment.Evaluate(Money(LossInput), StopBudgetAfterFees(_reviewIntent), FundsInput.Value) is
-      { Blocked: true, Reasons.Count: > 0 } budgetRisk)
-    {
-      RiskDetailsExpander.IsExpanded = true;
-      StatusLabel.Text = StopRiskRepairText(budgetRisk.Reasons[0]);
-      RiskSummaryLabel.Text = TradingLocalization.Text("Trade_CS_Risk_settings_Adjust_budget_grade_funds_or_equity_slo_2ed58d");
-      return;
-    }
-    await Perform(async () =>
-    {
-      // Only the order id is given, so the service is left to calculate the exit quantity instead
-      // of applying price changes.
-      var intent = new OrderAmendmentIntent(RediscoveredOrderId(AmendParentInput));
-      var prepared = await _service.PrepareAmendmentAsync(intent, GuardedAccountConsent(AmendTypedAccountInput, AmendPaperConfirmation), _lifetime.Token);
-      StatusLabel.Text = prepared.Message;
-      await ReloadAmendmentsAsync(prepared.Intent.Id);
-    });
-  }
+  private async void PrepareExitQuantityRepair(object? sender, RoutedEventArgs e) => await Perform(PrepareAmendmentAsync);
 
   private async void ReloadAmendments(object? sender, RoutedEventArgs e) => await Perform(() => ReloadAmendmentsAsync());
 
@@ -158,21 +102,7 @@ public partial class OrderDeskWindow : Window
     AmendmentInput.SelectedItem = choices.FirstOrDefault(item => item.Intent.Id == selected) ?? choices.FirstOrDefault();
   }
 
-  private async void ArmAmendment(object? sender, RoutedEventArgs e)
-  {
-    await Perform(async () =>
-    {
-      var intent = SelectedAmendment();
-      var request = GuardedAccountConsent(AmendTypedAccountInput, AmendPaperConfirmation);
-      // The fingerprint, connection key and update time are passed with the consent so arming can
-      // be tied to the exact version under review.
-      var token = await _service.ArmAmendmentAsync(intent.Id, request,
-        intent.RequestFingerprint, intent.Plan.Connection.Key, intent.UpdatedAtUtc, _lifetime.Token);
-      StatusLabel.Text = Loc.Format("Trade_CS_Modification_armed_for_0_once_38f162", token.ExpiresAtUtc);
-      // Reloads using the id from the returned projection so the armed entry stays selected.
-      await ReloadAmendmentsAsync(token.Projection.Id);
-    });
-  }
+  private void ArmAmendment(object? sender, RoutedEventArgs e) => ConfirmAmendPaperSession();
 
   private async void SendAmendment(object? sender, RoutedEventArgs e)
   {

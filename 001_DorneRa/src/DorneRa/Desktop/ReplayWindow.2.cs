@@ -2,7 +2,6 @@ using Avalonia;
 using System.Diagnostics.CodeAnalysis;
 using Avalonia.Controls;
 using Avalonia.Input.TextInput;
-using DorneRa.Trading;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
@@ -15,13 +14,11 @@ using Avalonia.Threading;
 using Avalonia.Controls.Primitives;
 using TALRIVO.Persistence;
 using System;
-using DorneRa.Contracts;
 using System.Text.Json;
 using System.Runtime.CompilerServices;
 using Avalonia.Platform.Storage;
 using TALRIVO.Commercial;
 using Avalonia.Media.Transformation;
-using DorneRa.Strategy;
 using System.Linq;
 using TALRIVO.IB;
 using Avalonia.Data.Converters;
@@ -31,7 +28,6 @@ using TALRIVO.Application.Abstractions;
 using System.ComponentModel.DataAnnotations;
 using System.Net.Sockets;
 using System.Security.Cryptography;
-using DorneRa.Indicators;
 using TALRIVO.Updater;
 using Velopack;
 using Velopack.Sources;
@@ -203,6 +199,8 @@ public partial class ReplayWindow : Window {
     }
     static string Words<T>(T value) where T : System.Enum =>
         ReplayLocalization.Choice(value);
+    // Prices on the market panel follow the selected instrument's display precision.
+    string QuoteText(decimal? value) => PriceChart.PriceFormat.Format(value);
     ReplaySnapshot DisplaySnapshot() => DeskPriceFormat.ApplyWorkspacePreferences(_session.Snapshot, _displayWorkspace);
     // Changing the ledger in the left Trading tab is a viewer navigation action.
     // Re-project the already-verified recording even while a workbook is loaded,
@@ -237,9 +235,9 @@ public partial class ReplayWindow : Window {
         };
         // A failed playback state overrides whatever the recorded ledger says, so an unverified
         // recording is never shown with its own state.
-        if (snapshot.State == ReplayPlaybackState.Failed)
+        if (snapshot.State == ReplayPlaybackState.Faulted)
             ledger = ledger with {
-                State = TradingLedgerState.Failed,
+                State = TradingLedgerState.Faulted,
                 Message = Loc.Text("Replay_Recording_validation_failed_Reopen_before_usi_8b5c7dd"),
             };
         RecordedTrading.PriceFormat = DeskPriceFormat.ForInstruments(snapshot.Instruments);
@@ -257,7 +255,7 @@ public partial class ReplayWindow : Window {
         // Export needs a ledger that still exists at the current position and a recording without
         // a validation failure or session error. Otherwise the error text is raised through
         // ExecuteAsync.
-        if (selected is null || snapshot.State == ReplayPlaybackState.Failed || _session.LastError is not null)
+        if (selected is null || snapshot.State == ReplayPlaybackState.Faulted || _session.LastError is not null)
             throw new InvalidOperationException(Loc.Text("Replay_Select_a_verified_recorded_ledger_first_9e8435b"));
         var file = await StorageProvider.SaveFilePickerAsync(new FilePickerSaveOptions {
             Title = Loc.Text("Replay_Export_recorded_trading_ledger_ffec316"),
@@ -304,12 +302,12 @@ public partial class ReplayWindow : Window {
         };
         // When playback has failed, no instrument state is passed to the portfolio view, so it has
         // no market data from an unverified recording to show.
-        var competingInstruments = snapshot.State == ReplayPlaybackState.Failed
+        var competingInstruments = snapshot.State == ReplayPlaybackState.Faulted
             ? Array.Empty<InstrumentRuntimeState>()
             : snapshot.Instruments;
-        if (snapshot.State == ReplayPlaybackState.Failed)
+        if (snapshot.State == ReplayPlaybackState.Faulted)
             portfolio = portfolio with {
-                State = PortfolioState.Failed,
+                State = PortfolioState.Faulted,
                 Message = Loc.Text("Replay_The_recording_could_not_be_verified_Reopen_it_226e7f3"),
             };
         // Journal entries are limited to the selected source recording and account. They are
@@ -322,14 +320,14 @@ public partial class ReplayWindow : Window {
         // Equity history is offered only when an account is selected and the recording has neither
         // failed nor reported an error. OpenRecordedEquityHistory checks the same conditions again
         // before opening.
-        RecordedPortfolio.EnableEquityHistory(selected != null && snapshot.State != ReplayPlaybackState.Failed && _session.LastError is null);
+        RecordedPortfolio.EnableEquityHistory(selected != null && snapshot.State != ReplayPlaybackState.Faulted && _session.LastError is null);
     }
     void OpenRecordedEquityHistory(object? sender, EventArgs e) {
         var snapshot = _session.Snapshot;
         // The guards repeat the button's enablement rule, because the handler can still run after
         // state changes. An archive is also required because the history is built from it.
         if (RecordedAccountInput.SelectedItem is not RecordedAccountChoice selected
-            || _session.Archive is not { } archive || snapshot.State == ReplayPlaybackState.Failed || _session.LastError is not null) return;
+            || _session.Archive is not { } archive || snapshot.State == ReplayPlaybackState.Faulted || _session.LastError is not null) return;
         // The event count and position are captured from the snapshot at open time. The history
         // window reflects that point even if playback moves on.
         new PortfolioEquityWindow(Loc.Format("Replay_0_1_Replay_prefix_2_events_3_u_df46228",

@@ -4,7 +4,6 @@ using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml.Converters;
 using Avalonia.Media;
 using TALRIVO.Application.Services;
-using TALRIVO.Application.Storage;
 using TALRIVO.Domain;
 using DorneRa.Desktop.Localization;
 using DorneRa.Desktop.ViewModels;
@@ -61,7 +60,7 @@ public partial class ReplayWindow : Window
                 ValuationEstimateNote = Loc.Text("Replay_Currency_and_valuation_reset_timestamps_are_n_6d11c89"),
                 Estimates = selected.Portfolio.Positions
                     .Select(position => PortfolioProjection.Estimate(position,
-                        selected.Portfolio.State == PortfolioState.Complete ? snapshot.Instruments : Array.Empty<InstrumentRuntimeState>(),
+                        selected.Portfolio.State == PortfolioState.Ready ? snapshot.Instruments : Array.Empty<InstrumentRuntimeState>(),
                         snapshot.PositionUtc))
                     .ToArray()
             }, new JsonSerializerOptions { WriteIndented = true }, token);

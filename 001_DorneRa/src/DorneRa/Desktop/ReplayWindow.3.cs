@@ -278,7 +278,7 @@ public partial class ReplayWindow : Window
             TargetAmountInput.Value = settings.TargetAmount;
             TrailingInput.IsChecked = settings.TrailingStop;
             LiquidationInput.IsChecked = settings.LiquidateAtSessionEnd;
-            LiquidationTimeInput.Text = hmd(settings.LiquidationTime);
+            LiquidationTimeInput.Text = FormatTime(settings.LiquidationTime);
             LatencyInput.Value = StableNumerics.ToDecimal(settings.ExecutionLatency.TotalMilliseconds);
             EntryLifetimeInput.Value = StableNumerics.ToDecimal(settings.EntryTimeout.TotalSeconds);
             CurrencyInput.Text = settings.AccountCurrency;
@@ -290,8 +290,8 @@ public partial class ReplayWindow : Window
             SlippageInput.Value = settings.SlippageTicks;
             WindowInput.Value = settings.WindowBars;
             TradingZoneInput.Text = settings.TradingTimeZoneId;
-            TradingStartInput.Text = hmd(settings.TradingStart);
-            TradingEndInput.Text = hmd(settings.TradingEnd);
+            TradingStartInput.Text = FormatTime(settings.TradingStart);
+            TradingEndInput.Text = FormatTime(settings.TradingEnd);
             DailyLossInput.Value = settings.MaximumDailyLoss;
             SignalQuoteAgeInput.Value = StableNumerics.ToDecimal(settings.MaxQuoteAge.TotalSeconds);
             var auto = settings.AutoTrade;
@@ -309,12 +309,12 @@ public partial class ReplayWindow : Window
             AutoPaceInput.Value = StableNumerics.ToDecimal(auto.MinimumEntryInterval.TotalSeconds);
             AutoExtremeInput.Value = StableNumerics.ToDecimal(auto.ExtremeLifetime.TotalSeconds);
             AutoTrendAgeInput.Value = StableNumerics.ToDecimal(auto.MaximumTrendAge.TotalSeconds);
-            AutoEuroStartInput.Text = hmd(auto.EuroEntryStart);
-            AutoEuroEndInput.Text = hmd(auto.EuroEntryEnd);
-            AutoEuroExitInput.Text = hmd(auto.EuroLiquidation);
-            AutoDollarStartInput.Text = hmd(auto.DollarEntryStart);
-            AutoDollarEndInput.Text = hmd(auto.DollarEntryEnd);
-            AutoDollarExitInput.Text = hmd(auto.DollarLiquidation);
+            AutoEuroStartInput.Text = FormatTime(auto.EuroEntryStart);
+            AutoEuroEndInput.Text = FormatTime(auto.EuroEntryEnd);
+            AutoEuroExitInput.Text = FormatTime(auto.EuroLiquidation);
+            AutoDollarStartInput.Text = FormatTime(auto.DollarEntryStart);
+            AutoDollarEndInput.Text = FormatTime(auto.DollarEntryEnd);
+            AutoDollarExitInput.Text = FormatTime(auto.DollarLiquidation);
             // Exactness check: any numeric control forced outside its Minimum/Maximum, or any
             // field the form cannot hold precisely, makes the settings read back from the form
             // serialize differently from the loaded ones, so the load fails instead of running a

@@ -35,18 +35,18 @@ public partial class ReplayWindow : Window
         ReplayLocalization.SetText(ComparisonStatusLabel, TextBlock.TextProperty, () => comparison.Comparable
             ? DorneRa.Desktop.Localization.Loc.Text("Replay_Same_recorded_inputs_period_currency_capital__05369c4")
             : DorneRa.Desktop.Localization.Loc.Text("Replay_Side_by_side_values_only_differences_are_unav_d0e2435") + string.Join("\n", comparison.Issues), "Replay_");
-        ReplayLocalization.AppendText(ComparisonStatusLabel, () => DorneRa.Desktop.Localization.Loc.Format("Replay_Signal_evidence_0_Execution_evidence_1_3ce345d", Evidence(comparison.Evidence.SignalsMatch), Evidence(comparison.Evidence.ExecutionMatch)));
+        ReplayLocalization.AppendText(ComparisonStatusLabel, () => DorneRa.Desktop.Localization.Loc.Format("Replay_Signal_evidence_0_Execution_evidence_1_3ce345d", FormatComparison(comparison.Evidence.SignalsMatch), FormatComparison(comparison.Evidence.ExecutionMatch)));
         // Ordinary metrics come first, then fee metrics, in one grid.
         ComparisonMetrics.ItemsSource = (comparison.Metrics.Concat(comparison.FeeMetrics)).Select(metric => new ComparisonRow(
             metric.Name,
-            Nullable(metric.Left, metric.Unit),
-            Nullable(metric.Right, metric.Unit),
-            Nullable(metric.Difference, metric.Unit),
+            FormatMetric(metric.Left, metric.Unit),
+            FormatMetric(metric.Right, metric.Unit),
+            FormatMetric(metric.Difference, metric.Unit),
             metric.Unit)).ToArray();
         DorneRa.Desktop.Localization.Loc.BindExpression(ComparisonParametersLabel, TextBlock.TextProperty, () => comparison.Parameters.Count == 0
             ? DorneRa.Desktop.Localization.Loc.Text("Replay_Identical_configuration_and_signal_execution__2423e25")
             : string.Join("\n", comparison.Parameters.Select(item => $"[{item.Category}] {item.Parameter}\nA: {item.Left}\nB: {item.Right}\n")), "Replay_");
-        DorneRa.Desktop.Localization.Loc.BindExpression(ComparisonNotesLabel, TextBlock.TextProperty, () => Details("A", comparison.Left) + "\n\n" + Details("B", comparison.Right), "Replay_");
+        DorneRa.Desktop.Localization.Loc.BindExpression(ComparisonNotesLabel, TextBlock.TextProperty, () => DescribeRun("A", comparison.Left) + "\n\n" + DescribeRun("B", comparison.Right), "Replay_");
     }
     private async void ExportSavedRun(object? sender, RoutedEventArgs e) => await ExecuteAsync(async token =>
     {
@@ -114,7 +114,7 @@ public partial class ReplayWindow : Window
             return;
         }
         _exportSourceArchive = _session.Archive;
-        foreach (var source in ReplayArchiveEvidenceSources(_exportSourceArchive))
+        foreach (var source in ExpandArchivePaths(_exportSourceArchive))
         {
             _observedExportSources.Add(source);
         }
@@ -161,7 +161,7 @@ public partial class ReplayWindow : Window
             {
                 await using var output = File.Create(temporary);
                 await write(output, cancellation);
-            }, protectedFiles, replaceExisting: true, token), token);
+            }, protectedFiles, overwrite: true, token), token);
     }
 
     /// <summary>Loads a sealed backtest archive inside the application shell.</summary>

@@ -2,12 +2,9 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Platform.Storage;
 using TALRIVO.Application.Services;
-using TALRIVO.Application.Optimization;
-using DorneRa.Desktop.Services;
 using DorneRa.Desktop.ViewModels;
 using DorneRa.Desktop.Localization;
 using TALRIVO.Domain;
-using TALRIVO.Domain.ValueObjects.Backtest;
 using TALRIVO.Persistence;
 using System.Collections.Concurrent;
 using System.Globalization;
@@ -33,11 +30,11 @@ public partial class ReplayWindow : Window
             " · " + Value.Side + " " + F(Value.Quantity) + " × " + PriceFormat.Format(Value.Price, "—") + " " + Value.Currency +
             " · " + Value.Strategy + "\n" +
             Loc.Format("Replay_0_1_fee_2_3_c00df3f",
-                Value.Origin == ReplayExecutionOrigin.Fill ? Loc.Text("Replay_First_received_5109922") : Loc.Text("Replay_Simulated_at_6da90a3"),
+                Value.Origin == ReplayExecutionOrigin.Recorded ? Loc.Text("Replay_First_received_5109922") : Loc.Text("Replay_Simulated_at_6da90a3"),
                 Value.KnownAtUtc?.ToUniversalTime().ToString(Loc.Text("Replay_yyyy_MM_dd_HH_mm_ss_fff_UTC_b614c70")) ?? Loc.Text("Replay_unknown_50d8b4a"),
                 F(Value.Fee), Value.FeeCurrency) +
             $"{Value.Account} · {Value.ExecutionId} · {Value.Reference}" +
-            (Value.Origin == ReplayExecutionOrigin.Fill ? Loc.Format("Replay_0_source_1_broker_time_unparsed_2_2bebe2e", Value.Connection, Value.SourceRecordingId, Value.BrokerTime) : "") +
+            (Value.Origin == ReplayExecutionOrigin.Recorded ? Loc.Format("Replay_0_source_1_broker_time_unparsed_2_2bebe2e", Value.Connection, Value.SourceRecordingId, Value.BrokerTime) : "") +
             Loc.Format("Replay_Currency_basis_0_402948f", Value.CurrencyBasis) +
             (Bar.HasValue ? "" : Loc.Text("Replay_Not_plotted_superseded_incomplete_metadata_or_1d6da64"));
     }
@@ -48,7 +45,7 @@ public partial class ReplayWindow : Window
                 Decision.AvailableAtUtc.UtcDateTime, Decision.Sequence,
                 Decision.Currency ?? "—") +
             (Decision.ExecutionReason == FutureTrendDecisionReason.Accepted
-                ? Loc.Text("Replay_bracket_accepted_7215719") : ReplayLocalization.Choice(Decision.ExecutionReason ?? Decision.Reason));
+                ? Loc.Text("Replay_bracket_accepted_7215719") : ReplayLocalization.Choice((object?)Decision.ExecutionReason ?? Decision.Reason));
 
         /// <summary>
         /// ToString returns Label so a list bound to these records shows the label text.

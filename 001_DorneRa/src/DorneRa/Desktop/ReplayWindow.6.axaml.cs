@@ -5,11 +5,8 @@ using Avalonia.Data;
 using Avalonia.Interactivity;
 using Avalonia.Layout;
 using Avalonia.Media;
-using TALRIVO.Application.Replay;
 using DorneRa.Desktop.Localization;
 using TALRIVO.Domain;
-using TALRIVO.Domain.Backtesting.Events;
-using TALRIVO.Persistence.Backtesting;
 using Avalonia.LogicalTree;
 
 namespace DorneRa.Desktop;
@@ -21,11 +18,6 @@ public partial class ReplayWindow : Window
     /// labels the same way as the markup.
     /// </summary>
     private const string DisplayPrefix = "Replay_,Trade_,Shell_";
-
-    public ReplayWindow()
-    {
-        InitializeComponent();
-    }
 
     /// <summary>
     /// Column order is rank, symbol, strength, quantity, admission; each child's Grid.SetColumn

@@ -15,7 +15,6 @@ namespace DorneRa.Desktop;
 
 public partial class ReplayWindow
 {
-    bool _updatingAutoHistory;
     /// <summary>
     /// Any change to the options invalidates the cached stamp and returns to the first page,
     /// forcing a full rebuild.
@@ -55,7 +54,7 @@ public partial class ReplayWindow
         // otherwise.
         string choiceSignature = string.Join('|',
             choices.Select(choice =>
-                $"{choice.Key}:{choice.Item.Source}:{choice.Item.Summary.ExecutionCount}"));
+                $"{choice.Key}:{choice.Item.SourceRecordingId}:{choice.Item.Ledger.Executions.Count}"));
         if (choiceSignature != _chartChoiceSignature)
         {
             // The guard stops ChartLedgerChanged, raised by resetting ItemsSource, from
@@ -98,40 +97,31 @@ public partial class ReplayWindow
                     ?? Array.Empty<ReplayExecutionAnnotation>()
                 : Array.Empty<ReplayExecutionAnnotation>();
         // A faulted replay shows no markers at all. Recorded and simulated annotations are merged
-        // newest first, and ties are broken by origin and then by ordinal label so the order is
+        // newest first, and ties are broken by origin and then by ordinal id so the order is
         // stable.
         var annotations = instrument == null || snapshot.State == ReplayPlaybackState.Faulted
             ? Array.Empty<ReplayExecutionAnnotation>()
             : ReplayExecutionAnnotations.Build(instrument, snapshot.PositionUtc,
-                    selectedLedger,
-                    eventLimit: long.MaxValue)
+                    selectedLedger, null)
                 .Concat(simulated)
-                .OrderByDescending(value => value.Utc)
+                .OrderByDescending(value => value.KnownAtUtc)
                 .ThenBy(value => value.Origin)
-                .ThenBy(value => value.Label, StringComparer.Ordinal)
+                .ThenBy(value => value.Id, StringComparer.Ordinal)
                 .ToArray();
         var starts = PriceChart.Buckets.Select(value => value.Start).ToArray();
-        _annotationRows = annotations.Select(value => new AnnotationRow(value, starts)).ToArray();
-        // Only rows with a positive aggregate weight become chart markers. The list can still show
-        // rows that have no marker.
-        _availableMarkers = _annotationRows.Where(value => value.Value.AggregateWeight > 0)
-            .Select(value => CreateChartMarker(value.Value)).ToArray();
+        _annotationRows = annotations.Select(value => new AnnotationRow(value, value.CanPlot ? ReplayExecutionAnnotations.BarFor(value.KnownAtUtc!.Value, starts) : null, PriceChart.PriceFormat)).ToArray();
+        // Only rows placed on a chart bar become chart markers. The list can still show rows that
+        // have no marker.
+        _availableMarkers = _annotationRows.Where(value => value.Bar.HasValue)
+            .Select(CreateChartMarker).ToArray();
         // Drop a selection whose annotation is no longer in the rebuilt list, so no stale id is
         // highlighted on the chart.
         if (!_annotationRows.Any(value => value.Value.Id == _selectedAnnotationId))
             _selectedAnnotationId = null;
         Loc.BindExpression(AnnotationSummary, TextBlock.TextProperty, () =>
-            Loc.Format("Replay_0_of_the_1_executionannotations",
-                Interval.XLabelFormat switch
-                {
-                    "h:mm" => Loc.Text("Replay_Immediate_history"),
-                    "MMM d HH:mm" => Loc.Text("Replay_Eight_minute_context"),
-                    _ => Loc.Text("Replay_Recent_daily_context")
-                },
-                Loc.Text(Interval.Region == "PRE" ? "Replay_extended_pre_market_history"
-                    : Interval.Region == "POST" ? "Replay_extended_after-hours_history"
-                    : Interval.CalendarSession ? "Replay_regular_session_history"
-                    : "Replay_calendar-time_bars")), "Replay_");
+            Loc.Format("Replay_Filled_triangles_recorded_outlined_triangles__0ad90a1",
+                _availableMarkers.Count, _annotationRows.Count, MaximumChartMarkers) +
+            Loc.Text("Replay_Chart_time_UTC_Recorded_markers_use_first_rec_11ee409"), "Replay_");
         // This binding replaces the summary bound just above, so a faulted replay shows only the
         // fault message.
         if (snapshot.State == ReplayPlaybackState.Faulted)
@@ -139,6 +129,10 @@ public partial class ReplayWindow
                 Loc.Text("Replay_Chart_markers_stop_when_playback_faults_2e349a8"), "Replay_");
         RenderAnnotationPage();
     }
+
+    private static MiniPriceChartMarker CreateChartMarker(AnnotationRow row) =>
+        new(row.Value.Id, row.Bar!.Value, row.Value.Price, row.Value.IsBuy == true,
+            row.Value.Origin == ReplayExecutionOrigin.Simulated, row.Label);
 
     private void RenderAnnotationPage()
     {
@@ -232,7 +226,7 @@ public partial class ReplayWindow
         {
             // The export is captured before the file picker opens, so it matches what was shown
             // when the button was pressed.
-            object export = await CaptureAnnotationExportAsync();
+            object export = await GetAnnotationPreviewAsync();
             var target = await StorageProvider.SaveFilePickerAsync(new FilePickerSaveOptions
             {
                 Title = Loc.Text("Replay_Export_all_selected_execution_annotations_f246389"),
@@ -253,8 +247,6 @@ public partial class ReplayWindow
     /// fully browsable. An in-progress or cancelled simulation exposes
     /// only the decisions made so far.
     /// </summary>
-    bool _autoHistoryComplete;
-    bool _autoUserSelected;          // user explicitly chose a decision
     private void RefreshAutoSimulation(BacktestDisplaySnapshot? display,
         ReplaySnapshot snapshot)
     {
@@ -415,8 +407,6 @@ public partial class ReplayWindow
 
     // The readout is rebuilt only when the selected decision or the
     // plan list changes.
-    AutoTradeDecision? _renderedAutoSimulation;
-    IReadOnlyList<SimulatedBracketPlan>? _renderedAutoPlans;
     private void RenderSelectedAutoSimulation()
     {
         var selectedDecision = (AutoSimulationDecisionInput.SelectedItem
@@ -449,13 +439,13 @@ public partial class ReplayWindow
         AutoSimulationExcludedList.ItemsSource = view?.Excluded ?? (IReadOnlyList<AutoTradeCandidateReadout>)Array.Empty<AutoTradeCandidateReadout>();
         AutoSimulationGroupsList.ItemsSource = view?.Groups ?? (IReadOnlyList<AutoTradeGroupReadout>)Array.Empty<AutoTradeGroupReadout>();
         Loc.BindExpression(AutoSimulationRankedCount, TextBlock.TextProperty,
-            () => EvidenceRows(view?.Ranked.Count ?? 0, view?.RankedCount ?? 0,
+            () => CandidatePageLabel(view?.Ranked.Count ?? 0, view?.RankedCount ?? 0,
                 Loc.Text("Replay_market_eligible_candidates_3268b59")), "Replay_");
         Loc.BindExpression(AutoSimulationExcludedCount, TextBlock.TextProperty,
-            () => EvidenceRows(view?.Excluded.Count ?? 0, view?.ExcludedCount ?? 0,
+            () => CandidatePageLabel(view?.Excluded.Count ?? 0, view?.ExcludedCount ?? 0,
                 Loc.Text("Replay_market_excluded_stocks_db9fb18")), "Replay_");
         Loc.BindExpression(AutoSimulationGroupCount, TextBlock.TextProperty,
-            () => EvidenceRows(view?.Groups.Count ?? 0, view?.GroupCount ?? 0,
+            () => CandidatePageLabel(view?.Groups.Count ?? 0, view?.GroupCount ?? 0,
                 Loc.Text("Replay_industry_activity_rows_94e4fbb")), "Replay_");
         Loc.BindExpression(AutoSimulationCandidateDetails, TextBlock.TextProperty,
             () => Loc.Text("Replay_Select_a_stock_to_inspect_captured_simulation_c731bb2"), "Replay_");

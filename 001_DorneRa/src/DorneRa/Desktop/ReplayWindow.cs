@@ -9,7 +9,6 @@ using Avalonia.Media;
 using Avalonia.Platform.Storage;
 using TALRIVO.Application.Services;
 using DorneRa.Desktop.Localization;
-using DorneRa.Desktop.Presentation;
 using TALRIVO.Domain;
 using Microsoft.Win32;
 using System;
@@ -66,8 +65,8 @@ public partial class ReplayWindow : Window
                 MinimumEntryInterval=TimeSpan.FromSeconds(StableNumerics.ToDouble(AutoPaceInput.Value??0)),
                 ExtremeLifetime=TimeSpan.FromSeconds(StableNumerics.ToDouble(AutoExtremeInput.Value??0)),
                 MaximumTrendAge=TimeSpan.FromSeconds(StableNumerics.ToDouble(AutoTrendAgeInput.Value??0)),
-                EuroEntryStart=ParseTime(AutoEuroStartInput),EuroEntryEnd=ParseTime(AutoEuroEndInput),EuroLiquidation=ParseTime(AutoEuroExitInput),
-                DollarEntryStart=ParseTime(AutoDollarStartInput),DollarEntryEnd=ParseTime(AutoDollarEndInput),DollarLiquidation=ParseTime(AutoDollarExitInput)
+                EuroEntryStart=TimeInput(AutoEuroStartInput),EuroEntryEnd=TimeInput(AutoEuroEndInput),EuroLiquidation=TimeInput(AutoEuroExitInput),
+                DollarEntryStart=TimeInput(AutoDollarStartInput),DollarEntryEnd=TimeInput(AutoDollarEndInput),DollarLiquidation=TimeInput(AutoDollarExitInput)
             }:template.AutoTrade with{EnabledInstrumentKeys=[.. template.AutoTrade.EnabledInstrumentKeys]},
             RuleSet = RulesInput.SelectedIndex == 0 ? FutureTrendRuleSet.Legacy : FutureTrendRuleSet.Practical,
             ExecutionModel = ExecutionInput.SelectedIndex == 0 ? BacktestExecutionModel.BracketOrder : BacktestExecutionModel.MarketSignal,
@@ -86,7 +85,7 @@ public partial class ReplayWindow : Window
             StopAmount = StopAmountInput.Value ?? 0, TargetAmount = TargetAmountInput.Value ?? 0,
             TrailingStop = TrailingInput.IsChecked == true,
             LiquidateAtSessionEnd = LiquidationInput.IsChecked == true,
-            LiquidationTime = !future || ((RulesInput.SelectedIndex!=0 && ExecutionInput.SelectedIndex!=0) || LiquidationInput.IsChecked!=true) ? _settingsTemplate?.LiquidationTime ?? default : ParseTime(LiquidationTimeInput),
+            LiquidationTime = !future || ((RulesInput.SelectedIndex!=0 && ExecutionInput.SelectedIndex!=0) || LiquidationInput.IsChecked!=true) ? _settingsTemplate?.LiquidationTime ?? default : TimeInput(LiquidationTimeInput),
             ExecutionLatency = TimeSpan.FromMilliseconds(StableNumerics.ToDouble(LatencyInput.Value ?? 0)),
             EntryTimeout = ExecutionInput.SelectedIndex == 0 ? TimeSpan.FromSeconds(StableNumerics.ToDouble(EntryLifetimeInput.Value ?? 0)) : _settingsTemplate?.EntryTimeout ?? TimeSpan.FromSeconds(120),
             SourceKey=source.StableKey,BenchmarkKey=benchmark.StableKey,AccountCurrency=CurrencyInput.Text?.Trim().ToUpperInvariant()??"",
@@ -94,8 +93,8 @@ public partial class ReplayWindow : Window
             TargetPoints=TargetInput.Value??0,FeePerUnit=FeeInput.Value??0,SlippageTicks=(int)(SlippageInput.Value??0),
             WindowBars=(int)(WindowInput.Value??13),
             TradingTimeZoneId=(RulesInput.SelectedIndex==0 || ExecutionInput.SelectedIndex==0)&&future ? TradingZoneInput.Text?.Trim()??"" : _settingsTemplate?.TradingTimeZoneId??"UTC",
-            TradingStart=(RulesInput.SelectedIndex==0 || ExecutionInput.SelectedIndex==0)&&future ? ParseTime(TradingStartInput) : _settingsTemplate?.TradingStart??default,
-            TradingEnd=(RulesInput.SelectedIndex==0 || ExecutionInput.SelectedIndex==0)&&future ? ParseTime(TradingEndInput) : _settingsTemplate?.TradingEnd??default,
+            TradingStart=(RulesInput.SelectedIndex==0 || ExecutionInput.SelectedIndex==0)&&future ? TimeInput(TradingStartInput) : _settingsTemplate?.TradingStart??default,
+            TradingEnd=(RulesInput.SelectedIndex==0 || ExecutionInput.SelectedIndex==0)&&future ? TimeInput(TradingEndInput) : _settingsTemplate?.TradingEnd??default,
             MaximumDailyLoss=DailyLossInput.Value??0,
             MaxQuoteAge=TimeSpan.FromSeconds(StableNumerics.ToDouble(SignalQuoteAgeInput.Value ?? 0))
         };

@@ -11,12 +11,8 @@ using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
 using Avalonia.Platform.Storage;
 using Avalonia.Styling;
-using TALRIVO.Application.Accounting;
-using TALRIVO.Application.ForeignExchange;
 using DorneRa.Desktop.Localization;
 using DorneRa.Desktop.ViewModels;
-using DorneRa.Desktop.ViewModels.Trade;
-using TradeDetailsDialog = DorneRa.Desktop.Views.TradeDetailsDialog;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
 

@@ -182,37 +182,6 @@ public partial class AccountDashboardView : UserControl
         finally{_calculating=false;}
     }
 
-    async void Export(object? sender,Avalonia.Interactivity.RoutedEventArgs e)
-    {
-        // The report is captured once, so a recalculation that clears Report during the awaits
-        // below does not change what gets exported.
-        var report=Report;if(report is null)return;
-        try
-        {
-            var path=AccountDashboardExportWriter.Write(report);
-            byte[]? opaque=null;string targetName="";
-            var publish=ExportPublisher;
-            if(publish is not null)
-            {
-                opaque=await AccountDashboardExportWriter.WriteOpaqueBundleAsync(report);
-                // The first confirmed account name that is purely letters and digits is used as
-                // the authority. Without a session, or with no such name, the report's account is
-                // used instead.
-                var authority=_session?.ConfirmedAccountNames.FirstOrDefault(name=>name.All(char.IsLetterOrDigit))??report.Account;
-                // Non-alphanumerics are stripped and the result is uppercased; for example "u-123
-                // 45" becomes "U12345". The target name is "SBX", then the authority, then this
-                // account, then a UTC stamp in yyyyMMddTHHmmssZ form, then ".bin".
-                var account=string.Concat(report.Account.Where(char.IsLetterOrDigit)).ToUpperInvariant();
-                targetName="SBX"+authority+account+DateTime.UtcNow.ToString("yyyyMMddTHHmmssZ",System.Globalization.CultureInfo.InvariantCulture)+".bin";
-                await publish(targetName,(stream,ct)=>stream.WriteAsync(opaque,0,opaque.Length,ct),CancellationToken.None);
-            }
-            // A null opaque means no publisher was set and only the local file was written.
-            StatusLabel.Text=opaque is null?Loc.Format("Trade_CS_Exported_0_1_6409af",path,report.Sha256)
-                :Loc.Format("Trade_CS_Exported_signed_local_bundle_0_and_published_1_efe1cd",path,targetName);
-        }
-        catch(Exception ex){StatusLabel.Text=Loc.Format("Trade_CS_Export_failed_0_12c3c5",ex.Message);}
-    }
-
     /// <summary>
     /// By default everything is blanked, including rows, money labels and their tooltips. Passing
     /// false only drops the report, tabs and strategy overview.

@@ -96,6 +96,70 @@ public sealed class LifecycleProgressOverlay : UserControl
 
     public LifecycleProgressMode? Mode { get; private set; }
 
+    /// <summary>
+    /// Builds the hidden overlay with one bar segment and one row per step of the longest
+    /// sequence; ShowStep shows the rows the current sequence uses.
+    /// </summary>
+    public LifecycleProgressOverlay()
+    {
+        IsVisible = false;
+        var stepCount = Math.Max(StartupSteps.Length, RestartSteps.Length);
+        _heading = new TextBlock { FontSize = 11, FontWeight = FontWeight.SemiBold };
+        _title = new TextBlock { FontSize = 22, FontWeight = FontWeight.SemiBold, TextWrapping = TextWrapping.Wrap };
+        _description = new TextBlock { TextWrapping = TextWrapping.Wrap, IsVisible = false };
+        _progressBar = new Avalonia.Controls.Primitives.UniformGrid { Rows = 1, Height = 6 };
+        _summary = new TextBlock { FontSize = 12 };
+        _rows = [];
+        var rows = new StackPanel { Spacing = 6 };
+        for (var i = 0; i < stepCount; i++)
+        {
+            _progressBar.Children.Add(new LifecycleProgressSegment { Margin = new Thickness(0, 0, 4, 0) });
+            var number = new TextBlock { HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center, FontWeight = FontWeight.SemiBold };
+            var check = new PathIcon
+            {
+                Data = Geometry.Parse("M 2 8 L 6 12 L 14 4"),
+                Width = 12,
+                Height = 12,
+                IsVisible = false,
+                Opacity = 0,
+                Transitions = [new Avalonia.Animation.DoubleTransition { Property = OpacityProperty, Duration = CheckFade }]
+            };
+            var box = new Border { Width = 24, Height = 24, CornerRadius = new CornerRadius(12), BorderThickness = new Thickness(1), Child = new Panel { Children = { number, check } } };
+            var activity = new StepActivityBar { Height = 3, IsRunning = false };
+            var title = new TextBlock { FontWeight = FontWeight.SemiBold };
+            var detail = new TextBlock { FontSize = 12, TextWrapping = TextWrapping.Wrap };
+            var text = new StackPanel { Spacing = 2, Children = { title, detail, activity } };
+            Grid.SetColumn(text, 1);
+            var card = new Border
+            {
+                Padding = new Thickness(10, 8),
+                CornerRadius = new CornerRadius(6),
+                BorderThickness = new Thickness(1),
+                IsVisible = false,
+                Child = new Grid { ColumnDefinitions = new ColumnDefinitions("Auto,*"), ColumnSpacing = 10, Children = { box, text } }
+            };
+            rows.Children.Add(card);
+            _rows.Add((card, box, number, check, activity, title, detail));
+        }
+        _startupCloud = new TextBlock { FontSize = 12, TextWrapping = TextWrapping.Wrap, IsVisible = false };
+        _footer = new TextBlock { FontSize = 12, TextWrapping = TextWrapping.Wrap, IsVisible = false };
+        _actions = new StackPanel { Orientation = Orientation.Horizontal, Spacing = 8, HorizontalAlignment = HorizontalAlignment.Right, IsVisible = false };
+        var panel = new Border
+        {
+            Width = 560,
+            Padding = new Thickness(24),
+            CornerRadius = new CornerRadius(10),
+            BorderThickness = new Thickness(1),
+            HorizontalAlignment = HorizontalAlignment.Center,
+            VerticalAlignment = VerticalAlignment.Center,
+            Child = new StackPanel { Spacing = 8, Children = { _heading, _title, _description, _progressBar, _summary, rows, _startupCloud, _footer, _actions } }
+        };
+        panel.Bind(Border.BackgroundProperty, new DynamicResourceExtension("ThemeSurface1Brush"));
+        panel.Bind(Border.BorderBrushProperty, new DynamicResourceExtension("ThemeBorderSubtleBrush"));
+        _backdrop = new Border { Child = panel };
+        Content = _backdrop;
+    }
+
     internal void ShowStartupStep(
         StartupProgressStep step,
         bool includeTws,
@@ -528,6 +592,23 @@ public sealed class LifecycleProgressOverlay : UserControl
             if (card.IsVisible)
             {
                 Loc.Bind(title, TextBlock.TextProperty, steps[i].Title);
+            }
+        }
+    }
+
+    /// <summary>The running-step indicator under a row: an indeterminate bar, shown only while
+    /// its step runs.</summary>
+    private sealed class StepActivityBar : ProgressBar
+    {
+        protected override Type StyleKeyOverride => typeof(ProgressBar);
+
+        public bool IsRunning
+        {
+            get => IsVisible;
+            set
+            {
+                IsVisible = value;
+                IsIndeterminate = value;
             }
         }
     }

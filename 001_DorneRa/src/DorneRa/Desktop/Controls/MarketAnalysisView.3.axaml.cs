@@ -7,7 +7,6 @@ using Avalonia.Interactivity;
 using Avalonia.Media;
 using Avalonia.Threading;
 using TALRIVO.Application.Services;
-using TALRIVO.Application.ViewModels;
 using TALRIVO.Commercial;
 using DorneRa.Desktop.Localization;
 using TALRIVO.Domain;

@@ -11,11 +11,6 @@ namespace DorneRa.Desktop.Controls;
 
 public partial class MarketAnalysisView : UserControl
 {
-    public MarketAnalysisView()
-    {
-        AvaloniaXamlLoader.Load(this);
-    }
-
     /// <summary>
     /// Builds one daily-bar row from the current DataContext: a nine-column grid of bound cells
     /// above a wrapped comparison note. The service provider is passed to the markup extension,

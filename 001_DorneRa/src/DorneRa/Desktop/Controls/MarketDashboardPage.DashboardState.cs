@@ -2,7 +2,6 @@ using System.Text.Json;
 using Avalonia.Controls;
 using Avalonia.Threading;
 using TALRIVO.Application.Services;
-using TALRIVO.Commercial.Licensing;
 using TALRIVO.Domain;
 
 namespace DorneRa.Desktop.Controls;

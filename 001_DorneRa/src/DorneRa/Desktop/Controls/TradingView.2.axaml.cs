@@ -107,11 +107,6 @@ public partial class TradingView : UserControl
     /// </summary>
     private void OpenEntryTicket(object? sender, RoutedEventArgs e) { if (OrdersList.SelectedItem is OrderRow row) _openEntryTicket?.Invoke(row.Item,_renderedConnection); }
     /// <summary>
-    /// Prints the full decimal scale with no trailing zeros, using the invariant culture. For
-    /// example, 1.50m prints as "1.5", and null prints as an em dash.
-    /// </summary>
-    private static string AmendmentNumber(decimal? value) => value?.ToString("0.############################", CultureInfo.InvariantCulture) ?? "—";
-    /// <summary>
     /// Rounds to at most four decimal places, so 0.123456m prints as "0.1235". Null prints as an em
     /// dash.
     /// </summary>

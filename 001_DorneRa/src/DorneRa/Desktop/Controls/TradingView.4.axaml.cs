@@ -4,9 +4,6 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
-using DorneRa.Desktop.Presentation;
-using DorneRa.Desktop.Facts;
-using TALRIVO.Application.Trading;
 using TALRIVO.Commercial;
 using TALRIVO.Domain;
 using TALRIVO.IB.Session;
@@ -21,7 +18,7 @@ public partial class TradingView : UserControl
     /// Page-range summary for the amendment risk checks; choices holds only the current page's
     /// rows, while the total comes from the owner's full check list.
     /// </summary>
-    private sealed class AmendmentRiskPags(TradingView owner, string id, AmendmentRiskChoice[] choices) : NotifyObject
+    private sealed class AmendmentRiskPags(TradingView owner, string id, AmendmentRiskChoice[] choices) : CommunityToolkit.Mvvm.ComponentModel.ObservableObject
     {
         public bool Matches(AmendmentRiskChoice choice) => choice.Check.Id == id;
 
@@ -37,7 +34,7 @@ public partial class TradingView : UserControl
     /// Builds one localized row for a protective intent. With no OCA target, both the target ID and
     /// the OCA slot fall back to the localized "none" text.
     /// </summary>
-    private sealed class OrderProtectionProjection(TradingView owner, OrderProtectionIntent intent) : NotifyObject
+    private sealed class OrderProtectionProjection(TradingView owner, OrderProtectionIntent intent) : CommunityToolkit.Mvvm.ComponentModel.ObservableObject
     {
         public string Label => DorneRa.Desktop.Localization.Loc.Format("Trade_List_0_1_2_Stop_ID_3_target_4_ID_5_OCA_6_Stop_7_tr_37b3bd33",
             intent.Plan.Exposure.Parent.Plan.Draft.Instrument.DisplaySymbol,

@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Microsoft.Win32;
-using TALRIVO.Application.Observation;
 using TALRIVO.Application.Services;
 using TALRIVO.Domain;
 using TALRIVO.Persistence;

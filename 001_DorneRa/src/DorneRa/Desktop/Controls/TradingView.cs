@@ -3,7 +3,6 @@ using Avalonia.Interactivity;
 using TALRIVO.Application.Services;
 using TALRIVO.Domain;
 using DorneRa.Desktop.Localization;
-using DorneRa.Desktop.Windows;
 using TALRIVO.Updater;
 using Rejection = TALRIVO.Domain.OrderRiskRejection;
 

@@ -6,7 +6,7 @@ namespace DorneRa.Desktop.Updates;
 /// The main window's hold on the updater: the update card reads Snapshot, downloads on request,
 /// and applies a downloaded update only after the desk has shut down.
 /// </summary>
-internal sealed class DesktopUpdateShellController(
+public sealed class DesktopUpdateShellController(
     IDesktopUpdateService service,
     Func<bool> isBrokerSafeToRestart)
 {
