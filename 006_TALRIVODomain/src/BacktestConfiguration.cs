@@ -42,8 +42,10 @@ public sealed record BacktestConfiguration
     public decimal InitialCash { get; init; } = 10_000m;
     public decimal MaximumDailyLoss { get; init; } = 250m;
     public int MaximumConcurrentPositions { get; init; } = 1;
-    public decimal MaximumPortfolioStopRisk { get; init; } = 100m;
-    public decimal MaximumGrossExposure { get; init; } = 25_000m;
+    /// <summary>Null means no portfolio stop-risk limit.</summary>
+    public decimal? MaximumPortfolioStopRisk { get; init; } = 100m;
+    /// <summary>Null means no gross exposure limit.</summary>
+    public decimal? MaximumGrossExposure { get; init; } = 25_000m;
     public decimal PortfolioMaximumShareableMargin { get; init; }
     public decimal PortfolioMaximumFuturesDirectionalExposure { get; init; }
     public decimal PortfolioDailyLossHaircut { get; init; }

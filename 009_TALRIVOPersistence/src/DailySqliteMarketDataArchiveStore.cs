@@ -741,6 +741,21 @@ public sealed partial class DailySqliteMarketDataArchiveStore :
         // cSpell:enable
     }
 
+    /// <summary>
+    /// Restored five-second bars kept only as context in the replay journal, whose files are split
+    /// by UTC day (the daily files are split by archive-zone day).
+    /// </summary>
+    public IAsyncEnumerable<RealtimeBarSnapshot> ReadRestoredRealtimeBarsAsync(
+        DateOnly utcDate,
+        string instrumentKey,
+        DateTimeOffset? fromUtc = null,
+        DateTimeOffset? toUtc = null,
+        CancellationToken cancellationToken = default)
+    {
+        return _replayJournal.ReadContextBarsAsync(utcDate, instrumentKey,
+            fromUtc ?? DateTimeOffset.MinValue, toUtc ?? DateTimeOffset.MaxValue, cancellationToken);
+    }
+
     public IAsyncEnumerable<TradePrint> ReadTradePrintsAsync(
         DateOnly marketDate,
         string instrumentKey,

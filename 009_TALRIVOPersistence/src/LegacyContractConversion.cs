@@ -14,6 +14,82 @@ public sealed record LegacyContractReview(string Sha256, int SourceRows, int Ava
 }
 public static class LegacyContractPresetConversion
 {
+    /// <summary>
+    /// Reads the selected rows of a Contracts source into preset candidates. A row is available
+    /// when it names a type and a symbol; a selected future takes the contract chosen for its row
+    /// (listed in FutureRequests until one is chosen); other types keep a lookup key that the
+    /// broker resolves at the next connection. Every row that cannot be used is an error.
+    /// </summary>
+    public static LegacyContractReview Review(LegacyExchangeDataset dataset, IReadOnlyDictionary<int, LegacyFutureContractChoice> choices)
+    {
+        if (dataset.Format.Family != LegacyExchangeFamily.Contracts) throw new ArgumentException("Choose a legacy Contracts file.");
+        var selected = new List<LegacyContractCandidate>();
+        var requests = new List<LegacyFutureContractRequest>();
+        var errors = new List<string>();
+        var keys = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
+        var available = 0;
+        for (var index = 0; index < dataset.Rows.Count; index++)
+        {
+            var values = dataset.Rows[index];
+            string Value(string name) => values.TryGetValue(name, out var value) ? value.Trim() : "";
+            var number = index + 1;
+            var type = Value("type").ToUpperInvariant();
+            if (type.Length == 0 || Value("symbol").Length == 0) continue;
+            available++;
+            if (!(bool.TryParse(Value("selected"), out var isSelected) ? isSelected : Value("selected") == "1")) continue;
+            var stock = Value("stock").Length > 0 ? Value("stock") : type + " " + Value("symbol");
+            var seed = new ResolvedInstrument
+            {
+                Symbol = Value("symbol").ToUpperInvariant(), DisplaySymbol = Value("symbol").ToUpperInvariant(), SecurityType = type,
+                Exchange = Value("exchange").ToUpperInvariant(), Currency = Value("currency").ToUpperInvariant(),
+                Multiplier = Value("multiplier"), LastTradeDateOrContractMonth = Value("expiry"),
+                MinTick = decimal.TryParse(Value("tick"), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var tick) && tick > 0 ? tick : 0,
+                Industry = Value("industry"), Category = Value("activity"), Subcategory = Value("subactivity")
+            };
+            seed = seed with { PersistenceKey = LegacyFutureContractChoices.LookupKey(seed) };
+            var source = new LegacyContractPresetRow(number, int.TryParse(Value("tws_id"), out var requestId) ? requestId : 0,
+                stock, Value("category"), seed.PersistenceKey);
+            if (seed.Currency.Length == 0 || (type != "FUT" && seed.Exchange.Length == 0))
+            {
+                errors.Add($"Row {number} ({stock}): the exchange or currency is missing.");
+                continue;
+            }
+            var instrument = seed;
+            if (type == "FUT")
+            {
+                var request = new LegacyFutureContractRequest(dataset.Sha256, source, seed);
+                if (!choices.TryGetValue(number, out var choice))
+                {
+                    requests.Add(request);
+                    errors.Add($"Row {number} ({stock}): choose the future contract.");
+                    continue;
+                }
+                try { LegacyFutureContractChoices.Validate(request, choice); }
+                catch (ArgumentException exception)
+                {
+                    requests.Add(request);
+                    errors.Add($"Row {number} ({stock}): {exception.Message}");
+                    continue;
+                }
+                instrument = choice.Instrument;
+                source = source with
+                {
+                    FutureChoice = new(choice.Method.ToString(), seed.PersistenceKey, seed.LastTradeDateOrContractMonth, seed.Exchange,
+                        instrument.LastTradeDateOrContractMonth, instrument.Exchange, instrument.Multiplier, instrument.ConId, choice.ChosenUtc)
+                };
+            }
+            if (!keys.Add(instrument.StableKey))
+            {
+                errors.Add($"Row {number} ({stock}): the same contract is selected twice.");
+                continue;
+            }
+            var classification = seed.Industry.Length + seed.Category.Length + seed.Subcategory.Length == 0 ? null
+                : new MarketClassification { Industry = seed.Industry, Activity = seed.Category, Subactivity = seed.Subcategory };
+            selected.Add(new(source, instrument, QuotePreferences.CreateDefault(instrument.StableKey) with { Classification = classification }));
+        }
+        return new LegacyContractReview(dataset.Sha256, dataset.Rows.Count, available, selected, errors) { FutureRequests = requests };
+    }
+
     public static WorkspacePreset Create(LegacyContractReview review, WorkspacePreset current, string name, string sourceCopyId)
     {
         name = name.Trim();

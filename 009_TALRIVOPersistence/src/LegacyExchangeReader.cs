@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.IO.Compression;
 using System.Security.Cryptography;
 using System.Xml;
@@ -29,12 +30,19 @@ public sealed record LegacyExchangeDataset(
     long Bytes,
     string Sha256,
     IReadOnlyList<IReadOnlyDictionary<string, string>> Rows,
-    LegacyExchangeDocument Document);
+    LegacyExchangeDocument Document)
+{
+    /// <summary>Source fields the family does not define, kept in the rows, in first-seen order.</summary>
+    public IReadOnlyList<string> ExtraColumns { get; init; } = [];
+
+    /// <summary>Values of number columns written as NaN or infinity; they stay as written.</summary>
+    public int NonFiniteNumbers { get; init; }
+}
 
 /// <summary>
 /// Reads the historical v1 files: gzip-compressed XML with one element per row under the root and
 /// one child element per column. Any root and row element names are accepted; columns the family
-/// does not define are left out, and values are kept as written for the reviews to judge.
+/// does not define are kept and listed, and values are kept as written for the reviews to judge.
 /// </summary>
 public static class LegacyExchangeReader
 {
@@ -71,6 +79,11 @@ public static class LegacyExchangeReader
         _ => throw new ArgumentOutOfRangeException(nameof(family))
     };
 
+    private static bool IsNonFinite(string value) =>
+        double.TryParse(value, NumberStyles.Float, CultureInfo.InvariantCulture, out var number)
+            ? !double.IsFinite(number)
+            : value.Trim().TrimStart('+', '-').Equals("INF", StringComparison.OrdinalIgnoreCase);
+
     public static async Task<LegacyExchangeDataset> ReadAsync(string path, LegacyExchangeFamily family, CancellationToken token = default)
     {
         var format = Format(family);
@@ -85,14 +98,19 @@ public static class LegacyExchangeReader
             document = await XDocument.LoadAsync(xml, LoadOptions.None, token);
         var root = document.Root ?? throw new InvalidDataException("The legacy file has no root element.");
         var columns = format.Columns.Select(column => column.Name).ToHashSet(StringComparer.Ordinal);
+        var numbers = format.Columns.Where(column => column.Kind == LegacyExchangeValueKind.Number).Select(column => column.Name).ToHashSet(StringComparer.Ordinal);
+        var extra = new List<string>();
+        var nonFinite = 0;
         var rows = new List<IReadOnlyDictionary<string, string>>();
         foreach (var element in root.Elements())
         {
             token.ThrowIfCancellationRequested();
             if (rows.Count == MaximumRows) throw new InvalidDataException("The legacy file holds more than 100,000 rows.");
             var row = new Dictionary<string, string>(StringComparer.Ordinal);
-            foreach (var field in element.Elements().Where(field => columns.Contains(field.Name.LocalName)))
+            foreach (var field in element.Elements())
             {
+                if (!columns.Contains(field.Name.LocalName) && !extra.Contains(field.Name.LocalName)) extra.Add(field.Name.LocalName);
+                if (numbers.Contains(field.Name.LocalName) && IsNonFinite(field.Value)) nonFinite++;
                 if (field.Value.Length > MaximumValueLength) throw new InvalidDataException("A legacy value exceeds 65,536 characters.");
                 if (!row.TryAdd(field.Name.LocalName, field.Value))
                     throw new InvalidDataException($"Row {rows.Count + 1} repeats the column {field.Name.LocalName}.");
@@ -101,6 +119,6 @@ public static class LegacyExchangeReader
         }
 
         return new LegacyExchangeDataset(path, format, bytes, bytes.LongLength, Convert.ToHexString(SHA256.HashData(bytes)),
-            rows, new LegacyExchangeDocument(root.Name.LocalName, rows));
+            rows, new LegacyExchangeDocument(root.Name.LocalName, rows)) { ExtraColumns = extra, NonFiniteNumbers = nonFinite };
     }
 }

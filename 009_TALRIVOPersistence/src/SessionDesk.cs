@@ -12,7 +12,11 @@ namespace TALRIVO.Persistence;
 /// <summary>
 /// Counts of tasks and workspace presets recovered for a work-session planning desk.
 /// </summary>
-public sealed record SessionDeskRecoveryResult(int Tasks, int Presets);
+public sealed record SessionDeskRecoveryResult(int Tasks, int Presets)
+{
+    /// <summary>True when the recovery added tasks or presets to the current plan.</summary>
+    public bool LayoutReplaced => Tasks > 0 || Presets > 0;
+}
 
 /// <summary>
 /// Details read from an archived session snapshot, including its checksum and run and event counts.

@@ -57,4 +57,8 @@ public sealed record WorkstationBundleInspection(
 
     /// <summary>Capture events across all campaign-copy recordings the bundle carries.</summary>
     public long CampaignRecordingEvents { get; init; }
+
+    /// <summary>How many verified files the bundle holds of each kind.</summary>
+    public IReadOnlyDictionary<WorkstationBundleFileKind, int> ComponentCounts =>
+        Manifest.Files.GroupBy(file => file.Kind).ToDictionary(group => group.Key, group => group.Count());
 }

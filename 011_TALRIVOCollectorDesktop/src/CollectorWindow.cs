@@ -239,9 +239,9 @@ public sealed class CollectorWindow : Window
         }
     }
 
-    private static HistoricalRequestLimiter Limiter(CollectorPolicy policy, Action<HistoricalWait?>? wait) => new(
+    private static HistoricalRequestLimiter Limiter(CollectorPolicy policy, Action<HistoricalWait?>? wait, Action? beforeRequest = null) => new(
         Path.Combine(Data, "historical-requests.json"), budget: policy.WeightedRequestsPerTenMinutes,
-        interval: policy.MinimumRequestIntervalSeconds, progress: wait,
+        interval: policy.MinimumRequestIntervalSeconds, progress: wait, beforeRequest: beforeRequest,
         sharedBudgetPath: Path.Combine(Data, "..", "historical-pacing.json"));
 
     /// <summary>Runs one claimed session and returns how long the loop waits before the next claim.</summary>
@@ -259,7 +259,7 @@ public sealed class CollectorWindow : Window
             {
                 Stage = wait is null ? CollectionStage.Downloading : CollectionStage.Pacing,
                 WaitUntil = wait?.Until, Message = wait?.Reason ?? _last.Message
-            })), _window.EnsureOpen);
+            }), _window.EnsureOpen), _window.EnsureOpen);
             var executor = new CollectionExecutor(_backend, broker, CheckpointPath, Status, visualProgress: Live);
             _ = KeepLeaseAsync(job, run);
             await broker.ConnectAsync(job.Profile, run.Token);

@@ -56,4 +56,11 @@ public interface IBrokerSessionClient : IAsyncDisposable
     /// was made under.
     /// </summary>
     Task UnsubscribeAsync(string instrumentKey, CancellationToken cancellationToken = default);
+    /// <summary>
+    /// Allows or withdraws order requests to the real accounts of the given connection; the
+    /// outcome shows in Snapshot (ApiWriteRequestsAllowed, ApiWriteAccessCheck and its message).
+    /// </summary>
+    Task SetApiWritesEnabledAsync(BrokerConnectionIdentity connection, string managedAccounts, bool enabled,
+        CancellationToken cancellationToken = default) =>
+        throw new NotSupportedException("This broker session cannot change its API write permission.");
 }

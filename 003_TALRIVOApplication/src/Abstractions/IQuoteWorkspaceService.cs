@@ -122,9 +122,6 @@ public interface IQuoteWorkspaceService
     IReadOnlyList<MarketCaptureQueueSnapshot> GetCaptureHealth();
 }
 
-/// <summary>Revision counts the rollovers that changed the workspace.</summary>
-public sealed record WorkspaceRolloverState(long Revision, bool IsRunning);
-
 /// <summary>Timings of the startup card loads made under one read lease, in milliseconds.</summary>
 public sealed record StartupCardLoading
 {

@@ -86,11 +86,21 @@ public sealed class CommercialAccessGate
             // with no exception detail.
             return Snapshot = NewSnapshot(CommercialGateState.Failed, exception.Message);
         }
-        catch (Exception)
+        catch (Exception exception)
         {
             return Snapshot = NewSnapshot(
                 CommercialGateState.Failed,
-                "DorneRa could not verify access. Retry, or contact support if the problem continues.");
+                "DorneRa could not verify access. Retry, or contact support if the problem continues.") with
+            {
+                HttpStatus = exception is HttpRequestException { StatusCode: { } status } ? (int)status : null,
+                FailureKind = exception switch
+                {
+                    HttpRequestException { StatusCode: not null } => "Http",
+                    HttpRequestException => "Network",
+                    TimeoutException => "Timeout",
+                    _ => exception.GetType().Name
+                }
+            };
         }
     }
 
@@ -150,7 +160,10 @@ public sealed class CommercialAccessGate
                     CommercialGateState.ActivationRequired,
                     poll.Status == PairingStatus.Expired
                         ? "The activation code expired. Create a new code to try again."
-                        : "Activation was denied. Retry or contact support.");
+                        : "Activation was denied. Retry or contact support.",
+                    resolution: poll.Status == PairingStatus.Expired
+                        ? CommercialResolution.CreateCode
+                        : CommercialResolution.ContactSupport);
                 return Snapshot;
             }
 
@@ -162,7 +175,8 @@ public sealed class CommercialAccessGate
         // expiry.
         Snapshot = NewSnapshot(
             CommercialGateState.ActivationRequired,
-            "The activation code expired. Create a new code to try again.");
+            "The activation code expired. Create a new code to try again.",
+            resolution: CommercialResolution.CreateCode);
         return Snapshot;
     }
 
@@ -174,7 +188,15 @@ public sealed class CommercialAccessGate
             return NewSnapshot(
                 CommercialGateState.ActivationRequired,
                 result.Access.Reason,
-                access: result.Access);
+                access: result.Access,
+                accountContextKnown: result.ServerReached,
+                resolution: result.Access.Status switch
+                {
+                    EntitlementAccessStatus.Pending => CommercialResolution.CreateCode,
+                    EntitlementAccessStatus.Revoked => CommercialResolution.ReplaceLink,
+                    EntitlementAccessStatus.Denied or EntitlementAccessStatus.Blocked => CommercialResolution.ContactSupport,
+                    _ => CommercialResolution.ManageSubscription
+                });
         }
 
         // Trial status takes precedence. Otherwise the offline-cache wording applies, and any
@@ -184,16 +206,23 @@ public sealed class CommercialAccessGate
             : result.Access.Source == EntitlementAccessSource.SecureCache
                 ? $"Subscription active offline through {result.Access.AccessUntilUtc:yyyy-MM-dd HH:mm 'UTC'}."
                 : "Subscription active.";
-        return NewSnapshot(CommercialGateState.AccessAllowed, message, result.Access);
+        return NewSnapshot(CommercialGateState.AccessAllowed, message, result.Access) with
+        {
+            AccountContextKnown = result.ServerReached
+        };
     }
 
     private static CommercialGateSnapshot NewSnapshot(
         CommercialGateState state,
         string message,
-        EntitlementAccessDecision? access = null) => new()
+        EntitlementAccessDecision? access = null,
+        CommercialResolution resolution = CommercialResolution.None,
+        bool accountContextKnown = false) => new()
         {
+            AccountContextKnown = accountContextKnown,
             State = state,
             Message = message,
             Access = access,
+            Resolution = resolution,
         };
 }

@@ -64,6 +64,11 @@ public sealed class BrokerSessionCoordinator : IAsyncDisposable
         Track("disconnect", null, string.Empty,
             async () => { await _client.DisconnectAsync(cancellationToken); return true; });
 
+    public Task SetApiWritesEnabledAsync(BrokerConnectionIdentity connection, string managedAccounts, bool enabled,
+        CancellationToken cancellationToken = default) =>
+        Track("api-writes", null, enabled ? "enable" : "disable",
+            async () => { await _client.SetApiWritesEnabledAsync(connection, managedAccounts, enabled, cancellationToken); return true; });
+
     public Task<IReadOnlyList<ResolvedInstrument>> SearchAsync(string query, CancellationToken cancellationToken = default) =>
         Track("contract-search", null, query, () => _client.SearchAsync(query, cancellationToken));
 

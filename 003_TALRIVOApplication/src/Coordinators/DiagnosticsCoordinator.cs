@@ -67,6 +67,10 @@ public sealed class DiagnosticsCoordinator
         }
     }
 
+    /// <summary>Passes the debug window's recording choices to a store that can follow them.</summary>
+    public void ConfigureRecording(DebugWindowSettings settings) =>
+        (_store as IConfigurableDiagnosticsStore)?.ConfigureRecording(settings);
+
     /// <summary>Streams live events until the caller cancels.</summary>
     public IAsyncEnumerable<IBrokerDiagnosticsEvent> ReadAsync(CancellationToken cancellationToken = default) =>
         _channel.Reader.ReadAllAsync(cancellationToken);

@@ -85,6 +85,18 @@ public sealed class InstrumentRuntimeCoordinator
         }
     }
 
+    /// <summary>
+    /// Shows or (with null) clears the progress of one named history request of the instrument.
+    /// </summary>
+    public void SetHistoryRetrieval(string instrumentKey, string request, HistoryRetrievalActivity? activity) =>
+        Change(instrumentKey, state =>
+        {
+            var retrieval = new Dictionary<string, HistoryRetrievalActivity>(state.HistoryRetrieval);
+            if (activity is null) retrieval.Remove(request);
+            else retrieval[request] = activity;
+            return state with { HistoryRetrieval = retrieval };
+        });
+
     public void SetInstrumentRole(string instrumentKey, bool isSystemInstrument) =>
         Change(instrumentKey, state => state with { IsSystemInstrument = isSystemInstrument });
 

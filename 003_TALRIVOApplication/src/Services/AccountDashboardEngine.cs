@@ -34,3 +34,15 @@ public sealed record AccountDashboardSnapshot(DateTimeOffset PositionUtc, string
 /// <param name="Result">The dashboard result.</param>
 public sealed record AccountDashboardExport(int SchemaVersion, string Method, string ProductVersion, string InputSha256,
     AccountDashboardConfiguration Configuration, AccountDashboardInput Input, AccountDashboardSnapshot Result);
+
+/// <summary>Writes an account dashboard export as indented JSON, replacing the file.</summary>
+public static class AccountDashboardExportFile
+{
+    private static readonly System.Text.Json.JsonSerializerOptions Options = new() { WriteIndented = true };
+
+    public static async Task WriteAsync(string path, AccountDashboardExport report, CancellationToken cancellationToken = default)
+    {
+        await using var stream = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None);
+        await System.Text.Json.JsonSerializer.SerializeAsync(stream, report, Options, cancellationToken);
+    }
+}

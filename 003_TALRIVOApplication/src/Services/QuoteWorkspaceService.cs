@@ -42,7 +42,9 @@ public sealed partial class QuoteWorkspaceService : IQuoteWorkspaceService, IAsy
         DiagnosticsCoordinator diagnostics,
         IMarketDataArchiveReader? marketDataArchiveReader = null,
         FuturesRolloverOptions? futuresRolloverOptions = null,
-        TimeProvider? timeProvider = null)
+        TimeProvider? timeProvider = null,
+        ISessionMarketCloud? sessionBarCache = null,
+        Func<CancellationToken, Task<MarketOpportunitySettings>>? opportunitySettings = null)
     {
         _workspace = workspace;
         _broker = broker;
@@ -51,6 +53,8 @@ public sealed partial class QuoteWorkspaceService : IQuoteWorkspaceService, IAsy
         _marketDataArchiveReader = marketDataArchiveReader;
         _timeProvider = timeProvider ?? TimeProvider.System;
         _futuresRollover = new FuturesRolloverService(workspace, broker, runtime, diagnostics, futuresRolloverOptions, _timeProvider);
+        SessionBarCache = sessionBarCache;
+        Opportunities = new MarketOpportunityService(runtime, () => Session, opportunitySettings, _timeProvider);
     }
 
     public BrokerSessionSnapshot Session => _broker.Snapshot;
@@ -59,6 +63,7 @@ public sealed partial class QuoteWorkspaceService : IQuoteWorkspaceService, IAsy
     {
         await _diagnostics.PrimeAsync(cancellationToken);
         var layout = await _workspace.LoadLayoutAsync(cancellationToken);
+        _layout = layout;
         ApplyOperationSettings(layout.Operations);
         var watchlist = await _workspace.LoadWatchlistAsync(cancellationToken);
 
@@ -91,6 +96,7 @@ public sealed partial class QuoteWorkspaceService : IQuoteWorkspaceService, IAsy
         }
 
         await ApplyBenchmarkRelationsAsync(layout, watchlist, cancellationToken);
+        await Opportunities.StartAsync(cancellationToken);
     }
 
     public Task<WorkspaceLayoutDocument> LoadLayoutAsync(CancellationToken cancellationToken = default)
@@ -102,6 +108,7 @@ public sealed partial class QuoteWorkspaceService : IQuoteWorkspaceService, IAsy
         var resolvedBenchmarks = LegacyBenchmarkRelationResolver.Resolve(document.Benchmarks, watchlist);
         _runtime.SetBenchmarks(resolvedBenchmarks);
         await _workspace.SaveLayoutAsync(document, cancellationToken);
+        _layout = document;
     }
 
     public Task<IReadOnlyList<ResolvedInstrument>> LoadWatchlistAsync(CancellationToken cancellationToken = default)
@@ -172,7 +179,7 @@ public sealed partial class QuoteWorkspaceService : IQuoteWorkspaceService, IAsy
         var brokerCapabilityDisabledFeeds = BuildBrokerCapabilityDisabledOptionalFeeds(brokerCapabilities);
         // The disabled list is the union of capability-disabled feeds and Depth when depth is
         // turned off in preferences. Duplicates are removed.
-        var disabledOptionalFeeds = BuildDisabledOptionalFeeds(preferences, brokerCapabilityDisabledFeeds);
+        var disabledOptionalFeeds = BuildDisabledOptionalFeeds(WithTradeDepth(preferences, instrument.StableKey), brokerCapabilityDisabledFeeds);
         var request = new BrokerSubscriptionRequest
         {
             DisabledOptionalFeeds = disabledOptionalFeeds,
@@ -909,6 +916,7 @@ public sealed partial class QuoteWorkspaceService : IQuoteWorkspaceService, IAsy
     {
         await StopIntradayBackfillMonitorAsync();
         await StopFuturesRolloverMonitorAsync();
+        await Opportunities.DisposeAsync();
         if (_broker is not null)
         {
             await _broker.DisposeAsync();
@@ -1063,13 +1071,17 @@ public sealed partial class QuoteWorkspaceService : IQuoteWorkspaceService, IAsy
     private async Task RunFuturesRolloverCoreAsync(bool resubscribeReplacements, CancellationToken cancellationToken)
     {
         await _futuresRolloverGate.WaitAsync(cancellationToken);
+        SetRolloverRunning(true);
+        var changed = false;
         try
         {
             LastFuturesRollover = await _futuresRollover.RunAsync(cancellationToken);
+            changed = LastFuturesRollover.Changed;
             _lastFuturesRolloverDate = ResolveWorkspaceDate();
         }
         finally
         {
+            SetRolloverRunning(false, changed);
             _futuresRolloverGate.Release();
         }
 

@@ -5,11 +5,21 @@ namespace TALRIVO.Application.Services;
 public static class ReplayCoverageAnalyzer
 {
     private static readonly TimeSpan BarInterval = TimeSpan.FromSeconds(5);
+    private const int ProgressInterval = 5000;
 
+    /// <summary>
+    /// Running figures of one instrument while a recording is read: its non-context trade prints
+    /// and the lowest and highest price its bars and trades reached.
+    /// </summary>
+    public sealed record InstrumentProgress(string DisplaySymbol, long Trades, decimal? Low, decimal? High);
+
+    /// <param name="progress">Receives every instrument's running figures every 5,000 events and
+    /// once at the end.</param>
     public static async Task<ReplayCoverageReport> AnalyzeAsync(
         IAsyncEnumerable<ReplayEvent> events,
         IReadOnlyList<ReplayInstrument>? knownDefinitions = null,
-        CancellationToken cancellationToken = default)
+        CancellationToken cancellationToken = default,
+        Action<IReadOnlyList<InstrumentProgress>>? progress = null)
     {
         // Instrument keys match case-insensitively, so "aapl" and "AAPL" share one accumulator and
         // one coverage row.
@@ -23,9 +33,11 @@ public static class ReplayCoverageAnalyzer
                 if (!string.IsNullOrWhiteSpace(key)) Get(accumulators, key).Definition = definition;
             }
 
+        long read = 0;
         await foreach (var item in events.WithCancellation(cancellationToken).ConfigureAwait(false))
         {
             cancellationToken.ThrowIfCancellationRequested();
+            if (progress is not null && ++read % ProgressInterval == 0) progress(Progress(accumulators));
             // The event's own key takes priority, then the first payload that carries one. Events
             // with no resolvable key are skipped entirely.
             var instrumentKey = ResolveInstrumentKey(item);
@@ -44,7 +56,7 @@ public static class ReplayCoverageAnalyzer
                     break;
                 case ReplayEventKind.TradePrint when item.Trade is not null:
                     if (item.IsContext) accumulator.ContextTradePrints++;
-                    else accumulator.TradePrints++;
+                    else { accumulator.TradePrints++; accumulator.Observe(item.Trade.Price, item.Trade.Price); }
                     break;
                 // A bar event whose payload is null matches no case and is dropped uncounted. The
                 // same applies to quotes and trades.
@@ -62,6 +74,7 @@ public static class ReplayCoverageAnalyzer
             }
         }
 
+        progress?.Invoke(Progress(accumulators));
         var coverage = accumulators.Values
             .Where(item => item.HasEvidence)
             .Select(Finalize)
@@ -78,6 +91,15 @@ public static class ReplayCoverageAnalyzer
             ConflictingBars = coverage.Sum(item => item.ConflictingBars)
         };
     }
+
+    private static IReadOnlyList<InstrumentProgress> Progress(Dictionary<string, InstrumentAccumulator> accumulators) =>
+        accumulators.Values
+            .Where(item => item.HasEvidence)
+            .Select(item => new InstrumentProgress(
+                string.IsNullOrWhiteSpace(item.Definition?.Instrument.DisplaySymbol) ? item.InstrumentKey : item.Definition!.Instrument.DisplaySymbol,
+                item.TradePrints, item.Low, item.High))
+            .OrderBy(item => item.DisplaySymbol, StringComparer.OrdinalIgnoreCase)
+            .ToArray();
 
     private static ReplayInstrumentCoverage Finalize(InstrumentAccumulator accumulator)
     {
@@ -230,6 +252,13 @@ public static class ReplayCoverageAnalyzer
         public long TradePrints { get; set; }
         public long ContextQuoteEvents { get; set; }
         public long ContextTradePrints { get; set; }
+        public decimal? Low { get; private set; }
+        public decimal? High { get; private set; }
+        public void Observe(decimal low, decimal high)
+        {
+            if (low > 0 && (Low is null || low < Low)) Low = low;
+            if (high > 0 && (High is null || high > High)) High = high;
+        }
         /// <summary>
         /// Any single event, context included, is enough for the instrument to appear in the
         /// report.
@@ -238,6 +267,7 @@ public static class ReplayCoverageAnalyzer
         public void AddBar(BarSample bar)
         {
             BarEvents++;
+            if (bar.IsValid) Observe(bar.Low, bar.High);
             if (!Bars.TryGetValue(bar.TimestampUtc, out var existing))
             {
                 Bars[bar.TimestampUtc] = new(bar);

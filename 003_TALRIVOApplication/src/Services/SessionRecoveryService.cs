@@ -9,7 +9,10 @@ public sealed class SessionRecoveryService(
     IMarketDataArchiveStore archive,
     Func<IReadOnlyList<ReplayEvent>, CancellationToken, Task> restore,
     ISessionMarketCloud? cloud = null,
-    TimeProvider? time = null
+    TimeProvider? time = null,
+    Action<ResolvedInstrument, MarketCoverage>? onVerifiedEmptyBars = null,
+    Func<ResolvedInstrument, CancellationToken, Task>? sessionBarHydrator = null,
+    Func<ResolvedInstrument, DateTimeOffset, DateTimeOffset, IReadOnlyList<ReplayEvent>?>? readLoadedSessionBars = null
 ) : IAsyncDisposable
 {
     private IBrokerSessionClient broker = broker;
@@ -25,7 +28,33 @@ public sealed class SessionRecoveryService(
     private readonly Dictionary<int, DateTimeOffset> _cloudRestoredUntil = [];
     private readonly Queue<(DateTimeOffset At, int Weight, string Key)> _requests = [];
 
+    private readonly object _pauseGate = new();
+    private TaskCompletionSource? _resumed;
+
     public event Action<SessionRecoveryStatus>? Progress;
+
+    /// <summary>While paused, recoveries wait before their next broker request.</summary>
+    public bool IsPaused
+    {
+        get { lock (_pauseGate) return _resumed is not null; }
+    }
+
+    public void Pause()
+    {
+        lock (_pauseGate) _resumed ??= new(TaskCreationOptions.RunContinuationsAsynchronously);
+    }
+
+    public void Resume()
+    {
+        TaskCompletionSource? resumed;
+        lock (_pauseGate) { resumed = _resumed; _resumed = null; }
+        resumed?.TrySetResult();
+    }
+
+    private Task WhileResumedAsync(CancellationToken token)
+    {
+        lock (_pauseGate) return _resumed is null ? Task.CompletedTask : _resumed.Task.WaitAsync(token);
+    }
 
     public void Schedule(ResolvedInstrument instrument)
     {
@@ -74,7 +103,13 @@ public sealed class SessionRecoveryService(
             return;
         }
         Publish(new(instrument.StableKey, instrument.DisplaySymbol, "Cache", "Loading the session cache and ClickHouse history…", 0, 0, 0, null));
+        if (sessionBarHydrator is not null) await sessionBarHydrator(instrument, token);
         if (!_coverage.TryGetValue(instrument.ConId, out var known)) _coverage[instrument.ConId] = known = [];
+        // Bars the session already holds count as covered, so they are not requested again.
+        if (readLoadedSessionBars is not null)
+            foreach (var window in windows)
+                foreach (var loaded in LoadedCoverage(instrument.ConId, readLoadedSessionBars(instrument, window.From, window.To)))
+                    if (!known.Contains(loaded)) known.Add(loaded);
         var cloudRestored = false;
         if (cloud is not null)
         {
@@ -99,6 +134,7 @@ public sealed class SessionRecoveryService(
             foreach (var missing in SessionRecoveryPlanner.Missing(from, to, known.Where(static c => c.Stream == "BARS")))
             {
                 Publish(new(instrument.StableKey, instrument.DisplaySymbol, "BARS", $"Recovering 5-second bars: {missing.From:HH:mm}–{missing.To:HH:mm} UTC…", completed, chunks.Length, count, missing.From));
+                await WhileResumedAsync(token);
                 await Reserve($"{instrument.ConId}:BARS:{missing.From:O}:{missing.To:O}", 1, token);
                 var bars = await broker.BackfillHistoricalRealtimeBarsAsync(instrument, new HistoricalRealtimeBarBackfillRequest
                 {
@@ -112,7 +148,9 @@ public sealed class SessionRecoveryService(
                     .ToArray();
                 // Empty results are still recorded as coverage, so a gap with no trades is not
                 // requested again.
-                await Commit(instrument, events, new(instrument.ConId, "BARS", missing.From, missing.To, events.Length == 0), known, token);
+                var coverage = new MarketCoverage(instrument.ConId, "BARS", missing.From, missing.To, events.Length == 0);
+                await Commit(instrument, events, coverage, known, token);
+                if (coverage.Empty) onVerifiedEmptyBars?.Invoke(instrument, coverage);
                 count += events.Length;
             }
             completed++;
@@ -125,6 +163,22 @@ public sealed class SessionRecoveryService(
         Publish(new(instrument.StableKey, instrument.DisplaySymbol, restored ? "Complete" : "Empty",
             restored ? "Session chart and base-100 bars recovered. Historical bid/ask and transactions are handled by the overnight collector." :
                 "IB returned no bars for this session. No prices were fabricated; the chart has no historical context yet.", completed, chunks.Length, count, null));
+    }
+
+    /// <summary>
+    /// Runs of five-second bars with no missing bar between them, each as one non-empty coverage
+    /// range ending five seconds after its last bar.
+    /// </summary>
+    private static IEnumerable<MarketCoverage> LoadedCoverage(int conId, IReadOnlyList<ReplayEvent>? events)
+    {
+        var times = (events ?? []).Select(static e => e.Bar?.TimestampUtc).OfType<DateTimeOffset>().Distinct().Order().ToArray();
+        for (var start = 0; start < times.Length;)
+        {
+            var end = start;
+            while (end + 1 < times.Length && times[end + 1] - times[end] <= TimeSpan.FromSeconds(5)) end++;
+            yield return new MarketCoverage(conId, "BARS", times[start], times[end].AddSeconds(5), false);
+            start = end + 1;
+        }
     }
 
     private async Task Commit(ResolvedInstrument instrument, IReadOnlyList<ReplayEvent> events, MarketCoverage coverage, List<MarketCoverage> known, CancellationToken token)
@@ -163,11 +217,17 @@ public sealed class SessionRecoveryService(
         _requests.Enqueue((_time.GetUtcNow(), weight, key));
     }
 
+    /// <summary>Cancels the running recoveries and waits for them; nothing is scheduled afterwards.</summary>
+    public async Task StopAsync()
+    {
+        // Cancel before snapshotting so no new task can be added after the snapshot.
+        await _stop.CancelAsync(); Task[] running; lock (_taskGate) running = _tasks.Values.ToArray(); await Task.WhenAll(running);
+    }
+
     public async ValueTask DisposeAsync()
     {
-        // Cancel before snapshotting so no new task can be added after the snapshot. Wait for the
-        // running tasks before disposing the token source they still read.
-        await _stop.CancelAsync(); Task[] running; lock (_taskGate) running = _tasks.Values.ToArray(); await Task.WhenAll(running);
+        // The running tasks are awaited before disposing the token source they still read.
+        await StopAsync();
         _stop.Dispose();
     }
 }

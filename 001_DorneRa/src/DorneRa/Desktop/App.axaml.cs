@@ -142,7 +142,7 @@ public class App : AvaloniaApplication
             // Cleanup runs on the thread pool and is waited on synchronously, so the UI thread is
             // blocked until reconciliation finishes. Task.Run keeps its continuations off the UI
             // dispatcher, which would otherwise deadlock the blocking wait.
-            _ = Task.Run(() => LocalMarketArchiveCleanup.ReconcileAsync(
+            Task.Run(() => LocalMarketArchiveCleanup.ReconcileAsync(
                 applicationDataDirectory,
                 startupStorage,
                 activeMaximum: 3650))
@@ -157,7 +157,7 @@ public class App : AvaloniaApplication
 
         // With no commercial gate configured, the workspace opens without any entitlement,
         // settings client or cloud services.
-        if (commercial.Mode == CommercialGateMode.NotConfigured)
+        if (commercial.Mode == CommercialGateMode.DevelopmentDisabled)
         {
             startup.ShowWorkspace();
             ShowPreparedWindow(
@@ -558,17 +558,17 @@ public class App : AvaloniaApplication
     }
 
     /// <summary>
-    /// Returns true only when the session is Disconnected or Error and every operation is neither
-    /// Starting nor Running. An empty operation list counts as safe.
+    /// Returns true only when the session is Disconnected or Faulted and every operation is neither
+    /// Pending nor Running. An empty operation list counts as safe.
     /// </summary>
     internal static bool IsBrokerSafeToRestart(IQuoteWorkspaceService workspaceService)
     {
         var session = workspaceService.Session.State;
         return (session == BrokerConnectionState.Disconnected
-            || session == BrokerConnectionState.Error)
+            || session == BrokerConnectionState.Faulted)
             && workspaceService.GetOperationsSnapshot()
                 .All(operation =>
-                    operation.State != TALRIVO.Domain.BrokerOperationState.Starting
+                    operation.State != TALRIVO.Domain.BrokerOperationState.Pending
                     && operation.State != TALRIVO.Domain.BrokerOperationState.Running);
     }
 
@@ -698,11 +698,11 @@ public class App : AvaloniaApplication
         {
             // Only the sync delegates that exist are kept. OfType drops the nulls coming from the
             // cloud resources that are not configured.
-            var resourceSynchronizations = new[]
+            var resourceSynchronizations = new Func<CancellationToken, Task>?[]
             {
-                strategyProfiles?.SynchronizeAsync,
-                workspacePresets?.SynchronizeAsync,
-                sessionDesk?.SynchronizeAsync
+                strategyProfiles is null ? null : strategyProfiles.SynchronizeAsync,
+                workspacePresets is null ? null : workspacePresets.SynchronizeAsync,
+                sessionDesk is null ? null : sessionDesk.SynchronizeAsync
             }.OfType<Func<CancellationToken, Task>>().ToArray();
             cloudSettings = new CloudSynchronizedSettingsStore(
                 workspaceLayoutStore,

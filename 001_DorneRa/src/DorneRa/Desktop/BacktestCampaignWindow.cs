@@ -411,7 +411,7 @@ public partial class BacktestCampaignWindow : Window
         Loc.BindExpression(DifferencesLabel, TextBlock.TextProperty, () =>
             string.Join("\n", result.Parameters.Select(p => $"{p.Parameter}: {p.Left} → {p.Right}")) +
             "\n\n" + string.Join("\n", left.Warnings.Concat(right.Warnings).Distinct()
-                .Select(PresentationText.Translate)) +
+                .Select(warning => PresentationText.Translate(warning))) +
             "\n\n" + Loc.Text("Core_BacktestAssumptions"));
     }
 
@@ -430,7 +430,7 @@ public partial class BacktestCampaignWindow : Window
                 throw new IOException(
                     Loc.Text("Core_TheCampaignChangedSinceOpening_d12ff1"));
             var replay = new ReplayWindow(_archiveDirectory, campaign.Manifest.Definition.InitialDefinitions,
-                new ReplayBundleLibrary(Path.Combine(campaign.Directory, "runs"), campaign.Directory),
+                new ReplayBundleLibrary(Path.Combine(campaign.Directory, "runs"), campaign.Directory, []),
                 _settingsProfiles);
             // The verified input copy is loaded before the dialog is shown, so a load failure
             // surfaces here as a status message and no half-loaded replay window appears.

@@ -57,9 +57,9 @@ public partial class BackupRecoveryWindow : Window
         _preview = inspected;
         var state = inspected.State switch
         {
-            BackupRecoveryState.Complete => Loc.Text("Replay_Complete_staged_copy_verified_d582e69"),
-            BackupRecoveryState.PartiallyMissing => Loc.Text("Replay_Partially_missing_copy_1a29af6"),
-            BackupRecoveryState.RestoredUnfinalized => Loc.Text("Replay_Recovered_copy_verified_receipt_still_pending_6df5de0"),
+            BackupRecoveryState.Intact => Loc.Text("Replay_Complete_staged_copy_verified_d582e69"),
+            BackupRecoveryState.Partial => Loc.Text("Replay_Partially_missing_copy_1a29af6"),
+            BackupRecoveryState.RestoredCopyVerified => Loc.Text("Replay_Recovered_copy_verified_receipt_still_pending_6df5de0"),
             _ => Loc.Text("Replay_No_staged_files_remain_a8394f2"),
         };
         Loc.BindExpression(SummaryLabel, TextBlock.TextProperty, () => Loc.Format(
@@ -73,13 +73,13 @@ public partial class BackupRecoveryWindow : Window
             Loc.Text("Replay_Recovery_destination_existing_data_is_never_r_284b37b")
             + inspected.RestoreDirectory, "Replay_");
         // The destination is only shown for states where a verified copy exists.
-        RestorePathLabel.IsVisible = inspected.State is BackupRecoveryState.Complete
-            or BackupRecoveryState.RestoredUnfinalized;
+        RestorePathLabel.IsVisible = inspected.State is BackupRecoveryState.Intact
+            or BackupRecoveryState.RestoredCopyVerified;
         var actions = new List<ActionChoice>();
-        if (inspected.CanRestore) actions.Add(new(BackupRecoveryAction.RestoreOriginal,
+        if (inspected.CanRestore) actions.Add(new(BackupRecoveryAction.RestoreCopy,
             Loc.Text("Replay_Restore_complete_copy_b8dae7d"),
             Loc.Text("Replay_Move_this_complete_verified_copy_into_the_dis_88534da")));
-        if (inspected.CanFinishDeletion) actions.Add(new(BackupRecoveryAction.FinishDeletingRemaining,
+        if (inspected.CanFinishDeletion) actions.Add(new(BackupRecoveryAction.FinishDeletion,
             Loc.Text("Replay_Finish_deleting_remaining_files_68e294d"),
             Loc.Text("Replay_Permanently_remove_only_the_remaining_files_v_7ca9f89")));
         if (inspected.CanFinalize) actions.Add(new(BackupRecoveryAction.FinalizeReceipt,
@@ -120,8 +120,8 @@ public partial class BackupRecoveryWindow : Window
         Loc.BindExpression(ConfirmationLabel, TextBlock.TextProperty,
             () => choice?.Action switch
             {
-                BackupRecoveryAction.RestoreOriginal => Loc.Text("Replay_I_reviewed_the_destination_and_want_to_restor_272d414"),
-                BackupRecoveryAction.FinishDeletingRemaining => Loc.Text("Replay_I_accept_permanently_deleting_these_remaining_72a0ee6"),
+                BackupRecoveryAction.RestoreCopy => Loc.Text("Replay_I_reviewed_the_destination_and_want_to_restor_272d414"),
+                BackupRecoveryAction.FinishDeletion => Loc.Text("Replay_I_accept_permanently_deleting_these_remaining_72a0ee6"),
                 BackupRecoveryAction.FinalizeReceipt => Loc.Text("Replay_I_want_to_mark_this_reviewed_operation_as_res_8e7def7"),
                 _ => Loc.Text("Replay_Choose_an_action_to_review_its_consequences_1439502")
             }, "Replay_");

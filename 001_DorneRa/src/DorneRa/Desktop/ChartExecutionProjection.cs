@@ -32,19 +32,19 @@ internal static class ChartExecutionProjection
         if (ledger is null) return placeholder;
         // A loaded ledger whose executions are partial, or which has no account, is reported as
         // "Incomplete". Other states keep their own name and get the ledger message appended.
-        if (ledger.State != TradingLedgerState.Loaded
+        if (ledger.State != TradingLedgerState.Ready
             || !ledger.ExecutionsComplete
             || string.IsNullOrWhiteSpace(ledger.Account))
             return placeholder with
             {
-                State = ledger.State == TradingLedgerState.Loaded ? "Incomplete" : placeholder.State,
+                State = ledger.State == TradingLedgerState.Ready ? "Incomplete" : placeholder.State,
                 Message = $"Execution snapshot unavailable or incomplete. Refresh the account in Trading. {ledger.Message}",
             };
 
         var annotations = ReplayExecutionAnnotations.Build(
             instrument,
             now,
-            new RecordedTradingSnapshot("", ledger));
+            new RecordedTradingSnapshot("", ledger), null);
         // Bar starts are deduplicated and sorted ascending before BarFor maps each receipt time
         // onto them. Bars of other instruments are excluded by StableKey.
         var starts = bars

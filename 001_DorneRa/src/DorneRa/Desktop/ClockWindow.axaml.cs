@@ -144,21 +144,21 @@ public partial class ClockWindow : Window {
         var items = _getItems();
         MarketPulseItemViewModel? Item(MarketPulseRole role) => items.FirstOrDefault(item => item.Role == role);
         static string Display(string? value) => string.IsNullOrWhiteSpace(value) || value == "-" ? "—" : value;
-        CacValue.Bind(TextBlock.TextProperty, Localization.Loc.DisplayBinding(Display(Item(MarketPulseRole.Cac)?.LastText)));
+        CacValue.Bind(TextBlock.TextProperty, Localization.Loc.DisplayBinding(Display(Item(MarketPulseRole.Cac40)?.LastText)));
         CacDelta.Bind(TextBlock.TextProperty,
-            Localization.Loc.DisplayBinding(DisplayDelta(Item(MarketPulseRole.Cac), _cacDeltaPercent)));
-        DowValue.Bind(TextBlock.TextProperty, Localization.Loc.DisplayBinding(Display(Item(MarketPulseRole.Dow)?.LastText)));
+            Localization.Loc.DisplayBinding(DisplayDelta(Item(MarketPulseRole.Cac40), _cacDeltaPercent)));
+        DowValue.Bind(TextBlock.TextProperty, Localization.Loc.DisplayBinding(Display(Item(MarketPulseRole.DowJones)?.LastText)));
         DowDelta.Bind(TextBlock.TextProperty,
-            Localization.Loc.DisplayBinding(DisplayDelta(Item(MarketPulseRole.Dow), _dowDeltaPercent)));
+            Localization.Loc.DisplayBinding(DisplayDelta(Item(MarketPulseRole.DowJones), _dowDeltaPercent)));
         EurValue.Bind(TextBlock.TextProperty,
-            Localization.Loc.DisplayBinding(Display(Item(MarketPulseRole.Eurusd)?.LastText)));
+            Localization.Loc.DisplayBinding(Display(Item(MarketPulseRole.EurUsd)?.LastText)));
         OilValue.Bind(TextBlock.TextProperty,
-            Localization.Loc.DisplayBinding(Display(Item(MarketPulseRole.OilFuture)?.LastText)));
+            Localization.Loc.DisplayBinding(Display(Item(MarketPulseRole.Oil)?.LastText)));
         GoldValue.Bind(TextBlock.TextProperty,
             Localization.Loc.DisplayBinding(Display(Item(MarketPulseRole.Gold)?.LastText)));
         var fceYmRatio = _getTrend?.Invoke();
         TrendValue.Bind(TextBlock.TextProperty, Localization.Loc.DisplayBinding(FormatTrend(fceYmRatio)));
-        var highlightMode = _getHighlightMode?.Invoke() ?? QuoteHighlightMode.Both;
+        var highlightMode = _getHighlightMode?.Invoke() ?? QuoteHighlightMode.ValueBackground;
         // The duration is clamped to 1 ms through 60 s. A zero, negative or huge setting cannot
         // disable or freeze the flash. The default is 1000 ms when no provider is given.
         var highlightDuration = TimeSpan.FromMilliseconds(
@@ -177,15 +177,15 @@ public partial class ClockWindow : Window {
         var palette = _flashPalette;
         // The CAC value and CAC delta share one direction, so both cells flash together. Observing
         // twice would feed the same price twice, and the second reading would see no change.
-        var cacDir = Observe(MarketPulseRole.Cac, Item(MarketPulseRole.Cac)?.DisplayPrice, now, highlightDuration);
+        var cacDir = Observe(MarketPulseRole.Cac40, Item(MarketPulseRole.Cac40)?.DisplayPrice, now, highlightDuration);
         ApplyFlash(cacDir, highlightMode, palette, CacField, CacValueBorder, CacValue);
         ApplyFlash(cacDir, highlightMode, palette, CacDeltaField, CacDeltaBorder, CacDelta);
-        var dowDir = Observe(MarketPulseRole.Dow, Item(MarketPulseRole.Dow)?.DisplayPrice, now, highlightDuration);
+        var dowDir = Observe(MarketPulseRole.DowJones, Item(MarketPulseRole.DowJones)?.DisplayPrice, now, highlightDuration);
         ApplyFlash(dowDir, highlightMode, palette, DowField, DowValueBorder, DowValue);
         ApplyFlash(dowDir, highlightMode, palette, DowDeltaField, DowDeltaBorder, DowDelta);
-        ApplyFlash(Observe(MarketPulseRole.Eurusd, Item(MarketPulseRole.Eurusd)?.DisplayPrice, now, highlightDuration),
+        ApplyFlash(Observe(MarketPulseRole.EurUsd, Item(MarketPulseRole.EurUsd)?.DisplayPrice, now, highlightDuration),
             highlightMode, palette, EurField, EurValueBorder, EurValue);
-        ApplyFlash(Observe(MarketPulseRole.OilFuture, Item(MarketPulseRole.OilFuture)?.DisplayPrice, now, highlightDuration),
+        ApplyFlash(Observe(MarketPulseRole.Oil, Item(MarketPulseRole.Oil)?.DisplayPrice, now, highlightDuration),
             highlightMode, palette, OilField, OilValueBorder, OilValue);
         ApplyFlash(Observe(MarketPulseRole.Gold, Item(MarketPulseRole.Gold)?.DisplayPrice, now, highlightDuration),
             highlightMode, palette, GoldField, GoldValueBorder, GoldValue);
@@ -248,11 +248,11 @@ public partial class ClockWindow : Window {
         var color = direction > 0 ? palette.Positive : palette.Negative;
         var muted = direction > 0 ? palette.PositiveMuted : palette.NegativeMuted;
         switch (mode) {
-        case QuoteHighlightMode.Text:
+        case QuoteHighlightMode.Foreground:
             text.Foreground = color; break;
-        case QuoteHighlightMode.Cell:
+        case QuoteHighlightMode.Background:
             field.Background = muted; break;
-        case QuoteHighlightMode.Underline:
+        case QuoteHighlightMode.Line:
             valueBorder.BorderBrush = color; valueBorder.BorderThickness = new(0, 0, 0, 2); break;
         default:
             valueBorder.Background = muted; break;

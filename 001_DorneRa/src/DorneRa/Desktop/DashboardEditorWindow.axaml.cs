@@ -38,12 +38,12 @@ public partial class DashboardEditorWindow : Window
         MetricInput.DisplayMemberBinding = new Avalonia.Data.Binding("Label");
         MetricInput.ItemsSource = new[]
         {
-            new MetricChoice(DashboardIndicatorMetricKind.Base100, "Base100 delta · pp"),
-            new MetricChoice(DashboardIndicatorMetricKind.Velocity, "Delta velocity · pp/min"),
-            new MetricChoice(DashboardIndicatorMetricKind.Range, "Delta minimum / maximum · pp"),
-            new MetricChoice(DashboardIndicatorMetricKind.RelativeStrength, "Strongest stock vs benchmark"),
-            new MetricChoice(DashboardIndicatorMetricKind.RelativeWeakness, "Weakest stock vs benchmark"),
-            new MetricChoice(DashboardIndicatorMetricKind.Coverage, "Live quote coverage · %")
+            new MetricChoice(DashboardIndicatorMetricKind.RelativeStrengthDelta, "Base100 delta · pp"),
+            new MetricChoice(DashboardIndicatorMetricKind.RelativeStrengthVelocity, "Delta velocity · pp/min"),
+            new MetricChoice(DashboardIndicatorMetricKind.RelativeStrengthHighLow, "Delta minimum / maximum · pp"),
+            new MetricChoice(DashboardIndicatorMetricKind.StrongestRelativeStrength, "Strongest stock vs benchmark"),
+            new MetricChoice(DashboardIndicatorMetricKind.WeakestRelativeStrength, "Weakest stock vs benchmark"),
+            new MetricChoice(DashboardIndicatorMetricKind.FeedHealth, "Live quote coverage · %")
         };
         AnchorInput.DisplayMemberBinding = SourceChoices.DisplayMemberBinding = BenchmarkChoices.DisplayMemberBinding = new Avalonia.Data.Binding("Label");
         AnchorInput.ItemsSource = new[]
@@ -301,10 +301,10 @@ public partial class DashboardEditorWindow : Window
     private void UpdateMetricFields()
     {
         var kind = (MetricInput.SelectedItem as MetricChoice)?.Kind;
-        SourcePanel.IsEnabled = kind is DashboardIndicatorMetricKind.Base100 or DashboardIndicatorMetricKind.Velocity or DashboardIndicatorMetricKind.Range;
+        SourcePanel.IsEnabled = kind is DashboardIndicatorMetricKind.RelativeStrengthDelta or DashboardIndicatorMetricKind.RelativeStrengthVelocity or DashboardIndicatorMetricKind.RelativeStrengthHighLow;
         // Coverage uses neither source nor benchmark. The relative metrics use the benchmark and
         // anchor but not the source. With no metric selected, everything is disabled.
-        AnchorInput.IsEnabled = BenchmarkPanel.IsEnabled = kind is not null and not DashboardIndicatorMetricKind.Coverage;
+        AnchorInput.IsEnabled = BenchmarkPanel.IsEnabled = kind is not null and not DashboardIndicatorMetricKind.FeedHealth;
     }
 
     private void Cancel(object? sender, RoutedEventArgs e)

@@ -88,7 +88,7 @@ public partial class DashboardWindow : Window
                 account = _captureAccount?.Invoke();
                 ledger = account?.Ledger ?? _service.Snapshot;
                 var input = new AccountDashboardInput(
-                    AccountDashboardSource.CurrentJournal, DateTimeOffset.UtcNow, "Live trading journal",
+                    AccountDashboardSource.LiveObservation, DateTimeOffset.UtcNow, "Live trading journal",
                     account is null ? "" : "Live portfolio journal", ledger,
                     account?.Portfolio ?? new PortfolioSnapshot(), account?.Session);
                 // The build runs on the thread pool; everything after the await resumes on the UI

@@ -166,8 +166,8 @@ public partial class DebugWindow : Window
         // Save is disabled during the await so it cannot be clicked twice. The finally turns it
         // back on even if the save throws.
         SaveDebugSettingsButton.IsEnabled = false;
-        try { await _workspace.SaveOperatorSettingsAsync(debugSettings: _settings,
-            performanceRuntimeLoggingEnabled: DebugRuntimeTraceInput.IsChecked == true);
+        try { await _workspace.SaveOperatorSettingsAsync(debug: _settings,
+            runtimeTrace: DebugRuntimeTraceInput.IsChecked == true);
             // Binds through Loc so the status text follows the current language instead of being
             // fixed at the moment of the save.
             DebugSettingsStatus.Bind(TextBlock.TextProperty, Loc.DisplayBinding(_workspace.OperatorSettingsStatus, "Shell_,Core_"));

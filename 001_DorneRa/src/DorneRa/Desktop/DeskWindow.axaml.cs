@@ -36,38 +36,7 @@ public partial class SessionDeskWindow : Window
         SchedulePresetPositionsButton.IsEnabled = ApplyPresetPositionsButton.IsEnabled;
     }
 
-    async void ApplyPresetPositions(object? sender, RoutedEventArgs e)
-    {
-        // Every guard is checked again here because the button can still fire after the selection,
-        // the confirmation or the controller has changed since the buttons were last updated.
-        if (PresetPositionsConfirmed.IsChecked != true || PresetsList.SelectedItem is not WorkspacePreset preset
-            || preset.Id != _presetPositionsId || _presetPositionsFingerprint is null || _controller.RecoverWindowPositions is null) return;
-        // Setting this flag before the await disables all three controls, so a second click cannot
-        // start a parallel apply.
-        _applyingPresetPositions = true;
-        UpdatePresetPositionsButtons();
-        var ok = await PerformAsync(async () =>
-        {
-            var current = (await _controller.LoadPresetsAsync())?.FirstOrDefault(x => x.Id == preset.Id);
-            // The preset is reloaded and its window fingerprint compared case-insensitively with
-            // the one shown during review, so positions the operator never saw are refused instead
-            // of applied.
-            if (current is null || !string.Equals(PresetWindowPositionReadout.Fingerprint(current.Layout.Window), _presetPositionsFingerprint, StringComparison.OrdinalIgnoreCase))
-                throw new InvalidOperationException(Loc.Text("Replay_The_saved_preset_changed_mdash_reopen_i_30363c1"));
-            await _controller.RecoverWindowPositions!(current);
-        });
-        if (ok && !_closed)
-        {
-            PresetPositionsConfirmed.IsChecked = false;
-            Status(Loc.Text("Replay_Window_positions_applied_from_the_selected_pre_b8612f6"));
-        }
-        else if (!_closed)
-            Status(Loc.Text("Replay_Could_not_apply_the_reviewed_window_positions_1168395"));
-        // The flag is cleared even after the window has closed, and the closed check inside
-        // UpdatePresetPositionsButtons keeps the controls disabled.
-        _applyingPresetPositions = false;
-        UpdatePresetPositionsButtons();
-    }
+    async void ApplyPresetPositions(object? sender, RoutedEventArgs e) => await PerformAsync(ApplyConfirmedPresetPositionsAsync);
 
     void ResetScheduledPositionReview()
     {
@@ -85,7 +54,7 @@ public partial class SessionDeskWindow : Window
 
     void ReviewScheduledPositions()
     {
-        bool scheduled = ActionInput.SelectedItem is ActionOption { Value: SessionTaskAction.RecoverWindowPositions };
+        bool scheduled = ActionInput.SelectedItem is ActionOption { Value: SessionTaskAction.ApplyWindowPositions };
         ScheduledPositionsInputs.IsVisible = scheduled;
         var preset = scheduled ? PresetTaskInput.SelectedItem as WorkspacePreset : null;
         string? fingerprint = preset is null ? null : PresetWindowPositionReadout.Fingerprint(preset.Layout.Window);
@@ -119,11 +88,11 @@ public partial class SessionDeskWindow : Window
     {
         // Only a position-recovery task that is still the one being edited, and that the operator
         // confirmed, is verified here. Anything else returns without checks.
-        if (rule.Action != SessionTaskAction.RecoverWindowPositions || !Equals(_editing, rule)
+        if (rule.Action != SessionTaskAction.ApplyWindowPositions || !Equals(_editing, rule)
             || ScheduledPositionsConfirmed.IsChecked != true || _controller.RecoverWindowPositions is null) return;
         if (_scheduledPositionsId != rule.PresetId || rule.WindowPositionsFingerprint is null)
             throw new InvalidOperationException(Loc.Text("Replay_The_preset_review_no_longer_matches_the_task_f96bdec"));
-        var current = (await _controller.LoadPresetsAsync())?.FirstOrDefault(x => x.Id == rule.PresetId);
+        var current = (await _controller.Store.ReadPresetsAsync(_controller.Cancellation)).FirstOrDefault(x => x.Id == rule.PresetId);
         // The edit and confirmation checks are repeated after the await, because either can change
         // while the presets load.
         if (current is null || !Equals(_editing, rule) || ScheduledPositionsConfirmed.IsChecked != true
@@ -144,7 +113,7 @@ public partial class SessionDeskWindow : Window
         Edit(new()
         {
             Name = Loc.Text("Replay_Window_positions_a3120e0") + preset.Name,
-            Action = SessionTaskAction.RecoverWindowPositions,
+            Action = SessionTaskAction.ApplyWindowPositions,
             PresetId = preset.Id,
             WindowPositionsFingerprint = _presetPositionsFingerprint,
             LocalTime = "17:40",
@@ -159,25 +128,5 @@ public partial class SessionDeskWindow : Window
         Loc.BindExpression(StatusLabel, TextBlock.TextProperty, () => Loc.Text("Replay_Draft_only_Check_the_time_days_and_positions__4c523ba"), "Replay_");
     }
 
-    async void HistoryRefresh(object? sender, EventArgs e) => await RefreshHistoryAsync();
-    void ClockTick(object? sender, EventArgs e) => RefreshDeskClock();
-
-    async void WindowLoaded(object? sender, EventArgs e)
-    {
-        RefreshDeskClock();
-        // The timers start only after the first reload, so refreshes cannot overlap the initial
-        // load.
-        await PerformAsync(ReloadAsync);
-        // The window can close during the reload. Starting the timers at that point would keep
-        // ticks running after the close.
-        if (!_closed) { _timer.Start(); _clockTimer.Start(); }
-    }
-
-    void WindowClosed(object? sender, EventArgs e)
-    {
-        // _closed is set first so that async handlers still pending can see it and skip UI updates
-        // after they resume.
-        _closed = true; _timer.Stop(); _clockTimer.Stop(); _backupWork?.Cancel(); _exportLifetime.Cancel();
-    }
     bool WeekdaySelected(int day) => _weekdays[day].IsChecked == true;
 }

@@ -32,7 +32,7 @@ public partial class SessionDeskWindow : Window
         return block;
     });
 
-    private async void BrowseBackupClicked(object? sender, RoutedEventArgs e) => await PerformAsync(BrowseBackupAsync);
+    private async void BrowseBackupClicked(object? sender, RoutedEventArgs e) => await BackupWorkAsync(SelectBackupAsync);
 
     private async Task BackupWorkAsync(Func<CancellationToken, Task> action) => await PerformAsync(async () =>
     {
@@ -70,8 +70,6 @@ public partial class SessionDeskWindow : Window
         Loc.BindExpression(StatusLabel, TextBlock.TextProperty, () => Loc.Text("Replay_Backup_verified_Review_its_contents_before_re_1e2f39c"), "Replay_");
     }
 
-    private async void RecoverClicked(object? sender, RoutedEventArgs e) => await BackupWorkAsync(RecoverBackupAsync);
-
     private async Task RecoverBackupAsync(CancellationToken token)
     {
         var backup = _backup ?? throw new InvalidOperationException(Loc.Text("Replay_Open_and_verify_a_backup_first_2c98ca9"));
@@ -89,7 +87,7 @@ public partial class SessionDeskWindow : Window
 
     private async Task InstallScheduledPositionsAsync(SessionTaskDefinition rule)
     {
-        if (rule.Action != SessionTaskAction.SetWindowPositions) return;
+        if (rule.Action != SessionTaskAction.ApplyWindowPositions) return;
         // Scheduling is refused unless the checkbox is ticked and both the preset id and the
         // fingerprint the user reviewed match the rule; a null reviewed fingerprint always fails,
         // so an unreviewed preset cannot be scheduled.

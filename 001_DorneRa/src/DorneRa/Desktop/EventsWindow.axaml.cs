@@ -117,16 +117,7 @@ Closed += (_, _) => { _timer.Stop(); if (_events is null) return;
         _events.NewsVisible = _settings.NewsVisible;
         _events.Filter(EventsSearchInput.Text);
     }
-    private async void SavePreferences(object? sender, RoutedEventArgs e)
-    {
-        // An unchecked or indeterminate box (null) counts as false.
-        _settings = new EventsWindowSettings(EventsLegendInput.IsChecked == true, EventsNewsInput.IsChecked == true, EventsScrollbarInput.IsChecked == true, EventsLogsScrollbarInput.IsChecked == true,
-            EventsSmartTabInput.IsChecked == true, EventsAutoScrollInput.IsChecked == true, EventsLogsAutoScrollInput.IsChecked == true);
-        // The workspace gets the new settings before the save is awaited, so other views see them
-        // at once even if saving fails.
-        _events!.Workspace.EventsSettings = _settings;
-        ApplySettings(); await _events.Workspace.SaveEventsSettingsAsync(CancellationToken.None);
-    }
+    private void SavePreferences(object? sender, RoutedEventArgs e) => SaveEventSettingsAsync();
     private void SearchChanged(object? sender, RoutedEventArgs e) => _events?.Filter(EventsSearchInput.Text);
     private void ClearEvents(object? sender, RoutedEventArgs e) => _events?.ClearEvents();
     private void RestoreEvents(object? sender, RoutedEventArgs e) => _events?.RestoreEvents();

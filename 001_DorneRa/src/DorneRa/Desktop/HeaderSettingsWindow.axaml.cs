@@ -77,7 +77,7 @@ public partial class HeaderSettingsWindow : Window
         _choices.AddRange(
         [
             new(MarketPulseRole.Cac40, "", "CAC 40", "CAC 40 · Market"),
-            new(MarketPulseRole.Dxy, "", "Dow Jones", "Dow Jones · Market"),
+            new(MarketPulseRole.DowJones, "", "Dow Jones", "Dow Jones · Market"),
             new(MarketPulseRole.EurUsd, "", "EUR/USD", "EUR/USD · Market"),
             new(MarketPulseRole.Oil, "", "Oil", "Oil · Market"),
             new(MarketPulseRole.Gold, "", "Gold", "Gold · Market"),

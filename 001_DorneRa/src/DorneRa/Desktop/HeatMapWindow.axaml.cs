@@ -300,7 +300,7 @@ public partial class HeatMapWindow : Window
             // keep the order of an earlier point in the replay.
             if (_replay &&
                 (frame.Source != _lastReplaySource || frame.Revision < _lastReplayRevision || Math.Abs((frame.PositionUtc - _lastReplayPosition).TotalSeconds) > 5 ||
-                 ((frame.PlaybackState is ReplayPlaybackState.Forward or ReplayPlaybackState.Rewind or ReplayPlaybackState.Fast) &&
+                 ((frame.PlaybackState is ReplayPlaybackState.Playing) &&
                   (frame.Revision != _lastReplayRevision || frame.PlaybackState != _lastReplayPlaybackState))))
             {
                 _sortContext = string.Empty;
@@ -536,6 +536,7 @@ public partial class HeatMapWindow : Window
     private sealed partial class TileView
     {
         public TileView(string key, Button button, TextBlock title, TextBlock detail, TextBlock tip) { Key = key; Button = button; Title = title; Detail = detail; Tip = tip; }
+        public Button Button { get; }
         public string Key { get; } public TextBlock Title { get; } public TextBlock Detail { get; } public TextBlock Tip { get; }
         public string? StatusClass { get; set; }
         public string? InstrumentKey { get; set; }

@@ -247,8 +247,8 @@ public partial class LegacyCurrentExportWindow : Window
         FamilyInput.IsEnabled = ready;
         // The trade-date zone applies only to Account and Trades, and the currency only to
         // Account. Other families leave these inputs disabled.
-        ZoneInput.IsEnabled = ready && Family is LegacyExchangeFamily.Account or LegacyExchangeFamily.Trades;
-        CurrencyInput.IsEnabled = ready && Family == LegacyExchangeFamily.Account;
+        ZoneInput.IsEnabled = ready && Family is LegacyExchangeFamily.Accounts or LegacyExchangeFamily.Trades;
+        CurrencyInput.IsEnabled = ready && Family == LegacyExchangeFamily.Accounts;
         CurrentExportConfirmed.IsEnabled = ready && _preview?.CanExport == true;
         // Export requires an exportable preview, no operation in progress, and a ticked
         // confirmation.

@@ -99,7 +99,7 @@ public partial class LegacyDeskPositionsWindow : Window
             // Counts cover only position rows; the third figure is the draft's Invalid count, not
             // a row filter.
             var rows = draft.Rows.Where(IsPosition).ToArray();
-            Loc.BindExpression(ScreenPositionsSummaryLabel, TextBlock.TextProperty, () => Loc.Format("Replay_0_source_coordinate_rows_1_mapped_2_preserved_c66850a", rows.Length, rows.Count(row => row.Disposition == LegacyParameterDisposition.ConvertedRead), rows.Count(row => row.Disposition == LegacyParameterDisposition.UnconvertedError), draft.Invalid), prefix: "Replay_");
+            Loc.BindExpression(ScreenPositionsSummaryLabel, TextBlock.TextProperty, () => Loc.Format("Replay_0_source_coordinate_rows_1_mapped_2_preserved_c66850a", rows.Length, rows.Count(row => row.Disposition == LegacyParameterDisposition.Mapped), rows.Count(row => row.Disposition == LegacyParameterDisposition.Preserved), draft.Invalid), prefix: "Replay_");
             Loc.BindExpression(ScreenPositionsStatusLabel, TextBlock.TextProperty, () => CanUse ? Loc.Text("Replay_Review_all_converted_positions_and_preserved__4564b07") : Loc.Text("Replay_No_complete_positions_mapped_or_errors_block__7bb5848"), prefix: "Replay_");
         }
         catch (OperationCanceledException) when (_closed) { }
@@ -111,7 +111,7 @@ public partial class LegacyDeskPositionsWindow : Window
     /// A draft is usable only if it can be created and at least one position row actually
     /// converted; preserved-only or error drafts leave the Use button disabled.
     /// </summary>
-    private bool CanUse => _draft?.CanCreate == true && _draft.Rows.Any(row => IsPosition(row) && row.Disposition == LegacyParameterDisposition.ConvertedRead);
+    private bool CanUse => _draft?.CanCreate == true && _draft.Rows.Any(row => IsPosition(row) && row.Disposition == LegacyParameterDisposition.Mapped);
     /// <summary>
     /// Use requires no preview running, a usable draft and explicit confirmation; the null check
     /// covers calls that run before the button exists.

@@ -4,6 +4,7 @@ using System.Linq;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Media;
+using Avalonia.Platform.Storage;
 using DorneRa.Desktop.Localization;
 using TALRIVO.Persistence;
 
@@ -53,45 +54,13 @@ public partial class LegacyExchangeWindow : Window
         }
     }
 
-    private void RenderRows()
+    private void Cell(int row, int column, string text, bool header = false)
     {
-        if (dataset is null) return;
-        IReadOnlyList<string> headers = dataset.VisibleHeaders;
-        int start = PageIndex * PageSize;
-        // Columns, rows and children are all cleared so each page is built from scratch, with no
-        // cells left from the last page.
-        RowsGrid.ColumnDefinitions.Clear();
-        RowsGrid.RowDefinitions.Clear();
-        RowsGrid.Children.Clear();
-        for (int c = 0; c < headers.Count; ++c) RowsGrid.ColumnDefinitions.Add(new ColumnDefinition(GridLength.Star));
-        RowsGrid.RowDefinitions.Add(new RowDefinition(GridLength.Auto));
-        for (int c = 0; c < headers.Count; ++c) Cell(0, c, headers[c], true);
-        // Negative when PageIndex points past the last row, so the loop below draws no rows; e.g.
-        // 25 rows, PageSize 10, page 3 gives min(10, -5).
-        int rows = Math.Min(PageSize, dataset.Rows.Count - start);
-        for (int r = 0; r < rows; ++r)
-        {
-            RowsGrid.RowDefinitions.Add(new RowDefinition(new GridLength(36)));
-            // A row may hold fewer cells than there are visible headers; blank or missing cells
-            // both show the no-value placeholder, so empty text never reaches the grid.
-            var row = dataset.Rows[start + r].Trim().Select(c => string.IsNullOrWhiteSpace(c) ? NoValueDisplay.Text : c).ToArray();
-            for (int c = 0; c < headers.Count; ++c) Cell(r + 1, c, c < row.Length ? row[c] : NoValueDisplay.Text);
-        }
-        // With rows present the label is one-based and capped at the total; e.g. page 2 of 25 rows
-        // at size 10 reads 21 to 25 of 25.
-        PageLabel.Text = dataset.Rows.Count == 0 ? Loc.Text("Replay_0_rows_d260cdc") : Loc.Format(
-            "Replay_Rows_0_N0_1_N0_of_2_N0_656bcf3",
-            start + 1, Math.Min(start + PageSize, dataset.Rows.Count), dataset.Rows.Count);
-        ValidatedStatus.Text = ValidatedReceipt is null ? Loc.Text("Replay_no_read_only_receipt_c510165")
-            : Loc.Format("Replay_Replay_ready_0_N0_rows_1_fe3058b", ValidatedReceipt.Rows, ValidatedReceipt.SourceEncoding);
-        void Cell(int row, int column, string text, bool header = false)
-        {
-            var cell = new TextBlock { Text = text, TextTrimming = TextTrimming.CharacterEllipsis, FontWeight = header ? FontWeight.SemiBold : FontWeight.Normal, VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center };
-            ToolTip.SetTip(cell, text);
-            // Header cells take the window background and sit above data cells, so overlapping
-            // content never shows through them.
-            var border = new Border { Child = cell, Padding = new Thickness(8), BorderThickness = new Thickness(0,0,0,.5), BorderBrush = Brushes.DimGray, Background = header ? Background : null, ZIndex = header ? 1 : 0 };
-            Grid.SetRow(border, row); Grid.SetColumn(border, column); RowsGrid.Children.Add(border);
-        }
+        var cell = new TextBlock { Text = text, TextTrimming = TextTrimming.CharacterEllipsis, FontWeight = header ? FontWeight.SemiBold : FontWeight.Normal, VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center };
+        ToolTip.SetTip(cell, text);
+        // Header cells take the window background and sit above data cells, so overlapping
+        // content never shows through them.
+        var border = new Border { Child = cell, Padding = new Thickness(8), BorderThickness = new Thickness(0,0,0,.5), BorderBrush = Brushes.DimGray, Background = header ? Background : null, ZIndex = header ? 1 : 0 };
+        Grid.SetRow(border, row); Grid.SetColumn(border, column); RowsGrid.Children.Add(border);
     }
 }

@@ -66,10 +66,10 @@ public partial class LegacyExchangeWindow : Window
             {
                 return;
             }
-            ParameterConversionCard.IsVisible = _dataset?.Format.Family == LegacyExchangeFamily.Parameter;
+            ParameterConversionCard.IsVisible = _dataset?.Format.Family == LegacyExchangeFamily.Parameters;
             // Only one preset can be made from each opened Parameter file, and only when the
             // window is idle.
-            ReviewParametersButton.IsEnabled = idle && _controller != null && _dataset?.Format.Family == LegacyExchangeFamily.Parameter && _createdPreset == null;
+            ReviewParametersButton.IsEnabled = idle && _controller != null && _dataset?.Format.Family == LegacyExchangeFamily.Parameters && _createdPreset == null;
             OpenParameterPresetButton.IsEnabled = idle && _createdPreset != null && _openPreset != null;
         }
 
@@ -77,7 +77,7 @@ public partial class LegacyExchangeWindow : Window
         {
             await Work(async token =>
             {
-                if (_controller == null || _library == null || _dataset?.Format.Family != LegacyExchangeFamily.Parameter || _createdPreset != null)
+                if (_controller == null || _library == null || _dataset?.Format.Family != LegacyExchangeFamily.Parameters || _createdPreset != null)
                 {
                     return;
                 }
@@ -104,7 +104,7 @@ public partial class LegacyExchangeWindow : Window
                 // The file is read again after the dialog because it may have changed while the
                 // user was reviewing; the preset is only built from the exact bytes that were
                 // reviewed.
-                var verified = await Task.Run(() => LegacyExchangeReader.ReadAsync(source.Path, LegacyExchangeFamily.Parameter, token), token);
+                var verified = await Task.Run(() => LegacyExchangeReader.ReadAsync(source.Path, LegacyExchangeFamily.Parameters, token), token);
                 if (verified.Sha256 != review.Sha256)
                 {
                     throw new IOException(Loc.Text("Replay_The_source_changed_after_review_Open_and_revi_d16a4f3"));

@@ -83,26 +83,26 @@ public partial class LegacyExchangeWindow : Window
         {
             // Only the card matching the open file's family is shown; with no file open every card
             // is hidden.
-            DailyConversionCard.IsVisible = _dataset?.Format.Family == LegacyExchangeFamily.DailyMarket;
+            DailyConversionCard.IsVisible = _dataset?.Format.Family == LegacyExchangeFamily.Daily;
             Localization.Loc.BindExpression(OpenDailyMarketsButton, ContentControl.ContentProperty,
                 () => _sourceCopyId is null ? Localization.Loc.Text("Replay_Save_copy_review_in_Markets_b58deff") : Localization.Loc.Text("Replay_Review_copy_in_Markets_ba9e69b"));
-            OpenDailyMarketsButton.IsEnabled = idle && _library is not null && _openDaily is not null && _dataset?.Format.Family == LegacyExchangeFamily.DailyMarket;
+            OpenDailyMarketsButton.IsEnabled = idle && _library is not null && _openDaily is not null && _dataset?.Format.Family == LegacyExchangeFamily.Daily;
         }
         if (TradesConversionCard is not null)
         {
-            TradesConversionCard.IsVisible = _dataset?.Format.Family == LegacyExchangeFamily.TradesHistory;
+            TradesConversionCard.IsVisible = _dataset?.Format.Family == LegacyExchangeFamily.Trades;
             Localization.Loc.BindExpression(OpenTradesHistoryButton, ContentControl.ContentProperty,
                 () => _sourceCopyId is null ? Localization.Loc.Text("Replay_Save_copy_review_in_Trading_677fdb8") : Localization.Loc.Text("Replay_Review_copy_in_Trading_991f32c"));
             OpenTradesHistoryButton.IsEnabled = idle && _library is not null && _openTrades is not null
-                && _dataset?.Format.Family == LegacyExchangeFamily.TradesHistory;
+                && _dataset?.Format.Family == LegacyExchangeFamily.Trades;
         }
         if (AccountsConversionCard is not null)
         {
-            AccountsConversionCard.IsVisible = _dataset?.Format.Family == LegacyExchangeFamily.AccountReview;
+            AccountsConversionCard.IsVisible = _dataset?.Format.Family == LegacyExchangeFamily.Accounts;
             Localization.Loc.BindExpression(OpenAccountsHistoryButton, ContentControl.ContentProperty,
                 () => _sourceCopyId is null ? Localization.Loc.Text("Replay_Save_copy_review_in_Accounts_4ded4cd") : Localization.Loc.Text("Replay_Review_copy_in_Accounts_a3845f6"));
             OpenAccountsHistoryButton.IsEnabled = idle && _library is not null && _openAccounts is not null
-                && _dataset?.Format.Family == LegacyExchangeFamily.AccountReview;
+                && _dataset?.Format.Family == LegacyExchangeFamily.Accounts;
         }
         FamilySelector.IsEnabled = OpenLegacyButton.IsEnabled = idle;
         RefreshLibraryButton.IsEnabled = idle && _library is not null;
@@ -189,7 +189,7 @@ public partial class LegacyExchangeWindow : Window
             return;
         var dialog = new LegacyFutureContractsWindow(initialReview.FutureRequests, _futureChoices,
             _controller is null ? null : _controller.FindFutureContractsAsync,
-            dtn, token);
+            BrokerReady, token);
         var confirmed = await dialog.ShowDialog<bool>(this);
         if (!confirmed) return;
         // The dialog can be confirmed after the operation was cancelled; checking here keeps

@@ -233,7 +233,7 @@ public partial class LegacyFutureContractsWindow : Window
     }
 
     private static string Describe(TALRIVO.Persistence.LegacyFutureContractChoice choice)
-        => Desktop.ViewModels.StrategyContractSelection.Describe(choice.Instrument) + " · " + choice.Instrument.Exchange + (choice.Method == TALRIVO.Persistence.LegacyFutureChoiceMethod.PreparedExpiry ? Loc.Text("Replay_lookup_awaiting_IB_identity_18688a9") : Loc.Text("Replay_identified_IB_contract_7cbf301"));
+        => Desktop.ViewModels.StrategyContractSelection.Describe(choice.Instrument) + " · " + choice.Instrument.Exchange + (choice.Method == TALRIVO.Persistence.LegacyFutureChoiceMethod.ExactExpiry ? Loc.Text("Replay_lookup_awaiting_IB_identity_18688a9") : Loc.Text("Replay_identified_IB_contract_7cbf301"));
 
     private void ClearChoice(object? sender, RoutedEventArgs e)
     {

@@ -124,7 +124,7 @@ public partial class LegacyTradePositionsWindow : Window
             // The summary counts every position row in the draft, not just the current page.
             var rows = draft.Rows.Where(IsPosition).ToArray();
             Loc.BindExpression(ScreenPositionsSummaryLabel, TextBlock.TextProperty,
-                () => Loc.Format("Replay_0_source_coordinate_rows_1_mapped_2_preserved_c66850a", rows.Length, rows.Count(row => row.Disposition == LegacyParameterDisposition.Create), rows.Count(row => row.Disposition == LegacyParameterDisposition.Preserve), draft.Invalid), "Replay_");
+                () => Loc.Format("Replay_0_source_coordinate_rows_1_mapped_2_preserved_c66850a", rows.Length, rows.Count(row => row.Disposition == LegacyParameterDisposition.Mapped), rows.Count(row => row.Disposition == LegacyParameterDisposition.Preserved), draft.Invalid), "Replay_");
             Loc.BindExpression(ScreenPositionsStatusLabel, TextBlock.TextProperty,
                 () => CanUse ? Loc.Text("Replay_Review_all_converted_positions_and_preserved__4564b07") : Loc.Text("Replay_No_complete_positions_mapped_or_errors_block__7bb5848"), "Replay_");
         }
@@ -152,7 +152,7 @@ public partial class LegacyTradePositionsWindow : Window
     /// Use needs a draft the review allows to be created and at least one position row marked
     /// Create; preserved rows alone are not enough.
     /// </summary>
-    private bool CanUse => _draft?.CanCreate == true && _draft.Rows.Any(row => IsPosition(row) && row.Disposition == LegacyParameterDisposition.Create);
+    private bool CanUse => _draft?.CanCreate == true && _draft.Rows.Any(row => IsPosition(row) && row.Disposition == LegacyParameterDisposition.Mapped);
 
     private void UpdateUse()
     {

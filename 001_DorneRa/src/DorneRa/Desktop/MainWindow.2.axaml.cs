@@ -410,8 +410,8 @@ public partial class MainWindow : Window
         if (DataContext is not MainWindowViewModel workspace) return;
         foreach (var (key, registered) in _deskWindows)
         {
-            registered.placement.Observe(Geometry(registered.window), registered.window.WindowState);
-            workspace.UpdateDeskWindowLayout(key, registered.placement.Capture(registered.window.IsVisible));
+            registered.Placement.Observe(Geometry(registered.Window), registered.Window.WindowState);
+            workspace.UpdateDeskWindowLayout(key, registered.Placement.Capture(registered.Window.IsVisible));
         }
     }
 

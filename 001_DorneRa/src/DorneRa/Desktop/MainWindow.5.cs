@@ -216,7 +216,7 @@ public partial class MainWindow : Window
                 Mark("save workspace", saved ? "completed" : "failed");
                 try
                 {
-                    await ShowShutdownStepAsync(2, viewModelForPersistence.ClockSession.State != BrokerConnectionState.Disabled ? "Shell_ClosingCaptureTwsDetail" : null);
+                    await ShowShutdownStepAsync(2, viewModelForPersistence.ClockSession.State != BrokerConnectionState.Disconnected ? "Shell_ClosingCaptureTwsDetail" : null);
                     // The disposal task is cached so a repeated close awaits the same disposal
                     // instead of disposing twice.
                     Task workspaceShutdown = _workspaceShutdownTask ??= viewModelForPersistence.DisposeAsync().AsTask();

@@ -85,13 +85,13 @@ public partial class MainWindow : Window
                 Spacing = 6,
             };
 
-            var icon = new Path();
+            var icon = new Avalonia.Controls.Shapes.Path();
             panel.Children.Add(icon);
             icon.Width = 12;
             icon.Height = 12;
             // Uniform stretch scales any path geometry to fit the 12 by 12 box without distortion.
             icon.Stretch = Stretch.Uniform;
-            icon.Bind(Path.DataProperty, new ReflectionBinding("Icon"));
+            icon.Bind(Avalonia.Controls.Shapes.Path.DataProperty, new ReflectionBinding("Icon"));
             icon.StrokeThickness = 1.2;
             // A dynamic resource lets the stroke follow theme changes at runtime instead of
             // keeping the brush found at build time.

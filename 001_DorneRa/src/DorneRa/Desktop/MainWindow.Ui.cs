@@ -631,18 +631,7 @@ public partial class MainWindow
         _chartDocumentLoaded = true;
         // Send the translated text catalog before the first execution batch.
         ChartTrace($"Chart navigation completed for v{_chartDocumentVersion}.");
-        await SendChartMessageAsync(new ChartBridgeMessage(
-            Type: "setLabels",
-            Bars: null,
-            UpdateBar: null,
-            Drawing: null,
-            Execution: null,
-            Revision: 0,
-            Reason: "",
-            Labels: ChartEngineDocumentBuilder.Labels(),
-            LightweightCanvasLanguage: Localization.LocalizationService.Current.ResolvedLanguage,
-            BarIntervalSeconds: null,
-            ClearExecution: false));
+        await SendChartMessageAsync(new ChartBridgeMessage("setLabels", null, null, null, null, 0L, "", ChartEngineDocumentBuilder.Labels(), Localization.LocalizationService.Current.ResolvedLanguage, null, false));
         await PushCurrentChartStateAsync();
         // The retry is tied to this document version, so a retry scheduled for an older page
         // cannot act on a newer one.

@@ -148,7 +148,7 @@ public partial class MainWindow : Window
                 if (applied.X is { } applyX && applied.Y is { } applyY)
                     appliedHeatMap.Position = new PixelPoint(applyX, applyY);
                 if (_deskWindows.TryGetValue("HeatMap", out var state))
-                    state.State.Restore(Geometry(appliedHeatMap));
+                    state.Placement.Restore(Geometry(appliedHeatMap));
             }
             foreach (var restored in floatingRecoveryPositions)
             {
@@ -171,7 +171,7 @@ public partial class MainWindow : Window
                     // the fitted local copy. The indexer expects every recovered key to be
                     // present.
                     var layoutRecord = vm.SavedDeskWindows[key];
-                    target.State.Restore(layoutRecord);
+                    target.Placement.Restore(layoutRecord);
                     ApplyPlacement(target.Window, new()
                     {
                         Width = layoutRecord.Width, Height = layoutRecord.Height, X = layoutRecord.X,

@@ -19,6 +19,7 @@ using TALRIVO.Application.Updates;
 using DorneRa.Desktop.Localization;
 using DorneRa.Desktop.ViewModels;
 using DorneRa.Desktop.Updates;
+using DorneRa.Desktop.Controls;
 using TALRIVO.Domain;
 using TALRIVO.Commercial;
 using TALRIVO.Persistence;
@@ -61,8 +62,9 @@ public partial class MainWindow : Window
         // keep a dead window from receiving language changes.
         Closed += (_, _) => LocalizationService.Current.LanguageChanged -= OnUiLanguageChanged;
         Opened += OnOpened;
-        // With Manual closing behaviour, Closing alone decides whether the window closes.
-        ClosingBehavior = WindowClosingBehavior.Manual;
+        // Closing this window does not close its owned windows first: the shutdown in Closing
+        // closes them itself.
+        ClosingBehavior = WindowClosingBehavior.OwnerWindowOnly;
         Closing += MainWindow_Closing;
         UpdateVersionText.Text = BuildIdentity.Version;
     }
@@ -226,7 +228,7 @@ public partial class MainWindow : Window
         var window = _clockWindow;
         // Layout is captured in Closing while the window still has its bounds, then saved in
         // Closed. In Closed the window is already gone and its geometry can no longer be read.
-        FloatingWindowLayoutDocument? closingLayout = null;
+        FloatingClockLayoutDocument? closingLayout = null;
         window.Closing += (_, _) => closingLayout = window.CaptureLayout(viewModel.FloatingClockLayout);
         // Every move or resize saves the clock layout. The save is tracked so shutdown can wait
         // for pending writes.
@@ -236,7 +238,7 @@ public partial class MainWindow : Window
             // restored or final layout is not overwritten by interim geometry.
             if (!FloatingPositionsFrozen)
             {
-                _ = TrackFloatingWindowTaskAsync(viewModel.SaveClockLayoutAsync(window.CaptureLayout(viewModel.FloatingClockLayout)));
+                _ = TrackFloatingWindowTaskAsync(viewModel.SaveFloatingClockLayoutAsync(window.CaptureLayout(viewModel.FloatingClockLayout)));
             }
         };
         window.Closed += (_, _) =>
@@ -248,7 +250,7 @@ public partial class MainWindow : Window
             // closingLayout is null if Closing never ran, and then nothing is saved.
             if (!FloatingPositionsFrozen && layout is not null)
             {
-                _ = TrackFloatingWindowTaskAsync(viewModel.SaveClockLayoutAsync(layout));
+                _ = TrackFloatingWindowTaskAsync(viewModel.SaveFloatingClockLayoutAsync(layout));
             }
         };
         window.Show(this);
@@ -277,13 +279,13 @@ public partial class MainWindow : Window
         _weekViewWindow.ApplyLayout(viewModel.FloatingWeekViewLayout);
 
         var window = _weekViewWindow;
-        FloatingWindowLayoutDocument? closingLayout = null;
+        FloatingWeekViewLayoutDocument? closingLayout = null;
         window.Closing += (_, _) => closingLayout = window.CaptureLayout(viewModel.FloatingWeekViewLayout);
         window.LayoutChanged += (_, _) =>
         {
             if (!FloatingPositionsFrozen)
             {
-                _ = TrackFloatingWindowTaskAsync(viewModel.SaveWeekViewLayoutAsync(window.CaptureLayout(viewModel.FloatingWeekViewLayout)));
+                _ = TrackFloatingWindowTaskAsync(viewModel.SaveFloatingWeekViewLayoutAsync(window.CaptureLayout(viewModel.FloatingWeekViewLayout)));
             }
         };
         window.Closed += (_, _) =>
@@ -292,7 +294,7 @@ public partial class MainWindow : Window
             var layout = closingLayout;
             if (!FloatingPositionsFrozen && layout is not null)
             {
-                _ = TrackFloatingWindowTaskAsync(viewModel.SaveWeekViewLayoutAsync(layout));
+                _ = TrackFloatingWindowTaskAsync(viewModel.SaveFloatingWeekViewLayoutAsync(layout));
             }
         };
         window.Show(this);
@@ -346,7 +348,7 @@ public partial class MainWindow : Window
         {
             if (!FloatingPositionsFrozen)
             {
-                _ = TrackTradeWindowTaskAsync(viewModel.SaveTradeLayoutAsync(window.InstrumentKey, window.CaptureLayout(viewModel.FloatingTradeLayout)));
+                _ = TrackTradeWindowTaskAsync(viewModel.SaveFloatingTradeLayoutAsync(window.CaptureLayout(viewModel.FloatingTradeLayout, key)));
             }
         };
         // Bounds changes are also saved, covering resizes that LayoutChanged may not report. The
@@ -355,7 +357,7 @@ public partial class MainWindow : Window
         {
             if (propertyChanged.Property == Window.BoundsProperty && !FloatingPositionsFrozen)
             {
-                _ = TrackTradeWindowTaskAsync(viewModel.SaveTradeLayoutAsync(window.InstrumentKey, window.CaptureLayout(viewModel.FloatingTradeLayout)));
+                _ = TrackTradeWindowTaskAsync(viewModel.SaveFloatingTradeLayoutAsync(window.CaptureLayout(viewModel.FloatingTradeLayout, key)));
             }
         };
         // Removing the entry on close lets the next open for this instrument create a new window.
@@ -570,7 +572,7 @@ public partial class MainWindow : Window
         _sessionDesk = controller;
         // Recovery of backup window positions is routed back here, so this window controls the
         // frozen state during restore.
-        controller.RecoverWindowPositions = RecoverBackupWindowPositionsAsync;
+        controller.RecoverWindowPositions = RestoreBackupPositionsAsync;
         // A backup first captures the tool pane height and desk window layouts, then persists
         // window state, so the backup holds the current geometry.
         controller.PrepareWorkspaceBackup = async () =>
@@ -642,7 +644,7 @@ public partial class MainWindow : Window
             _heatMapWindow.ApplyLayout(viewModel.HeatMapLayout);
         }
         var window = _heatMapWindow;
-        FloatingWindowLayoutDocument? closingLayout = null;
+        HeatMapLayoutDocument? closingLayout = null;
         window.Closing += (_, _) => closingLayout = window.CaptureLayout(ViewModel.HeatMapLayout);
         window.LayoutChanged += (_, _) =>
         {

@@ -205,7 +205,7 @@ public partial class MainWindow : Window
 
     private FloatingWindowPosition UpdateDeskWindowPosition(FloatingWindowPosition position)
     {
-        var target = position.Window switch
+        Window? target = position.Window switch
         {
             "Clock" => _clockWindow,
             "Dashboard" => _dashboardWindow,

@@ -22,7 +22,7 @@ public partial class MarketsWindow : Window
     private readonly ObservableCollection<CompactMarketRow> _compactRows = new();
     private Dictionary<string,DeskPriceFormat> _compactPriceFormats = new(StringComparer.Ordinal);
     private TALRIVO.Application.Services.LegacyMarketsTapeSnapshot? _compactSnapshot;
-    private LegacyMarketsPage _page = LegacyMarketsPage.FutureMarket;
+    private LegacyMarketsPage _page = LegacyMarketsPage.Futures;
     private bool _detailed;
     private MarketsLayoutDocument _columns = new();
     private double _compactWidth = 580;
@@ -242,9 +242,9 @@ public partial class MarketsWindow : Window
         ApplyColumns();
         _page = layout.Page switch
         {
-            "FR" => LegacyMarketsPage.ForeignMarket,
-            "US" => LegacyMarketsPage.AmericanMarket,
-            _ => LegacyMarketsPage.FutureMarket
+            "FR" => LegacyMarketsPage.France,
+            "US" => LegacyMarketsPage.UnitedStates,
+            _ => LegacyMarketsPage.Futures
         };
         PageButton.Content = layout.Page is "FR" or "US" ? layout.Page : "FUT";
         // Stored sizes are clamped to the same minimums the compact mode enforces, with an upper
@@ -280,8 +280,8 @@ public partial class MarketsWindow : Window
             Y = WindowState == WindowState.Normal ? Position.Y : previous.Y,
             Page = _page switch
             {
-                LegacyMarketsPage.ForeignMarket => "FR",
-                LegacyMarketsPage.AmericanMarket => "US",
+                LegacyMarketsPage.France => "FR",
+                LegacyMarketsPage.UnitedStates => "US",
                 _ => "FUT"
             }
         };
@@ -292,8 +292,8 @@ public partial class MarketsWindow : Window
     /// </summary>
     public void ApplyDisplayPage(string page)
     {
-        _page = page == "US" ? LegacyMarketsPage.AmericanMarket :
-            LegacyMarketsPage.ForeignMarket;
+        _page = page == "US" ? LegacyMarketsPage.UnitedStates :
+            LegacyMarketsPage.France;
         PageButton.Content = page;
         _compactSnapshot = null;
         _refresh?.Invoke();
@@ -432,8 +432,8 @@ public partial class MarketsWindow : Window
         _compactSnapshot = null;
         PageButton.Content = _page switch
         {
-            LegacyMarketsPage.ForeignMarket => "FR",
-            LegacyMarketsPage.AmericanMarket => "US",
+            LegacyMarketsPage.France => "FR",
+            LegacyMarketsPage.UnitedStates => "US",
             _ => "FUT"
         };
         _refresh?.Invoke();

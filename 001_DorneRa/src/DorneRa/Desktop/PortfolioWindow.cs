@@ -73,7 +73,7 @@ public partial class PortfolioWindow : Window
         PortfolioSnapshot snapshot=_service.Snapshot;
         // History needs a chosen account whose state is known. These are the same conditions that
         // enable the equity history button.
-        if(snapshot.Account.Length==0||snapshot.State==PortfolioState.Unknown)throw new InvalidOperationException(Loc.Text("Trade_CS_Select_a_valid_recorded_account_first_bbcad6"));
+        if(snapshot.Account.Length==0||snapshot.State==PortfolioState.Empty)throw new InvalidOperationException(Loc.Text("Trade_CS_Select_a_valid_recorded_account_first_bbcad6"));
         ReplayArchiveDescriptor archive=await source.CaptureArchiveAsync(_lifetime.Token);
         // A history without a recording identity cannot be tied to its source, so opening it is
         // refused.
@@ -114,7 +114,7 @@ public partial class PortfolioWindow : Window
             // The window can close while the journal read is awaiting, so _ready is checked again
             // before any control is touched.
             IReadOnlyList<PortfolioJournalEntry>journal=await _service.Store.ReadJournalAsync(snapshot.Account,500,_lifetime.Token);if(!_ready)return;Details.Render(snapshot,_workspace?.GetRuntimeSnapshot()??Array.Empty<InstrumentRuntimeState>(),DateTimeOffset.UtcNow,journal);
-            Details.EnableEquityHistory(_service.Store is IPortfolioArchiveSource&&snapshot.Account.Length>0&&snapshot.State!=PortfolioState.Unknown);
+            Details.EnableEquityHistory(_service.Store is IPortfolioArchiveSource&&snapshot.Account.Length>0&&snapshot.State!=PortfolioState.Empty);
         }
         catch(OperationCanceledException){}
         catch(Exception exception){StatusLabel.Text=exception.Message;}
@@ -142,7 +142,7 @@ public partial class PortfolioWindow : Window
         // Live quotes are used only when the snapshot is Available. Any other state values
         // positions without market data, so stale quotes are never mixed into an unreliable
         // snapshot.
-        IReadOnlyList<InstrumentRuntimeState>market=snapshot.State==PortfolioState.Available?_workspace?.GetRuntimeSnapshot()??Array.Empty<InstrumentRuntimeState>():Array.Empty<InstrumentRuntimeState>();
+        IReadOnlyList<InstrumentRuntimeState>market=snapshot.State==PortfolioState.Ready?_workspace?.GetRuntimeSnapshot()??Array.Empty<InstrumentRuntimeState>():Array.Empty<InstrumentRuntimeState>();
         PositionEstimate[]estimates=snapshot.Positions.Select(position=>PortfolioProjection.Estimate(position,market,markedAt)).ToArray();
         return JsonSerializer.SerializeToUtf8Bytes(new
         {
@@ -165,7 +165,7 @@ public partial class PortfolioWindow : Window
         =>SnapshotFileExport.PublishAsync(path,".json",
             async(output,cancellation)=>await output.WriteAsync(json,cancellation).AsTask(),
             _service?.Store is SqlitePortfolioStore store?[store.FilePath]:Array.Empty<string>(),
-            cancellationToken:token);
+            token:token);
     /// <summary>
     /// Only one user action runs at a time, and later clicks are dropped while one is busy. A
     /// successful action is followed by a render so the view shows its result. Cancellation from

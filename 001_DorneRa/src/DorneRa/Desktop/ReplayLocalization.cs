@@ -117,9 +117,9 @@ internal static class ReplayLocalization
         }
 
         var complete = report.Instruments.Count(item => item.Status == ReplayCoverageStatus.Complete);
-        var duplicate = report.Instruments.Count(item => item.Status == ReplayCoverageStatus.DuplicateOnly);
-        var partial = report.Instruments.Count(item => item.Status == ReplayCoverageStatus.Partial);
-        var anomalous = report.Instruments.Count(item => item.Status == ReplayCoverageStatus.Anomalous);
+        var duplicate = report.Instruments.Count(item => item.Status == ReplayCoverageStatus.CompleteWithDuplicates);
+        var partial = report.Instruments.Count(item => item.Status == ReplayCoverageStatus.Incomplete);
+        var anomalous = report.Instruments.Count(item => item.Status == ReplayCoverageStatus.Invalid);
         var unknown = report.Instruments.Count(item => item.Status == ReplayCoverageStatus.Unknown);
         // Worst status wins: anomalies, then partial or unknown, then duplicate-only, otherwise
         // complete.

@@ -47,16 +47,16 @@ public partial class ReplayWindow : Window {
         RefreshBacktestReadiness();
         var saveBacktest = SaveBacktestButton;
         var exportBacktest = ExportBacktestButton;
-        // Saving and exporting need a completed study, paused playback and no busy operation, so a
+        // Saving and exporting need a completed study, finished playback and no busy operation, so a
         // result still being written is never saved.
         var backtestCompleted = !_busy && _backtest is not null &&
-            snapshot.State == ReplayPlaybackState.Paused && _backtest.Display.Study.Phase == BacktestStudyPhase.Completed;
+            snapshot.State == ReplayPlaybackState.Completed && _backtest.Display.Study.Phase == BacktestStudyPhase.Completed;
         saveBacktest.IsEnabled = backtestCompleted;
         exportBacktest.IsEnabled = backtestCompleted;
         ReusableSettingsPanel.IsEnabled = !_busy;
         CopyRecordingsButton.IsEnabled = !_busy && _session.Archive is not null;
         PositionLabel.BindExpression(TextBlock.TextProperty,
-            () => $"{snapshot.EventsProcessed:n0} / {snapshot.TotalEvents:n0}  ·  {snapshot.PositionUtc:O}",
+            () => $"{snapshot.EventsProcessed:n0} / {_session.Archive?.EventCount:n0}  ·  {snapshot.PositionUtc:O}",
             "Replay_");
         if (!_busy && _session.LastError is { } failure)
             ReplayLocalization.BindText(StatusLabel, TextBlock.TextProperty,
@@ -85,22 +85,24 @@ public partial class ReplayWindow : Window {
                 state.Instrument.LocalSymbol == instrument.LocalSymbol) is { } state) {
                 var (priceFormat, _) = DeskPriceFormat.Resolve(state);
                 PriceChart.PriceFormat = priceFormat;
-                QuoteLabel.BindExpression(TextBlock.TextProperty, () => state.LastQuote is { } quote
-                    ? $"{QuoteText(quote.Bid)} × {QuoteText(quote.Ask)}  ·  {QuoteText(quote.Last)}"
-                    : Loc.Text("Replay_No_data_at_this_position_d8cbdf4"),
+                QuoteLabel.BindExpression(TextBlock.TextProperty, () => state.Quote is not { } quote
+                    ? Loc.Format("Replay_0_no_quote_at_this_position_f54d142", instrument.DisplaySymbol)
+                    : Loc.Format("Replay_0_1_N4_2_Bid_3_N4_Ask_4_N4_Trend_5_de90862", instrument.DisplaySymbol,
+                        QuoteText(quote.Last), instrument.Currency, QuoteText(quote.Bid), QuoteText(quote.Ask),
+                        state.Indicators.MainTrend is { } trend ? trend.ToString("N4") + "%" : "—"),
                     "Replay_");
                 // Bars are sorted by timestamp before charting, so the order the snapshot stores
                 // them in does not affect the chart.
                 PriceChart.Buckets = state.Bars.OrderBy(bar => bar.TimestampUtc).Select(bar =>
                     new MiniPriceChartBucket(bar.TimestampUtc, bar.Open, bar.High, bar.Low, bar.Close, bar.Volume, "5s"))
                     .ToArray();
-                TapeLabel.BindExpression(TextBlock.TextProperty, () => state.LastTrade is { } tick
-                    ? $"{tick.TimestampUtc:O}  ·  {(tick.Side == MarketSide.Bid ? Loc.Text("EnumReplayMarketSide_Sell_e6dc1e7") : tick.Side == MarketSide.Ask ? Loc.Text("EnumReplayMarketSide_Buy_eb80024") : Loc.Text("EnumReplayMarketSide_Market_adc7b18"))}  ·  {QuoteText(tick.Price)}  ×  {Loc.Text("Replay_Qty_")}{tick.Size:f0}"
-                    : Loc.Text("Replay_No_trade_tick_in_the_five_second_previous_w_a2e1770"), "Replay_");
-                DepthLabel.BindExpression(TextBlock.TextProperty,
-                    () => state.LastMarketDepth is { } depth
-                    ? $"{depth.TimestampUtc:O}  ·  {(depth.IsAggregatedBook ? Loc.Text("Replay_Aggregated_price_bucket_depth_17f88df") : Loc.Text("Replay_Market_maker_level_2_depth_e6c274c"))}  ·  {depth.Operation}  ·  {Loc.Text("Replay_Position_")}{depth.Position}  ·  {Loc.Text("Replay_Bid_")}{QuoteText(depth.Bid)}  {Loc.Text("Replay_x_")}{depth.BidSize:f0}  ·  {Loc.Text("Replay_Ask_")}{QuoteText(depth.Ask)}  {Loc.Text("Replay_x_")}{depth.AskSize:f0}"
-                    : Loc.Text("Replay_No_depth_change_at_this_position_5773ee9"),
+                TapeLabel.BindExpression(TextBlock.TextProperty, () => Loc.Text("Replay_RECORDED_TRADES_b74b986") +
+                    string.Join("\n", state.Tape.Take(AnnotationPageSize).Select(trade =>
+                        $"{trade.TimestampUtc:HH:mm:ss}  {QuoteText(trade.Price),12} × {trade.Size:N0}")), "Replay_");
+                // A state with no depth book renders just the header.
+                DepthLabel.BindExpression(TextBlock.TextProperty, () => Loc.Text("Replay_RECORDED_DEPTH_d754eed") +
+                    string.Join("\n", (state.MarketDepth?.Levels ?? Array.Empty<MarketDepthLevel>()).Select(level =>
+                        $"{level.BidSize,8:N0}  {QuoteText(level.BidPrice),12} | {QuoteText(level.AskPrice),12}  {level.AskSize,8:N0}")),
                     "Replay_");
             } else {
                 QuoteLabel.BindExpression(TextBlock.TextProperty, () => Loc.Text("Replay_No_data_at_this_position_d8cbdf4"), "Replay_");
@@ -116,14 +118,27 @@ public partial class ReplayWindow : Window {
         RefreshAutoSimulation(result, snapshot);
         RenderExecutionAnnotations(snapshot);
         if (result is not null) {
-            StudyProgressLabel.BindExpression(TextBlock.TextProperty, () => result.Study.Phase switch {
-                BacktestStudyPhase.Completed => Loc.Format("Replay_Completed_0_coverage_1_1d674a8", result.Coverage.Label),
-                BacktestStudyPhase.Failed => Loc.Text("Replay_Failed_No_source_recording_was_published_800473c"),
-                _ => Loc.Format("Replay_Running_0_of_1_scopes_8893f2f",
-                    result.Study.Analyses.Count(static item => item.Phase != BacktestStudyPhase.Pending),
-                    result.Study.Analyses.Count),
-            }, "Replay_");
-            CoverageLabel.BindExpression(TextBlock.TextProperty, () => result.Coverage.Label, "Replay_");
+            // The results are valued at the last included study event, which can be behind the
+            // replay position while the run is still computing.
+            StudyProgressLabel.BindExpression(TextBlock.TextProperty, () =>
+                Loc.Format("Replay_Computation_through_recorded_event_0_N0_1_Stu_3b8633c", result.ComputedThroughSequence,
+                    Words(result.Study.Phase), FormatBoundaryTime(result.Configuration.StudyStartUtc), FormatBoundaryTime(result.Configuration.StudyEndUtc)) +
+                Loc.Format("Replay_0_N0_warmup_events_1_N0_FTF_blocks_consumed_b_b53ed45", result.Study.WarmupEvents,
+                    result.Study.WarmupBlocksConsumed, result.Study.StudyEvents) +
+                (result.Study.LastStudyEventUtc is { } studyTime
+                    ? Loc.Format("Replay_Last_included_event_0_yyyy_MM_dd_HH_mm_ss_UTC_3454e88", studyTime)
+                    : Loc.Text("Replay_No_study_observations_yet_capital_shown_below_9a4cd29")) +
+                Loc.Format("Replay_Signal_model_0_Execution_model_1_6666f57", result.SignalRuleVersion, result.ExecutionModelVersion), "Replay_");
+            // Coverage rows are capped at AutoDecisionPageSize; the export holds all of them.
+            CoverageLabel.BindExpression(TextBlock.TextProperty, () =>
+                string.Join("\n", BacktestStudyPeriod.CoverageWarnings(_session.Archive,
+                    result.Configuration.StudyStartUtc, result.Configuration.StudyEndUtc).Select(ReplayLocalization.Text)) +
+                Loc.Text("Replay_Counts_include_recorded_context_and_correctio_5c15101") +
+                string.Join("\n", result.Coverage.Take(AutoDecisionPageSize).Select(row =>
+                    Loc.Format("Replay_0_1_warmup_2_N0_study_3_N0_recorded_context_4_da0eed7", row.InstrumentKey, Words(row.Kind),
+                        row.WarmupRecords, row.StudyRecords, row.ContextRecords, row.FutureDatedRecords, row.MaximumStudyReceiptGap.TotalSeconds))) +
+                (result.CoverageCount > AutoDecisionPageSize
+                    ? Loc.Format("Replay_Showing_60_of_0_N0_streams_export_includes_al_3b2ee68", result.CoverageCount) : ""), "Replay_");
             // The summary expander collapses only when the strategy changes, so a user-expanded
             // summary stays open across refreshes of the same strategy.
             if (_resultSummaryStrategy != result.Configuration.Strategy) {
@@ -135,53 +150,105 @@ public partial class ReplayWindow : Window {
             var simulation = result.Configuration.Strategy is not BacktestStrategy.AutoSimulate;
             BacktestSummaryExpander.IsVisible = BacktestMetricsLabel.IsVisible = simulation;
             ResultLabel.IsVisible = !simulation;
-            BacktestMetricsLabel.BindExpression(TextBlock.TextProperty, () => result.Metrics.Label, "Replay_");
-            BacktestResultSourceLabel.BindExpression(TextBlock.TextProperty, () => result.MetricsSourceRecordingId switch {
-                "" => Loc.Text("Replay_Metrics_calculated_from_the_simulation_ledger_b56addc"),
-                var value => Loc.Format("Replay_Metrics_calculated_from_0_work_in_progress_db5ecac", value),
-            }, "Replay_");
-            ResultLabel.BindExpression(TextBlock.TextProperty, () => result.Study.CreatedStrategies.Count == 0
-                ? Loc.Text("Replay_This_scope_permitted_no_executable_new_instrument__9e37cae")
-                : Loc.Format("Replay_Created_0_strategy_s_and_skipped_1_instrument_s_b1cf0b8",
-                    result.Study.CreatedStrategies.Count, result.Study.Diagnostics.Count), "Replay_");
-            FillsLabel.BindExpression(TextBlock.TextProperty, () => string.Join('\n', result.Fills.Take(80).Select(fill =>
-                $"{fill.TimestampUtc:O}  {fill.Instrument.Symbol}  {(fill.Side == TradingOrderSide.Buy ? Loc.Text("EnumReplayOrderSide_Buy_12161ff") : Loc.Text("EnumReplayOrderSide_Sell_40e8ddc"))} {fill.Quantity:f0} @ {QuoteText(fill.Price)}  {fill.Reason}  n{fill.Sequence}  {fill.SourceStrategyId}")),
+            BacktestMetricsLabel.BindExpression(TextBlock.TextProperty, () =>
+                Loc.Format("Replay_Equity_0_1_2_fills_3_closed_trades_d568b7f", Money(result.Equity),
+                    result.Configuration.AccountCurrency, result.FillCount, result.ClosedTradeCount) +
+                (result.MaximumDrawdown is null ? Loc.Text("Replay_Drawdown_unavailable_inspect_the_valuation_su_0ddf3eb") : ""), "Replay_");
+            BacktestResultSourceLabel.BindExpression(TextBlock.TextProperty, () =>
+                Loc.Format("Replay_Computed_0_1_2_3_Results_keep_the_run_setting_ba2b91d", Words(result.Configuration.Strategy),
+                    result.Configuration.AutoTradeAdmission is { } admission ? Words(admission) : Loc.Text("Replay_historical_admission_8f1727d"),
+                    result.Configuration.InitialCash, result.Configuration.AccountCurrency), "Replay_");
+            ResultLabel.BindExpression(TextBlock.TextProperty, () =>
+                Loc.Format("Replay_Equity_0_1_Translated_net_realized_2_Unrealiz_3777202", Money(result.Equity),
+                    result.Configuration.AccountCurrency, Money(result.RealizedNet), Money(result.Unrealized),
+                    Money(result.MaximumDrawdown), result.OpenQuantity, result.FillCount, result.ClosedTradeCount,
+                    FormatFees(result.FeesByCurrency), ReplayLocalization.Text(result.Status)) +
+                (result.MaximumDrawdown is null
+                    ? Loc.Format("Replay_Valuation_gaps_drawdown_from_available_sample_6dd4048", result.ObservedMaximumDrawdown) : ""), "Replay_");
+            // The newest fills come first.
+            FillsLabel.BindExpression(TextBlock.TextProperty, () => string.Join('\n', result.Fills.TakeLast(AnnotationPageSize).Reverse().Select(fill =>
+                Loc.Format("Replay_0_HH_mm_ss_1_2_3_4_5_N4_6_fee_7_N2_8_d0c0138", fill.TimeUtc, fill.InstrumentKey, fill.Side,
+                    fill.Quantity, fill.Strategy, fill.Price, fill.Currency, fill.Fee, fill.Reason))) +
+                (result.FillCount > AnnotationPageSize
+                    ? Loc.Format("Replay_Showing_the_last_100_of_0_N0_fills_Export_inc_0a512f9", result.FillCount) : ""),
                 "Replay_");
-            SimulatedAccountLabel.BindExpression(TextBlock.TextProperty, () => result.AutoAccount.Label, "Replay_");
-            LiquidityStatusLabel.BindExpression(TextBlock.TextProperty, () => result.LiquidityStatus, "Replay_");
-            PortfolioRiskLabel.BindExpression(TextBlock.TextProperty, () => result.PortfolioRisk.Label, "Replay_");
-            PositionsLabel.BindExpression(TextBlock.TextProperty, () => result.AutoPositions.Items.Length == 0
-                ? Loc.Text("Replay_No_simulated_position_is_open_06737e7")
-                : string.Join('\n', result.AutoPositions.Items), "Replay_");
-            WorkingOrdersLabel.BindExpression(TextBlock.TextProperty, () => result.TradingOrders.Items.Length == 0
-                ? Loc.Text("Replay_No_simulated_order_is_open_3fd9948")
-                : string.Join('\n', result.TradingOrders.Items.Take(20)), "Replay_");
-            SimulatedOrdersLabel.BindExpression(TextBlock.TextProperty, () => result.StrategySignals.Items.Length == 0
-                ? Loc.Text("Replay_No_simulated_order_has_been_attempted_958bef2")
-                : string.Join('\n', result.StrategySignals.Items.Take(40)), "Replay_");
-            // Only the last AutoDecisionPageSize decisions are shown, which bounds the size of the
-            // label text.
+            // Each currency balance is listed in its own currency; FX evidence gets its own line.
+            SimulatedAccountLabel.BindExpression(TextBlock.TextProperty, () => result.Account is not { } account ? "" :
+                Loc.Text("Replay_NATIVE_CASH_AND_P_L_FX_valuation_does_not_exc_579fb7d") + string.Join("\n", account.Balances.Select(row =>
+                    Loc.Format("Replay_0_Cash_1_N2_Gross_realized_2_N2_Fees_3_N2_Unr_1e8b0d9", row.Currency, row.Cash, row.RealizedGross,
+                        row.Fees, row.NativeUnrealized, row.NativeAssetValue, account.Currency, Money(row.PropertyInAccountCurrency)) +
+                    (row.PropertyConversion is { } evidence
+                        ? Loc.Format("Replay_FX_0_rate_1_N6_quote_2_yyyy_MM_dd_HH_mm_ss_UT_b541f3b", evidence.InstrumentKey, evidence.Rate,
+                            evidence.QuoteTimeUtc, evidence.QuoteSequence) : ""))) +
+                (account.Issues.Count > 0 ? "\n" + string.Join("\n", account.Issues.Select(ReplayLocalization.Text)) : ""), "Replay_");
+            LiquidityStatusLabel.BindExpression(TextBlock.TextProperty, () => result.LiquidityStatistics is not { } liquidity ? "" :
+                Loc.Format("Replay_Liquidity_0_1_N0_fill_attempts_limited_by_cap_4c844a0", Words(liquidity.Policy), liquidity.ConstrainedFillAttempts) +
+                Loc.Format("Replay_0_N0_unchanged_bid_ask_observations_1_N0_olde_d4f3eff", liquidity.UnchangedSideObservations,
+                    liquidity.StaleSideObservations, liquidity.TrackedPriceLevels), "Replay_");
+            PortfolioRiskLabel.BindExpression(TextBlock.TextProperty, () => result.PortfolioRisk is not { } shared ? "" :
+                Loc.Format("Replay_SHARED_PORTFOLIO_Occupied_slots_0_1_including_e2478be", shared.UsedSlots, shared.MaximumSlots,
+                    Money(shared.ReservedStopRisk), Money(shared.GrossExposure), Money(shared.Equity), result.Configuration.AccountCurrency) +
+                (shared.Issues.Count > 0 ? "\n" + string.Join("\n", shared.Issues.Select(ReplayLocalization.Text)) : ""), "Replay_");
+            PositionsLabel.BindExpression(TextBlock.TextProperty, () => result.Positions.Count == 0
+                ? Loc.Text("Replay_No_open_simulated_position_at_this_replay_pos_45e5dcd")
+                : Loc.Format("Replay_OPEN_POSITIONS_0_5569fe1", result.Positions.Count) + string.Join('\n', result.Positions.Select(position =>
+                    Loc.Format("Replay_0_1_Quantity_2_Entry_3_N4_Stop_4_N4_Target_5__627b34e", position.InstrumentKey, position.Strategy,
+                        position.SignedQuantity, position.AverageEntryPrice, position.StopPrice, position.TargetPrice,
+                        position.NativeUnrealized, position.Currency))), "Replay_");
+            // The position-mark line appears only while a position is open and a mark time exists.
+            WorkingOrdersLabel.BindExpression(TextBlock.TextProperty, () =>
+                Loc.Format("Replay_Simulated_orders_0_brackets_1_order_events_1f1d740", result.BracketCount, result.OrderEventCount) +
+                (result.OpenQuantity != 0m && result.LastPositionMarkUtc.HasValue
+                    ? Loc.Format("Replay_Last_position_mark_0_yyyy_MM_dd_HH_mm_ss_UTC__cc3b5d8", result.LastPositionMarkUtc.Value,
+                        result.PositionMarkFresh == true ? Loc.Text("Replay_fresh_67a4c84")
+                        : result.Equity == null ? Loc.Text("Replay_stale_equity_unavailable_79f4a17")
+                        : Loc.Text("Replay_stale_estimate_at_the_last_executable_quote_1a63369")) : "") +
+                string.Join("\n", result.WorkingOrders.Select(order => Loc.Format("Replay_Working_0_1_2_3_4_N4_5_7377f1f",
+                    order.Leg, order.Type, order.Side, order.Remaining, order.Price, order.InstrumentKey))), "Replay_");
+            // Only the last 50 order events are shown, newest first.
+            SimulatedOrdersLabel.BindExpression(TextBlock.TextProperty, () => string.Join("\n", result.OrderEvents.TakeLast(50).Reverse().Select(item =>
+                    Loc.Format("Replay_0_HH_mm_ss_UTC_1_2_3_quantity_4_remaining_5_6_12c006c", item.TimeUtc, item.BracketId, item.Leg,
+                        Words(item.Action), item.Quantity, item.Remaining, item.Price))) +
+                (result.OrderEventCount > 50 ? Loc.Text("Replay_Showing_the_last_50_order_events_Export_inclu_198217b") : ""), "Replay_");
+            // Every AutoTrade dispatch among the latest AutoDecisionPageSize is described with the
+            // admission of its decision, found by Sequence.
             var admissionDecisions = result.AutoTradeDecisions.TakeLast(AutoDecisionPageSize).ToDictionary(static d => d.Sequence);
-            DecisionsLabel.BindExpression(TextBlock.TextProperty, () => result.AutoTradeDecisions.Count == 0
-                ? Loc.Text("Replay_No_execution_admission_check_has_run_fe5a15c")
-                : string.Join('\n', result.AutoTradeDecisions.TakeLast(AutoDecisionPageSize).Select(d =>
-                    {
-                        // Null or blank evaluations become an empty string, so the prefix checks
-                        // below never throw and simply fail to match.
-                        var evaluation = d.Evaluation?.ToString()?.Trim() ?? "";
-                        // Backtest execution uses the simulated account and recorded
-                        // push-indicator projection. It cannot manufacture manual
-                        // running/warmup projections from forward-time timeouts, so keep
-                        // those labels out of its visible diagnostics.
-                        if (evaluation.StartsWith(Loc.Text("Replay_Indicator_has_not_opened_0_warmup_bar_s_5_d_675bb6d"), StringComparison.Ordinal) ||
-                            evaluation.StartsWith(Loc.Text("Replay_Indicator_has_run_0_bar_s_but_has_no_recor_a41a3d9"), StringComparison.Ordinal))
-                            evaluation = Loc.Text("Replay_Recorded_indicator_projection_was_not_ready_4fbbc82");
-                        // The admission shown for a decision comes from the last
-                        // AutoDecisionPageSize entries keyed by Sequence. If a sequence appears
-                        // twice in that window, ToDictionary throws before the label is built.
-                        var admission = admissionDecisions.TryGetValue(d.Sequence, out var stored) ? stored.Admission : d.Admission;
-                        return $"{d.ObservedAtUtc:O}  {d.Instrument.Symbol}  {ReplayLocalization.Choice((object)d.Kind)}  {d.StrategyName}\n  {ReplayLocalization.Text("Replay_Execution_admission_check_")}{ReplayLocalization.Choice((object)admission.Status)}  ·  {admission.Basis}\n  {ReplayLocalization.Text("Replay_Indicator_state_")}{ReplayLocalization.Choice((object)d.Projection.Status)}  ·  {evaluation}\n  {ReplayLocalization.Text("Replay_Indicator_Snapshot_timestamp_")}{d.Projection.SnapshotTimestampUtc:O}\n  {ReplayLocalization.Text("Replay_Indicator_Snapshot_content_hash_")}{ReplayLocalization.SingleLine(d.Projection.Fingerprint)}  ·  {ReplayLocalization.Text("Replay_Decision_content_hash_")}{ReplayLocalization.SingleLine(d.DecisionFingerprint)}";
-                    })), "Replay_");
+            // Combined lists dispatches, AutoTrade lists market decisions, Future Trend lists
+            // consumed blocks; every list is newest first.
+            DecisionsLabel.BindExpression(TextBlock.TextProperty, () => result.Configuration.Strategy == BacktestStrategy.Combined
+                ? Loc.Format("Replay_0_1_2_FTF_blocks_3_AutoTrade_decisions_4_acce_6816225", result.SignalRuleVersion,
+                        result.Configuration.StrategyPriority, result.DecisionCount, result.AutoTradeDecisionCount, result.BracketCount) +
+                    string.Join("\n", result.StrategyDispatches.TakeLast(AutoDecisionPageSize).Reverse().Select(d =>
+                        Loc.Format("Replay_Event_0_priority_1_2_3_4_5_Slots_6_7_Stop_ris_7c6b4bd", d.Sequence, d.Priority, d.Strategy,
+                            d.DecisionReason, d.ExecutionReason, d.CandidateKey, d.RiskBefore.UsedSlots, d.RiskAfter.UsedSlots,
+                            Money(d.RiskBefore.ReservedStopRisk), Money(d.RiskAfter.ReservedStopRisk),
+                            d.AcceptedBracketId == null ? Loc.Text("Replay_No_bracket_accepted_57001ad") : Loc.Text("Replay_Accepted_d3a4822") + d.AcceptedBracketId) +
+                        (d.Strategy == BacktestStrategy.AutoTrade && admissionDecisions.TryGetValue(d.Sequence, out var admitted) ? DescribeAdmission(admitted) : ""))) +
+                    Loc.Text("Replay_Showing_the_latest_60_dispatches_Export_inclu_77555cb")
+                : result.Configuration.Strategy == BacktestStrategy.AutoTrade
+                ? Loc.Format("Replay_0_1_market_decisions_2_accepted_entries_f77553a", result.SignalRuleVersion,
+                        result.AutoTradeDecisionCount, result.AcceptedAutoEntries) +
+                    string.Join("\n", result.AutoTradeDecisions.TakeLast(30).Reverse().Select(item =>
+                        Loc.Format("Replay_0_yyyy_MM_dd_HH_mm_ss_UTC_1_2_3_4_5_625a1ac", item.AvailableAtUtc, item.Currency,
+                            item.Direction > 0 ? Loc.Text("Replay_BUY_6bb45f3") : Loc.Text("Replay_SELL_264137b"), Words(item.Reason),
+                            item.CandidateKey, item.ExecutionReason is { } execution ? Words(execution) : "") +
+                        DescribeAdmission(item) + string.Concat(item.Candidates.Select(row =>
+                            Loc.Format("Replay_0_relative_1_N4_quantity_2_3_47a6cb0", row.Input.Instrument.DisplaySymbol,
+                                row.Input.RelativeStrength, row.Quantity, string.Join(", ", row.Exclusions.Select(exclusion => Words(exclusion)))))))) +
+                    (result.AutoTradeDecisionCount > 30 ? Loc.Text("Replay_Showing_the_last_30_decisions_Export_includes_13d529e") : "")
+                : result.Configuration.RuleSet == FutureTrendRuleSet.ReturnPathAggression
+                ? Loc.Text("Replay_rolling_study_v1_rolling_window_block_gates_d_75375a8")
+                : Loc.Format("Replay_0_1_consumed_blocks_2_13_bars_in_the_unfinish_ba92fee", result.SignalRuleVersion,
+                        result.DecisionCount, result.PendingSignalBars, result.EligibleFtfSignals) +
+                    string.Join("\n", result.Decisions.TakeLast(30).Reverse().Select(item =>
+                        Loc.Format("Replay_0_yyyy_MM_dd_HH_mm_ss_UTC_1_7eab291", item.AvailableAtUtc, Words(item.Reason)) +
+                        (item.CandidateKey == null ? Loc.Text("Replay_No_candidate_604afd2")
+                            : (item.Direction > 0 ? Loc.Text("Replay_Buy_7ceca51") : item.Direction < 0 ? Loc.Text("Replay_Sell_fa3cf2a") : Loc.Text("Replay_No_direction_6e1587e")) + " · " + item.CandidateKey) +
+                        (item.RelativePercent.HasValue
+                            ? Loc.Format("Replay_performance_gap_0_0_0000_0_0000_0_0000_pp_8c4285e", item.RelativePercent.Value)
+                            : Loc.Text("Replay_performance_gap_unavailable_dfe0630")))) +
+                    (result.DecisionCount > 30 ? Loc.Text("Replay_Showing_the_last_30_decisions_The_export_incl_a615a66") : ""),
+                "Replay_");
             // A displayed result returns here; the reset below runs only when no backtest exists.
             return;
         }

@@ -96,8 +96,8 @@ public partial class ReplayWindow : Window
             _settingsSourceKey = (SourceInput.SelectedItem as ResolvedInstrument)?.StableKey ?? _settingsSourceKey;
             _settingsBenchmarkKey = (BenchmarkInput.SelectedItem as ResolvedInstrument)?.StableKey ?? _settingsBenchmarkKey;
             var strategy = StrategyInput.SelectedIndex == 2 ? BacktestStrategy.FutureTrendFollowing
-                : StrategyInput.SelectedIndex == 1 ? BacktestStrategy.StockTrendFollowing
-                : BacktestStrategy.BuyAndHold;
+                : StrategyInput.SelectedIndex == 1 ? BacktestStrategy.AutoTrade
+                : BacktestStrategy.FutureTrendFollowing;
             // Only when no settings template is loaded and an archive is open may the projection
             // choose defaults on its own.
             var initialSelection = StrategyContractSelection.Project(contracts, strategy,
@@ -173,8 +173,8 @@ public partial class ReplayWindow : Window
         // exist.
         if (RunBacktestButton is null || SourceInput is null || BenchmarkInput is null) return;
         var strategy = StrategyInput.SelectedIndex == 2 ? BacktestStrategy.FutureTrendFollowing
-            : StrategyInput.SelectedIndex == 1 ? BacktestStrategy.StockTrendFollowing
-            : BacktestStrategy.BuyAndHold;
+            : StrategyInput.SelectedIndex == 1 ? BacktestStrategy.AutoTrade
+            : BacktestStrategy.FutureTrendFollowing;
         // Project reruns the pairing check on the current picks with defaulting disabled, so it
         // only validates and never picks contracts itself.
         var pair = StrategyContractSelection.Project(SourceInput.Items.OfType<ResolvedInstrument>().ToArray(),

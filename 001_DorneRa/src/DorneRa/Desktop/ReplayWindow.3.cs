@@ -245,22 +245,22 @@ public partial class ReplayWindow : Window
             // Combo indices follow the order of the items declared in the form; StrategyInput
             // relies on the enum's numeric values matching that order.
             StrategyInput.SelectedIndex = (int)settings.Strategy;
-            RulesInput.SelectedIndex = settings.RuleSet == FutureTrendRuleSet.Tma30 ? 0 : 1;
-            ExecutionInput.SelectedIndex = settings.ExecutionModel == BacktestExecutionModel.NextOpen ? 0 : 1;
+            RulesInput.SelectedIndex = settings.RuleSet == FutureTrendRuleSet.Legacy ? 0 : 1;
+            ExecutionInput.SelectedIndex = settings.ExecutionModel == BacktestExecutionModel.BracketOrder ? 0 : 1;
             // Priority is inverted relative to the other combos: Csv maps to index 1, every other
             // value to 0.
             PriorityInput.SelectedIndex = settings.StrategyPriority == BacktestStrategyPriority.Csv ? 1 : 0;
             AutoAdmissionInput.SelectedIndex = settings.AutoTradeAdmission switch
             {
-                AutoTradeAdmissionMode.FullyPriced => 0,
-                AutoTradeAdmissionMode.Immediate => 1,
+                AutoTradeAdmissionMode.Live => 0,
+                AutoTradeAdmissionMode.ContinuousAdmission => 1,
                 _ => 2
             };
             SourceInput.SelectedItem = source;
             BenchmarkInput.SelectedItem = benchmark;
             StudyStartInput.Text = settings.StudyStartUtc?.ToString("O", System.Globalization.CultureInfo.InvariantCulture) ?? "";
             StudyEndInput.Text = settings.StudyEndUtc?.ToString("O", System.Globalization.CultureInfo.InvariantCulture) ?? "";
-            ProtectionInput.SelectedIndex = settings.ProtectionUnit == BacktestProtectionUnit.Price ? 0 : 1;
+            ProtectionInput.SelectedIndex = settings.ProtectionUnit == BacktestProtectionUnit.Amount ? 0 : 1;
             RecordedFxInput.IsChecked = settings.FxPolicy == BacktestFxPolicy.Recorded;
             LiquidityInput.SelectedIndex = settings.LiquidityPolicy switch
             {

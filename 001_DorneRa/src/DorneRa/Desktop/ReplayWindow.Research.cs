@@ -108,7 +108,7 @@ public partial class ReplayWindow
                 .ThenBy(value => value.Origin)
                 .ThenBy(value => value.Id, StringComparer.Ordinal)
                 .ToArray();
-        var starts = PriceChart.Buckets.Select(value => value.Start).ToArray();
+        var starts = PriceChart.Buckets.Select(value => value.TimestampUtc).ToArray();
         _annotationRows = annotations.Select(value => new AnnotationRow(value, value.CanPlot ? ReplayExecutionAnnotations.BarFor(value.KnownAtUtc!.Value, starts) : null, PriceChart.PriceFormat)).ToArray();
         // Only rows placed on a chart bar become chart markers. The list can still show rows that
         // have no marker.
@@ -261,9 +261,9 @@ public partial class ReplayWindow
             AutoSimulationPanel.IsVisible = panel;
             BacktestDecisionDetails.IsExpanded = !panel;
         }
-        // Full results are used only when playback is paused and the study phase is complete. A
+        // Full results are used only when playback has completed and the study phase is complete. A
         // running or faulted replay keeps the partial history.
-        bool complete = snapshot.State == ReplayPlaybackState.Paused
+        bool complete = snapshot.State == ReplayPlaybackState.Completed
             && display?.Study.Phase == BacktestStudyPhase.Complete;
         // Skip rebuilding while the display, the engine and the completion state are all
         // unchanged. This stops every snapshot tick from resetting the page and the selection.

@@ -8,7 +8,6 @@ using TALRIVO.Application.Commercial;
 using DorneRa.Desktop.ViewModels;
 using TALRIVO.Persistence;
 using Loc = DorneRa.Desktop.Localization.Loc;
-using ReplayLocalization = DorneRa.Desktop.Localization.ReplayLocalization;
 
 namespace DorneRa.Desktop;
 
@@ -77,12 +76,12 @@ public sealed class SessionDeskController : IAsyncDisposable
             {
                 if (_scheduledClose is not null)
                     await _scheduledClose.ObserveOccurrenceAsync(rule, occurrence, token);
-                if (rule.Action is SessionTaskAction.RestoreWindowPositions
+                if (rule.Action is SessionTaskAction.ApplyWindowPositions
                     or SessionTaskAction.BackupWorkstation
-                    or SessionTaskAction.CompleteScheduledClose)
+                    or SessionTaskAction.CloseBracket)
                 {
                     // Publish each runner's own bounded result, not this controller's last event.
-                    if (occurrence.State is SessionRunState.Completed or SessionRunState.Failed or SessionRunState.WaitingRetry)
+                    if (occurrence.State is SessionRunState.Completed or SessionRunState.Failed or SessionRunState.Interrupted)
                     {
                         LastError = $"{rule.Name}: {occurrence.Message}";
                         Dispatcher.UIThread.Post(() => _viewModel.StatusMessage = Loc.Text("Replay_Session_task_13dd2fa") + occurrence.Message);
@@ -93,7 +92,7 @@ public sealed class SessionDeskController : IAsyncDisposable
             {
                 // Window positions are applied on the UI thread. The returned message becomes the
                 // occurrence result, so any event-log failure appears in it.
-                var publishedCommit = rule.Action == SessionTaskAction.RestoreWindowPositions
+                var publishedCommit = rule.Action == SessionTaskAction.ApplyWindowPositions
                     ? await Dispatcher.UIThread.InvokeAsync(() => ApplyPresetWindowPositionsAsync(
                         rule.PresetId, rule.WindowPositionsFingerprint, token))
                     : null;
@@ -113,7 +112,7 @@ public sealed class SessionDeskController : IAsyncDisposable
                         WorkstationRoot, BuildIdentity.Version, AppContext.BaseDirectory)
                         .ExecuteAsync(rule, occurrence, captured, token);
                 }
-                if (rule.Action == SessionTaskAction.CompleteScheduledClose)
+                if (rule.Action == SessionTaskAction.CloseBracket)
                 {
                     if (_scheduledClose is null)
                         throw new InvalidOperationException(Loc.Text("Replay_Scheduled_paper_closure_is_unavailable_in_thi_2131b05"));
@@ -163,7 +162,7 @@ public sealed class SessionDeskController : IAsyncDisposable
             // must not act on it.
             var tradingGeneration = trading.Snapshot.Generation;
             var portfolioGeneration = portfolio.Snapshot.Generation;
-            // Polls every 100 ms until both ledgers report Covered or either fails. The linked
+            // Polls every 100 ms until both ledgers report Ready or either fails. The linked
             // 20-second timeout bounds the whole wait, including the observe and refresh calls.
             while (true)
             {
@@ -173,11 +172,11 @@ public sealed class SessionDeskController : IAsyncDisposable
                     || ledger.Generation != tradingGeneration
                     || holdings.Generation != portfolioGeneration)
                     throw new InvalidOperationException(Loc.Text("Replay_The_selected_account_or_snapshot_changed_duri_3f99857"));
-                if (ledger.State == TradingLedgerState.Covered
-                    && holdings.State == PortfolioState.Covered)
+                if (ledger.State == TradingLedgerState.Ready
+                    && holdings.State == PortfolioState.Ready)
                     return;
-                if (ledger.State is TradingLedgerState.Failed or TradingLedgerState.Unsupported
-                    || holdings.State is PortfolioState.Failed or PortfolioState.Unsupported)
+                if (ledger.State is TradingLedgerState.Faulted or TradingLedgerState.Unavailable
+                    || holdings.State is PortfolioState.Faulted or PortfolioState.Unavailable)
                     throw new InvalidOperationException(Loc.Text("Replay_The_broker_could_not_complete_fresh_orders_an_9f68f3e"));
                 await Task.Delay(100, timeout.Token);
             }
@@ -206,14 +205,14 @@ public sealed class SessionDeskController : IAsyncDisposable
     }
 
     public Task<WorkspacePreset> CapturePresetAsync(string name, string? id = null)
-        => _viewModel.CapturePresetAsync(name, id);
+        => _viewModel.CaptureWorkspacePresetAsync(id, name);
 
     public Task ApplyPresetAsync(WorkspacePreset preset)
         => Scheduler.RunNowAsync(
             new SessionTaskDefinition
             {
                 Name = Loc.Text("Replay_Apply_preset_e3f2b03") + preset.Name,
-                Action = SessionTaskAction.RestorePreset,
+                Action = SessionTaskAction.ApplyPreset,
                 PresetId = preset.Id
             }, Cancellation);
 
@@ -226,7 +225,7 @@ public sealed class SessionDeskController : IAsyncDisposable
             task.InstrumentKey, StringComparison.OrdinalIgnoreCase))?.Instrument;
         switch (task.Action)
         {
-            case SessionTaskAction.ShowNotification:
+            case SessionTaskAction.Notification:
                 // A blank message falls back to the task name, so the notification and event log
                 // are never empty.
                 var message = string.IsNullOrWhiteSpace(task.Message) ? task.Name : task.Message;
@@ -238,7 +237,7 @@ public sealed class SessionDeskController : IAsyncDisposable
                     Message = message
                 }, token);
                 break;
-            case SessionTaskAction.RestorePreset:
+            case SessionTaskAction.ApplyPreset:
                 var presets = await Store.ReadPresetsAsync(token);
                 // A preset deleted after the task was scheduled fails the run instead of being
                 // skipped.
@@ -246,7 +245,7 @@ public sealed class SessionDeskController : IAsyncDisposable
                     ?? throw new InvalidOperationException(Loc.Text("Replay_The_selected_preset_no_longer_exists_ce1a911"));
                 await _viewModel.ApplyWorkspacePresetAsync(preset, token);
                 break;
-            case SessionTaskAction.SubscribeQuotes:
+            case SessionTaskAction.Subscribe:
                 RequireConnection();
                 if (instrument is null)
                     throw new InvalidOperationException(Loc.Text("Replay_The_instrument_is_not_in_the_current_workspac_dd8f2c9"));
@@ -256,7 +255,7 @@ public sealed class SessionDeskController : IAsyncDisposable
                     && state.IsSubscribed && !state.IsStale))
                     await _workspace.SubscribeAsync(instrument, token);
                 break;
-            case SessionTaskAction.UnsubscribeQuotes:
+            case SessionTaskAction.Unsubscribe:
                 RequireConnection();
                 if (instrument is null)
                     throw new InvalidOperationException(Loc.Text("Replay_The_instrument_is_not_in_the_current_workspac_dd8f2c9"));
@@ -265,7 +264,7 @@ public sealed class SessionDeskController : IAsyncDisposable
                     && state.IsSubscribed))
                     await _workspace.UnsubscribeAsync(instrument.StableKey, token);
                 break;
-            case SessionTaskAction.BackfillHistoricalRealtimeBars:
+            case SessionTaskAction.RefreshDaily:
                 RequireConnection();
                 if (instrument is null)
                     throw new InvalidOperationException(Loc.Text("Replay_The_instrument_is_not_in_the_current_workspac_dd8f2c9"));
@@ -307,7 +306,7 @@ public sealed class SessionDeskController : IAsyncDisposable
         // Calendars are kept only for enabled tasks that have a trigger or require a trading day,
         // and name an instrument. An empty key never matches.
         var required = plan.Tasks
-            .Where(task => task.Enabled && (task.Trigger != SessionTaskTrigger.None || task.RequireTradingDay))
+            .Where(task => task.Enabled && (task.Trigger != SessionTaskTrigger.LocalTime || task.RequireTradingDay))
             .Select(task => task.InstrumentKey).Where(key => key.Length > 0)
             .ToHashSet(StringComparer.OrdinalIgnoreCase);
         foreach (var state in _workspace.GetRuntimeSnapshot().Where(state => required.Contains(state.Instrument.StableKey)))
@@ -357,7 +356,7 @@ public sealed class SessionDeskController : IAsyncDisposable
             {
                 _calendarRefresh = RefreshCalendarsAsync();
                 await _calendarRefresh;
-                await Scheduler.RunDueAsync(token);
+                await Scheduler.TickAsync(Instruments, token);
             }
             catch (Exception exception) when (!token.IsCancellationRequested)
             {

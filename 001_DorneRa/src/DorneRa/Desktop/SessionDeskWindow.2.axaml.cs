@@ -7,8 +7,6 @@ using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
 using Avalonia.Platform.Storage;
 using Avalonia.Threading;
-using TALRIVO.Application.Contracts;
-using TALRIVO.Application.Orders;
 using TALRIVO.Domain;
 using TALRIVO.Updater;
 
@@ -107,6 +105,6 @@ public partial class SessionDeskWindow : Window
         if (files.Count == 0) return;
         // Only files with a local path can be inspected; other storage items throw.
         var path = files[0].TryGetLocalPath() ?? throw new InvalidOperationException(Loc.Text("Replay_Choose_a_local_session_backup_b938cdc"));
-        await InspectBackupAsync(path, token);
+        await OpenBackupAsync(path, token);
     }
 }

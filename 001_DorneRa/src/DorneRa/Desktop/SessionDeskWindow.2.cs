@@ -149,7 +149,7 @@ public partial class SessionDeskWindow : Window
         var siblings = _controller?.Store is SqliteSessionPlanStore sqlite ? [sqlite.FilePath] : Array.Empty<string>();
         return SnapshotFileExport.PublishAsync(
             path, ".json", async (output, cancellation) => await output.WriteAsync(json, cancellation), siblings,
-            cancellationToken: token);
+            token: token);
     }
 
     private async Task PerformAsync(Func<Task> action)
@@ -253,7 +253,7 @@ public partial class SessionDeskWindow
         // Broker time is only meaningful on an authenticated session.
         Loc.BindExpression(BrokerClockLabel, TextBlock.TextProperty, () =>
         {
-            if (_controller?.BrokerSession.State == BrokerConnectionState.Authenticated)
+            if (_controller?.BrokerSession.State == BrokerConnectionState.Connected)
             {
                 var server = _controller.WorkspaceViewModel.SessionServerTimeText;
                 // Both "-" and an empty string mean no server time has arrived yet, so a

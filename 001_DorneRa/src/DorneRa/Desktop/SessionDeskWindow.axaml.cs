@@ -44,7 +44,7 @@ public partial class SessionDeskWindow : Window
         ZoneInput.Text = rule.TimeZoneId;
         OffsetInput.Value = rule.OffsetMinutes;
         LatenessInput.Value = rule.MaximumLatenessMinutes;
-        MessageInput.BindText(TextBlock.TextProperty, rule.Message);
+        MessageInput.Text = rule.Message;
         // Weekdays is a 7-bit mask. Day d matches bit 1 << d, the same numbering as DayOfWeek, so
         // Sunday is bit 0 and Saturday is bit 6.
         for (var day = 0; day < 7; day++)
@@ -64,13 +64,13 @@ public partial class SessionDeskWindow : Window
         {
             Name = NameInput.Text?.Trim() ?? "",
             Enabled = EnabledInput.IsChecked == true,
-            Action = ActionInput.SelectedItem is ActionOption action ? action.Value : SessionTaskAction.StartInstrument,
-            Trigger = TriggerInput.SelectedItem is TriggerOption trigger ? trigger.Value : SessionTaskTrigger.DailyLocalTime,
-            InstrumentKey = ActionInput.SelectedItem is ActionOption { Value: SessionTaskAction.CloseTerminal }
+            Action = ActionInput.SelectedItem is ActionOption action ? action.Value : SessionTaskAction.Notification,
+            Trigger = TriggerInput.SelectedItem is TriggerOption trigger ? trigger.Value : SessionTaskTrigger.LocalTime,
+            InstrumentKey = ActionInput.SelectedItem is ActionOption { Value: SessionTaskAction.CloseBracket }
                 && CloseTargetInput.SelectedItem is CloseChoice targetChoice
                     ? targetChoice.Parent.Plan.Draft.Instrument.StableKey
                     : (InstrumentInput.SelectedItem as ResolvedInstrument)?.StableKey ?? _editing.InstrumentKey,
-            CloseTarget = ActionInput.SelectedItem is ActionOption { Value: SessionTaskAction.CloseTerminal }
+            CloseTarget = ActionInput.SelectedItem is ActionOption { Value: SessionTaskAction.CloseBracket }
                 && CloseTargetInput.SelectedItem is CloseChoice closeChoice
                     ? new ScheduledCloseTarget(
                         closeChoice.Parent.Id,
@@ -83,7 +83,7 @@ public partial class SessionDeskWindow : Window
                 ? new WorkstationBackupTarget(BackupParentInput.Text?.Trim() ?? "")
                 : null,
             PresetId = (PresetTaskInput.SelectedItem as WorkspacePreset)?.Id ?? _editing.PresetId,
-            WindowPositionsFingerprint = ActionInput.SelectedItem is ActionOption { Value: SessionTaskAction.ArrangeWindows }
+            WindowPositionsFingerprint = ActionInput.SelectedItem is ActionOption { Value: SessionTaskAction.ApplyWindowPositions }
                 ? ScheduledPositionsConfirmed.IsChecked == true
                     ? _scheduledPositionsFingerprint
                     : _editing.WindowPositionsFingerprint
@@ -116,28 +116,24 @@ public partial class SessionDeskWindow : Window
             // Both boxes are turned off unless the trigger is a daily local time, because every
             // other trigger takes its time zone from the instrument. Line 116 sets the zone box
             // again under the same rule.
-            TimeInput.IsEnabled = ZoneInput.IsEnabled = rule.Trigger == SessionTaskTrigger.DailyLocalTime;
-            CloseInputs.IsVisible = rule.Action == SessionTaskAction.CloseTerminal;
+            TimeInput.IsEnabled = ZoneInput.IsEnabled = rule.Trigger == SessionTaskTrigger.LocalTime;
+            CloseInputs.IsVisible = rule.Action == SessionTaskAction.CloseBracket;
             BackupInputs.IsVisible = rule.Action == SessionTaskAction.BackupWorkstation;
-            var closing = rule.Action == SessionTaskAction.CloseTerminal;
-            var afterTradingDayStart = rule.Trigger == SessionTaskTrigger.OnceAfterInstrumentTradingDayStart;
+            var closing = rule.Action == SessionTaskAction.CloseBracket;
             InstrumentInput.IsEnabled = !closing;
-            ZoneInput.IsEnabled = rule.Trigger == SessionTaskTrigger.DailyLocalTime;
+            ZoneInput.IsEnabled = rule.Trigger == SessionTaskTrigger.LocalTime;
             // Validation goes before the preview is worked out. A rule that fails validation
             // throws, and the catch below shows the message in place of a next-run time.
             SessionTaskScheduler.ValidateTask(rule);
             var selectedInstrument = InstrumentInput.SelectedItem as ResolvedInstrument;
             // A close task always takes its instrument from the key of the chosen close target and
-            // never from the instrument picker. A trading-day trigger looks the key up in
-            // InstrumentsByKey. Every other case falls back to the picker when the key matches no
-            // loaded instrument.
+            // never from the instrument picker. Every other case falls back to the picker when the
+            // key matches no loaded instrument.
             var instrument = closing
                 ? _controller?.Instruments.FirstOrDefault(state => state.Instrument.StableKey == rule.InstrumentKey)?.Instrument
-                : afterTradingDayStart
-                    ? _controller?.InstrumentsByKey.GetValueOrDefault(rule.InstrumentKey)
-                    : _controller?.Instruments.FirstOrDefault(state => state.Instrument.StableKey == rule.InstrumentKey)?.Instrument
+                : _controller?.Instruments.FirstOrDefault(state => state.Instrument.StableKey == rule.InstrumentKey)?.Instrument
                       ?? selectedInstrument;
-            var zoneId = rule.Trigger == SessionTaskTrigger.DailyLocalTime
+            var zoneId = rule.Trigger == SessionTaskTrigger.LocalTime
                 ? rule.TimeZoneId
                 : instrument?.TimeZoneId ?? "";
             var zone = MarketSessionResolver.ResolveTimeZone(zoneId);
@@ -148,28 +144,20 @@ public partial class SessionDeskWindow : Window
             }
             var now = DateTimeOffset.UtcNow;
             var today = DateOnly.FromDateTime(TimeZoneInfo.ConvertTime(now, zone).Date);
-            // Without a trading-day trigger, the next run is found by scanning from yesterday
+            // The next run is found by scanning from yesterday
             // through fourteen days ahead, 16 dates in all. Yesterday is included because an
             // offset can move a planned time into today. A date counts only if its weekday bit is
             // set in Weekdays, with bit 0 being Sunday, so 0b0111110 means Monday to Friday. The
             // earliest planned time that is not already past is used. If none falls in the window,
             // the result is the default value and the "no upcoming occurrence" text is shown.
-            var next = afterTradingDayStart
-                ? SessionTaskScheduler.NextScheduledTrigger(rule, instrument, now)
-                : Enumerable.Range(-1, 16).Select(offset => today.AddDays(offset))
+            var next = Enumerable.Range(-1, 16).Select(offset => today.AddDays(offset))
                 .Where(date => (rule.Weekdays & (1 << (int)date.DayOfWeek)) != 0)
                 .Select(date => SessionTaskScheduler.PlannedTime(rule, date, instrument))
                 .Where(time => time >= now)
                 .OrderBy(time => time)
                 .FirstOrDefault();
             PreviewLabel.BindExpression(TextBlock.TextProperty, () =>
-                afterTradingDayStart
-                    ? Loc.Format("Replay_0_The_selected_contract_trading_day_begins_1_yyyy_MM_dd_HH_mm_ss_U_effbaaf",
-                    rule.Enabled ? Loc.Text("Replay_Next_scheduled_occurrence_55626d5") : Loc.Text("Replay_Preview_task_disabled_fc1f2af"),
-                    next, next is { } nextTime
-                        ? TimeZoneInfo.ConvertTime(nextTime, zone)
-                        : DateTimeOffset.MinValue, zone.Id)
-                    : next is { } value
+                    next is { } value
                         ? Loc.Format("Replay_0_1_yyyy_MM_dd_HH_mm_ss_UTC_2_yyyy_MM_dd_HH_m_9a8d2e2",
                             rule.Enabled ? Loc.Text("Replay_Next_scheduled_occurrence_55626d5") : Loc.Text("Replay_Preview_task_disabled_fc1f2af"),
                             value, TimeZoneInfo.ConvertTime(value, zone), zone.Id)

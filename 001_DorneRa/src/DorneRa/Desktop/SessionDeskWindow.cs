@@ -22,6 +22,7 @@ public partial class SessionDeskWindow : Window
     private bool _busy;
     private bool _refreshing;
     private bool _closed;
+    private readonly CheckBox[] _weekdays;
     private SessionDeskArchiveInspection? _backup;
     private long _backupRevision;
     private CancellationTokenSource? _backupWork;
@@ -60,13 +61,13 @@ public partial class SessionDeskWindow : Window
         }
         ActionInput.ItemsSource = new ActionOption[]
         {
-            new(SessionTaskAction.ShowNotification, DorneRa.Desktop.Localization.Loc.Text("Replay_Show_notification_999ad4a")),
-            new(SessionTaskAction.SubscribeInstrument, DorneRa.Desktop.Localization.Loc.Text("Replay_Subscribe_instrument_23bd4e4")),
-            new(SessionTaskAction.UnsubscribeInstrument, DorneRa.Desktop.Localization.Loc.Text("Replay_Unsubscribe_instrument_5872b60")),
-            new(SessionTaskAction.RefreshDailyHistory, DorneRa.Desktop.Localization.Loc.Text("Replay_Refresh_daily_history_19d1ec5")),
-            new(SessionTaskAction.ApplyWorkspacePreset, DorneRa.Desktop.Localization.Loc.Text("Replay_Apply_workspace_preset_fdb2c05")),
-            new(SessionTaskAction.CloseSelectedBracket, DorneRa.Desktop.Localization.Loc.Text("Replay_Close_selected_bracket_paper_6253fba")),
-            new(SessionTaskAction.BackUpWorkstation, DorneRa.Desktop.Localization.Loc.Text("Replay_Back_up_workstation_a30b686")),
+            new(SessionTaskAction.Notification, DorneRa.Desktop.Localization.Loc.Text("Replay_Show_notification_999ad4a")),
+            new(SessionTaskAction.Subscribe, DorneRa.Desktop.Localization.Loc.Text("Replay_Subscribe_instrument_23bd4e4")),
+            new(SessionTaskAction.Unsubscribe, DorneRa.Desktop.Localization.Loc.Text("Replay_Unsubscribe_instrument_5872b60")),
+            new(SessionTaskAction.RefreshDaily, DorneRa.Desktop.Localization.Loc.Text("Replay_Refresh_daily_history_19d1ec5")),
+            new(SessionTaskAction.ApplyPreset, DorneRa.Desktop.Localization.Loc.Text("Replay_Apply_workspace_preset_fdb2c05")),
+            new(SessionTaskAction.CloseBracket, DorneRa.Desktop.Localization.Loc.Text("Replay_Close_selected_bracket_paper_6253fba")),
+            new(SessionTaskAction.BackupWorkstation, DorneRa.Desktop.Localization.Loc.Text("Replay_Back_up_workstation_a30b686")),
             new(SessionTaskAction.ApplyWindowPositions, DorneRa.Desktop.Localization.Loc.Text("Replay_Apply_reviewed_window_positions_4110b76")),
         };
         CloseTargetInput.DisplayMemberBinding = ReplayLocalization.Member("Label");
@@ -186,12 +187,12 @@ public partial class SessionDeskWindow : Window
         // A close target chosen in the combo takes precedence over the one stored on the task
         // being edited.
         string? closeId = (CloseTargetInput.SelectedItem as CloseChoice)?.Parent.Id ?? _editing.CloseTarget?.ParentIntentId;
-        // Only parents in the Submitted state can be chosen as close targets. If no close command
+        // Only parents in the Reconciled state can be chosen as close targets. If no close command
         // store exists, the list is empty.
         CloseChoice[] closeTargets = _controller.CloseCommands is null
             ? []
             : (await _controller.CloseCommands.Store.ListAsync(_controller.Cancellation))
-                .Where(parent => parent.State == OrderIntentState.Submitted)
+                .Where(parent => parent.State == OrderIntentState.Reconciled)
                 .Select(parent => new CloseChoice(parent)).ToArray();
         CloseTargetInput.ItemsSource = closeTargets;
         CloseTargetInput.SelectedItem = closeTargets.FirstOrDefault(choice => choice.Parent.Id == closeId);

@@ -22,8 +22,7 @@ internal sealed class SessionTapeHistory
     {
         var calendar = new InstrumentSessionCalendar(state.Instrument);
         var zone = calendar.TimeZone ?? ArchiveZone;
-        var date = calendar.DisplayDate(now) ??
-            DateOnly.FromDateTime(TimeZoneInfo.ConvertTime(now, zone).Date);
+        var date = calendar.DisplayDate(now);
         var day = calendar.Day(state.Preferences.Feeds.ExtendedSessionEnabled, date);
         if (!day.Known)
         {
@@ -45,7 +44,7 @@ internal sealed class SessionTapeHistory
     {
         var rows = new List<Entry>();
         var cursor = before;
-        var slice = mode == QuoteTapeDisplayMode.Last ? TimeSpan.FromSeconds(30) : MaxSlice;
+        var slice = mode == QuoteTapeDisplayMode.Trades ? TimeSpan.FromSeconds(30) : MaxSlice;
         // With an empty session the floor equals before, and the page comes back empty with
         // HasMore false.
         var floor = session.FirstOrDefault()?.StartUtc ?? before;
@@ -61,7 +60,7 @@ internal sealed class SessionTapeHistory
                 // Never step below the window start, so a slice cannot reach into the gap between
                 // session windows.
                 var from = cursor - slice > start ? cursor - slice : start;
-                rows.AddRange(mode == QuoteTapeDisplayMode.Last
+                rows.AddRange(mode == QuoteTapeDisplayMode.Trades
                     ? await ReadTradesAsync(state, from, cursor, token)
                     : await ReadBarsAsync(state, from, cursor, token));
                 cursor = from;

@@ -63,9 +63,9 @@ namespace DorneRa.Desktop
             Loc.Bind(this, TitleProperty, "Tape_Title", card.PanelTitle);
             InstrumentHeading.Text = card.PanelTitle;
             Loc.Bind(SizeHeading, TextBlock.TextProperty,
-                _mode == QuoteTapeDisplayMode.TimeAndSales ? "Tape_Size" : "Tape_Volume");
+                _mode == QuoteTapeDisplayMode.Trades ? "Tape_Size" : "Tape_Volume");
             Loc.Bind(SessionHeading, TextBlock.TextProperty,
-                _mode == QuoteTapeDisplayMode.TimeAndSales ? "Tape_Trades" : "Tape_FiveSecondBars");
+                _mode == QuoteTapeDisplayMode.Trades ? "Tape_Trades" : "Tape_FiveSecondBars");
             Localization.LocalizationService.Current.PropertyChanged += OnLanguageChanged;
             TapeList.ItemsSource = _rows;
             TapeList.AddHandler(ScrollViewer.ScrollChangedEvent, OnScrollChanged,
@@ -102,10 +102,10 @@ namespace DorneRa.Desktop
             // failure, is the way to retry.
             if (_card is null || !_following || _loading || _loadFailed) return;
             var state = _card.LatestState;
-            var source = _mode == QuoteTapeDisplayMode.TimeAndSales
+            var source = _mode == QuoteTapeDisplayMode.Trades
                 ? (object)state.Tape : state.Bars;
             if (!ReferenceEquals(_lastSource, source)
-                || (_mode == QuoteTapeDisplayMode.TimeAndSales
+                || (_mode == QuoteTapeDisplayMode.Trades
                     && !ReferenceEquals(_lastOtherOperations, state.OtherOperations)))
             {
                 await ReadAsync(false);
@@ -195,7 +195,7 @@ namespace DorneRa.Desktop
             {
                 // The source references are recorded before the read, so the next tick compares
                 // against the data this read actually used.
-                _lastSource = _mode == QuoteTapeDisplayMode.TimeAndSales
+                _lastSource = _mode == QuoteTapeDisplayMode.Trades
                     ? (object)state.Tape : state.Bars;
                 _lastOtherOperations = state.OtherOperations;
             }

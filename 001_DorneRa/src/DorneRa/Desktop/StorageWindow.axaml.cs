@@ -122,11 +122,11 @@ public partial class StorageWindow : Window
 
     private static string Label(LocalStorageKind kind) => kind switch
     {
-        LocalStorageKind.Market => Loc.Text("Replay_Donnees_de_marche_919e865"),
-        LocalStorageKind.History => Loc.Text("Replay_Historique_et_graphiques_dd23253"),
-        LocalStorageKind.Cache => Loc.Text("Replay_Fichiers_temporaires_c5739b4"),
-        LocalStorageKind.Temporary => Loc.Text("Replay_Fichiers_temporaires_c5739b4"),
-        LocalStorageKind.Diagnostics => Loc.Text("Replay_Logs_et_diagnostics_1ad5ea7"),
+        LocalStorageKind.Data => Loc.Text("Replay_Donnees_de_marche_919e865"),
+        LocalStorageKind.Chart => Loc.Text("Replay_Historique_et_graphiques_dd23253"),
+        LocalStorageKind.Replay => Loc.Text("Replay_Fichiers_temporaires_c5739b4"),
+        LocalStorageKind.Journal => Loc.Text("Replay_Fichiers_temporaires_c5739b4"),
+        LocalStorageKind.Log => Loc.Text("Replay_Logs_et_diagnostics_1ad5ea7"),
         LocalStorageKind.Legacy => Loc.Text("Replay_Ancien_format_plus_lu_a3f0c41"),
         _ => Loc.Text("Replay_Reglages_et_fonctionnement_d7a8952")
     };
@@ -134,10 +134,10 @@ public partial class StorageWindow : Window
     private static string Upload(LocalStorageItem item) => item.UploadState switch
     {
         LocalUploadState.Confirmed => Loc.Format("Replay_Envoi_confirme_par_le_serveur_0_N0_1_N0_seque_8673b95", item.ConfirmedSequence, item.LastSequence),
-        LocalUploadState.Pending => Loc.Format("Replay_A_envoyer_0_N0_1_N0_sequences_traitees_reste__6725fbe", item.ConfirmedSequence, item.LastSequence, item.PendingSequences),
-        LocalUploadState.RequiresSubscription => Loc.Text("Replay_Non_inscrit_a_la_synchronisation_utiliser_Env_8a3e9f4"),
+        LocalUploadState.PendingUpload => Loc.Format("Replay_A_envoyer_0_N0_1_N0_sequences_traitees_reste__6725fbe", item.ConfirmedSequence, item.LastSequence, item.PendingSequences),
+        LocalUploadState.NotEligible => Loc.Text("Replay_Non_inscrit_a_la_synchronisation_utiliser_Env_8a3e9f4"),
         LocalUploadState.Unknown => Loc.Text("Replay_Confirmation_denvoi_indisponible_ou_identite__fe58b05"),
-        _ => item.Kind == LocalStorageKind.History ? Loc.Text("Replay_Sauvegarde_independante_non_verifiee_36e91e3") : Loc.Text("Replay_Pas_de_confirmation_denvoi_propre_a_ce_fichie_61459cb")
+        _ => item.Kind == LocalStorageKind.Chart ? Loc.Text("Replay_Sauvegarde_independante_non_verifiee_36e91e3") : Loc.Text("Replay_Pas_de_confirmation_denvoi_propre_a_ce_fichie_61459cb")
     };
 
     private async Task Refresh()
@@ -192,7 +192,7 @@ public partial class StorageWindow : Window
             var representative = group.First();
             // Market data keeps one fixed colour in the bar whatever category it falls into; other
             // kinds take the colour of the first category that includes them.
-            var color = representative.Kind == LocalStorageKind.Market ? "#85BFFF" : category.Color;
+            var color = representative.Kind == LocalStorageKind.Data ? "#85BFFF" : category.Color;
             var brush = new Avalonia.Media.SolidColorBrush(Avalonia.Media.Color.Parse(color));
             // Each segment's star width is its byte count, so the bar splits in proportion to size
             // without computing percentages.
@@ -306,7 +306,7 @@ public partial class StorageWindow : Window
         var file = System.IO.Path.GetFileName(item.Key);
         var activity = _cloud?.Activity;
         var acknowledged = item.ConfirmedSequence;
-        var waiting = item.UploadState == LocalUploadState.Pending;
+        var waiting = item.UploadState == LocalUploadState.PendingUpload;
         // Progress is the share of sequences acknowledged, clamped to 0–100; for example 250
         // confirmed out of 1000 gives 25. A missing or zero last sequence shows 0 instead of
         // dividing by zero.
@@ -315,24 +315,24 @@ public partial class StorageWindow : Window
         // The prioritize button is hidden for the file already being requested and for the one the
         // sync reports as priority, so the same day cannot be queued twice.
         row.CanPrioritize = waiting && _cloud is not null && file != _requestingPriority && file != activity?.PriorityFile;
-        var upload = item.Kind == LocalStorageKind.Market
+        var upload = item.Kind == LocalStorageKind.Data
             ? item.UploadState switch
             {
                 LocalUploadState.Confirmed => Loc.Text("Replay_Envoi_termine_copie_conservee_dans_IB_Desk_Cl_8be9572"),
-                LocalUploadState.Pending => _requestingPriority == file ? Loc.Text("Replay_Demande_de_priorite_en_cours_1e5643e")
+                LocalUploadState.PendingUpload => _requestingPriority == file ? Loc.Text("Replay_Demande_de_priorite_en_cours_1e5643e")
                     : activity?.Phase == MarketSyncPhase.Blocked ? Loc.Text("Replay_En_attente_de_reprise_automatique_179756b")
                     : activity?.File == file && activity.Phase == MarketSyncPhase.Uploading ? Loc.Text("Replay_Envoi_en_cours_066b700")
                     : activity?.File == file && activity.Phase == MarketSyncPhase.Preparing ? Loc.Text("Replay_Preparation_de_lenvoi_b895a81")
                     : activity?.PriorityFile == file ? Loc.Text("Replay_Prioritaire_apres_la_seance_en_cours_be5c16e")
                     : Loc.Text("Replay_En_attente_envoi_automatique_8ab96be"),
-                LocalUploadState.RequiresSubscription => Loc.Text("Replay_Envoi_non_demande_50d0a76"),
+                LocalUploadState.NotEligible => Loc.Text("Replay_Envoi_non_demande_50d0a76"),
                 _ => Loc.Text("Replay_Copie_distante_a_verifier_369b620")
             }
             : item.Kind switch
             {
-                LocalStorageKind.History => Loc.Text("Replay_Historique_et_graphiques_conserves_sur_ce_pos_5e0e4f9"),
-                LocalStorageKind.Diagnostics => Loc.Text("Replay_Journal_de_diagnostic_f8ff069"),
-                LocalStorageKind.Essential => Loc.Text("Replay_Necessaire_au_fonctionnement_dIB_Desk_b2585de"),
+                LocalStorageKind.Chart => Loc.Text("Replay_Historique_et_graphiques_conserves_sur_ce_pos_5e0e4f9"),
+                LocalStorageKind.Log => Loc.Text("Replay_Journal_de_diagnostic_f8ff069"),
+                LocalStorageKind.Config => Loc.Text("Replay_Necessaire_au_fonctionnement_dIB_Desk_b2585de"),
                 LocalStorageKind.Legacy => Loc.Text("Replay_Ancien_format_plus_lu_par_IB_Desk_c81d4a7"),
                 _ => Loc.Text("Replay_Fichier_temporaire_951e794")
             };
@@ -391,7 +391,7 @@ public partial class StorageWindow : Window
         // Upload needs every selected item to be market data with a source, no read error and a
         // known upload state; one item failing disables the action for the whole selection.
         var uploadable = selected.Length > 0
-            && selected.All(i => i.Kind == LocalStorageKind.Market && i.Error is null && i.SourceId is not null && i.UploadState != LocalUploadState.Unknown);
+            && selected.All(i => i.Kind == LocalStorageKind.Data && i.Error is null && i.SourceId is not null && i.UploadState != LocalUploadState.Unknown);
         UploadButton.IsEnabled = available && uploadable && _cloud is not null;
         // Release, send-then-release and delete stay disabled while a cleanup is already planned,
         // so only one plan exists at a time until it is cancelled.
@@ -482,7 +482,7 @@ public partial class StorageWindow : Window
         _sendFirst = sendFirst;
         Loc.BindExpression(ConfirmationText, TextBlock.TextProperty, () =>
             Loc.Format("Replay_Supprimer_0_fichiers_de_ce_poste_et_liberer_1_309fd93", _preview.Length, Size(_preview.Sum(i => i.Bytes)))
-            + (confirmedOnly ? Loc.Text("Replay_Seules_les_copies_inchangees_dont_lenvoi_de_m_e9553d2") : _preview.All(i => i.Kind == LocalStorageKind.Diagnostics) ? Loc.Text("Replay_Ces_logs_ne_seront_plus_disponibles_pour_rech_840ceb6") : _preview.All(i => i.Kind is LocalStorageKind.Cache or LocalStorageKind.Temporary) ? Loc.Text("Replay_Ces_fichiers_temporaires_seront_recrees_si_le_ec2db73") : _preview.All(i => i.Kind == LocalStorageKind.Legacy) ? Loc.Text("Replay_IB_Desk_ne_lit_plus_ces_fichiers_Leurs_donnee_d93b6e0") : Loc.Text("Replay_Les_donnees_sans_copie_distante_verifiee_peuv_144c87a"))
+            + (confirmedOnly ? Loc.Text("Replay_Seules_les_copies_inchangees_dont_lenvoi_de_m_e9553d2") : _preview.All(i => i.Kind == LocalStorageKind.Log) ? Loc.Text("Replay_Ces_logs_ne_seront_plus_disponibles_pour_rech_840ceb6") : _preview.All(i => i.Kind is LocalStorageKind.Replay or LocalStorageKind.Journal) ? Loc.Text("Replay_Ces_fichiers_temporaires_seront_recrees_si_le_ec2db73") : _preview.All(i => i.Kind == LocalStorageKind.Legacy) ? Loc.Text("Replay_IB_Desk_ne_lit_plus_ces_fichiers_Leurs_donnee_d93b6e0") : Loc.Text("Replay_Les_donnees_sans_copie_distante_verifiee_peuv_144c87a"))
             + (sendFirst ? Loc.Text("Replay_Lenvoi_est_demande_dabord_Sans_confirmation_a_95e5ff8") : "")
             + Loc.Text("Replay_Vos_donnees_dans_IB_Desk_Cloud_Storage_resten_8cc2ed1"), "Replay_");
         PreviewText.Text = string.Join("\n", _preview.Select(i => i.Key + " · " + Size(i.Bytes) + " · " + Upload(i)));

@@ -95,7 +95,7 @@ public sealed class StrategyObservationController : IAsyncDisposable {
       var blocked = _executionBlock?.Invoke(); if (blocked is not null) throw new InvalidOperationException(blocked);
       StrategyObservationHeader header; long committed; StrategyPaperExecution paper;
       lock (_sync) {
-        if (_paper is null || _journal is null || _session?.Snapshot is not { State: StrategyObservationState.Running, ProposalsEnabled: true, WarmupComplete: true })
+        if (_paper is null || _journal is null || _session?.Snapshot is not { State: StrategyObservationState.Observing, ProposalsEnabled: true, WarmupComplete: true })
           throw new InvalidOperationException(Loc.Text("Trade_CS_Start_and_enable_the_warmed_observation_before_89093a"));
         header = _journal.Header; committed = _session.Snapshot.EventsCommitted; paper = _paper;
       }
@@ -113,7 +113,7 @@ public sealed class StrategyObservationController : IAsyncDisposable {
       lock (_sync) {
         // Manual preparation and automatic paper entries are mutually exclusive.
         if (_paper?.Enabled is true) throw new InvalidOperationException(Loc.Text("Trade_CS_Stop_automatic_paper_entries_before_manually_p_b2c554"));
-        if (_commands is null || _running is not { IsCompleted: false } || _journal is null || _session?.Snapshot is not { State: StrategyObservationState.Running, ProposalsEnabled: true, WarmupComplete: true })
+        if (_commands is null || _running is not { IsCompleted: false } || _journal is null || _session?.Snapshot is not { State: StrategyObservationState.Observing, ProposalsEnabled: true, WarmupComplete: true })
           throw new InvalidOperationException(Loc.Text("Trade_CS_Preparation_requires_an_active_observation_wit_9f2e4b"));
         frame = _session.LastCommittedDecision ?? throw new InvalidOperationException(Loc.Text("Trade_CS_No_committed_decision_is_available_c28041"));
         // Refuses preparation when a newer committed decision exists than the one the operator
@@ -292,7 +292,7 @@ public sealed class StrategyObservationController : IAsyncDisposable {
     StrategyObservationConfiguration configuration;
     // Blocks unless the session is Running, warmed up and has proposals enabled. The journal
     // header is read under the lock, but the capture below runs outside it.
-    lock (_sync) if (_journal is not { } || _session?.Snapshot is not { State: StrategyObservationState.Running, WarmupComplete: true, ProposalsEnabled: true })
+    lock (_sync) if (_journal is not { } || _session?.Snapshot is not { State: StrategyObservationState.Observing, WarmupComplete: true, ProposalsEnabled: true })
       return Loc.Text("Trade_Readout_Enable_proposals_on_a_running_fully_warmed_ob_9653f66d");
     else configuration = _journal.Header.Configuration;
     var context = _capture();
@@ -313,11 +313,11 @@ public sealed class StrategyObservationController : IAsyncDisposable {
     string reason;
     // Checked twice: the block reason is computed outside the lock, so the state may have changed
     // before proposals are stopped.
-    lock (_sync) if (_session?.Snapshot is not { State: StrategyObservationState.Running, ProposalsEnabled: true } || _journal is null) return;
+    lock (_sync) if (_session?.Snapshot is not { State: StrategyObservationState.Observing, ProposalsEnabled: true } || _journal is null) return;
     reason = AutomaticObservationBlockReason();
     if (reason is null) return;
     lock (_sync) {
-      if (_session?.Snapshot is not { State: StrategyObservationState.Running, ProposalsEnabled: true } || _journal is null) return;
+      if (_session?.Snapshot is not { State: StrategyObservationState.Observing, ProposalsEnabled: true } || _journal is null) return;
       // Sets RecoveryRequired, which stays true until EnableProposals succeeds again or the
       // session is released.
       _paper?.RequestStop(); _session.StopNewProposals(); _recoveryRequired = true; _status = reason;

@@ -63,7 +63,7 @@ namespace DorneRa.Desktop;
                 // decision, so the per-strategy lines appear only under their dispatch heading.
                 // Numbering is 1-based and follows dispatch order, and the count covers only
                 // admissible proposals.
-                return Loc.Format("Trade_CS_Shared_account_arbitration_0_Admissible_propos_490651",combined.Priority,combined.Dispatches.Count(d=>d.Decision.Disposition==StrategyObservationDisposition.AdmissibleProposal))+string.Join("\n\n",combined.Dispatches.Select((dispatch,index)=>Loc.Format("Trade_CS_0_1_2_earlier_proposal_reservations_8c7958",index+1,dispatch.StrategyLabel,dispatch.ReservationsBefore.Count)+Describe(dispatch.Decision, configuration)));
+                return Loc.Format("Trade_CS_Shared_account_arbitration_0_Admissible_propos_490651",combined.Priority,combined.Dispatches.Count(d=>d.Decision.Disposition==StrategyObservationDisposition.Eligible))+string.Join("\n\n",combined.Dispatches.Select((dispatch,index)=>Loc.Format("Trade_CS_0_1_2_earlier_proposal_reservations_8c7958",index+1,dispatch.StrategyLabel,dispatch.ReservationsBefore.Count)+Describe(dispatch.Decision, configuration)));
             }
             var lines=new List<string>{decision.Disposition.ToString()};
             if (decision.FutureTrend is {} block) lines.Add(Loc.Format("Trade_CS_FTF_0_Block_1_2_Source_3_4_Benchmark_5_6_Perfo_04eefb",TradingLocalization.Display(block.Reason),Stamp(block.BlockStartUtc),Stamp(block.BlockEndUtc),block.SourceFirst,block.SourceLast,block.BenchmarkFirst,block.BenchmarkLast,block.RelativePercent,block.CandidateKey??Loc.Text("Trade_CS_none_71f8e7"),Direction(block.Direction)));

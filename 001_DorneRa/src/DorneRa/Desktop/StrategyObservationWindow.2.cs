@@ -45,8 +45,8 @@ public partial class StrategyObservationWindow:Window
         // Preparing a proposal needs automatic paper to be off, proposals to be on, and the last
         // decision to be Applicable. This keeps manual preparation from running alongside
         // automatic paper trading.
-        PrepareProposalButton.IsEnabled=!_controller.AutomaticPaperEnabled&&!busy&&running&&state?.ProposalsEnabled==true&&state.LastDecision?.Disposition==StrategyObservationDisposition.Applicable;
-        StrategyPaperProgress? paper = _controller.PaperSnapshot;bool paperActive = paper?.State==StrategyPaperState.Authorized;
+        PrepareProposalButton.IsEnabled=!_controller.AutomaticPaperEnabled&&!busy&&running&&state?.ProposalsEnabled==true&&state.LastDecision?.Disposition==StrategyObservationDisposition.Eligible;
+        StrategyPaperProgress? paper = _controller.PaperSnapshot;bool paperActive = paper?.State==StrategyPaperState.Active;
         StrategyObservationInterruptionView? interruption = _controller.ProjectInterruption (current);
         // An unhealthy interruption diagnosis blocks enabling proposals even when every other
         // condition holds. No diagnosis at all counts as healthy.
@@ -112,9 +112,9 @@ public partial class StrategyObservationWindow:Window
             TradingLocalization.AppendText (PaperLimitsLabel,TextBlock.TextProperty,() => Loc.Format ("Trade_CS_Combined_priority_0_Members_1_2_The_attempt_li_cec8ce",new object?[]{
                 combinedConfig.Signals.StrategyPriority,combinedConfig.CombinedLabels.FutureTrend,combinedConfig.CombinedLabels.AutoTrade}),"Trade_");
         // Snapshot capture counts as paused while owned snapshots are refreshing, or while the
-        // outcome is ExecutorObserved or LedgerObserved. The status label then reports PAUSED
+        // outcome is a started refresh. The status label then reports PAUSED
         // instead of ACTIVE.
-        bool snapshotsPaused = _controller.RefreshingPaperSnapshots||paper?.Outcome is StrategyPaperOutcome.ExecutorObserved or StrategyPaperOutcome.LedgerObserved;
+        bool snapshotsPaused = _controller.RefreshingPaperSnapshots||paper?.Outcome is StrategyPaperOutcome.RefreshStarted or StrategyPaperOutcome.IdleRefreshStarted;
         TradingLocalization.SetText (PaperStatusLabel,TextBlock.TextProperty,()=>paper is null?Loc.Text("Trade_CS_No_automatic_paper_mandate_f3fdba"):
             Loc.Format ("Trade_CS_0_1_Attempts_2_3_expires_4_HH_mm_ss_UTC_Last_d_353cf2",new object?[]{
                 snapshotsPaused&&_controller.AutomaticPaperEnabled?Loc.Text("Trade_CS_Automatic_paper_PAUSED_for_owned_snapshots_e950bc")
@@ -140,7 +140,7 @@ public partial class StrategyObservationWindow:Window
             :Loc.Text("Trade_CS_Start_to_capture_an_uninterrupted_history_and__63746b"),"Trade_");
         // The bar is indeterminate only before any snapshot exists while a start is in progress.
         WarmupProgress.IsIndeterminate=state is null&&busy;
-        WarmupProgress.IsVisible=WarmupHeadline.IsVisible=lifecycle.Phase==StrategyObservationLifecyclePhase.Warming||lifecycle.Phase==StrategyObservationLifecyclePhase.Stopping;
+        WarmupProgress.IsVisible=WarmupHeadline.IsVisible=lifecycle.Phase==StrategyObservationLifecyclePhase.Preloading||lifecycle.Phase==StrategyObservationLifecyclePhase.Preparing;
         // Warm-up percentage is committed events over warm-up events, capped at 100. For example,
         // 150 of 600 gives 25. A warm-up count of zero shows 100 rather than dividing by zero.
         WarmupProgress.Value=state is null?0:state.WarmupEventCount==0?100:Math.Min(100,100.0*state.EventsCommitted/state.WarmupEventCount);
@@ -167,7 +167,7 @@ public partial class StrategyObservationWindow:Window
         if (!object.ReferenceEquals(report,_renderedReport))
         {   _renderedReport=report;
             Loc.BindExpression (ReportSummary,TextBlock.TextProperty,()=>report is null?Loc.Text("Trade_CS_Verify_a_session_to_reconstruct_all_of_its_rec_1c4f26"):Loc.Format ("Trade_CS_0_1_2_3_N0_verified_events_4_N0_decision_event_d3625b",new object?[]{
-                report.Header.Configuration.Account,report.Header.Configuration.StrategyLabel,report.Header.Method,report.EventsVerified,report.Decisions.Count,(report.Terminal is null?null:TradingLocalization.ChoiceLabel(report.Terminal.State))??Loc.Text("Trade_CS_Open_prefix_9720ea"),report.Decisions.Sum (f=>f.Decision.Signals.Count)}),"Trade_");
+                report.Header.Configuration.Account,report.Header.Configuration.StrategyLabel,report.Header.Method,report.EventsVerified,report.Decisions.Count,(report.Terminal is null?null:TradingLocalization.ChoiceLabel(report.Terminal.State))??Loc.Text("Trade_CS_Open_prefix_9720ea"),report.Decisions.Count (f=>f.Decision.Disposition==StrategyObservationDisposition.Eligible)}),"Trade_");
             // Details list at most the latest 100 decisions, newest first.
             Loc.BindExpression (ReportDetails,TextBox.TextProperty,()=>report is null?"":String.Join ("\n\n",
                 report.Decisions.TakeLast (100).Reverse ().Select (f=>Loc.Format ("Trade_CS_Event_0_signal_1_Risk_assessment_2_3_3e911d",new object?[]{

@@ -8,9 +8,9 @@ namespace DorneRa.Desktop;
 
 public partial class StrategyObservationWindow : Window
 {
-    private static string DescribeAutoTrade(Domain.AutoTradeDecision auto,
-        Domain.StrategyObservationDecision decision,
-        Domain.StrategyObservationConfiguration? configuration)
+    private static string DescribeAutoTrade(TALRIVO.Domain.AutoTradeDecision auto,
+        TALRIVO.Domain.StrategyObservationDecision decision,
+        TALRIVO.Domain.StrategyObservationConfiguration? configuration)
     {
         var lines = new List<string>
         {
@@ -73,7 +73,7 @@ public partial class StrategyObservationWindow : Window
                     ? Loc.Text("Trade_CS_Full_allowlist_is_retained_in_the_verified_rep_0ffb07") : ""));
             // Unit-specific attach limits are parameters, not account evidence
             // (a monetary stop otherwise refuses every Delta-unknown product).
-            var bracketUnit = parameters.ProtectionUnit == Domain.BacktestProtectionUnit.Currency
+            var bracketUnit = parameters.ProtectionUnit == TALRIVO.Domain.BacktestProtectionUnit.Currency
                 ? Loc.Format("Trade_CS_stop_target_0_1_per_position_in_native_currenc_d6b470",
                     Format(parameters.StopAmount), Format(parameters.TargetAmount))
                 : Loc.Format("Trade_CS_stop_target_0_1_price_points_b1e741",
@@ -96,7 +96,7 @@ public partial class StrategyObservationWindow : Window
                 Format(risk.MaxEntryDistancePercent), Format(risk.EstimatedFeePerUnitPerSide),
                 Seconds(risk.MaxQuoteAge), Seconds(risk.MaxAccountAge)));
         }
-        var selectionRules = Application.Services.AutoTradeSelection.RuleThresholds;
+        var selectionRules = TALRIVO.Application.Services.AutoTradeSelection.RuleThresholds;
         // The rule version label is a fixed literal, and thresholds use invariant "0.###"
         // formatting, so 1.5 prints as "1.5" and 2 as "2" regardless of the user's culture.
         lines.Add(Loc.Format("Trade_CS_Implemented_filter_boundaries_0_mean_positive__befc3e",
@@ -109,7 +109,7 @@ public partial class StrategyObservationWindow : Window
                 .ToString("0.###", System.Globalization.CultureInfo.InvariantCulture),
             selectionRules.MinimumShortableRatioExclusive
                 .ToString("0.###", System.Globalization.CultureInfo.InvariantCulture)));
-        var candidates = Application.Services.AutoTradeSelection
+        var candidates = TALRIVO.Application.Services.AutoTradeSelection
             .RankEligible(auto.Candidates).ToArray();
         // The string ranking sorts relative strength by its invariant text, ordinal and
         // descending, so "9.5" outranks "10.2" and a missing value sorts last as an empty string;
@@ -228,7 +228,7 @@ public partial class StrategyObservationWindow : Window
     /// Builds the evidence block for one excluded candidate: exclusion codes on the first line,
     /// then the observed inputs the scanner judged, with unobserved values shown as such.
     /// </summary>
-    private static string DescribeAutoTradeCandidateEvidence(Domain.AutoTradeCandidateDecision candidate)
+    private static string DescribeAutoTradeCandidateEvidence(TALRIVO.Domain.AutoTradeCandidateDecision candidate)
     {
         var input = candidate.Input;
         var liquidity = input.Liquidity;
@@ -261,7 +261,7 @@ public partial class StrategyObservationWindow : Window
     /// throwing InvalidOperationException when no account is chosen or the broker session is not
     /// connected.
     /// </summary>
-    private Domain.StrategyObservationConfiguration ReadConfiguration()
+    private TALRIVO.Domain.StrategyObservationConfiguration ReadConfiguration()
     {
         var profile = ReadProfileSettings();
         var account = AccountInput.SelectedItem as string
@@ -271,8 +271,8 @@ public partial class StrategyObservationWindow : Window
         var context = _controller.CaptureAccount();
         // The state is checked on the freshly captured context, so the identity bound below comes
         // from a session known to be connected at capture time.
-        if (context.Session.State != Domain.BrokerConnectionState.Connected)
+        if (context.Session.State != TALRIVO.Domain.BrokerConnectionState.Connected)
             throw new InvalidOperationException(Loc.Text("Trade_CS_Connect_IB_before_starting_an_observation_d8b25c"));
-        return profile.Bind(account, Domain.BrokerConnectionIdentity.From(context.Session));
+        return profile.Bind(account, TALRIVO.Domain.BrokerConnectionIdentity.From(context.Session));
     }
 }

@@ -158,6 +158,93 @@ public partial class StrategyObservationWindow : Window
         return profile;
     }
 
+    /// <summary>
+    /// Puts a saved profile's settings into the form: the inverse of ReadProfileSettings. The
+    /// profile becomes the template for settings the form has no input for; its source,
+    /// benchmark and allowed stocks must be present in this workspace, and the form must read the
+    /// profile back unchanged, or nothing changes.
+    /// </summary>
+    private void ApplyProfileSettings(StrategyProfileSettings settings)
+    {
+        var signals = settings.Signals;
+        var choices = SourceInput.Items.OfType<InstrumentChoice>().ToArray();
+        if (!choices.Any(choice => choice.Instrument.StableKey == signals.SourceKey))
+            throw new InvalidOperationException(Loc.Text("Trade_CS_Profile_source_is_missing_from_this_workspace_f40b6a"));
+        if (!choices.Any(choice => choice.Instrument.StableKey == signals.BenchmarkKey))
+            throw new InvalidOperationException(Loc.Text("Trade_CS_Profile_benchmark_is_missing_from_this_workspa_dbb1e0"));
+        var stocks = StocksInput.Items.OfType<InstrumentChoice>().ToArray();
+        if (signals.AutoTrade.EnabledInstrumentKeys.Any(key => stocks.All(stock => stock.Instrument.StableKey != key)))
+            throw new InvalidOperationException(Loc.Text("Trade_CS_Some_allowed_stocks_in_this_profile_are_missin_e08e35"));
+        var previousTemplate = _profileTemplate;
+        _applyingProfile = true;
+        try
+        {
+            _profileTemplate = settings;
+            StrategyInput.SelectedItem = StrategyInput.Items.OfType<StrategyChoice>().FirstOrDefault(choice => choice.Value == signals.Strategy);
+            PriorityInput.SelectedItem = PriorityInput.Items.OfType<PriorityChoice>().FirstOrDefault(choice => choice.Value == signals.StrategyPriority)
+                ?? PriorityInput.SelectedItem;
+            ProtectionInput.SelectedItem = ProtectionInput.Items.OfType<ProtectionChoice>().FirstOrDefault(choice => choice.Value == signals.ProtectionUnit);
+            StrategyLabelInput.Text = settings.StrategyLabel;
+            FutureTrendLabelInput.Text = settings.CombinedLabels?.FutureTrend ?? FutureTrendLabelInput.Text;
+            AutoTradeLabelInput.Text = settings.CombinedLabels?.AutoTrade ?? AutoTradeLabelInput.Text;
+            _requestedSourceKey = signals.SourceKey;
+            _requestedBenchmarkKey = signals.BenchmarkKey;
+            SourceInput.SelectedItem = choices.First(choice => choice.Instrument.StableKey == signals.SourceKey);
+            BenchmarkInput.SelectedItem = choices.First(choice => choice.Instrument.StableKey == signals.BenchmarkKey);
+            var auto = signals.AutoTrade;
+            AutoTradeStrategyEnabledInput.IsChecked = auto.StrategyEnabled != false;
+            StocksInput.SelectedItems!.Clear();
+            foreach (var stock in stocks.Where(stock => auto.EnabledInstrumentKeys.Contains(stock.Instrument.StableKey)))
+                StocksInput.SelectedItems.Add(stock);
+            NotionalInput.Value = auto.NativePositionNotional;
+            PaceInput.Value = StableNumerics.ToDecimal(auto.MinimumEntryInterval.TotalSeconds);
+            ExtremeInput.Value = StableNumerics.ToDecimal(auto.ExtremeLifetime.TotalSeconds);
+            TrendAgeInput.Value = StableNumerics.ToDecimal(auto.MaximumTrendAge.TotalSeconds);
+            EuroStartInput.Text = TimeLabel(auto.EuroEntryStart);
+            EuroEndInput.Text = TimeLabel(auto.EuroEntryEnd);
+            DollarStartInput.Text = TimeLabel(auto.DollarEntryStart);
+            DollarEndInput.Text = TimeLabel(auto.DollarEntryEnd);
+            QuantityInput.Value = signals.Quantity;
+            ExpiryInput.Value = StableNumerics.ToDecimal(signals.EntryTimeout.TotalMinutes);
+            var amounts = signals.ProtectionUnit == BacktestProtectionUnit.Amount;
+            StopInput.Value = amounts ? signals.StopAmount : signals.StopPoints;
+            TargetInput.Value = amounts ? signals.TargetAmount : signals.TargetPoints;
+            TrailingInput.IsChecked = signals.TrailingStop;
+            ZoneInput.Text = signals.TradingTimeZoneId;
+            StartTimeInput.Text = TimeLabel(signals.TradingStart);
+            EndTimeInput.Text = TimeLabel(signals.TradingEnd);
+            SignalAgeInput.Value = StableNumerics.ToDecimal(signals.MaxQuoteAge.TotalSeconds);
+            var risk = settings.Risk;
+            CurrencyInput.Text = risk.Currency;
+            OrderNotionalInput.Value = risk.MaxOrderNotional;
+            GrossInput.Value = risk.MaxAccountGrossNotional;
+            StopRiskInput.Value = risk.MaxStopRisk;
+            AccountStopBudgetEnabledInput.IsChecked = risk.MaxAccountStopRisk is not null;
+            AccountStopBudgetInput.Value = risk.MaxAccountStopRisk ?? AccountStopBudgetInput.Value;
+            LossInput.Value = risk.MaxDailyLoss;
+            FundsInput.Value = risk.MinimumAvailableFunds;
+            SlotsInput.Value = risk.MaxPositionSlots;
+            FeeInput.Value = risk.EstimatedFeePerUnitPerSide;
+            DistanceInput.Value = risk.MaxEntryDistancePercent;
+            QuoteAgeInput.Value = StableNumerics.ToDecimal(risk.MaxQuoteAge.TotalSeconds);
+            AccountAgeInput.Value = StableNumerics.ToDecimal(risk.MaxAccountAge.TotalSeconds);
+            UpdateStrategy();
+            // A setting the form cannot hold exactly reads back differently, so it is refused
+            // rather than observed in an altered form.
+            if (System.Text.Json.JsonSerializer.Serialize(ReadProfileSettings()) != System.Text.Json.JsonSerializer.Serialize(settings))
+                throw new InvalidOperationException(Loc.Text("Trade_CS_This_profile_contains_settings_the_current_for_c38ef2"));
+        }
+        catch
+        {
+            _profileTemplate = previousTemplate;
+            throw;
+        }
+        finally
+        {
+            _applyingProfile = false;
+        }
+    }
+
     private int WholeSlots()
     {
         decimal value = Number(SlotsInput);

@@ -25,7 +25,7 @@ namespace DorneRa.Desktop;
 public partial class StrategyObservationWindow : Window
 {
     private static bool ContainsAutoTradeDecision(StrategyObservationReport report) =>
-        report.Decisions.Any(static f => f.AutomaticCandidate);
+        report.Decisions.Any(static f => f.Decision.AutoTrade is not null);
 
     private async void ExportRecording(object? sender, RoutedEventArgs e)
     {

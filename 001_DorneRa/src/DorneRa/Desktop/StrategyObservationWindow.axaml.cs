@@ -23,10 +23,11 @@ public partial class StrategyObservationWindow : Window
 	        BacktestStrategy strategy,
 	        StrategyObservationConfiguration configuration)
 	    {
+	        var priceFormats = DeskPriceFormat.ForInstruments(_instruments?.Invoke() ?? Array.Empty<InstrumentRuntimeState>());
 	        var readout = AutoTradeDecisionReadout.Project(
 	            decision,
 	            configuration,
-	            DeskPriceFormat.ForInstruments(_instruments?.Invoke() ?? Array.Empty<InstrumentRuntimeState>()));
+	            key => priceFormats(key));
 	        // The panel appears for both AutoTrade strategies even when there is no readout; only
 	        // its content is hidden then.
 	        AutoDecisionPanel.IsVisible = strategy is BacktestStrategy.AutoTrade

@@ -187,6 +187,39 @@ public partial class StrategyObservationWindow : Window
     internal TextBox PaperTypedAccountInput;
     internal TextBlock PaperStatusLabel;
     internal TextBlock StatusLabel;
+    internal CheckBox AutoTradeStrategyEnabledInput;
+    internal CheckBox TrailingInput;
+    internal CheckBox AccountStopBudgetEnabledInput;
+    internal CheckBox PaperConfirmedInput;
+    internal Button StartButton;
+    internal Button EnableButton;
+    internal Button DisableButton;
+    internal Button EndButton;
+    internal Button CancelButton;
+    internal Button PrepareProposalButton;
+    internal Button ArmPaperButton;
+    internal Button StopPaperButton;
+    internal Button ListButton;
+    internal Button OpenButton;
+    internal Button VerifyButton;
+    internal Button VerifyCurrentButton;
+    internal Button RecordingExportButton;
+    internal Button ReportExportButton;
+    internal Button CsvExportButton;
+    internal Button AutoTradeEvidenceCsvExportButton;
+
+    /// <summary>
+    /// Loads StrategyObservationWindow.axaml and fills each control field above from the control of
+    /// the same name.
+    /// </summary>
+    private void InitializeComponent()
+    {
+        Avalonia.Markup.Xaml.AvaloniaXamlLoader.Load(this);
+        foreach (var field in typeof(StrategyObservationWindow).GetFields(
+                     System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+                 .Where(field => field.IsAssembly && typeof(Control).IsAssignableFrom(field.FieldType)))
+            field.SetValue(this, this.FindControl<Control>(field.Name));
+    }
 
     /// <summary>
     /// Being static, this one callback is shared by every instance of this window, not held

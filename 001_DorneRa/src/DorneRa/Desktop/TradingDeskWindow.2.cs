@@ -14,7 +14,6 @@ using TALRIVO.Domain;
 using Avalonia.Interactivity;
 using DorneRa.Desktop.Localization;
 using DorneRa.Desktop.ViewModels;
-using TALRIVO.Persistence.Services;
 
 namespace DorneRa.Desktop;
 
@@ -198,8 +197,8 @@ public partial class TradingDeskWindow : Window
         // An unknown or empty saved sort key falls back to the first column instead of failing.
         var column = Columns.FirstOrDefault(c => c.Key == _presentation.SortColumn) ?? Columns[0];
         var ordered = _presentation.Descending
-            ? rows.OrderByDescending(column.Sort)
-            : rows.OrderBy(column.Sort);
+            ? rows.OrderByDescending(row => SortValue(column, row))
+            : rows.OrderBy(row => SortValue(column, row));
         // When state order is ambiguous, strength remains a meaningful
         // deterministic tie-breaker.
         if (column.Key == "State") ordered = ordered.ThenByDescending(r => r.Opportunity.Strength);

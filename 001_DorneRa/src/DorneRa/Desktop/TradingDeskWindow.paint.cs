@@ -142,7 +142,7 @@ public partial class TradingDeskWindow : Window
         var stateFilter = Named(new ComboBox { Name = "StateFilter", [Grid.ColumnProperty] = 2, Width = 180 });
         stateFilter.SelectionChanged += window.FilterChanged;
         var columnsButton = Tr(new Button { [Grid.ColumnProperty] = 3 }, ContentControl.ContentProperty, "Trade_Columns_66e934");
-        columnsButton.Click += window.EditColumns;
+        columnsButton.Click += window.ConfigureTradingColumns;
 
         // This button is anchored to the bottom so it lines up with the inputs of the labelled
         // fields beside it in the wrap panel, not with their captions.
@@ -530,5 +530,98 @@ public partial class TradingDeskWindow : Window
         // name after Complete fails.
         NameScope.SetNameScope(window, nameScope);
         nameScope.Complete();
+    }
+
+    // No .axaml stands for this window: BuildLayout above is its view, and this binds the named
+    // controls the way the name generator would.
+    internal TextBlock TradingPurposeLabel = null!;
+    internal Border AccountBadge = null!;
+    internal TextBlock AccountLabel = null!;
+    internal TextBlock AuthorityLabel = null!;
+    internal TextBox SearchInput = null!;
+    internal ComboBox MarketFilter = null!;
+    internal ComboBox StateFilter = null!;
+    internal ComboBox SourceInput = null!;
+    internal ComboBox BenchmarkInput = null!;
+    internal NumericUpDown LiquidityInput = null!;
+    internal ListBox OpportunityList = null!;
+    internal TextBlock CountLabel = null!;
+    internal Grid TableSurface = null!;
+    internal Grid TableHeader = null!;
+    internal TextBlock EmptyLabel = null!;
+    internal Button OpenStockButton = null!;
+    internal Button FillTicketButton = null!;
+    internal TextBlock SelectedDetails = null!;
+    internal TabItem OpportunitiesTab = null!;
+    internal Button FtfTicketButton = null!;
+    internal TabItem FuturesTab = null!;
+    internal TextBlock SourceContract = null!;
+    internal TextBlock SourceQuote = null!;
+    internal TextBlock BenchmarkContract = null!;
+    internal TextBlock BenchmarkQuote = null!;
+    internal TextBlock BlockProgressLabel = null!;
+    internal ProgressBar BlockProgress = null!;
+    internal TextBlock FtfStateLabel = null!;
+    internal TextBlock FtfSignalLabel = null!;
+    internal TextBlock FtfEvidenceLabel = null!;
+    internal TabItem PositionsTab = null!;
+    internal TextBlock AccountObservationLabel = null!;
+    internal ListBox PositionList = null!;
+    internal ListBox OrderList = null!;
+    internal TabItem StrategiesTab = null!;
+    internal StackPanel StrategyCatalog = null!;
+    internal TradeAccountingView Results = null!;
+    internal TabControl DeskTabs = null!;
+    internal TextBlock MarketLabel = null!;
+    internal TextBlock TrendLabel = null!;
+    internal TextBlock NotificationLabel = null!;
+    internal TextBlock StatusLabel = null!;
+
+    private void InitializeComponent()
+    {
+        BuildLayout(null!, this);
+        var scope = NameScope.GetNameScope(this)!;
+        TradingPurposeLabel = scope.Find<TextBlock>("TradingPurposeLabel")!;
+        AccountBadge = scope.Find<Border>("AccountBadge")!;
+        AccountLabel = scope.Find<TextBlock>("AccountLabel")!;
+        AuthorityLabel = scope.Find<TextBlock>("AuthorityLabel")!;
+        SearchInput = scope.Find<TextBox>("SearchInput")!;
+        MarketFilter = scope.Find<ComboBox>("MarketFilter")!;
+        StateFilter = scope.Find<ComboBox>("StateFilter")!;
+        SourceInput = scope.Find<ComboBox>("SourceInput")!;
+        BenchmarkInput = scope.Find<ComboBox>("BenchmarkInput")!;
+        LiquidityInput = scope.Find<NumericUpDown>("LiquidityInput")!;
+        OpportunityList = scope.Find<ListBox>("OpportunityList")!;
+        CountLabel = scope.Find<TextBlock>("CountLabel")!;
+        TableSurface = scope.Find<Grid>("TableSurface")!;
+        TableHeader = scope.Find<Grid>("TableHeader")!;
+        EmptyLabel = scope.Find<TextBlock>("EmptyLabel")!;
+        OpenStockButton = scope.Find<Button>("OpenStockButton")!;
+        FillTicketButton = scope.Find<Button>("FillTicketButton")!;
+        SelectedDetails = scope.Find<TextBlock>("SelectedDetails")!;
+        OpportunitiesTab = scope.Find<TabItem>("OpportunitiesTab")!;
+        FtfTicketButton = scope.Find<Button>("FtfTicketButton")!;
+        FuturesTab = scope.Find<TabItem>("FuturesTab")!;
+        SourceContract = scope.Find<TextBlock>("SourceContract")!;
+        SourceQuote = scope.Find<TextBlock>("SourceQuote")!;
+        BenchmarkContract = scope.Find<TextBlock>("BenchmarkContract")!;
+        BenchmarkQuote = scope.Find<TextBlock>("BenchmarkQuote")!;
+        BlockProgressLabel = scope.Find<TextBlock>("BlockProgressLabel")!;
+        BlockProgress = scope.Find<ProgressBar>("BlockProgress")!;
+        FtfStateLabel = scope.Find<TextBlock>("FtfStateLabel")!;
+        FtfSignalLabel = scope.Find<TextBlock>("FtfSignalLabel")!;
+        FtfEvidenceLabel = scope.Find<TextBlock>("FtfEvidenceLabel")!;
+        PositionsTab = scope.Find<TabItem>("PositionsTab")!;
+        AccountObservationLabel = scope.Find<TextBlock>("AccountObservationLabel")!;
+        PositionList = scope.Find<ListBox>("PositionList")!;
+        OrderList = scope.Find<ListBox>("OrderList")!;
+        StrategiesTab = scope.Find<TabItem>("StrategiesTab")!;
+        StrategyCatalog = scope.Find<StackPanel>("StrategyCatalog")!;
+        Results = scope.Find<TradeAccountingView>("Results")!;
+        DeskTabs = scope.Find<TabControl>("DeskTabs")!;
+        MarketLabel = scope.Find<TextBlock>("MarketLabel")!;
+        TrendLabel = scope.Find<TextBlock>("TrendLabel")!;
+        NotificationLabel = scope.Find<TextBlock>("NotificationLabel")!;
+        StatusLabel = scope.Find<TextBlock>("StatusLabel")!;
     }
 }

@@ -191,7 +191,7 @@ public partial class TradingWindow : Window
         // With no captured account context, the dashboard falls back to the service snapshot, the
         // current UTC time and an empty portfolio list.
         Details.UpdateAccountDashboard(
-            AccountDashboardSource.Live,
+            AccountDashboardSource.LiveObservation,
             account?.NowUtc ?? DateTimeOffset.UtcNow,
             "Live trading journal",
             account?.Ledger ?? snapshot,

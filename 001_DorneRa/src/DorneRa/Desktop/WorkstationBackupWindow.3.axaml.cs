@@ -1,6 +1,7 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
+using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Layout;
 using Avalonia.Media;
@@ -154,6 +155,7 @@ public partial class WorkstationBackupWindow : Window
         FilesList = Named(nameScope, "FilesList", new ListBox());
         Grid.SetRow(FilesList, 1);
         FilesList.SelectionChanged += SelectedFileChanged;
+        FilesList.ItemTemplate = new FuncDataTemplate<FileChoice>((_, _) => BuildFileChoiceRow(null!));
         ScrollViewer.SetHorizontalScrollBarVisibility(FilesList, ScrollBarVisibility.Disabled);
         var filesNote = Localize(new TextBlock { TextWrapping = TextWrapping.Wrap, FontSize = 12, Opacity = 0.75 }, TextBlock.TextProperty, "Replay_Each_file_is_captured_separately_Changes_made_fba906f");
         Grid.SetRow(filesNote, 2);
@@ -350,6 +352,7 @@ public partial class WorkstationBackupWindow : Window
         LegacySourcesList = Named(nameScope, "LegacySourcesList", new ListBox());
         Grid.SetRow(LegacySourcesList, 1);
         LegacySourcesList.SelectionChanged += LegacySourceSelected;
+        LegacySourcesList.ItemTemplate = new FuncDataTemplate<LegacySourceChoice>((_, _) => BuildReplayItem(null));
 
         PreviousLegacySourcesButton = Named(nameScope, "PreviousLegacySourcesButton", Localize(new Button { IsEnabled = false }, ContentControl.ContentProperty, "Replay_Previous_50f9428"));
         PreviousLegacySourcesButton.Click += PreviousLegacySources;

@@ -22,16 +22,16 @@ public partial class WorkstationBackupWindow : Window
 
         public string KindLabel => File.Kind switch
         {
-            WorkstationBundleFileKind.SessionDatabase => Loc.Text("Replay_Session_settings_and_history_e9293f7"),
-            WorkstationBundleFileKind.RecordingCopy or WorkstationBundleFileKind.ReplayLibraryDatabase => Loc.Text("Replay_Recorded_market_or_account_history_9f01bca"),
+            WorkstationBundleFileKind.Session => Loc.Text("Replay_Session_settings_and_history_e9293f7"),
+            WorkstationBundleFileKind.Recording or WorkstationBundleFileKind.EmptyRecording => Loc.Text("Replay_Recorded_market_or_account_history_9f01bca"),
             WorkstationBundleFileKind.RecordingManifest => Loc.Text("Replay_Recording_inventory_e924bcc"),
-            WorkstationBundleFileKind.ObservationDatabase => Loc.Text("Replay_Strategy_observation_acbf7bb"),
-            WorkstationBundleFileKind.WindowLayoutDatabase => Loc.Text("Replay_Workspace_layout_1ea9649"),
+            WorkstationBundleFileKind.Observation => Loc.Text("Replay_Strategy_observation_acbf7bb"),
+            WorkstationBundleFileKind.Layout => Loc.Text("Replay_Workspace_layout_1ea9649"),
             WorkstationBundleFileKind.StrategyProfiles => Loc.Text("Replay_Strategy_profiles_893e1ea"),
-            WorkstationBundleFileKind.AudioAsset => Loc.Text("Replay_Sound_file_97eac9f"),
-            WorkstationBundleFileKind.CampaignPackage => Loc.Text("Replay_Backtest_campaign_3da445c"),
-            WorkstationBundleFileKind.CommercialDatabase => Loc.Text("Replay_Stored_workstation_data_3c86197"),
-            WorkstationBundleFileKind.ProductData when File.Name.StartsWith("data/", StringComparison.Ordinal) &&
+            WorkstationBundleFileKind.Audio => Loc.Text("Replay_Sound_file_97eac9f"),
+            WorkstationBundleFileKind.CampaignFile => Loc.Text("Replay_Backtest_campaign_3da445c"),
+            WorkstationBundleFileKind.Database => Loc.Text("Replay_Stored_workstation_data_3c86197"),
+            WorkstationBundleFileKind.StoredFile when File.Name.StartsWith("data/", StringComparison.Ordinal) &&
                 LegacyExchangeLibrary.IsMemberPath(File.Name[5..]) =>
                 File.Name.EndsWith("receipt.json", StringComparison.Ordinal)
                     ? Loc.Text("Replay_Legacy_source_copy_receipt_8d29731")

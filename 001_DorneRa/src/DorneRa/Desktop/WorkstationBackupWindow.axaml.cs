@@ -266,8 +266,8 @@ public partial class WorkstationBackupWindow : Window
         });
     }
 
-    private async void Recover(object? sender, RoutedEventArgs e)
-        => await Work(RecoverAsync);
+    private void Recover(object? sender, RoutedEventArgs e)
+        => RecoverConfiguration();
 
     private async void ImportStrategyProfiles(object? sender, RoutedEventArgs e)
         => await Work(ImportStrategyProfilesAsync);

@@ -22,7 +22,7 @@ namespace DorneRa.Desktop;
 
 public partial class WorkstationBackupWindow : Window
 {
-    private async Task PreviewReceiptAsync(WorkstationBackupReceipt receipt,
+    public async Task PreviewReceiptAsync(WorkstationBackupReceipt receipt,
                                            CancellationToken token)
     {
         // A receipt is only evidence while it still describes the same
@@ -119,14 +119,14 @@ public partial class WorkstationBackupWindow : Window
                     : Loc.Text("Replay_has_a_verification_problem_fb82eb8")),
             "Replay_");
         Loc.BindExpression(CapturedLabel, TextBlock.TextProperty, () => Loc.Format("Replay_Recovered_backup_files_have_been_0_4508d98",
-            result.Completed.ToLocalTime()), "Replay_");
+            result.Manifest.CompletedUtc.ToLocalTime()), "Replay_");
         Loc.BindExpression(HistorySummaryLabel, TextBlock.TextProperty, () => Loc.Format(
             "Replay_0_digest_verified_recoveries_from_1_replay_archives_2_complete_event_eca3ec4",
             result.Recordings?.Backtests.Count ?? 0,
             result.Recordings?.Recordings.Count ?? 0,
             result.Recordings?.Recordings.Sum(r => r.EventCount) ?? 0L), "Replay_");
         Loc.BindExpression(SettingsSummaryLabel, TextBlock.TextProperty, () => Loc.Format(
-            "Replay_0_session_layouts_are_applicable_the_saved_reconciliation_and_security_0e51b9b", result.Manifest.Presets.Count), "Replay_");
+            "Replay_0_session_layouts_are_applicable_the_saved_reconciliation_and_security_0e51b9b", result.Session.Presets.Count), "Replay_");
         BackupLocationLabel.Text = result.Directory;
         MissingAudioLabel.IsVisible = result.Manifest.MissingAudio.Count > 0 || result.UncoveredInstrumentAudio.Count > 0;
         Loc.BindExpression(MissingAudioLabel, TextBlock.TextProperty, () => Loc.Format(Loc.Text("Replay_0_recorded_audio_recordings_0_audio_files_and_0_instruments_in_ddb2a13"),
@@ -137,7 +137,7 @@ public partial class WorkstationBackupWindow : Window
             "Replay_After_recovery_choose_a_recovered_layout_in_P_f64af6c"),
             "Replay_");
         ProfileRecoveryLabel.Text = "";
-        Loc.BindExpression(PreviewLabel, TextBlock.TextProperty, () => Loc.Format(Loc.Text("Replay_0_workstation_files_totalling_1"), result.Manifest.Files.Count, SizeLabel(result.Manifest.TotalBytes)), "Replay_");
+        Loc.BindExpression(PreviewLabel, TextBlock.TextProperty, () => Loc.Format(Loc.Text("Replay_0_workstation_files_totalling_1"), result.Manifest.Files.Count, FormatBytes(result.Manifest.Files.Sum(f => f.Bytes))), "Replay_");
         FilesList.ItemsSource = result.Manifest.Files.Select(f => new FileChoice(f)).ToArray();
         // Selecting the first row gives the file list a visible selection; with no files, index 0
         // has nothing to select.

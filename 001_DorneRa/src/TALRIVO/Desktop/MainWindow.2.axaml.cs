@@ -8,19 +8,16 @@ using System.Text.Encodings.Web;
 using System.Text.Json;
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Controls.WebView;
 using Avalonia.Input;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
-using TALRIVO.Application.Charting;
 using TALRIVO.Application.Services;
 using TALRIVO.Commercial;
-using TALRIVO.Desktop.Diagnostics;
-using TALRIVO.Desktop.ViewModels;
+using DorneRa.Desktop.ViewModels;
 using Velopack;
 
-namespace TALRIVO.Desktop;
+namespace DorneRa.Desktop;
 
 public partial class MainWindow : Window
 {
@@ -35,7 +32,7 @@ public partial class MainWindow : Window
         "1",
         StringComparison.OrdinalIgnoreCase);
 
-    private static string ResolveChartSymbol(Domain.ResolvedInstrument? instrument)
+    private static string ResolveChartSymbol(TALRIVO.Domain.ResolvedInstrument? instrument)
     {
         if (instrument is null)
         {
@@ -184,38 +181,10 @@ public partial class MainWindow : Window
     }
 
     /// <summary>
-    /// Compact mode stacks the cards in one column, with rows 1 and 2. Wide mode places them in the
-    /// second and third columns, each 360 wide. Does nothing until the named controls exist.
+    /// The server cards of the settings view follow the width the settings view has.
     /// </summary>
-    private void ApplyServerSettingsLayout(MainWindowViewModel viewModel)
-    {
-        if (ServerSettingsGrid is null || ServerSessionCard is null || IbSettingsCard is null)
-        {
-            return;
-        }
-
-        if (viewModel.CompactServerSettingsLayout)
-        {
-            ServerSettingsGrid.ColumnDefinitions = new ColumnDefinitions("*");
-            ServerSettingsGrid.RowDefinitions = new RowDefinitions("Auto,Auto,Auto");
-
-            Grid.SetColumn(IbSettingsCard, 0);
-            Grid.SetRow(IbSettingsCard, 1);
-
-            Grid.SetColumn(ServerSessionCard, 0);
-            Grid.SetRow(ServerSessionCard, 2);
-            return;
-        }
-
-        ServerSettingsGrid.ColumnDefinitions = new ColumnDefinitions("360,360,*");
-        ServerSettingsGrid.RowDefinitions = new RowDefinitions("*");
-
-        Grid.SetColumn(IbSettingsCard, 1);
-        Grid.SetRow(IbSettingsCard, 0);
-
-        Grid.SetColumn(ServerSessionCard, 2);
-        Grid.SetRow(ServerSessionCard, 0);
-    }
+    private void ApplyServerSettingsLayout(MainWindowViewModel viewModel) =>
+        DeskSettings.ApplyServerLayout(DeskSettings.Bounds.Width);
 
     /// <summary>
     /// Converts a pointer position on the surface host into unzoomed workspace coordinates, e.g.

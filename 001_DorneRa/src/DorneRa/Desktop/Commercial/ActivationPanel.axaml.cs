@@ -191,7 +191,7 @@ internal partial class ActivationPanel : UserControl
                 {
                     return;
                 }
-                if (snapshot.State == CommercialGateState.Entitled ||
+                if (snapshot.State == CommercialGateState.AccessAllowed ||
                     snapshot.Resolution != CommercialResolution.ManageSubscription)
                 {
                     Present(snapshot);
@@ -226,8 +226,8 @@ internal partial class ActivationPanel : UserControl
         BindAccount(snapshot);
         _resolution = snapshot.Resolution;
         Loc.BindDisplay(StatusText, TextBlock.TextProperty, snapshot.Message);
-        // A Waiting state always shows the waiting heading, whatever the resolution is.
-        var heading = snapshot.State == CommercialGateState.Waiting
+        // A PairingPending state always shows the waiting heading, whatever the resolution is.
+        var heading = snapshot.State == CommercialGateState.PairingPending
             ? "Activation_Waiting"
             : snapshot.Resolution switch
             {
@@ -249,29 +249,29 @@ internal partial class ActivationPanel : UserControl
         Loc.Bind(PrimaryButton, ContentControl.ContentProperty, primary);
         BusyIndicator.IsVisible =
             snapshot.State == CommercialGateState.Checking ||
-            snapshot.State == CommercialGateState.Waiting;
+            snapshot.State == CommercialGateState.PairingPending;
         CodePanel.IsVisible = snapshot.Pairing is not null;
         UserCodeText.Text = snapshot.Pairing?.UserCode ?? string.Empty;
         VerificationLink.Text = snapshot.Pairing?.VerificationUri.ToString() ?? string.Empty;
-        CancelButton.IsVisible = snapshot.State == CommercialGateState.Waiting;
-        // The primary button is usable only in states where the user can act (Expired or
-        // TransientUnavailable). In Checking, Waiting and Entitled it stays disabled.
+        CancelButton.IsVisible = snapshot.State == CommercialGateState.PairingPending;
+        // The primary button is usable only in states where the user can act (ActivationRequired or
+        // Failed). In Checking, PairingPending and AccessAllowed it stays disabled.
         PrimaryButton.IsEnabled =
-            snapshot.State == CommercialGateState.Expired ||
-            snapshot.State == CommercialGateState.TransientUnavailable;
+            snapshot.State == CommercialGateState.ActivationRequired ||
+            snapshot.State == CommercialGateState.Failed;
         // "Check again" is offered only beside an enabled primary button that does something other
         // than retry, so it never duplicates the Retry action.
         CheckButton.IsVisible = PrimaryButton.IsEnabled && snapshot.Resolution != CommercialResolution.None;
-        SupportDetails.IsVisible = snapshot.State == CommercialGateState.TransientUnavailable;
+        SupportDetails.IsVisible = snapshot.State == CommercialGateState.Failed;
         SupportReportText.Text = BuildSupportReport(snapshot);
         Loc.Bind(CopySupportButton, ContentControl.ContentProperty, "Activation_CopySupport");
         SetAttention(
             snapshot.State != CommercialGateState.Checking &&
-            snapshot.State != CommercialGateState.Entitled);
+            snapshot.State != CommercialGateState.AccessAllowed);
 
         // Access is raised last, after the panel reflects the snapshot, and only when the decision
         // actually allows use.
-        if (snapshot.State == CommercialGateState.Entitled &&
+        if (snapshot.State == CommercialGateState.AccessAllowed &&
             snapshot.Access is { IsAllowed: true } access)
         {
             AccessGranted?.Invoke(access, snapshot.Message);
@@ -444,11 +444,11 @@ internal partial class ActivationPanel : UserControl
         CancelOperation();
         if (_gate is not null)
         {
-            // The cancelled state is shown as TransientUnavailable with no resolution. This
+            // The cancelled state is shown as Failed with no resolution. This
             // enables the primary button as a plain Retry, which runs a fresh InitializeGateAsync.
             Present(_gate.Snapshot with
             {
-                State = CommercialGateState.TransientUnavailable,
+                State = CommercialGateState.Failed,
                 Pairing = null,
                 Resolution = CommercialResolution.None,
                 Message = "The access check was cancelled. Retry when you are ready.",

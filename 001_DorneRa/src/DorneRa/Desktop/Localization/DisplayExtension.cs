@@ -51,7 +51,7 @@ internal sealed class DisplayConverter : IMultiValueConverter
     /// A null or unset path value renders as an empty string instead of a translation lookup.
     /// </summary>
     public object? Convert(IList<object?> values, Type targetType, object? parameter, CultureInfo culture) =>
-        values.Count > 0 && values[0] is not null and not Avalonia.AvaloniaProperty.UnsetValueType
+        values.Count > 0 && values[0] is not null and not Avalonia.UnsetValueType
             ? PresentationText.Translate(values[0]?.ToString(), _prefixes)
             : "";
 }

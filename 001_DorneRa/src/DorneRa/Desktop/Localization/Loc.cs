@@ -38,7 +38,7 @@ public static class Loc
     /// <summary>
     /// A null value becomes "" so the converter shows an empty string rather than failing.
     /// </summary>
-    public static MultiBinding DisplayBinding(string value, string prefix) => new()
+    public static MultiBinding DisplayBinding(string value, string prefix = "") => new()
     {
         Bindings =
         {
@@ -51,18 +51,18 @@ public static class Loc
         Converter = new DisplayConverter(prefix)
     };
 
-    public static void BindDisplay(AvaloniaObject target, AvaloniaProperty property, string value, string prefix) =>
+    public static void BindDisplay(AvaloniaObject target, AvaloniaProperty property, string value, string prefix = "") =>
         target.Bind(property, DisplayBinding(value, prefix));
 
     /// <summary>Tracks the active language without translating a repository value.</summary>
-    public static Binding ExpressionBinding(Func<string> render, string prefix) => new(nameof(LocalizationService.Language))
+    public static Binding ExpressionBinding(Func<string> render, string prefix = "") => new(nameof(LocalizationService.Language))
     {
         Source = LocalizationService.Current,
         Converter = new ExpressionConverter(render, prefix),
         Mode = BindingMode.OneWay
     };
 
-    public static void BindExpression(AvaloniaObject target, AvaloniaProperty property, Func<string> render, string prefix) =>
+    public static void BindExpression(AvaloniaObject target, AvaloniaProperty property, Func<string> render, string prefix = "") =>
         target.Bind(property, ExpressionBinding(render, prefix));
 
     /// <summary>

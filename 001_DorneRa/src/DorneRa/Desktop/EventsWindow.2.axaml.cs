@@ -1,7 +1,0 @@
-using Avalonia.Controls;
-
-namespace DorneRa.Desktop;
-
-public partial class EventsWindow : Window
-{
-}

@@ -1,0 +1,97 @@
+using Avalonia;
+using Avalonia.Controls;
+using Avalonia.Input;
+using Avalonia.Threading;
+using DorneRa.Desktop.ViewModels;
+using TALRIVO.Application.Abstractions;
+using TALRIVO.Application.Commercial;
+using TALRIVO.Application.Services;
+using TALRIVO.Commercial;
+using TALRIVO.Domain;
+using TALRIVO.Persistence;
+
+namespace DorneRa.Desktop;
+
+/// <summary>
+/// The window's own state: the fields its pieces read and write, and the trade journal sync the
+/// program hands in.
+/// </summary>
+public partial class MainWindow
+{
+    private static readonly TimeSpan CloudSettingsRefreshInterval;
+    private static readonly TimeSpan CloudSettingsShutdownFlush;
+
+    /// <summary>Raised after a shutdown that access revocation asked for, so access runs again.</summary>
+    public event Action? CommercialAccessRevokedAfterShutdown;
+
+    private readonly CancellationTokenSource _lifecycleCancellation = new();
+    private bool _shutdownStarted, _shutdownCompleted, _shutdownPrepared, _shutdownIncludesCloud;
+    private bool _updateCloseInProgress, _returnToActivationAfterShutdown, _businessCaptureRecoveryRequested;
+    private bool _initialPresentationApplied, _recoveringBackupPositions, _deskWindowLayoutsFrozen;
+    private Task? _workspaceShutdownTask;
+    private CancellationTokenSource? _updateMonitoringCancellation, _commercialSessionCancellation;
+    private CommercialSessionGuard? _commercialSessionGuard;
+    private EntitlementAccessDecision? _commercialAccess;
+    private CloudSynchronizedSettingsStore? _cloudSettings;
+    private IConnectionCatalog? _connectionCatalog;
+    private SessionRecoveryService? _sessionRecovery;
+    private MarketCloudSync? _marketCloud, _storageCloud;
+    private LocalMarketStorage? _storage;
+    private ICloudStorageClient? _remoteStorage;
+    private TradeJournalSync? _tradeSync;
+    private SessionTapeHistory? _sessionTapeHistory;
+    private SessionDeskController? _sessionDesk;
+    private PortfolioService? _portfolioService;
+    private Action<TradingJournalEntry, TradingLedgerSnapshot>? _onTradingAnalysis;
+
+    private Func<PortfolioWindow>? _createPortfolio;
+    private Func<MarketsWindow>? _createMarkets;
+    private Func<HeatMapWindow>? _createHeatMap;
+    private Func<Window>? _createReplay;
+    private Func<TradingDeskWindow>? _createTradingDesk;
+    private PortfolioWindow? _portfolioWindow;
+    private MarketsWindow? _marketsWindow;
+    private HeatMapWindow? _heatMapWindow;
+    private Window? _replayWindow;
+    private TradingDeskWindow? _tradingDeskWindow;
+    private SessionDeskWindow? _sessionDeskWindow;
+    private StorageWindow? _storageWindow;
+    private EventsWindow? _eventsWindow;
+    private DebugWindow? _debugWindow;
+    private ParametersWindow? _parametersWindow;
+    private OtherOperationsWindow? _otherOperationsWindow;
+    private HeaderSettingsWindow? _headerSettings;
+    private LegacyExchangeWindow? _legacyExchangeWindow;
+    private WorkstationBackupWindow? _workspaceBackupsWindow;
+    private DispatcherTimer? _deskWindowSaveTimer;
+
+    private InstrumentCardViewModel? _dragCard;
+    private Control? _dragControl;
+    private IPointer? _dragPointer;
+    private Point _dragPointerOrigin, _dragCardOrigin;
+    private bool _dragStarted, _releasingPointerCapture, _releasingEventsCardCapture;
+    private EventsCardGesture _eventsCardGesture;
+    private bool _eventsCardGestureStarted;
+    private IPointer? _eventsCardPointer;
+    private Point _eventsCardPointerOrigin, _eventsCardOrigin;
+
+    private InstrumentCardViewModel? _activeChartCard;
+    private IReadOnlyList<RealtimeBarSnapshot> _pendingChartBars = [];
+    private DispatcherTimer? _chartRefreshTimer;
+    private bool _chartDocumentLoaded;
+    private int _chartDocumentVersion;
+    private string? _chartPushingContext;
+    private DeskPriceFormat? _lastSentChartPriceFormat, _chartExecutionPriceFormat;
+    private ChartExecutionBatch? _chartExecutionBatch;
+    private TradingLedgerSnapshot? _chartExecutionLedger;
+    private ResolvedInstrument? _chartExecutionInstrument;
+    private DateTimeOffset _chartExecutionEvaluatedAt, _chartExecutionNextClock;
+    private long _chartExecutionRevision;
+
+    /// <summary>
+    /// The trade journal is synchronized with the product's cloud once the workspace has opened.
+    /// </summary>
+    public void ConfigureTradeSync(TradeJournalSync sync) => _tradeSync = sync;
+
+    private MainWindowViewModel ViewModel => (MainWindowViewModel)DataContext!;
+}
