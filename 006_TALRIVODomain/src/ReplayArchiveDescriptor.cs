@@ -33,4 +33,11 @@ public sealed record ReplayArchiveDescriptor(
 
     [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
     public RecordingCaptureSummary? CaptureSummary { get; init; }
+
+    /// <summary>Set from a verification: the highest instrument revision seen and whether it found gaps.</summary>
+    [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
+    public long? LargestRevision { get; init; }
+
+    [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingDefault)]
+    public bool HasGaps { get; init; }
 }

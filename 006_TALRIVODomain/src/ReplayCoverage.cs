@@ -50,4 +50,8 @@ public sealed record ReplayCoverageReport
     public long ConflictingBars { get; init; }
     /// <summary>Duplicates exist and every one agreed with its first copy, so they can be compacted.</summary>
     public bool HasIdenticalBarDuplicates => DuplicateBars > 0 && ConflictingBars == 0;
+
+    /// <summary>The instrument's entry, matched without regard to case; null when the recording holds none.</summary>
+    public ReplayInstrumentCoverage? Find(string instrumentKey) =>
+        Instruments.FirstOrDefault(item => item.InstrumentKey.Equals(instrumentKey, StringComparison.OrdinalIgnoreCase));
 }

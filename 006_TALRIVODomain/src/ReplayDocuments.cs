@@ -4,7 +4,7 @@ namespace TALRIVO.Domain;
 /// Empty is the default state, before any recording is loaded.
 /// </summary>
 public enum ReplayPlaybackState{Empty,Ready,Playing,Paused,Completed,Faulted}
-public enum ReplayRecordingKind{Market,Portfolio,Combined,Trading}
+public enum ReplayRecordingKind{Market,Portfolio,Combined,Trading,VerifiedBackup,CloudManifest}
 /// <summary>
 /// Replay event kinds span market data, portfolio, trading and capture markers.
 /// </summary>

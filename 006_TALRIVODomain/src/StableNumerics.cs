@@ -6,9 +6,9 @@ namespace TALRIVO.Domain;
 /// </summary>
 public static class StableNumerics
 {
-    public static double ToDouble(decimal value) => (double)value;
+    public static double ToDouble(this decimal value) => (double)value;
 
-    public static decimal ToDecimal(double value) =>
+    public static decimal ToDecimal(this double value) =>
         !double.IsFinite(value) ? 0m
         : value >= (double)decimal.MaxValue ? decimal.MaxValue
         : value <= (double)decimal.MinValue ? decimal.MinValue

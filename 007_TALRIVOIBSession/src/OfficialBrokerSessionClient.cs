@@ -124,7 +124,8 @@ public sealed class OfficialBrokerSessionClient : IBrokerSessionClient, IBrokerO
                 State = BrokerConnectionState.Connected, Host = options.Host, Port = options.Port, ClientId = clientId,
                 ConnectedAtUtc = now, ServerVersion = _transport.ServerVersion, ServerTime = _transport.ServerTime,
                 ServerTimeReceivedAtUtc = now, NextValidOrderId = _transport.NextValidOrderId,
-                ManagedAccounts = _transport.ManagedAccounts, StatusMessage = "Connected"
+                ManagedAccounts = _transport.ManagedAccounts, StatusMessage = "Connected",
+                ConfirmedAccountNames = Accounts(_transport.ManagedAccounts), AccountKind = KindOf(Accounts(_transport.ManagedAccounts))
             });
         }
         finally { _connection.Release(); }
@@ -158,7 +159,47 @@ public sealed class OfficialBrokerSessionClient : IBrokerSessionClient, IBrokerO
         _portfolio = null;
         _epoch = "";
         var state = _disconnecting ? BrokerConnectionState.Disconnected : BrokerConnectionState.Faulted;
-        Publish(Snapshot with { State = state, NextValidOrderId = null, StatusMessage = message });
+        Publish(Snapshot with
+        {
+            State = state, NextValidOrderId = null, StatusMessage = message,
+            ApiWriteRequestsAllowed = false, RealAccountApiWritesEnabled = false, ApiWriteAccessCheck = ApiWriteAccessCheck.NotChecked, ApiWriteAccessMessage = ""
+        });
+    }
+
+    private static string[] Accounts(string managedAccounts) =>
+        managedAccounts.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries);
+
+    /// <summary>IB paper accounts start with "D"; a mixed or empty list is not identified.</summary>
+    private static BrokerAccountKind KindOf(string[] accounts) =>
+        accounts.Length == 0 ? BrokerAccountKind.Unknown
+        : accounts.All(account => account.StartsWith('D')) ? BrokerAccountKind.Paper
+        : accounts.Any(account => account.StartsWith('D')) ? BrokerAccountKind.Unknown
+        : BrokerAccountKind.Real;
+
+    /// <summary>
+    /// Allows or withdraws order requests for the accounts of the live connection; a request made
+    /// for another connection or account set, or for an unidentified account, is refused.
+    /// </summary>
+    public async Task SetApiWritesEnabledAsync(BrokerConnectionIdentity connection, string managedAccounts, bool enabled, CancellationToken cancellationToken = default)
+    {
+        await _connection.WaitAsync(cancellationToken);
+        try
+        {
+            RequireConnected();
+            var session = Snapshot;
+            if (BrokerConnectionIdentity.From(session) != connection || session.ManagedAccounts != managedAccounts)
+                throw new InvalidOperationException("The broker connection changed. Review the session again before changing trading permission.");
+            if (enabled && session.AccountKind == BrokerAccountKind.Unknown)
+                throw new InvalidOperationException("Connect to an identified paper or real account to enable trading.");
+            Publish(session with
+            {
+                ApiWriteRequestsAllowed = enabled,
+                RealAccountApiWritesEnabled = enabled && session.AccountKind == BrokerAccountKind.Real,
+                ApiWriteAccessCheck = enabled ? ApiWriteAccessCheck.Allowed : ApiWriteAccessCheck.NotChecked,
+                ApiWriteAccessMessage = ""
+            });
+        }
+        finally { _connection.Release(); }
     }
 
     private void RequireConnected()

@@ -33,6 +33,7 @@ public sealed class BufferedMarketDataArchiveStore :
     IMarketDataArchiveReader,
     ICommittedMarketSource,
     IPrimedCommittedMarketSource,
+    IMarketCaptureHealthProvider,
     IAsyncDisposable
 {
     private static readonly TimeSpan SizeCheckInterval = TimeSpan.FromMinutes(1);
@@ -50,6 +51,13 @@ public sealed class BufferedMarketDataArchiveStore :
     private bool _overBudget;
     private int _queueFull;
     private long _processed;
+    private readonly int _capacity;
+    private int _highWatermark;
+    private long _confirmed;
+    private long _failed;
+    private int _inFlight;
+    private long _inFlightSince;
+    private TimeSpan? _lastFlush;
     private TaskCompletionSource _batchDone = new(TaskCreationOptions.RunContinuationsAsynchronously);
 
     public BufferedMarketDataArchiveStore(
@@ -63,6 +71,7 @@ public sealed class BufferedMarketDataArchiveStore :
         _onTrace = onTrace;
         _maximumArchiveBytes = maximumArchiveBytes;
         _batchSize = batchSize;
+        _capacity = capacity;
         _queue = Channel.CreateBounded<MarketDataArchiveRecord>(new BoundedChannelOptions(capacity)
         {
             SingleReader = true,
@@ -129,6 +138,38 @@ public sealed class BufferedMarketDataArchiveStore :
     }
 
     /// <summary>
+    /// The one queue between the producers and the daily archive: depth, totals and what the
+    /// archive has confirmed or lost to failed batches.
+    /// </summary>
+    public IReadOnlyList<MarketCaptureQueueSnapshot> GetMarketCaptureHealth()
+    {
+        var inFlight = Volatile.Read(ref _inFlight);
+        var queued = _queue.Reader.Count;
+        return
+        [
+            new()
+            {
+                Stage = "archive",
+                Capacity = _capacity,
+                Enqueued = Interlocked.Read(ref _enqueued),
+                Dequeued = Interlocked.Read(ref _processed) + inFlight,
+                Queued = queued,
+                HighWatermark = Volatile.Read(ref _highWatermark),
+                EnqueuedRecords = Interlocked.Read(ref _enqueued),
+                QueuedRecords = queued,
+                WriterCompleted = _writer.IsCompleted,
+                ErrorType = _writer.Exception?.InnerException?.GetType().Name,
+                ArchiveWrites = new(
+                    Interlocked.Read(ref _confirmed),
+                    inFlight,
+                    Interlocked.Read(ref _failed),
+                    inFlight == 0 ? null : Stopwatch.GetElapsedTime(Interlocked.Read(ref _inFlightSince)),
+                    _lastFlush)
+            }
+        ];
+    }
+
+    /// <summary>
     /// Stops taking records and waits until everything already queued has been written.
     /// </summary>
     public async ValueTask DisposeAsync()
@@ -142,6 +183,8 @@ public sealed class BufferedMarketDataArchiveStore :
         if (_queue.Writer.TryWrite(record))
         {
             Interlocked.Increment(ref _enqueued);
+            var queued = _queue.Reader.Count;
+            if (queued > Volatile.Read(ref _highWatermark)) Volatile.Write(ref _highWatermark, queued);
         }
         else
         {
@@ -166,6 +209,8 @@ public sealed class BufferedMarketDataArchiveStore :
             }
 
             var watch = Stopwatch.StartNew();
+            Interlocked.Exchange(ref _inFlightSince, Stopwatch.GetTimestamp());
+            Volatile.Write(ref _inFlight, batch.Count);
             try
             {
                 if (IsOverBudget())
@@ -175,16 +220,20 @@ public sealed class BufferedMarketDataArchiveStore :
                 }
 
                 await _archive.AppendBatchAsync(batch);
+                Interlocked.Add(ref _confirmed, batch.Count);
+                _lastFlush = watch.Elapsed;
                 Interlocked.Increment(ref _flushes);
                 Interlocked.Exchange(ref _queueFull, 0);
             }
             catch (Exception error)
             {
                 Interlocked.Add(ref _dropped, batch.Count);
+                Interlocked.Add(ref _failed, batch.Count);
                 Trace(BrokerDiagnosticSeverity.Error, "ArchiveFlushFailed", "A market archive batch could not be written: " + error.Message, batch.Count, watch.ElapsedMilliseconds, batch[0].Kind.ToString(), error.GetType().Name);
             }
             finally
             {
+                Volatile.Write(ref _inFlight, 0);
                 Interlocked.Add(ref _processed, batch.Count);
                 Interlocked.Exchange(ref _batchDone, new TaskCompletionSource(TaskCreationOptions.RunContinuationsAsynchronously)).TrySetResult();
             }

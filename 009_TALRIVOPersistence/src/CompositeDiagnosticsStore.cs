@@ -3,9 +3,12 @@ using TALRIVO.Application.Abstractions;
 
 namespace TALRIVO.Persistence;
 
-public sealed class CompositeDiagnosticsStore : IDiagnosticsStore
+public sealed class CompositeDiagnosticsStore : IDiagnosticsStore, IConfigurableDiagnosticsStore
 {
     private readonly IReadOnlyList<IDiagnosticsStore> _stores;
+    // Until the debug window's choices arrive, every store records.
+    private volatile bool _recordFile = true;
+    private volatile bool _recordSqlite = true;
 
     public CompositeDiagnosticsStore(params IDiagnosticsStore[] stores)
     {
@@ -14,12 +17,21 @@ public sealed class CompositeDiagnosticsStore : IDiagnosticsStore
         _stores = stores.Where(store => store is not null).ToArray();
     }
 
+    /// <summary>The text file and SQLite stores append only while their recording is chosen.</summary>
+    public void ConfigureRecording(DebugWindowSettings settings)
+    {
+        _recordFile = settings.RecordFile;
+        _recordSqlite = settings.RecordSqlite;
+    }
+
     public async ValueTask AppendAsync(IBrokerDiagnosticsEvent entry, CancellationToken cancellationToken = default)
     {
         Exception? primaryException = null;
 
         for (var index = 0; index < _stores.Count; index++)
         {
+            if (_stores[index] is TextFileDiagnosticsStore && !_recordFile || _stores[index] is SqliteDiagnosticsStore && !_recordSqlite)
+                continue;
             try
             {
                 await _stores[index].AppendAsync(entry, cancellationToken);

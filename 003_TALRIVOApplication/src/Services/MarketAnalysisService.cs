@@ -131,6 +131,25 @@ public sealed class MarketAnalysisService
         return new MarketAnalysisSnapshot(nowUtc, ordered.ToArray(), Breadth(rows), sectors, activities);
     }
 
+    /// <summary>
+    /// The range-gap part of AnalyzeDaily with the ranges it compared: the last completed
+    /// session's low/high against today's session low/high.
+    /// </summary>
+    public static LegacyGapReadout ReadLegacyGap(InstrumentRuntimeState state, DateTimeOffset nowUtc)
+    {
+        var daily = AnalyzeDaily(state, nowUtc, sessions: 1);
+        var previous = DailyHistory(state, daily.MarketDate, nowUtc).LastOrDefault();
+        var quote = state.Quote is { } candidate && candidate.TimestampUtc <= nowUtc && MarketDate(state.Instrument, candidate.TimestampUtc) == daily.MarketDate ? candidate : null;
+        return new LegacyGapReadout(
+            daily.RangeGap,
+            daily.RangeGapRemainingPoints,
+            daily.PreviousSessionDate,
+            previous?.Low,
+            previous?.High,
+            quote is null ? null : CurrentSessionValue(state.Instrument, nowUtc, quote.SessionLow, QuoteFreshness.SessionLowAt(quote)),
+            quote is null ? null : CurrentSessionValue(state.Instrument, nowUtc, quote.SessionHigh, QuoteFreshness.SessionHighAt(quote)));
+    }
+
     public static InstrumentDailyAnalysis AnalyzeDaily(InstrumentRuntimeState state, DateTimeOffset nowUtc, InstrumentRuntimeState? benchmark = null, int sessions = 5, CancellationToken token = default, MarketBase100Readout? base100 = null)
     {
         token.ThrowIfCancellationRequested();
@@ -327,3 +346,13 @@ public sealed class MarketAnalysisService
         };
     }
 }
+
+/// <summary>A range gap with the previous session's and today's ranges it was read from.</summary>
+public sealed record LegacyGapReadout(
+    RangeGapState State,
+    decimal? RemainingPoints,
+    DateOnly? ReferenceDate,
+    decimal? PreviousLow,
+    decimal? PreviousHigh,
+    decimal? SessionLow,
+    decimal? SessionHigh);

@@ -1,3 +1,4 @@
+using TALRIVO.Application.Abstractions;
 using TALRIVO.Domain;
 
 namespace TALRIVO.Application.Services;
@@ -98,4 +99,114 @@ public sealed record ReplayRecoveryResult
     public int CommittedCount => Instruments.Count(item => item.Committed);
 
     public int FailedCount => Instruments.Count(item => !item.Committed);
+}
+
+/// <summary>
+/// Fills a recording with one session's five-second bars from the broker: for each instrument the
+/// session schedule is resolved (from the plan or the contract), the bars are requested hour by
+/// hour and appended to the recording in one commit. This broker session offers no historical
+/// ticks, so trades and quotes are not recovered.
+/// </summary>
+public sealed class ReplayRecoveryService(IBrokerSessionClient broker, IReplayRecordingAppender recordings)
+{
+    private static readonly TimeSpan BarInterval = TimeSpan.FromSeconds(5);
+
+    public async Task<ReplayRecoveryResult> RecoverAsync(
+        ReplayRecoveryRequest request,
+        IProgress<ReplayRecoveryProgress>? progress = null,
+        CancellationToken cancellationToken = default)
+    {
+        if (string.IsNullOrWhiteSpace(request.RecordingPath))
+            throw new ArgumentException("Choose the recording to recover into.", nameof(request));
+        var results = new List<ReplayRecoveryInstrumentResult>();
+        for (var index = 0; index < request.Instruments.Count; index++)
+        {
+            var definition = request.Instruments[index];
+            var label = string.IsNullOrWhiteSpace(definition.Instrument.DisplaySymbol) ? definition.Instrument.StableKey : definition.Instrument.DisplaySymbol;
+            var report = new ReplayRecoveryProgress
+            {
+                InstrumentIndex = index + 1,
+                InstrumentCount = request.Instruments.Count,
+                InstrumentKey = definition.Instrument.StableKey,
+                InstrumentLabel = label,
+                Phase = "Schedule"
+            };
+            progress?.Report(report);
+            var result = new ReplayRecoveryInstrumentResult { InstrumentKey = definition.Instrument.StableKey, InstrumentLabel = label, SessionDate = request.SessionDate };
+            try
+            {
+                var selection = ReplayRecoverySessionPlanResolver.Resolve(request, definition);
+                var instrument = selection.Definition.Instrument;
+                var windows = request.UseRegularTradingHours
+                    ? MarketSessionResolver.GetRegularSessionWindows(instrument, selection.SessionDate)
+                    : MarketSessionResolver.GetTradingSessionWindows(instrument, selection.SessionDate);
+                result = result with
+                {
+                    SessionDate = selection.SessionDate,
+                    ScheduleSource = selection.ScheduleSource,
+                    ScheduleEvidence = selection.ScheduleEvidence,
+                    ExpectedBarCount = (int)windows.Sum(window => (window.EndUtc - window.StartUtc).Ticks / BarInterval.Ticks)
+                };
+                report = report with { SessionDate = selection.SessionDate, ScheduleSource = selection.ScheduleSource, Phase = "Bars" };
+                if (windows.Count == 0)
+                {
+                    results.Add(result with { Message = "The schedule has no trading window on this date." });
+                    continue;
+                }
+
+                var events = new List<ReplayEvent>();
+                foreach (var window in windows)
+                foreach (var (from, to) in SessionRecoveryPlanner.HourChunks(window.StartUtc, window.EndUtc))
+                {
+                    var bars = await broker.BackfillHistoricalRealtimeBarsAsync(instrument, new HistoricalRealtimeBarBackfillRequest
+                    {
+                        InstrumentKey = instrument.StableKey,
+                        EndTimestampUtc = to,
+                        Duration = to - from,
+                        BarSize = "5 secs",
+                        WhatToShow = "TRADES",
+                        UseRegularTradingHours = request.UseRegularTradingHours,
+                        TimeZoneId = "UTC",
+                        Reason = "replay-recovery"
+                    }, cancellationToken);
+                    // Only bars inside the requested half-open chunk are kept, so chunks never
+                    // overlap.
+                    events.AddRange(bars
+                        .Where(bar => bar.TimestampUtc >= from && bar.TimestampUtc < to)
+                        .OrderBy(bar => bar.TimestampUtc)
+                        .Select(bar => new ReplayEvent
+                        {
+                            Kind = ReplayEventKind.RealtimeBar,
+                            InstrumentKey = instrument.StableKey,
+                            AvailableAtUtc = bar.TimestampUtc + BarInterval,
+                            Bar = bar with { InstrumentKey = instrument.StableKey }
+                        }));
+                    report = report with { BarCount = events.Count };
+                    progress?.Report(report);
+                }
+
+                if (events.Count == 0)
+                {
+                    results.Add(result with { Message = "The broker returned no bars for this session; nothing was written." });
+                    continue;
+                }
+
+                progress?.Report(report with { Phase = "Append" });
+                var appended = await recordings.AppendRecoveredAsync(request.RecordingPath, selection.Definition, events,
+                    request.ReplaceExistingInstrumentData, cancellationToken);
+                results.Add(result with
+                {
+                    Committed = true,
+                    BarCount = events.Count,
+                    Message = $"{appended.AddedEvents:N0} bars added, {appended.SkippedExistingEvents:N0} already recorded. Historical trades and quotes are not available from this broker session."
+                });
+            }
+            catch (Exception exception) when (exception is not OperationCanceledException)
+            {
+                results.Add(result with { Message = exception.Message });
+            }
+        }
+
+        return new ReplayRecoveryResult { Instruments = results };
+    }
 }

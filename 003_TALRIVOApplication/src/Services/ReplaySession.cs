@@ -150,6 +150,17 @@ public sealed class ReplaySession:IAsyncDisposable
   finally{_gate.Release();}
  }
 
+ /// <summary>
+ /// Drops what was read after the archive's state was replaced and reads again up to the current
+ /// position, in the background; a failure shows as the Faulted state and LastError.
+ /// </summary>
+ public void Reset()
+ {
+  if(Archive is null)return;
+  var position=Snapshot.PositionUtc;
+  _=Task.Run(()=>SeekAsync(position)).ContinueWith(task=>_=task.Exception,TaskContinuationOptions.OnlyOnFaulted);
+ }
+
  /// <summary>Stop playback and return to the first event.</summary>
  public async Task StopAsync(CancellationToken cancellationToken=default)
  {

@@ -113,6 +113,21 @@ public sealed class OfficialBrokerSessionClientTests(StandInGateway gateway) : I
     }
 
     [Fact]
+    public async Task TradingPermissionFollowsTheLivePaperConnectionOnly()
+    {
+        await using var client = await ConnectAsync(16);
+        var session = client.Snapshot;
+        Assert.Equal(BrokerAccountKind.Paper, session.AccountKind);
+        await Assert.ThrowsAsync<InvalidOperationException>(() => client.SetApiWritesEnabledAsync(
+            BrokerConnectionIdentity.From(session) with { ClientId = 99 }, session.ManagedAccounts, true, Token));
+        Assert.False(client.Snapshot.ApiWriteRequestsAllowed);
+        await client.SetApiWritesEnabledAsync(BrokerConnectionIdentity.From(session), session.ManagedAccounts, true, Token);
+        Assert.Equal((true, false, ApiWriteAccessCheck.Allowed), (client.Snapshot.ApiWriteRequestsAllowed, client.Snapshot.RealAccountApiWritesEnabled, client.Snapshot.ApiWriteAccessCheck));
+        await client.DisconnectAsync(Token);
+        Assert.False(client.Snapshot.ApiWriteRequestsAllowed);
+    }
+
+    [Fact]
     public async Task RefusedConnectionAndUnknownContractEndInRequestErrors()
     {
         var listener = new TcpListener(IPAddress.Loopback, 0);

@@ -472,8 +472,8 @@ public class App : AvaloniaApplication
                 .ToArray(),
             runtime.SessionClient,
             new SqliteStrategyProfileStore(Path.Combine(applicationDataDirectory, "strategy-profiles.sqlite")),
-            marketSynchronization: marketReplay,
-            readRuntime: runtime.WorkspaceService.GetRuntimeSnapshot));
+            cloud: marketReplay,
+            displayWorkspace: runtime.WorkspaceService.GetRuntimeSnapshot));
 
         mainWindow.DataContext = new MainWindowViewModel(
             runtime.WorkspaceService,
@@ -759,8 +759,7 @@ public class App : AvaloniaApplication
             null,
             null,
             null,
-            async token => (await tradingDesk.LoadAsync(token)).Scan,
-            new CboeTradeEvidenceVerifier(new HttpClient { Timeout = TimeSpan.FromSeconds(30) }));
+            async token => (await tradingDesk.LoadAsync(token)).Scan);
         var orders = new OrderCommandService(
             sessionClient,
             new SqliteOrderIntentStore(tradingStore),

@@ -334,7 +334,7 @@ public partial class MainWindow : Window
             hasOpened = true;
             // While layouts are frozen during exit, opens are not recorded, so the exit snapshot
             // is not overwritten.
-            if (!_deskWindowLayoutsFrozen) workspace.MarkDeskWindowOpen(key, true);
+            if (!_deskWindowLayoutsFrozen) workspace.UpdateDeskWindowLayout(key, placement.Capture(true));
             QueueDeskWindowSave();
         };
         window.PropertyChanged += (_, e) =>
@@ -365,8 +365,8 @@ public partial class MainWindow : Window
             bool userClosed = hasOpened && window.IsVisible;
             workspace.UpdateDeskWindowLayout(key,
                 workspace.SavedDeskWindows.GetValueOrDefault(key) with { IsOpen = userClosed });
-            if (userClosed) workspace.MarkDeskWindowOpen(key, false);
-            else QueueDeskWindowSave();
+            if (userClosed) workspace.UpdateDeskWindowLayout(key, placement.Capture(false));
+            QueueDeskWindowSave();
             _deskWindows.Remove(key);
         };
     }
@@ -500,7 +500,7 @@ public partial class MainWindow : Window
                     }
                 }
             };
-            item.Click += async (_, _) => await workspace.SelectDisplayProfileAsync(id);
+            item.Click += async (_, _) => await workspace.ActivateDisplayProfileAsync(id);
             return item;
         }
         var autoId = workspace.NextAutomaticDisplayProfile;

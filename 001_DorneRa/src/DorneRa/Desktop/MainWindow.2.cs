@@ -107,7 +107,7 @@ public partial class MainWindow : Window
         if (portfolio is not null)
             portfolio = portfolio with { Values = portfolio.Values.ToArray(), Positions = portfolio.Positions.ToArray(), PositionPnls = portfolio.PositionPnls.ToArray() };
         TradingLedgerSnapshot? ledger = _tradingService?.Snapshot;
-        AccountingReport? accounting = _tradingWindow?.CaptureAccountingReport(ledger);
+        TradeAccountingReport? accounting = _tradingWindow?.CaptureAccountingReport(ledger);
         return new LegacyCurrentSnapshot(
             DateTimeOffset.UtcNow,
             preset,
@@ -157,27 +157,27 @@ public partial class MainWindow : Window
         if (_legacyExchangeWindow is not null) { _legacyExchangeWindow.Activate(); return; }
         _legacyExchangeWindow = new LegacyExchangeWindow(
             root,
-            sessionDesk: _sessionDesk,
-            openSources: async preset =>
+            controller: _sessionDesk,
+            openPreset: async preset =>
             {
                 // This opens the session desk, or brings it to the front, so _sessionDeskWindow is
                 // set before the preset is shown.
                 OnOpenSessionDesk(this, new RoutedEventArgs());
                 if (_sessionDeskWindow is not null) await _sessionDeskWindow.ShowPresetAsync(preset.Id);
             },
-            openMarketHistory: async copyId =>
+            openDaily: async copyId =>
             {
                 OnOpenMarkets(this, new RoutedEventArgs());
                 if (_marketsWindow is null) throw new InvalidOperationException(Loc.Text("Core_MarketsIsUnavailable_4fd9d6"));
                 await _marketsWindow.ShowLegacyHistoryAsync(copyId);
             },
-            openAccountHistory: async copyId =>
+            openAccounts: async copyId =>
             {
                 OnOpenPortfolio(this, new RoutedEventArgs());
                 if (_portfolioWindow is null) throw new InvalidOperationException(Loc.Text("Core_AccountsIsUnavailable_da7daa"));
                 await _portfolioWindow.ShowLegacyAccountHistoryAsync(copyId);
             },
-            openTradeHistory: async copyId =>
+            openTrades: async copyId =>
             {
                 OnOpenTrading(this, new RoutedEventArgs());
                 if (_tradingWindow is null) throw new InvalidOperationException(Loc.Text("Core_TradingIsUnavailable_aa58ce"));
@@ -195,8 +195,7 @@ public partial class MainWindow : Window
         _workspaceBackupsWindow = new WorkstationBackupWindow(
             root,
             _sessionDesk,
-            restoreCompleted: null,
-            openImportedPreset: async id =>
+            openLegacySource: async id =>
             {
                 // Opens or reuses the exchange window. The null check covers OpenLegacyExchange
                 // returning early during shutdown or with no workstation root.

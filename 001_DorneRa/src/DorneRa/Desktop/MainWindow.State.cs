@@ -94,4 +94,36 @@ public partial class MainWindow
     public void ConfigureTradeSync(TradeJournalSync sync) => _tradeSync = sync;
 
     private MainWindowViewModel ViewModel => (MainWindowViewModel)DataContext!;
+
+    /// <summary>Fits a saved window layout onto the screens the window sees now, keeping its minimum size.</summary>
+    private static DeskWindowLayout Placement(Window window, WindowLayoutDocument saved)
+    {
+        var placement = new WorkspaceWindowPlacementWorkflow().Apply(
+            saved,
+            window.Screens.All.Select(screen => new WorkspaceScreenArea(
+                screen.WorkingArea.X, screen.WorkingArea.Y, screen.WorkingArea.Width,
+                screen.WorkingArea.Height, screen.Scaling, screen.IsPrimary)).ToArray(),
+            window.MinWidth, window.MinHeight);
+        return new()
+        {
+            Width = placement.Width, Height = placement.Height,
+            X = placement.Position?.X, Y = placement.Position?.Y,
+            IsMaximized = placement.ShouldMaximize
+        };
+    }
+
+    /// <summary>The dashboard's floating layout as the window shows it now.</summary>
+    private FloatingDashboardLayoutDocument? DashboardLayout(DashboardWindow window) =>
+        DataContext is MainWindowViewModel viewModel ? window.CaptureLayout(viewModel.FloatingDashboardLayout) : null;
+
+    /// <summary>
+    /// Saves the dashboard's floating layout (the one captured while closing, else the open window's),
+    /// unless positions are frozen.
+    /// </summary>
+    private void PersistDashboardLayout(FloatingDashboardLayoutDocument? layout = null)
+    {
+        layout ??= _dashboardWindow is { } window ? DashboardLayout(window) : null;
+        if (layout is null || FloatingPositionsFrozen || DataContext is not MainWindowViewModel viewModel) return;
+        _ = TrackFloatingWindowTaskAsync(viewModel.SaveFloatingDashboardLayoutAsync(layout));
+    }
 }

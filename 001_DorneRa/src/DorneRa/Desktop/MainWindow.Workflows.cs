@@ -113,7 +113,7 @@ public partial class MainWindow : Window
                 FloatingTrade = savedFloatingTrade with { Positions = floatingPositions }
             };
             var floatingRecoveryPositions = FloatingWindowPositions.Read(saved)
-                .Select(RecoveryFloatingWindowPosition)
+                .Select(UpdateDeskWindowPosition)
                 .ToArray();
             var heatMapLayout = vm.SavedHeatMapLayout;
             foreach (var regional in regionalHeatMaps)

@@ -218,11 +218,11 @@ public partial class MainWindow : Window
         _clockWindow = new ClockWindow(
             () => viewModel.MarketPulseItems,
             () => viewModel.ClockSession,
-            () => viewModel.PulseGlucoseScaleMmol,
-            () => viewModel.PulseQuoteHighlightMode,
-            () => viewModel.PulseMaximumRows,
-            () => viewModel.AppearanceTheme);
-        _clockWindow.IsPositionLocked = () => viewModel.IsWindowPositionLocked;
+            () => viewModel.ClockTrendValue,
+            () => viewModel.QuoteHighlightMode?.Mode ?? QuoteHighlightMode.ValueBackground,
+            () => viewModel.QuoteHighlightDurationMs,
+            () => viewModel.SelectedAppearanceTheme);
+        _clockWindow.IsPositionLocked = () => FloatingPositionsFrozen || viewModel.LayoutLocked;
         _clockWindow.ApplyLayout(viewModel.FloatingClockLayout);
 
         var window = _clockWindow;
@@ -264,7 +264,7 @@ public partial class MainWindow : Window
         {
             // A reused week view is retargeted to the card just chosen, not left on the instrument
             // it first showed.
-            _weekViewWindow.SetInstrument(() => card.RuntimeState);
+            _weekViewWindow.SetInstrument(() => card.LatestState);
             if (!_weekViewWindow.IsVisible)
             {
                 _weekViewWindow.Show();
@@ -274,8 +274,8 @@ public partial class MainWindow : Window
         }
 
         _weekViewWindow = new WeekViewWindow();
-        _weekViewWindow.IsPositionLocked = () => viewModel.IsWindowPositionLocked;
-        _weekViewWindow.SetInstrument(() => card.RuntimeState);
+        _weekViewWindow.IsPositionLocked = () => FloatingPositionsFrozen || viewModel.LayoutLocked;
+        _weekViewWindow.SetInstrument(() => card.LatestState);
         _weekViewWindow.ApplyLayout(viewModel.FloatingWeekViewLayout);
 
         var window = _weekViewWindow;
@@ -329,7 +329,7 @@ public partial class MainWindow : Window
         {
             // Commercial state is re-applied on reuse because access may have changed since the
             // window was opened.
-            ApplyCommercialManualTradeState(existing);
+            ApplyCommercialManualTradeState(existing, viewModel, key);
             if (!existing.IsVisible)
             {
                 existing.Show(this);
@@ -339,8 +339,8 @@ public partial class MainWindow : Window
         }
 
         var window = new ManualTradeWindow();
-        window.IsPositionLocked = () => viewModel.IsWindowPositionLocked;
-        ApplyCommercialManualTradeState(window);
+        window.IsPositionLocked = () => FloatingPositionsFrozen || viewModel.LayoutLocked;
+        ApplyCommercialManualTradeState(window, viewModel, key);
         // Layout is keyed by instrument, so each trade window restores its own position.
         window.ApplyLayout(viewModel.FloatingTradeLayout, key);
         _manualTradeWindows.Add(key, window);
@@ -363,9 +363,6 @@ public partial class MainWindow : Window
         // Removing the entry on close lets the next open for this instrument create a new window.
         window.Closed += (_, _) => _manualTradeWindows.Remove(key);
         window.Show(this);
-        // Order ids load after the window is shown, and the load is tracked with the trade-window
-        // tasks.
-        _ = TrackTradeWindowTaskAsync(viewModel.LoadManualTradeOrderIdsAsync());
     }
 
     /// <summary>
@@ -435,6 +432,20 @@ public partial class MainWindow : Window
         _orderCommands is not null &&
         viewModel.Instruments.Contains(card) &&
         viewModel.ClockSession.State == BrokerConnectionState.Connected;
+
+    /// <summary>
+    /// Binds a trade window to its instrument's card, looked up again on every call. Paper tickets
+    /// open only while the commercial access the workspace opened with still allows.
+    /// </summary>
+    private void ApplyCommercialManualTradeState(ManualTradeWindow window, MainWindowViewModel viewModel, string key)
+    {
+        InstrumentCardViewModel? Card() => viewModel.Instruments.FirstOrDefault(
+            item => item.Instrument.StableKey.Equals(key, StringComparison.OrdinalIgnoreCase));
+        window.SetInstrument(
+            () => Card()?.LatestState,
+            () => _commercialAccess?.IsAllowed != false && Card() is { } card && CanOpenPaperDraft(viewModel, card),
+            direction => Card() is { } card && OpenPaperDraftFromCard(viewModel, card, key, direction));
+    }
 
     private bool OpenPaperDraftFromCard(MainWindowViewModel viewModel, InstrumentCardViewModel card, string key, OrderDirection direction)
     {
@@ -636,7 +647,7 @@ public partial class MainWindow : Window
         _heatMapWindow = _createHeatMap();
         // The lambdas here read ViewModel on each call, not a captured DataContext, so they follow
         // the view model current at the time of the event.
-        _heatMapWindow.IsPositionLocked = () => ViewModel.IsWindowPositionLocked;
+        _heatMapWindow.IsPositionLocked = () => FloatingPositionsFrozen || ViewModel.LayoutLocked;
         if (DataContext is MainWindowViewModel viewModel)
         {
             // Layout is applied only when the DataContext is the main view model. Otherwise the

@@ -308,16 +308,10 @@ public partial class MainWindow
         _dashboardWindow = new DashboardWindow(
             service,
             orders is null ? null : orders.GetContext,
-            () => DeskAutoTradeRuntime.SignalProjection.Observe(),
-            () =>
-            {
-                var projection = DeskAutoTradeRuntime.SignalProjection;
-                return new TALRIVO.Application.Services.AutoTradeLegacySignalProjection.DashboardCapacity(
-                    projection.CapacityDecisionMaximum,
-                    projection.AutoTradeEnabled);
-            });
+            () => _tradingWindow?.DashboardObservation,
+            () => _tradingWindow?.DashboardCapacity);
         _dashboardWindow.IsPositionLocked = () =>
-            (DataContext as MainWindowViewModel)?.AutoPositionMarkerLocks ?? false;
+            FloatingPositionsFrozen || (DataContext as MainWindowViewModel)?.LayoutLocked == true;
         // The saved layout is applied before Show so the window opens in its stored arrangement.
         if (DataContext is MainWindowViewModel windowViewModel)
             _dashboardWindow.ApplyLayout(windowViewModel.FloatingDashboardLayout);
@@ -325,12 +319,12 @@ public partial class MainWindow
         var dashboardWindow = _dashboardWindow;
         EventHandler? closedHandler = null;
         EventHandler layoutChanged = (_, _) => PersistDashboardLayout();
-        DashboardLayoutDocument? closingLayout = null;
+        FloatingDashboardLayoutDocument? closingLayout = null;
         // Captures the layout while the window is still open; once Closed fires, its controls may
         // no longer report the arrangement the user left. The Closed handler falls back to
-        // CreateLayout only if Closing did not run.
+        // a fresh capture only if Closing did not run.
         persistClosingLayout = (_, _) =>
-            closingLayout = dashboardWindow.CreateLayout();
+            closingLayout = DashboardLayout(dashboardWindow);
         dashboardWindow.Closing += persistClosingLayout;
         dashboardWindow.LayoutChanged += layoutChanged;
         _dashboardWindow.Closed += closedHandler = (_, _) =>
@@ -340,7 +334,7 @@ public partial class MainWindow
             if (!ReferenceEquals(_dashboardWindow, dashboardWindow))
                 return;
             _dashboardWindow = null;
-            var retired = closingLayout ?? dashboardWindow.CreateLayout();
+            var retired = closingLayout ?? DashboardLayout(dashboardWindow);
             closingLayout = null;
             // Detaches every handler this method attached, so the closed window keeps no captures
             // alive and cannot save the layout a second time.

@@ -75,7 +75,7 @@ internal static class ReplayLocalization
     /// <see cref="AppendText"/>. This is deliberately the only path, so the stored
     /// expression is guaranteed to be the one actually bound.
     /// </summary>
-    public static void SetText(AvaloniaObject target, AvaloniaProperty property, Func<string> render, string prefix = "Replay_")
+    public static void SetText(this AvaloniaObject target, AvaloniaProperty property, Func<string> render, string prefix = "Replay_")
     {
         TextExpressions.GetOrCreateValue(target)[property] = render;
         Loc.BindExpression(target, property, render, prefix);
@@ -85,7 +85,7 @@ internal static class ReplayLocalization
     /// Extends a label's live text by combining its registered renderer with
     /// another one, so the whole text is re-evaluated on every refresh.
     /// </summary>
-    public static void AppendText(TextBlock target, Func<string> render)
+    public static void AppendText(this TextBlock target, Func<string> render)
     {
         // The stored renderer is needed so the combined text re-renders both parts on each
         // refresh.
@@ -102,7 +102,7 @@ internal static class ReplayLocalization
     /// <summary>
     /// Binds a fixed text that is translated again whenever the binding refreshes.
     /// </summary>
-    public static void BindText(AvaloniaObject target, AvaloniaProperty property, string value)
+    public static void BindText(this AvaloniaObject target, AvaloniaProperty property, string value)
         => SetText(target, property, () => Text(value));
 
     /// <summary>

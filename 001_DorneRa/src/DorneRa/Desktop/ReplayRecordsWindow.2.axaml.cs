@@ -98,7 +98,7 @@ public partial class ReplayRecordsWindow : Window
         }
         else
         {
-            await ExecuteAsync(token => ScanCloudRecordingsAsync(0, token));
+            await RunOperationAsync(token => ScanCloudRecordingsAsync(0, token));
         }
 
         int? previousOffset = null;
@@ -128,7 +128,7 @@ public partial class ReplayRecordsWindow : Window
             // forever.
             if (previousOffset == next) return;
             previousOffset = next;
-            await ExecuteAsync(token => ScanCloudRecordingsAsync(next, token));
+            await RunOperationAsync(token => ScanCloudRecordingsAsync(next, token));
         }
     }
 
@@ -149,7 +149,7 @@ public partial class ReplayRecordsWindow : Window
                     ? () => string.Format(CultureInfo.InvariantCulture, Loc.Text("Replay_Cache_path_0"), _cloudCacheDirectory)
                     : () => string.Format(CultureInfo.InvariantCulture, Loc.Text("Replay_Archive_path_0"), string.IsNullOrWhiteSpace(_archiveDirectory) ? Loc.Text("Replay_no_active_configured_local_source") : _archiveDirectory),
                 "Replay_");
-            await ExecuteAsync(async ct =>
+            await RunOperationAsync(async ct =>
             {
                 if (IsCloudSource)
                 {
@@ -164,7 +164,7 @@ public partial class ReplayRecordsWindow : Window
                 {
                     // A local source clears the loaded recording and rescans the configured
                     // directory. The cloud cache is not touched here.
-                    await ClearLoadedRecordingAsync(); await ScanConfiguredAsync();
+                    await ClearLoadedRecordingAsync(); await ScanRecordingsAsync(ct);
                 }
             });
         }
@@ -174,7 +174,7 @@ public partial class ReplayRecordsWindow : Window
 
     private async void MoreCloudRecordings(object? sender, RoutedEventArgs e)
     {
-        await ExecuteAsync(async token =>
+        await RunOperationAsync(async token =>
         {
             if (IsCloudSource && _nextCloudOffset is { } offset) await ScanCloudRecordingsAsync(offset, token);
         });
@@ -186,11 +186,11 @@ public partial class ReplayRecordsWindow : Window
         CloudReplayPage page = await _cloud.ReadReplayRecordingsAsync(CloudFromInput.SelectedDate!.Value.Date, CloudToInput.SelectedDate!.Value.Date, offset, 20, token);
         // A NextOffset of -2 or lower means there are no further pages.
         _nextCloudOffset = page.NextOffset <= -2 ? null : page.NextOffset;
-        SetRecordings(page.Recordings.Select(CreateCloudChoice));
+        SetRecordings(page.Recordings.Select(CreateCloudChoice).ToArray());
         MoreCloudRecordingsButton.IsEnabled = _nextCloudOffset is not null;
         if (RecordingInput.ItemCount == 0 && _nextCloudOffset is null)
             SetOperationMessage(Loc.Text("Replay_No_cloud_recording_found_for_this_date_range_f41bee7"));
-        else if ((RecordingInput.ItemCount > 0 && offset == 0) || SelectedRecording is not null)
+        else if ((RecordingInput.ItemCount > 0 && offset == 0) || RecordingInput.SelectedItem is not null)
             SetOperationMessage(Loc.Text("Replay_Availability_is_confirmed_Load_downloads_and_v_865bd35"));
     }
 
@@ -293,11 +293,11 @@ public partial class ReplayRecordsWindow : Window
         CancellationToken token = _verification.Token;
         _verificationTask = Task.Run(async () =>
         {
-            DateTimeOffset? coverageFrom = preview.FromInclusive;
+            DateTimeOffset? coverageFrom = preview.StartUtc;
             // The descriptor's end is exclusive, but the verifier gets an inclusive end, so one
             // millisecond is subtracted. For example, a next-midnight end becomes 23:59:59.999 of
             // the recording day. A missing end, or one not after the start, leaves the range open.
-            DateTimeOffset? coverageTo = preview.ToExclusive is { } to && to > preview.FromInclusive
+            DateTimeOffset? coverageTo = preview.EndUtc is { } to && to > preview.StartUtc
                 ? to.AddMilliseconds(-1) : null;
             try
             {
@@ -353,17 +353,6 @@ public partial class ReplayRecordsWindow : Window
         }, CancellationToken.None);
     }
 
-    private async void OpenRecordingTools(object? sender, RoutedEventArgs e)
-    {
-        // The maintenance view is built by the outermost ReplayRecordsWindow when this one is
-        // embedded in it. If the tools window is not left open, the view is embedded inline
-        // instead.
-        ReplayRecordsWindow owner = this.FindAncestorOfType<ReplayRecordsWindow>() ?? this;
-        if (!(await Shell.Show(new ReplayHistoryMaintenanceWindow(owner, this, IsCloudSource ? null : _selectedInstrumentKey,
-            IsCloudSource ? _cloudCacheDirectory : _resolvedHistoryRoot, IsCloudSource ? null : _archiveDirectory, IsCloudSource ? PurgeCloudCache : null))).IsOpen)
-            EmbedRecordingTools(IsCloudSource ? new TextBlock { Text = Loc.Text("Replay_Cache_cleared") } : owner.CreateMaintenanceView());
-        UpdateCommandState();
-    }
 
     private void CloseRecordingTools(object? sender, RoutedEventArgs e) => _maintenanceWindow?.Close();
 }

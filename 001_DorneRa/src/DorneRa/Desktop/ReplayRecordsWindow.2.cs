@@ -108,7 +108,7 @@ public partial class ReplayRecordsWindow
 
     private async void CompactRecording(object? sender, Avalonia.Interactivity.RoutedEventArgs e)
     {
-        await ExecuteAsync(async cancellationToken =>
+        await RunOperationAsync(async cancellationToken =>
         {
             // Backup bundles are read-only. This is checked before EnsureSelectedRecordingIsLoaded
             // so the backup-specific message is shown.
@@ -187,11 +187,11 @@ public partial class ReplayRecordsWindow
         }
     }
 
-    private async void Pause(object? sender, Avalonia.Interactivity.RoutedEventArgs e) => await ExecuteAsync(_ => _session.PauseAsync());
+    private async void Pause(object? sender, Avalonia.Interactivity.RoutedEventArgs e) => await RunOperationAsync(_ => _session.PauseAsync());
     private async void Step(object? sender, Avalonia.Interactivity.RoutedEventArgs e) =>
-        await ExecuteAsync(token => Task.Run(() => _session.StepAsync(token), token));
+        await RunOperationAsync(token => Task.Run(() => _session.StepAsync(token), token));
     private async void Stop(object? sender, Avalonia.Interactivity.RoutedEventArgs e) =>
-        await ExecuteAsync(async token => { await Task.Run(() => _session.StopAsync(token), token); _pendingSeekRatio = null; });
+        await RunOperationAsync(async token => { await Task.Run(() => _session.StopAsync(token), token); _pendingSeekRatio = null; });
     private void Cancel(object? sender, Avalonia.Interactivity.RoutedEventArgs e)
     {
         // The Cancel button serves two things: while busy it cancels the maintenance operation,
@@ -266,7 +266,7 @@ public partial class ReplayRecordsWindow
             && SelectedConfiguredDefinition() is { } definition
             && CanUseSessionPlan(definition)
             && _session.Snapshot.Instruments.Any(item => item.Instrument.StableKey.Equals(_selectedInstrumentKey, StringComparison.OrdinalIgnoreCase))
-            && coverage is not null && coverage.Status != ReplayCoverageStatus.Missing;
+            && coverage is not null && coverage.Status != ReplayCoverageStatus.Unknown;
     }
 
     private bool SelectedRecordingIsLoaded()

@@ -13,6 +13,7 @@ using Avalonia.Styling;
 using DorneRa.Desktop.Controls;
 using DorneRa.Desktop.Localization;
 using System;
+using Avalonia.Markup.Xaml.Styling;
 
 namespace DorneRa.Desktop;
 
@@ -243,22 +244,22 @@ public partial class ReplayRecordsWindow : Window
 
         RecordingInput = Register(names, "RecordingInput", new ListBox());
         Grid.SetRow(RecordingInput, 4);
-        RecordingInput.SelectionChanged += RecordingChanged;
-        // FuncDataTemplate<object> accepts any item type, so BuildRecordingItem has to handle
-        // whatever objects are put into Items. The same applies to the instrument, tape and
-        // search-result lists.
-        RecordingInput.ItemTemplate = new FuncDataTemplate<object>((item, _) => BuildRecordingItem(item));
+        RecordingInput.SelectionChanged += OnRecordingInputSelectionChanged;
+        // FuncDataTemplate<object> accepts any item type; the row templates bind their item by
+        // path through reflection. The same applies to the instrument, tape and search-result
+        // lists.
+        RecordingInput.ItemTemplate = new FuncDataTemplate<object>((_, _) => BuildRecordingChoiceItem(TemplateServices));
         panel.Children.Add(RecordingInput);
 
         LoadRecordingButton = CreateButton(names, "LoadRecordingButton", "Replay_Load_selected_recording_ac50a0d", LoadRecording);
-        // Load starts disabled; RecordingChanged is the handler attached to the list's selection.
+        // Load starts disabled; OnRecordingInputSelectionChanged is the handler attached to the list's selection.
         Grid.SetRow(LoadRecordingButton, 5);
         LoadRecordingButton.IsEnabled = false;
         panel.Children.Add(LoadRecordingButton);
 
         var tools = new StackPanel { Spacing = 4 };
         Grid.SetRow(tools, 6);
-        RecordingToolsButton = CreateButton(names, "RecordingToolsButton", "Replay_Recording_tools_0a287f4", OpenRecordingTools);
+        RecordingToolsButton = CreateButton(names, "RecordingToolsButton", "Replay_Recording_tools_0a287f4", OnRecordingToolsClick);
         RecordingToolsButton.HorizontalAlignment = HorizontalAlignment.Stretch;
         RecordingToolsButton.HorizontalContentAlignment = HorizontalAlignment.Center;
         tools.Children.Add(RecordingToolsButton);
@@ -330,7 +331,7 @@ public partial class ReplayRecordsWindow : Window
         InstrumentInput = Register(names, "InstrumentInput", new ListBox());
         Grid.SetRow(InstrumentInput, 3);
         InstrumentInput.SelectionChanged += InstrumentChanged;
-        InstrumentInput.ItemTemplate = new FuncDataTemplate<object>((item, _) => BuildInstrumentItem(item));
+        InstrumentInput.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)XamlClosure_24.Build_2(TemplateServices));
         panel.Children.Add(InstrumentInput);
 
         var transport = new WrapPanel { Orientation = Orientation.Horizontal, VerticalAlignment = VerticalAlignment.Center };
@@ -443,7 +444,7 @@ public partial class ReplayRecordsWindow : Window
 
         TapeInput = Register(names, "TapeInput", new ListBox { MinHeight = 90 });
         Grid.SetRow(TapeInput, 5);
-        TapeInput.ItemTemplate = new FuncDataTemplate<object>((item, _) => BuildTapeItem(item));
+        TapeInput.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)XamlClosure_24.Build_3(TemplateServices));
         panel.Children.Add(TapeInput);
 
         DetailStatusLabel = Register(names, "DetailStatusLabel", new TextBlock
@@ -676,7 +677,7 @@ public partial class ReplayRecordsWindow : Window
         });
         // The Add button's enabled state is expected to follow the selection in this results list.
         ManualSearchResultsInput.SelectionChanged += ManualSearchSelectionChanged;
-        ManualSearchResultsInput.ItemTemplate = new FuncDataTemplate<object>((item, _) => BuildSearchResultItem(item));
+        ManualSearchResultsInput.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)XamlClosure_24.Build_4(TemplateServices));
         content.Children.Add(ManualSearchResultsInput);
 
         AddSelectedInstrumentButton = CreateButton(names, "AddSelectedInstrumentButton", "Replay_Add_to_recording_2319861", AddSelectedInstrument);
@@ -799,6 +800,20 @@ public partial class ReplayRecordsWindow : Window
     }
 
     /// <summary>
+    /// The service provider the row templates are built with: they ask it for nothing the XAML
+    /// loader would supply, so the empty value-target provider serves.
+    /// </summary>
+    private static readonly IServiceProvider TemplateServices = new ValueTargetProvider(new object(), new object());
+
+    /// <summary>
+    /// The light control styles the records window and its tools window share.
+    /// </summary>
+    private static StyleInclude CreateWindowStyles() => new(new Uri("avares://TALRIVO.Desktop/"))
+    {
+        Source = new Uri("avares://TALRIVO.Desktop/Styles/RecordsLightControls.axaml")
+    };
+
+    /// <summary>
     /// Shorthand for localizing a TextBlock's Text. It returns the same block so it can be used
     /// inline.
     /// </summary>
@@ -820,7 +835,7 @@ public partial class ReplayRecordsWindow : Window
     private static void Localize(AvaloniaObject target, AvaloniaProperty property, string key)
     {
         var value = new TrExtension(key).ProvideValue(new ValueTargetProvider(target, property));
-        if (value is IBinding binding)
+        if (value is BindingBase binding)
         {
             target.Bind(property, binding);
         }

@@ -12,15 +12,9 @@ using Avalonia.Media;
 using Avalonia.Media.Immutable;
 using Avalonia.Interactivity;
 using Avalonia.Styling;
-using TALRIVO.Application.Runtime;
 using TALRIVO.Commercial;
-using TALRIVO.Domain.Replay;
-using TALRIVO.Domain.Markets;
-using DorneRa.Desktop.CloudServices;
-using DorneRa.Desktop.Backup;
 using DorneRa.Desktop.Localization;
 using TALRIVO.Persistence;
-using TALRIVO.Persistence.MarketRecords;
 using System.Text.Json;
 using System.Security.Cryptography;
 using System.Threading;
@@ -30,30 +24,6 @@ using Avalonia.Markup.Xaml.Styling;
 namespace DorneRa.Desktop;
 public partial class ReplayRecordsWindow : Window
 {
-    public async Task LoadVerifiedBundleAsync(WorkstationBundleInspection inspected, CancellationToken token)
-    {
-        // Must run before the window is shown and after the bundle library exists.
-        if (IsVisible || _bundleLibrary == null)
-        {
-            throw new InvalidOperationException(Loc.Text("Replay_Initialize_the_verified_backup_before_showing_16507f4"));
-        }
-        _verifiedBundleHash = inspected.ManifestSha256;
-        try
-        {
-            await ScanVerifiedBundleAsync(token);
-            OpenRecordingButton.IsEnabled = false;
-            // Single() throws unless the scan found exactly one recording; the catch below then
-            // disposes the bundle, so a bundle with zero or several recordings is rejected.
-            await LoadRecordingAsync(_recordings.Single(), token);
-        }
-        catch (Exception)
-        {
-            // Any failure, including cancellation, releases the unshown bundle before the
-            // exception propagates.
-            await DisposeUnshownBundleAsync();
-            throw;
-        }
-    }
 
     private async void OnRecordingToolsClick(object? sender, RoutedEventArgs e)
     {
@@ -147,7 +117,7 @@ public partial class ReplayRecordsWindow : Window
         _loadingSelection = true;
         try
         {
-            await ExecuteAsync(token => LoadRecordingAsync(choice, token));
+            await RunOperationAsync(token => LoadRecordingAsync(choice, token));
         }
         finally
         {
@@ -159,44 +129,6 @@ public partial class ReplayRecordsWindow : Window
         }
     }
 
-    private async void OnRecordingSourceSelectionChanged(object? sender, SelectionChangedEventArgs e)
-    {
-        if (_session == null || e.Source != RecordingSourceInput)
-        {
-            return;
-        }
-        int version = ++_sourceChangeVersion;
-        // Also invalidates any pending recording-selection load, since the recording list is about
-        // to be replaced by the new source.
-        _recordingSelectionVersion++;
-        _changingSource = true;
-        _operation?.Cancel();
-        try
-        {
-            while (_busy && !_closing)
-            {
-                await Task.Delay(20);
-            }
-            if (_closing || _disposed || version != _sourceChangeVersion)
-            {
-                return;
-            }
-            await ExecuteAsync(token => ReloadRecordingSourceAsync(version, token));
-        }
-        finally
-        {
-            // Only the newest source change clears the flag; an older handler finishing late must
-            // not reopen selection handling while a newer reload is still running.
-            if (version == _sourceChangeVersion)
-            {
-                _changingSource = false;
-            }
-            if (!_closing)
-            {
-                RefreshView();
-            }
-        }
-    }
 
     private static Control BuildRecordingChoiceItem(IServiceProvider serviceProvider)
     {

@@ -13,7 +13,6 @@ using DorneRa.Desktop.ViewModels;
 using DorneRa.Desktop.Localization;
 using TALRIVO.Domain;
 using TALRIVO.Persistence;
-using TALRIVO.Persistence.MarketStore;
 using TALRIVO.Commercial;
 namespace DorneRa.Desktop;
 public partial class ReplayRecordsWindow : Window
@@ -126,7 +125,7 @@ public partial class ReplayRecordsWindow : Window
             // the operations leave behind, rather than each operation updating the view itself.
             _refresh = new(TimeSpan.FromMilliseconds(150), DispatcherPriority.Background, (_,__)=>RefreshView());
             _refresh.Start();
-            Opened += async (_,__)=>await ExecuteAsync(ScanRecordingsAsync);
+            Opened += async (_,__)=>await RunOperationAsync(ScanRecordingsAsync);
             // Refreshes at once when the window becomes visible instead of waiting for the next
             // timer tick.
             PropertyChanged += (_, e) =>
@@ -332,9 +331,9 @@ public partial class ReplayRecordsWindow : Window
             AddSelectedInstrumentButton.IsEnabled = CanAddSelectedInstrument();
         }
         private async void RefreshRecordings(object? sender, RoutedEventArgs e)
-            => await ExecuteAsync(ScanRecordingsAsync);
+            => await RunOperationAsync(ScanRecordingsAsync);
         private async void OpenBacktest(object? sender, RoutedEventArgs e) =>
-            await ExecuteAsync(async token =>
+            await RunOperationAsync(async token =>
             {
                 // A backtest needs a recording that has passed the integrity check; before that
                 // the operation fails with a message asking the user to wait.

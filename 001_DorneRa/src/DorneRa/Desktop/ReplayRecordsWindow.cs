@@ -39,9 +39,9 @@ public partial class ReplayRecordsWindow : Window
                     snapshot.Instruments,
                     snapshot.PositionUtc,
                     snapshot.EventsProcessed,
-                    Session: _session);
+                    Source: _session);
             },
-            SelectFromHeatMap);
+            SelectFromHeatMap, true);
         // Clearing the reference on close lets the next request open a fresh window instead of
         // activating a closed one.
         _heatMapWindow.Closed += (_, _) => _heatMapWindow = null;
@@ -65,7 +65,7 @@ public partial class ReplayRecordsWindow : Window
         return true;
     }
 
-    private async void OpenRecording(object? sender, RoutedEventArgs e) => await ExecuteAsync(async cancellationToken =>
+    private async void OpenRecording(object? sender, RoutedEventArgs e) => await RunOperationAsync(async cancellationToken =>
     {
         if (_bundleLibrary is not null) throw new InvalidOperationException(Loc.Text("Replay_This_Records_window_reads_the_verified_backup_6d253d9"));
         var provider = StorageProvider;
@@ -100,7 +100,7 @@ public partial class ReplayRecordsWindow : Window
         SetOperationMessage(Loc.Format("Replay_0_recording_s_added_Select_one_then_load_it_6a9d4d7", paths.Length));
     });
 
-    private async void OpenSessionPlan(object? sender, RoutedEventArgs e) => await ExecuteAsync(async cancellationToken =>
+    private async void OpenSessionPlan(object? sender, RoutedEventArgs e) => await RunOperationAsync(async cancellationToken =>
     {
         // While a maintenance window is open, the picker is hosted by it so the dialog appears
         // over the window the user is working in.
@@ -137,7 +137,7 @@ public partial class ReplayRecordsWindow : Window
         RefreshRecoveryState();
     }
 
-    private async void LoadRecording(object? sender, RoutedEventArgs e) => await ExecuteAsync(async cancellationToken =>
+    private async void LoadRecording(object? sender, RoutedEventArgs e) => await RunOperationAsync(async cancellationToken =>
     {
         if (RecordingInput.SelectedItem is not RecordingChoice choice) throw new InvalidOperationException(Loc.Text("Replay_Select_a_v4_recording_first_12e8a96"));
         await LoadRecordingAsync(choice, cancellationToken);
@@ -224,18 +224,18 @@ public partial class ReplayRecordsWindow : Window
     }
 
     private async void RecoverMissing(object? sender, RoutedEventArgs e)
-        => await ExecuteAsync(token => RunRecoveryAsync(MissingConfiguredDefinitions(), repair: false, Loc.Text("Replay_Recovery_ea924f7"), token));
+        => await RunOperationAsync(token => RunRecoveryAsync(MissingConfiguredDefinitions(), replaceExistingInstrumentData: false, Loc.Text("Replay_Recovery_ea924f7"), token));
 
     private async void RepairSelected(object? sender, RoutedEventArgs e)
-        => await ExecuteAsync(token =>
+        => await RunOperationAsync(token =>
         {
             // With no configured instrument selected, an empty list is passed and the recovery run
             // has nothing to repair.
             var selected = SelectedConfiguredDefinition() is { } state ? [state] : Array.Empty<ReplayInstrument>();
-            return RunRecoveryAsync(selected, repair: true, Loc.Text("Replay_Repair_5f60b1c"), token);
+            return RunRecoveryAsync(selected, replaceExistingInstrumentData: true, Loc.Text("Replay_Repair_5f60b1c"), token);
         });
 
-    private async void SearchInstruments(object? sender, RoutedEventArgs e) => await ExecuteAsync(async cancellationToken =>
+    private async void SearchInstruments(object? sender, RoutedEventArgs e) => await RunOperationAsync(async cancellationToken =>
     {
         if (_broker is null) throw new InvalidOperationException(Loc.Text("Replay_Connect_the_broker_session_before_searching_i_d66db7f"));
         var query = ManualSearchInput.Text?.Trim();
@@ -259,7 +259,7 @@ public partial class ReplayRecordsWindow : Window
     private void ManualSearchSelectionChanged(object? sender, SelectionChangedEventArgs e)
         => AddSelectedInstrumentButton.IsEnabled = CanAddSelectedInstrument();
 
-    private async void AddSelectedInstrument(object? sender, RoutedEventArgs e) => await ExecuteAsync(async cancellationToken =>
+    private async void AddSelectedInstrument(object? sender, RoutedEventArgs e) => await RunOperationAsync(async cancellationToken =>
     {
         EnsureSelectedRecordingIsLoaded();
         if (_broker is null) throw new InvalidOperationException(Loc.Text("Replay_Connect_the_broker_session_before_adding_an_i_619ae62"));
@@ -272,8 +272,8 @@ public partial class ReplayRecordsWindow : Window
             Loc.BindExpression(ManualSearchStatusLabel, TextBlock.TextProperty, () => Loc.Format("Replay_0_is_already_present_in_this_recording_Use_re_7a2d054", resolved.DisplaySymbol));
             return;
         }
-        var definition = new ReplayInstrument(resolved);
-        await RunRecoveryAsync([definition], repair: false, Loc.Text("Replay_Ajout_manuel_00a5e9e"), cancellationToken);
+        var definition = new ReplayInstrument(resolved, new QuotePreferences(), null, false, null);
+        await RunRecoveryAsync([definition], replaceExistingInstrumentData: false, Loc.Text("Replay_Ajout_manuel_00a5e9e"), cancellationToken);
         Loc.BindExpression(ManualSearchStatusLabel, TextBlock.TextProperty, () => Loc.Format("Replay_0_added_to_the_selected_recording_7be5383", resolved.DisplaySymbol));
     });
 

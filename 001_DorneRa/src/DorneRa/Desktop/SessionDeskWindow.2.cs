@@ -77,7 +77,7 @@ public partial class SessionDeskWindow : Window
             if (_controller?.WorkstationRoot is not { } root
                 || (RunsList.SelectedItem as RunChoice)?.Run.BackupResult is not { } receipt) return;
             var window = new WorkstationBackupWindow(root, _controller);
-            await window.LoadReceiptAsync(receipt, _controller.Cancellation);
+            await window.PreviewReceiptAsync(receipt, _controller.Cancellation);
             if (!_closed) await window.ShowDialog(this);
             // After the dialog closes the desk reloads, because the backup window may have changed
             // state.

@@ -20,14 +20,14 @@ public partial class TradingDeskWindow : Window
         switch (column.Key)
         {
             case "State":
-                // State is ranked by urgency rather than by enum value: Triggered sorts as 0 and
+                // State is ranked by urgency rather than by enum value: a pending trigger sorts as 0 and
                 // Rejected as 4. Any other state gets 5 and lands after all the known ones.
                 return row.Opportunity.State switch
                 {
-                    MarketOpportunityState.Triggered => 0,
-                    MarketOpportunityState.Armed => 1,
-                    MarketOpportunityState.Watching => 2,
-                    MarketOpportunityState.Expired => 3,
+                    MarketOpportunityState.TriggeredPendingAuthorization => 0,
+                    MarketOpportunityState.Candidate => 1,
+                    MarketOpportunityState.WaitingForTrigger => 2,
+                    MarketOpportunityState.Triggered => 3,
                     MarketOpportunityState.Rejected => 4,
                     _ => 5
                 };

@@ -190,7 +190,7 @@ public partial class TradingDeskWindow : Window
             case MarketOpportunityState.Suspended:
                 // A trading halt is checked before the outside-hours reason; any other suspension
                 // reads as context unavailable.
-                return row.Quote?.HaltState is TradingHaltState.Halted or TradingHaltState.HaltedSecurityRelated
+                return row.Quote?.HaltState is TradingHaltState.GeneralHalt or TradingHaltState.VolatilityHalt
                     ? Loc.Text("Trade_CS_trading_suspended_2724e6")
                     : row.Opportunity.Reasons.Contains("Market gate: OutsideTradingHours")
                         ? Loc.Text("Trade_CS_outside_entry_hours_5dd403")

@@ -137,7 +137,7 @@ public partial class TradingDeskWindow : Window
             OpportunityList.SelectedItem = ordered.FirstOrDefault(row => row.Opportunity.InstrumentKey == _selectedKey);
             // The first two counts compare filtered rows with the full list, the session counts
             // cover all opportunities, and the signal counts cover only filtered rows.
-            Loc.Bind(CountLabel, TextBlock.TextProperty, "Trade_CS_0_1_stocks_2_closed_3_calendars_unavailable_4__ea4828", ordered.Length, snapshot.Opportunities.Count, snapshot.Opportunities.Count(r => r.SessionState == MarketSessionState.Closed), snapshot.Opportunities.Count(r => r.SessionState == MarketSessionState.Unavailable), ordered.Count(r => r.Opportunity.State == MarketOpportunityState.Ready), ordered.Count(r => r.Opportunity.State == MarketOpportunityState.Blocked));
+            Loc.Bind(CountLabel, TextBlock.TextProperty, "Trade_CS_0_1_stocks_2_closed_3_calendars_unavailable_4__ea4828", ordered.Length, snapshot.Opportunities.Count, snapshot.Opportunities.Count(r => r.SessionState == MarketSessionState.Closed), snapshot.Opportunities.Count(r => r.SessionState == MarketSessionState.Unknown), ordered.Count(r => r.Opportunity.State == MarketOpportunityState.Ready), ordered.Count(r => r.Opportunity.State == MarketOpportunityState.Blocked));
             EmptyLabel.IsVisible = ordered.Length == 0;
             Loc.BindExpression(MarketLabel, TextBlock.TextProperty, () => Loc.Text("Trade_CS_Regime_859297") + snapshot.Market);
             Loc.BindExpression(TrendLabel, TextBlock.TextProperty, () => Loc.Text("Trade_CS_Trend_672fab") + TradingLocalization.Display(snapshot.Trend));

@@ -19,15 +19,15 @@ public partial class TradingDeskWindow : Window
         var gap = MarketAnalysisService.ReadLegacyGap(row.Runtime, _snapshot.AsOfUtc);
         var caption = gap.State switch
         {
-            RangeGapState.Overlap => Loc.Text("Trade_Readout_Filled_overlapping_ranges_b43da8a7"),
-            RangeGapState.UpGap => Loc.Text("Trade_Readout_Bullish_gap_open_8a7307f4"),
-            RangeGapState.DownGap => Loc.Text("Trade_Readout_Bearish_gap_open_4022e3c8"),
+            RangeGapState.Filled => Loc.Text("Trade_Readout_Filled_overlapping_ranges_b43da8a7"),
+            RangeGapState.Bullish => Loc.Text("Trade_Readout_Bullish_gap_open_8a7307f4"),
+            RangeGapState.Bearish => Loc.Text("Trade_Readout_Bearish_gap_open_4022e3c8"),
             _ => Loc.Text("Trade_Readout_Gap_unknown_previous_current_session_range_mi_630f3af4")
         };
         // Only an open gap, up or down, is coloured as bad. An overlap shows a check and an
         // unknown state shows a question mark, both quiet.
-        var symbol = gap.State is RangeGapState.Overlap ? "check" : gap.State is RangeGapState.Unknown ? "question" : "cross";
-        return Explain(StatusIcon(symbol, gap.State is RangeGapState.UpGap or RangeGapState.DownGap ? Bad : Quiet), () =>
+        var symbol = gap.State is RangeGapState.Filled ? "check" : gap.State is RangeGapState.Unknown ? "question" : "cross";
+        return Explain(StatusIcon(symbol, gap.State is RangeGapState.Bullish or RangeGapState.Bearish ? Bad : Quiet), () =>
             Loc.Format("Trade_Cell_GapRemaining", TradingLocalization.Display(caption), Number(gap.RemainingPoints), row.Runtime.Instrument.Currency) +
             Loc.Format(
                 "Trade_Readout_Previous_session_0_yyyy_MM_dd_1_2_today_3_4_cd4b4c1d",
@@ -168,7 +168,7 @@ public partial class TradingDeskWindow : Window
         var lastFresh = fluidLive && (_snapshot.Settings.QuoteFreshness == QuoteFreshnessRule.BarHeartbeat
             ? QuoteFreshness.BarHeartbeat(row.Runtime.Bars, now)
             : QuoteFreshness.Last(row.Quote!, now, _snapshot.Settings.LastTradeAge()) &&
-              QuoteFreshness.Book(row.Quote!, now, freshWindow, requireFreshAt: false));
+              QuoteFreshness.Book(row.Quote!, now, freshWindow, requireSizes: false));
         var live = lastFresh;
         // Green bars need both fresh data and a feed that reports Live. Fresh data on a Delayed
         // feed still shows the clock in warning colour.
@@ -183,8 +183,8 @@ public partial class TradingDeskWindow : Window
                 InstrumentFeedStateKind.Frozen => Loc.Text("Trade_Readout_Frozen_last_available_snapshot_not_live_83317530"),
                 InstrumentFeedStateKind.Delayed => Loc.Text("Trade_Readout_Delayed_prices_arrive_with_a_delay_c02975a0"),
                 InstrumentFeedStateKind.DelayedFrozen => Loc.Text("Trade_Readout_Delayed_frozen_snapshot_0bd3fda3"),
-                InstrumentFeedStateKind.Establishing => Loc.Text("Trade_Service_Waiting_for_market_data_8782c8f4"),
-                InstrumentFeedStateKind.NoData => Loc.Text("Trade_Readout_Market_data_unavailable_for_this_subscription_85327842"),
+                InstrumentFeedStateKind.Pending => Loc.Text("Trade_Service_Waiting_for_market_data_8782c8f4"),
+                InstrumentFeedStateKind.Unsupported => Loc.Text("Trade_Readout_Market_data_unavailable_for_this_subscription_85327842"),
                 InstrumentFeedStateKind.Error => Loc.Text("Trade_Readout_Market_data_error_63cb0655"),
                 _ => Loc.Text("Trade_Readout_Market_data_inactive_eacb8b20")
             };
@@ -201,16 +201,16 @@ public partial class TradingDeskWindow : Window
     {
         if (row.Opportunity.SessionState == MarketSessionState.Closed) return Badge("CLOSED", Quiet, Loc.Text("Trade_Readout_Outside_the_instrument_s_regular_trading_sess_1a48dd77"));
         if (row.Opportunity.SessionState != MarketSessionState.Open) return Badge("HOURS?", Warning, Loc.Text("Trade_Readout_Dated_regular_session_calendar_unavailable_en_f8b9f8ea"));
-        if (row.Quote?.HaltState == TradingHaltState.Halted) return Badge("HALT", Bad, Loc.Text("Trade_Readout_Trading_suspended_general_halt_02a67059"));
-        if (row.Quote?.HaltState == TradingHaltState.Volatility) return Badge("HALT", Warning, Loc.Text("Trade_Readout_Trading_suspended_volatility_interruption_3fb33966"));
+        if (row.Quote?.HaltState == TradingHaltState.GeneralHalt) return Badge("HALT", Bad, Loc.Text("Trade_Readout_Trading_suspended_general_halt_02a67059"));
+        if (row.Quote?.HaltState == TradingHaltState.VolatilityHalt) return Badge("HALT", Warning, Loc.Text("Trade_Readout_Trading_suspended_volatility_interruption_3fb33966"));
         if (!_snapshot.Connected) return Badge("OFFLINE", Warning, Loc.Text("Trade_Readout_Disconnected_market_session_bdc96ce8"));
         var state = row.Quote?.FeedState ?? row.Runtime.QuoteStatus.State;
         if (state is InstrumentFeedStateKind.Frozen or InstrumentFeedStateKind.DelayedFrozen) return Badge("FROZEN", Warning, Loc.Text("Trade_Readout_Frozen_last_available_snapshot_not_current_li_c6a20a3e"));
         if (state == InstrumentFeedStateKind.Delayed) return Badge("DELAYED", Warning, Loc.Text("Trade_Readout_Delayed_market_prices_0ee0dc10"));
-        if (state is InstrumentFeedStateKind.NoData or InstrumentFeedStateKind.Error) return Badge("NO DATA", Warning, row.Runtime.QuoteStatus.Message);
+        if (state is InstrumentFeedStateKind.Unsupported or InstrumentFeedStateKind.Error) return Badge("NO DATA", Warning, row.Runtime.QuoteStatus.Message);
         // Past the earlier checks, a null quote ends here. Row.Quote is dereferenced without a
         // null check below this line, so this return must stay ahead of those reads.
-        if (row.Quote is null || state is InstrumentFeedStateKind.Undefined or InstrumentFeedStateKind.Establishing) return Badge("PENDING", Quiet, Loc.Text("Trade_Readout_Waiting_for_market_observations_23f0344d"));
+        if (row.Quote is null || state is InstrumentFeedStateKind.Inactive or InstrumentFeedStateKind.Pending) return Badge("PENDING", Quiet, Loc.Text("Trade_Readout_Waiting_for_market_observations_23f0344d"));
         var quoteAge = TimeSpan.FromSeconds(_snapshot.Settings.MaximumQuoteAgeSeconds);
         if (row.Quote.Bid <= 0 || row.Quote.Ask < row.Quote.Bid) return Badge("QUOTE?", Warning, Loc.Text("Trade_Readout_Missing_or_crossed_bid_ask_56bf132a"));
         // STALE applies the same freshness test as FeedCell: under the bar-heartbeat rule only the
@@ -219,7 +219,7 @@ public partial class TradingDeskWindow : Window
         if (row.Runtime.IsStale || (_snapshot.Settings.QuoteFreshness == QuoteFreshnessRule.BarHeartbeat
             ? !QuoteFreshness.BarHeartbeat(row.Runtime.Bars, _snapshot.AsOfUtc)
             : !QuoteFreshness.Last(row.Quote, _snapshot.AsOfUtc, _snapshot.Settings.LastTradeAge()) ||
-              !QuoteFreshness.Book(row.Quote, _snapshot.AsOfUtc, quoteAge, requireFreshAt: false))) return Badge("STALE", Warning, QuoteAgeEvidence(row));
+              !QuoteFreshness.Book(row.Quote, _snapshot.AsOfUtc, quoteAge, requireSizes: false))) return Badge("STALE", Warning, QuoteAgeEvidence(row));
         if (row.Quote.HaltState == TradingHaltState.Unknown) return Badge("HALT?", Warning, Loc.Text("Trade_Readout_Suspension_status_not_supplied_by_IB_this_is__8838ec83"));
         // An empty Border still gets the tooltip and automation name, so a normal row keeps an
         // explanation without a visible badge.

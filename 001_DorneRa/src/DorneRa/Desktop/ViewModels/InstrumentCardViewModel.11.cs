@@ -1,6 +1,5 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using TALRIVO.Application.MarketData.Contracts;
 using TALRIVO.Domain;
 using System;
 using System.Collections.Generic;

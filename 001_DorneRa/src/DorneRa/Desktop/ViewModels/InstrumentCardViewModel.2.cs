@@ -1,12 +1,9 @@
 using System.Collections.ObjectModel;
-using TALRIVO.Application.Commands;
 using DorneRa.Desktop.Controls;
 using TALRIVO.Domain;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Avalonia.Collections;
 using Avalonia;
-using TALRIVO.Application.Queries;
-using TALRIVO.Application.Sessions;
 using DorneRa.Desktop.Localization;
 
 namespace DorneRa.Desktop.ViewModels;
@@ -421,7 +418,7 @@ public partial class InstrumentCardViewModel : ObservableObject
     public void SetDynamicAppearance(bool enabled)
     {
         SetCardHeaderAppearance(
-            enabled ? CardHeaderColorMode.Dynamic : CardHeaderColorMode.Plain,
+            enabled ? CardHeaderColorMode.Band : CardHeaderColorMode.None,
             _cardHeaderContent);
     }
 
@@ -440,12 +437,12 @@ public partial class InstrumentCardViewModel : ObservableObject
         var hasCompanyName = !string.IsNullOrWhiteSpace(Instrument.LongName);
         // The name is used as the primary text only when the NameWithSymbol mode is set and the
         // instrument has a non-blank long name. Otherwise the symbol is shown.
-        CardHeaderUsesName = _cardHeaderContent == CardHeaderContent.NameWithSymbol && hasCompanyName;
+        CardHeaderUsesName = _cardHeaderContent == CardHeaderContent.Name && hasCompanyName;
         // The check uses Instrument.LongName, but the compacted text comes from the LongName
         // property.
         var compactCompanyName = hasCompanyName ? CompactCardHeaderCompanyName(LongName) : LongName;
         CardHeaderPrimaryText = CardHeaderUsesName ? compactCompanyName : DisplaySymbol;
-        CardHeaderSecondaryText = _cardHeaderContent == CardHeaderContent.SymbolWithName
+        CardHeaderSecondaryText = _cardHeaderContent == CardHeaderContent.Both
             ? compactCompanyName
             : string.Empty;
     }

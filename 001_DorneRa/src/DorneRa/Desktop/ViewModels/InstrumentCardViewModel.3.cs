@@ -246,7 +246,7 @@ public partial class InstrumentCardViewModel : ObservableObject
             // 1. In every other mode it stays at 1 until the final step. The final step always
             // sets opacity 0 and clears the active flag, so a pulse that runs to the end never
             // leaves the marker lit.
-            var opacity = _cardHeaderColor == CardHeaderColorMode.EntireCard && !isFinalStep
+            var opacity = _cardHeaderColor == CardHeaderColorMode.Band && !isFinalStep
                 ? step % 2 == 0 ? 1d : 0d
                 : isFinalStep ? 0d : 1d;
             Dispatcher.UIThread.Post(() =>
@@ -613,14 +613,14 @@ public partial class InstrumentCardViewModel : ObservableObject
             ? _appearanceTheme.WarningBrush
             : _cardHeaderColor switch
             {
-                CardHeaderColorMode.EntireCard when priceDirection > 0 => _appearanceTheme.PositiveMutedBrush,
-                CardHeaderColorMode.EntireCard when priceDirection < 0 => _appearanceTheme.NegativeMutedBrush,
+                CardHeaderColorMode.Band when priceDirection > 0 => _appearanceTheme.PositiveMutedBrush,
+                CardHeaderColorMode.Band when priceDirection < 0 => _appearanceTheme.NegativeMutedBrush,
                 _ => _appearanceTheme.OuterBackground
             };
         var accent = suspended ? null : _cardHeaderColor switch
         {
-            CardHeaderColorMode.DirectionalAccents when priceDirection > 0 => _appearanceTheme.PositiveBrush,
-            CardHeaderColorMode.DirectionalAccents when priceDirection < 0 => _appearanceTheme.NegativeBrush,
+            CardHeaderColorMode.Text when priceDirection > 0 => _appearanceTheme.PositiveBrush,
+            CardHeaderColorMode.Text when priceDirection < 0 => _appearanceTheme.NegativeBrush,
             _ => null
         };
         CardHeaderPrimaryForeground = accent ?? ValueForeground;

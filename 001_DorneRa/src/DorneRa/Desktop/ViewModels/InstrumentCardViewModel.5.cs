@@ -3,7 +3,6 @@ using Avalonia;
 using Avalonia.Collections;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using TALRIVO.Application.Commands;
 using DorneRa.Desktop.Controls;
 using TALRIVO.Domain;
 

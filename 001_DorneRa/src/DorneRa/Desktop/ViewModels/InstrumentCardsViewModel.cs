@@ -32,8 +32,8 @@ public sealed class InstrumentCardsViewModel
         InstrumentCardViewModel? selectedInstrument) => Upsert(
             state,
             theme,
-            dynamicAppearanceEnabled ? CardHeaderColorMode.DynamicStatus : CardHeaderColorMode.Standard,
-            CardHeaderContent.Standard,
+            dynamicAppearanceEnabled ? CardHeaderColorMode.Band : CardHeaderColorMode.None,
+            CardHeaderContent.Code,
             quoteLegendVisible: true,
             highlightMode: QuoteHighlightMode.Foreground,
             highlightDurationMs: 1000,
@@ -138,8 +138,8 @@ public sealed class InstrumentCardsViewModel
     {
         ApplyAppearance(
             theme,
-            dynamicAppearanceEnabled ? CardHeaderColorMode.DynamicStatus : CardHeaderColorMode.Standard,
-            CardHeaderContent.Standard,
+            dynamicAppearanceEnabled ? CardHeaderColorMode.Band : CardHeaderColorMode.None,
+            CardHeaderContent.Code,
             quoteLegendVisible: true,
             highlightMode: QuoteHighlightMode.Foreground,
             highlightDurationMs: 1000);

@@ -1,9 +1,7 @@
 using System.Globalization;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using TALRIVO.Application.Configuration;
 using TALRIVO.Application.Services;
-using TALRIVO.Application.Versioning;
 using TALRIVO.Commercial;
 using TALRIVO.Domain;
 using TALRIVO.IB.Session;
@@ -163,7 +161,7 @@ public sealed partial class MainWindowViewModel
         UpdateWorkspaceCanvasBounds(); NotifySelectedInstrumentLayouts();
     }
 
-    private void ProjectPreview(WorkspaceCardLayout layout, string floatingKey)
+    private void ProjectPreview(WorkspaceCardLayout layout, string floatingKey = "")
     {
         foreach (var card in Instruments)
         {

@@ -2,11 +2,7 @@ using Avalonia.Controls;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using TALRIVO.Application.Events;
-using TALRIVO.Application.IB;
-using TALRIVO.Application.Presentation;
 using TALRIVO.Application.Services;
-using TALRIVO.Application.Workspace;
 using TALRIVO.Commercial;
 using TALRIVO.Domain;
 

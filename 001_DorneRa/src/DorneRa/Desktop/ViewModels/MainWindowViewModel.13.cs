@@ -3,19 +3,12 @@ using Avalonia.Media;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using TALRIVO.Application.Broker;
-using TALRIVO.Application.Community;
-using TALRIVO.Application.Health;
 using TALRIVO.Commercial;
-using TALRIVO.Commercial.Community;
 using TALRIVO.Domain;
 using DorneRa.Desktop.Commercial;
 using DorneRa.Desktop.Localization;
 using DLoc = DorneRa.Desktop.Localization.Loc;
 using TALRIVO.Persistence;
-using TALRIVO.Application.Workspace;
-using TALRIVO.Domain.Analyses;
-using TALRIVO.IB.Orders;
 
 namespace DorneRa.Desktop.ViewModels;
 

@@ -14,7 +14,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
     /// Captures a preset that reflects one consistent workspace state; if a preset application
     /// starts or finishes while the capture awaits preference loads, the whole capture is retried.
     /// </summary>
-    private async Task<WorkspacePreset> CaptureWorkspacePresetAsync(string? id, string name)
+    internal async Task<WorkspacePreset> CaptureWorkspacePresetAsync(string? id, string name)
     {
         while (true)
         {

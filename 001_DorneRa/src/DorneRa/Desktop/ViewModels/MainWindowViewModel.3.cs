@@ -3,7 +3,6 @@ using System.Text.Json;
 using TALRIVO.Application.Abstractions;
 using TALRIVO.Application.Services;
 using TALRIVO.Commercial;
-using TALRIVO.Commercial.Telemetry;
 using TALRIVO.IB.Session;
 using TALRIVO.Updater;
 using Avalonia.Controls;

@@ -1,5 +1,6 @@
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
+using Avalonia.Threading;
 using TALRIVO.Application.Abstractions;
 using TALRIVO.Application.Commercial;
 using TALRIVO.Application.Services;
@@ -679,106 +680,74 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
                     : Task.FromResult(WorkspaceSessionCommandResult.Failure(message));
             }
 
-            // Each enabled instrument is keyed by its contract fields joined with \0. The set
+            // Each watchlist instrument is keyed by its contract fields joined with \0. The set
             // drops duplicate keys, ignoring case, so the same card is not loaded twice.
             var startupLoaded = new HashSet<string>(
                 StringComparer.OrdinalIgnoreCase);
-            Task? twsStartup = null;
             try
             {
+                var watchlist = await _workspaceService.LoadWatchlistAsync(opening.Token);
+                static string CardKey(ResolvedInstrument item) =>
+                    $"{item.ConId}\0{item.PrimaryExchange}\0{item.Exchange}\0{item.Currency}\0\0{item.Symbol}\0{item.SecurityType}";
                 await Task.Run(async () =>
                 {
-                    foreach (var batch in _layout.Instruments
-                        .Where(item => item.Enabled)
-                        .Select(item =>
-                            $"{item.ContractId}\0{item.PrimaryExchange}\0{item.RoutingExchange}\0{item.Currency}\0{item.SecondaryExchanges}\0{item.Symbol}\0{item.SecurityType}")
+                    // An empty watchlist still makes one empty load, which prepares the workspace service.
+                    foreach (var batch in watchlist
+                        .Select(CardKey)
                         .Where(startupLoaded.Add)
-                        .Chunk(6))
+                        .Chunk(6)
+                        .DefaultIfEmpty([]))
                     {
                         await _workspaceService
                             .LoadStartupCardsAsync(batch, opening.Token);
-                        foreach (var key in batch)
+                        // The runtime states the batch loaded become cards on the UI thread. The
+                        // cards are not saved here; the layout is persisted once, later.
+                        await Dispatcher.UIThread.InvokeAsync(() =>
                         {
-                            // The first layout entry whose key matches supplies the configuration.
-                            // The card is not saved here; the layout is persisted once, later.
-                            if (_layout.Instruments.FirstOrDefault(item =>
-                                    $"{item.ContractId}\0{item.PrimaryExchange}\0{item.RoutingExchange}\0{item.Currency}\0{item.SecondaryExchanges}\0{item.Symbol}\0{item.SecurityType}" == key) is { } configuration)
+                            foreach (var runtime in _workspaceService.GetRuntimeSnapshot())
                             {
-                                layoutChanged |= UpsertCard(
-                                    configuration,
-                                    save: false);
+                                if (batch.Contains(CardKey(runtime.Instrument), StringComparer.OrdinalIgnoreCase))
+                                {
+                                    layoutChanged |= UpsertCard(runtime, refreshAggregateUi: false);
+                                }
                             }
-                        }
+                        });
 
-                        // Progress counts cards shown so far against all enabled entries,
+                        // Progress counts cards shown so far against all watchlist entries,
                         // duplicates included. The total can therefore exceed the cards that end
                         // up shown.
                         await (onCardsProgress?.Invoke(
                             Instruments.Count,
-                            _layout.Instruments.Count(item =>
-                                item.Enabled)) ?? Task.CompletedTask);
+                            watchlist.Count) ?? Task.CompletedTask);
                     }
 
-                    ProjectActiveLayout();
+                    await Dispatcher.UIThread.InvokeAsync(ProjectActiveLayout);
                     onCardsShown?.Invoke();
-                    // The TWS startup runs only when the layout asks for it. Otherwise the
-                    // finished callback fires at once.
-                    if (_layout.Broker.TwsNeedsStartupRetire)
-                    {
-                        twsStartup = Task.Run(
-                            () => _workspaceService.StartStartupTwsAsync(opening.Token),
-                            opening.Token);
-                    }
-                    else
-                    {
-                        onStartupTwsFinished?.Invoke();
-                    }
+                    onStartupTwsFinished?.Invoke();
                 }, opening.Token);
-                if (twsStartup is not null)
-                {
-                    // TWS startup is awaited outside the batch loop, so a failure there still
-                    // reaches the finally block below.
-                    await twsStartup;
-                    if (!startupConnectionFailed)
-                    {
-                        await Task.Run(
-                            () => _workspaceService.EnsureTwsRetireLogoffAsync(
-                                opening.Token),
-                            opening.Token);
-                    }
-                }
 
                 RecordStartupMilestone("cards-loaded");
                 RecordStartupCardLoading(
                     _workspaceService.LastStartupCardLoading);
+                // The startup connection's outcome is shown as a manual connect shows it.
+                if (connection is not null)
+                {
+                    var connected = await connection;
+                    StatusMessage = connected.StatusMessage;
+                    startupConnectionFailed = !connected.Succeeded;
+                }
             }
             finally
             {
-                // If loading fails while the connection or TWS startup is still running, both are
-                // cancelled and awaited. Nothing is left running unobserved.
-                if (connection is not null && !connection.IsCompleted ||
-                    twsStartup is not null && !twsStartup.IsCompleted)
+                // If loading fails while the connection is still running, it is cancelled and
+                // awaited. Nothing is left running unobserved.
+                if (connection is not null && !connection.IsCompleted)
                 {
                     // If the first service-owned read fails before this
                     // call is reached, the restore loop must not keep
                     // awaiting a gateway preflight that nobody observes.
                     await opening.CancelAsync();
-                    if (connection is not null)
-                    {
-                        await connection;
-                    }
-                    if (twsStartup is not null)
-                    {
-                        try
-                        {
-                            // Cancellation of TWS startup is expected here, because it was just
-                            // requested.
-                            await twsStartup;
-                        }
-                        catch (OperationCanceledException)
-                        {
-                        }
-                    }
+                    await connection;
                 }
             }
         }

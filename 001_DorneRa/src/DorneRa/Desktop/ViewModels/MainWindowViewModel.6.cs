@@ -7,7 +7,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using TALRIVO.Application.Abstractions;
 using TALRIVO.Application.Services;
-using TALRIVO.Commercial.Connections;
 using TALRIVO.Domain;
 using TALRIVO.Persistence;
 using TALRIVO.Updater;

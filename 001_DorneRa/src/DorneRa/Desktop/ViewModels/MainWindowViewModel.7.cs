@@ -3,8 +3,6 @@ using System.Linq;
 using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using TALRIVO.Application.InstrumentRegistry;
-using TALRIVO.Application.Historical;
 
 using TALRIVO.Domain;
 

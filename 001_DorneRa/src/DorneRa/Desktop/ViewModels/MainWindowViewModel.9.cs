@@ -5,16 +5,10 @@ using Avalonia.Threading;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using TALRIVO.Application.Abstractions;
-using TALRIVO.Application.Connection;
-using TALRIVO.Application.Maintenance;
-using TALRIVO.Application.Operations;
-using TALRIVO.Application.RuntimeContext;
 using TALRIVO.Application.Services;
 using DorneRa.Desktop.Controls;
 using TALRIVO.Domain;
 using TALRIVO.Updater;
-using ReferenceImporter = TALRIVO.Application.SymbolCatalog.SymbolReferenceFileImporter;
-using SymbolReference = TALRIVO.Application.SymbolCatalog.SymbolReference;
 using System.Collections.Concurrent;
 using System.Diagnostics;
 using System.Globalization;
@@ -355,7 +349,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
             _layout,
             _layout.Items,
             SelectedAppearanceTheme,
-            _appearance.CardHeaderColor == CardHeaderColorMode.Dynamic,
+            _appearance.CardHeaderColor == CardHeaderColorMode.Band,
             CreateOptions(),
             _serverSession.SnapshotProfiles(),
             WorkspaceZoom,
@@ -385,13 +379,13 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
             Enum.IsDefined(headerColor)
             ? headerColor
             : _layout.DynamicAppearance
-                ? CardHeaderColorMode.Dynamic
-                : CardHeaderColorMode.Monochrome;
+                ? CardHeaderColorMode.Band
+                : CardHeaderColorMode.None;
         _appearance.CardHeaderContent =
             _layout.Window.CardHeaderContent is { } headerContent &&
             Enum.IsDefined(headerContent)
             ? headerContent
-            : CardHeaderContent.Symbol;
+            : CardHeaderContent.Code;
     }
 
     private Task SaveCurrentWatchlistAsync(

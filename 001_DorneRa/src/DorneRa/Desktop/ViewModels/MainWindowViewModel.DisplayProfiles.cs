@@ -167,7 +167,7 @@ public sealed partial class MainWindowViewModel
         ActivateDisplayProfileAsync(_editingDisplayProfileId);
 
     [RelayCommand]
-    private async Task ActivateDisplayProfileAsync(string? id)
+    internal async Task ActivateDisplayProfileAsync(string? id)
     {
         // "auto" is accepted without a matching profile because it selects the schedule rather
         // than a stored profile.

@@ -13,13 +13,11 @@ using Avalonia.Media;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using TALRIVO.Application.Abstractions;
-using TALRIVO.Application.Localization;
 using TALRIVO.Application.Services;
 using TALRIVO.Application.Commercial;
 using TALRIVO.Commercial;
 using DorneRa.Desktop.Localization;
 using TALRIVO.Domain;
-using TALRIVO.Domain.Market;
 using TALRIVO.IB.Session;
 using TALRIVO.Updater;
 

@@ -1,0 +1,69 @@
+using System.IO.Compression;
+using TALRIVO.Application.Services;
+using TALRIVO.Domain;
+using TALRIVO.Persistence;
+using Xunit;
+
+namespace TALRIVO.Tests.Persistence;
+
+public sealed class ReplayAndLegacyTests : IDisposable
+{
+    private readonly string _directory = Directory.CreateTempSubdirectory("talrivo-replay-").FullName;
+    private static CancellationToken Token => TestContext.Current.CancellationToken;
+
+    public void Dispose() => Directory.Delete(_directory, true);
+
+    [Fact]
+    public async Task ContextBarsReachOnlyTheJournalAndAreReadBackAsRestoredBars()
+    {
+        var archive = new DailySqliteMarketDataArchiveStore(Path.Combine(_directory, "archives"), "UTC");
+        var time = new DateTimeOffset(2025, 3, 4, 14, 30, 0, TimeSpan.Zero);
+        var bar = new RealtimeBarSnapshot { InstrumentKey = "IB:7", TimestampUtc = time, Open = 10, High = 11, Low = 9, Close = 10.5m, Wap = 10, Volume = 5, TradeCount = 2 };
+        await archive.AppendBatchAsync([MarketDataArchiveRecord.FromRealtimeBar(bar) with { IsContext = true, Ingress = new("s", 1, time) }], Token);
+        var day = new DateOnly(2025, 3, 4);
+
+        Assert.Empty(await archive.ReadRealtimeBarsAsync(day, "IB:7", cancellationToken: Token).ToListAsync(Token));
+        Assert.Equal(10.5m, Assert.Single(await archive.ReadRestoredRealtimeBarsAsync(day, "IB:7", time, time.AddSeconds(5), Token).ToListAsync(Token)).Close);
+        Assert.Empty(await archive.ReadRestoredRealtimeBarsAsync(day, "IB:8", cancellationToken: Token).ToListAsync(Token));
+    }
+
+    [Fact]
+    public async Task LegacyContractsKeepExtraFieldsAndBlockTheReviewUntilEachSelectedFutureIsChosen()
+    {
+        var path = Path.Combine(_directory, "contracts.xml.gz");
+        await using (var file = File.Create(path))
+        await using (var zip = new GZipStream(file, CompressionLevel.Fastest))
+        await using (var writer = new StreamWriter(zip))
+            await writer.WriteAsync("""
+                <Contracts>
+                <Row><stock>STK AAA</stock><symbol>AAA</symbol><type>STK</type><tws_id>1</tws_id><exchange>SMART</exchange><currency>USD</currency><tick>NaN</tick><note>x</note><selected>True</selected></Row>
+                <Row><stock>FUT ES</stock><symbol>ES</symbol><type>FUT</type><tws_id>2</tws_id><expiry>202003</expiry><multiplier>50</multiplier><exchange>CME</exchange><currency>USD</currency><selected>True</selected></Row>
+                <Row><stock>STK BBB</stock><symbol>BBB</symbol><type>STK</type><exchange>SMART</exchange><currency>USD</currency><selected>False</selected></Row>
+                </Contracts>
+                """);
+        var dataset = await LegacyExchangeReader.ReadAsync(path, LegacyExchangeFamily.Contracts, Token);
+        Assert.Equal(["note"], dataset.ExtraColumns);
+        Assert.Equal(1, dataset.NonFiniteNumbers);
+        Assert.Equal("x", dataset.Rows[0]["note"]);
+
+        var review = LegacyContractPresetConversion.Review(dataset, new Dictionary<int, LegacyFutureContractChoice>());
+        Assert.Equal((3, 3, "AAA"), (review.SourceRows, review.AvailableRows, Assert.Single(review.Selected).Instrument.Symbol));
+        var request = Assert.Single(review.FutureRequests);
+        Assert.False(review.CanCreate);
+
+        var choice = LegacyFutureContractChoices.ExactExpiry(request, "20260320", "CME", DateTimeOffset.UnixEpoch);
+        review = LegacyContractPresetConversion.Review(dataset, new Dictionary<int, LegacyFutureContractChoice> { [2] = choice });
+        Assert.True(review.CanCreate);
+        Assert.Equal("20260320", review.Selected.Single(row => row.Source.Row == 2).Source.FutureChoice!.ChosenExpiry);
+    }
+
+    [Fact]
+    public async Task TradeClosureIsClaimedOnceAcrossStoresSharingTheJournal()
+    {
+        var path = Path.Combine(_directory, "trading.sqlite");
+        var closure = new CompletedTradeClosure("DU1", "127.0.0.1:7496/client:1", "intent-1", new ResolvedInstrument { ConId = 7 }, 12.5m, "USD", DateTimeOffset.UnixEpoch);
+        Assert.True(await new SqliteTradingStore(path).TryClaimAsync(closure, Token));
+        Assert.False(await new SqliteTradingStore(path).TryClaimAsync(closure, Token));
+        Assert.True(await new SqliteTradingStore(path).TryClaimAsync(closure with { ParentIntentId = "intent-2" }, Token));
+    }
+}
