@@ -64,6 +64,11 @@ public sealed record TradePrint
     public string Exchange { get; init; } = string.Empty;
     public string SpecialConditions { get; init; } = string.Empty;
     public MarketTradeSource Source { get; init; }
+    public string? ObservationId { get; init; }
+    public DateTimeOffset ReceivedAtUtc { get; init; }
+    public string? RequestedExchange { get; init; }
+    public string? PrimaryExchange { get; init; }
+    public TradeQualificationEvidence? QualificationEvidence { get; init; }
 }
 
 /// <summary>One numbered row of a market depth book; a missing side reads as zero.</summary>

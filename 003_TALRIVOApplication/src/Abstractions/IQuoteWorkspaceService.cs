@@ -120,6 +120,13 @@ public interface IQuoteWorkspaceService
     Task SetApiWritesEnabledAsync(BrokerConnectionIdentity connection, string managedAccounts, bool enabled, CancellationToken cancellationToken = default);
     void ConfigureDiagnosticRecording(DebugWindowSettings settings);
     IReadOnlyList<MarketCaptureQueueSnapshot> GetCaptureHealth();
+    /// <summary>
+    /// Verifies each published trade record against the IB observation it names and attaches it to
+    /// that print (the IB figures stay as observed); nothing is attached unless every entry verifies.
+    /// </summary>
+    Task ImportTradeEvidenceAsync(IReadOnlyList<TradeEvidenceImport> evidence, CancellationToken cancellationToken = default);
+    /// <summary>Reads the archived prints of one instrument and date again and lists those that form no price; returns a status line.</summary>
+    Task<string> LoadOtherOperationsAsync(string instrumentKey, DateOnly marketDate, CancellationToken cancellationToken = default);
 }
 
 /// <summary>Timings of the startup card loads made under one read lease, in milliseconds.</summary>

@@ -280,12 +280,40 @@ public sealed class InstrumentRuntimeCoordinator
                 .OrderBy(item => item.Date).TakeLast(MaxDailyBars)]
         });
 
+    /// <summary>
+    /// A live print is stamped as one IB observation (identity, receipt time, the contract's routing
+    /// and primary exchange); prints that form no price go to OtherOperations instead of the tape.
+    /// </summary>
     public void ApplyTradePrint(TradePrint trade) =>
-        Change(trade.InstrumentKey, state => state with
+        Change(trade.InstrumentKey, state => WithTrades(state, [trade with
         {
-            Tape = Merge(state.Tape, [trade], item => (item.TimestampUtc, item.Price, item.Size, item.Exchange), MaxTradePrints),
+            ObservationId = trade.ObservationId ?? Guid.NewGuid().ToString("N"),
+            ReceivedAtUtc = trade.ReceivedAtUtc == default ? _clock.GetUtcNow() : trade.ReceivedAtUtc,
+            RequestedExchange = trade.RequestedExchange ?? NullIfEmpty(state.Instrument.Exchange),
+            PrimaryExchange = trade.PrimaryExchange ?? NullIfEmpty(state.Instrument.PrimaryExchange)
+        }]) with
+        {
             TapeStatus = state.TapeStatus with { State = InstrumentFeedStateKind.Live, LastDataUtc = trade.TimestampUtc }
         }, trade.TimestampUtc);
+
+    /// <summary>The print of any instrument whose TradePricePolicy.OriginalIdentity is the given one.</summary>
+    public TradePrint? FindTradePrint(string originalIdentity)
+    {
+        lock (_sync)
+            return _entries.Values.SelectMany(entry => entry.State.Tape.Concat(entry.State.OtherOperations))
+                .FirstOrDefault(print => TradePricePolicy.OriginalIdentity(print) == originalIdentity);
+    }
+
+    /// <summary>Attaches the evidence to the observed print, which moves to the tape or OtherOperations as it now qualifies.</summary>
+    public void ApplyTradeEvidence(TradePrint observation, TradeQualificationEvidence evidence)
+    {
+        var identity = TradePricePolicy.OriginalIdentity(observation);
+        Change(observation.InstrumentKey, state => WithTrades(state with
+        {
+            Tape = [.. state.Tape.Where(print => TradePricePolicy.OriginalIdentity(print) != identity)],
+            OtherOperations = [.. state.OtherOperations.Where(print => TradePricePolicy.OriginalIdentity(print) != identity)]
+        }, [observation with { QualificationEvidence = evidence }]));
+    }
 
     public void ApplyHistoricalTradePrint(TradePrint trade) => ApplyHistoricalTradePrints([trade]);
 
@@ -294,11 +322,23 @@ public sealed class InstrumentRuntimeCoordinator
         lock (_sync)
             foreach (var group in trades.GroupBy(trade => trade.InstrumentKey.Trim(), StringComparer.OrdinalIgnoreCase))
                 if (_entries.TryGetValue(group.Key, out var entry))
-                    Update(entry, entry.State with
-                    {
-                        Tape = Merge(entry.State.Tape, group, item => (item.TimestampUtc, item.Price, item.Size, item.Exchange), MaxTradePrints)
-                    });
+                    Update(entry, WithTrades(entry.State, [.. group]));
     }
+
+    /// <summary>Prints that form prices join the tape, the others OtherOperations; a list that gains nothing stays as it is.</summary>
+    private static InstrumentRuntimeState WithTrades(InstrumentRuntimeState state, IReadOnlyList<TradePrint> trades)
+    {
+        var eligible = trades.ToLookup(TradePricePolicy.IsEligible);
+        return state with
+        {
+            Tape = eligible[true].Any() ? Merge(state.Tape, eligible[true], TradeKey, MaxTradePrints) : state.Tape,
+            OtherOperations = eligible[false].Any() ? Merge(state.OtherOperations, eligible[false], TradeKey, MaxTradePrints) : state.OtherOperations
+        };
+    }
+
+    private static (DateTimeOffset, decimal, decimal, string) TradeKey(TradePrint item) => (item.TimestampUtc, item.Price, item.Size, item.Exchange);
+
+    private static string? NullIfEmpty(string value) => value.Length == 0 ? null : value;
 
     /// <summary>
     /// A reset book clears the depth until the next full book arrives.

@@ -43,6 +43,10 @@ public static class AccountDashboardExportFile
     public static async Task WriteAsync(string path, AccountDashboardExport report, CancellationToken cancellationToken = default)
     {
         await using var stream = new FileStream(path, FileMode.Create, FileAccess.Write, FileShare.None);
-        await System.Text.Json.JsonSerializer.SerializeAsync(stream, report, Options, cancellationToken);
+        await WriteAsync(stream, report, cancellationToken);
     }
+
+    /// <summary>Writes the same JSON to a stream the caller owns, leaving it open.</summary>
+    public static Task WriteAsync(Stream destination, AccountDashboardExport report, CancellationToken cancellationToken = default) =>
+        System.Text.Json.JsonSerializer.SerializeAsync(destination, report, Options, cancellationToken);
 }

@@ -561,6 +561,33 @@ public sealed partial class QuoteWorkspaceService
     public IReadOnlyList<MarketCaptureQueueSnapshot> GetCaptureHealth()
         => (_marketDataArchiveReader as IMarketCaptureHealthProvider)?.GetMarketCaptureHealth() ?? [];
 
+    public async Task ImportTradeEvidenceAsync(IReadOnlyList<TradeEvidenceImport> evidence, CancellationToken cancellationToken = default)
+    {
+        var verifier = _tradeEvidenceVerifier ?? throw new InvalidOperationException("No trade-evidence verifier is configured.");
+        var verified = new List<(TradePrint Observation, TradeQualificationEvidence Evidence)>();
+        foreach (var entry in evidence)
+        {
+            var observation = _runtime.FindTradePrint(entry.Observation)
+                ?? throw new InvalidDataException($"No IB observation {entry.Observation} is held.");
+            verified.Add((observation, await verifier.VerifyAsync(entry, observation, cancellationToken)));
+        }
+        foreach (var (observation, qualification) in verified) _runtime.ApplyTradeEvidence(observation, qualification);
+    }
+
+    public async Task<string> LoadOtherOperationsAsync(string instrumentKey, DateOnly marketDate, CancellationToken cancellationToken = default)
+    {
+        if (_marketDataArchiveReader is null) return "No local market archive.";
+        var read = 0;
+        var other = new List<TradePrint>();
+        await foreach (var trade in _marketDataArchiveReader.ReadTradePrintsAsync(marketDate, instrumentKey, cancellationToken: cancellationToken))
+        {
+            read++;
+            if (!TradePricePolicy.IsEligible(trade)) other.Add(trade);
+        }
+        _runtime.ApplyHistoricalTradePrints(other);
+        return $"{other.Count:N0} other operation(s) among {read:N0} archived trade(s) of {instrumentKey} on {marketDate:yyyy-MM-dd}.";
+    }
+
     private void SetRolloverRunning(bool running, bool changed = false)
     {
         lock (_sessionGate)

@@ -23,6 +23,7 @@ public sealed partial class QuoteWorkspaceService : IQuoteWorkspaceService, IAsy
     private readonly InstrumentRuntimeCoordinator _runtime;
     private readonly DiagnosticsCoordinator _diagnostics;
     private readonly IMarketDataArchiveReader? _marketDataArchiveReader;
+    private readonly ITradeEvidenceVerifier? _tradeEvidenceVerifier;
     private readonly FuturesRolloverService _futuresRollover;
     private readonly TimeProvider _timeProvider;
     private readonly SemaphoreSlim _futuresRolloverGate = new(1, 1);
@@ -44,8 +45,10 @@ public sealed partial class QuoteWorkspaceService : IQuoteWorkspaceService, IAsy
         FuturesRolloverOptions? futuresRolloverOptions = null,
         TimeProvider? timeProvider = null,
         ISessionMarketCloud? sessionBarCache = null,
-        Func<CancellationToken, Task<MarketOpportunitySettings>>? opportunitySettings = null)
+        Func<CancellationToken, Task<MarketOpportunitySettings>>? opportunitySettings = null,
+        ITradeEvidenceVerifier? tradeEvidenceVerifier = null)
     {
+        _tradeEvidenceVerifier = tradeEvidenceVerifier;
         _workspace = workspace;
         _broker = broker;
         _runtime = runtime;

@@ -28,6 +28,49 @@ public sealed class ReplayAndLegacyTests : IDisposable
     }
 
     [Fact]
+    public async Task JournalIsListedAsAPreviewThatPlaysItsListedPrefix()
+    {
+        var archive = new DailySqliteMarketDataArchiveStore(Path.Combine(_directory, "archives"), "UTC");
+        var time = new DateTimeOffset(2025, 3, 4, 14, 30, 0, TimeSpan.Zero);
+        await archive.AppendBatchAsync([MarketDataArchiveRecord.FromQuote(new QuoteTick { InstrumentKey = "IB:7", TimestampUtc = time, Last = 5 }) with { Ingress = new("s", 1, time) }], Token);
+        var recording = Path.Combine(_directory, "archives", "market", "2025-03-04.sqlite");
+        Assert.True(await MarketJournalRetention.IsReplayableAsync(recording, Token));
+
+        var preview = await new ReplayPreviewArchive().InspectAsync(recording, Token);
+        Assert.True(ReplayPreviewArchive.IsPreview(preview));
+        Assert.Equal((1L, time, new DateOnly(2025, 3, 4)), (preview.EventCount, preview.StartUtc, Assert.Single(preview.MarketDates)));
+        Assert.Equal(5m, Assert.Single(await new ReplayPreviewArchive().ReadAsync(preview, Token).ToListAsync(Token)).Quote!.Last);
+    }
+
+    [Fact]
+    public async Task CloudRecordingIsCachedPageByPageAndPrunedOnceReleased()
+    {
+        var cache = Path.Combine(_directory, "cloud");
+        var start = new DateTimeOffset(2025, 3, 4, 14, 30, 0, TimeSpan.Zero);
+        var events = Enumerable.Range(0, 3).Select(i => new ReplayEvent { Kind = ReplayEventKind.Quote, InstrumentKey = "IB:7", AvailableAtUtc = start.AddSeconds(i) }).ToArray();
+        var calls = 0;
+        var definition = new ReplayInstrument(new ResolvedInstrument { ConId = 7 }, QuotePreferences.CreateDefault("IB:7"));
+        ProgressiveCloudReplayArchive Open() => new(Path.Combine(cache, "a.sqlite"), "sig", definition, 3, start.AddDays(1),
+            (offset, _) => { calls++; return Task.FromResult<IReadOnlyList<ReplayEvent>>(events.Skip((int)offset).Take(2).ToArray()); });
+
+        await using (var first = Open())
+        {
+            var descriptor = await first.InspectAsync(first.CachePath, Token);
+            Assert.Equal((start, 3L), (descriptor.StartUtc, descriptor.EventCount));
+            var read = await first.ReadAsync(descriptor, Token).ToListAsync(Token);
+            Assert.Equal([ReplayEventKind.Instrument, ReplayEventKind.Quote, ReplayEventKind.Quote, ReplayEventKind.Quote], read.Select(e => e.Kind));
+            Assert.Equal(2, calls);
+            ProgressiveCloudReplayArchive.Prune(cache);
+            Assert.True(File.Exists(first.CachePath));
+        }
+        await using (var second = Open())
+            Assert.Equal(4, (await second.ReadAsync(await second.InspectAsync(second.CachePath, Token), Token).ToListAsync(Token)).Count);
+        Assert.Equal(2, calls);
+        ProgressiveCloudReplayArchive.Prune(cache);
+        Assert.Empty(Directory.GetFiles(cache, "*.sqlite"));
+    }
+
+    [Fact]
     public async Task LegacyContractsKeepExtraFieldsAndBlockTheReviewUntilEachSelectedFutureIsChosen()
     {
         var path = Path.Combine(_directory, "contracts.xml.gz");

@@ -95,6 +95,27 @@ public partial class MainWindow
 
     private MainWindowViewModel ViewModel => (MainWindowViewModel)DataContext!;
 
+    /// <summary>
+    /// Runs the commercial session guard while the workspace is open. When access ends, the
+    /// workspace shuts down and the access flow runs again (CommercialAccessRevokedAfterShutdown).
+    /// </summary>
+    private async void StartCommercialSessionGuard()
+    {
+        if (_commercialSessionGuard is not { } guard || _commercialAccess is not { } access) return;
+        _commercialSessionCancellation = new CancellationTokenSource();
+        try
+        {
+            await guard.RunAsync(access, result => Dispatcher.UIThread.InvokeAsync(() =>
+            {
+                _commercialAccess = result.Access;
+                _returnToActivationAfterShutdown = true;
+                Close();
+            }).GetTask(), _commercialSessionCancellation.Token);
+        }
+        catch (OperationCanceledException) { }
+        catch (Exception error) { System.Diagnostics.Trace.WriteLine($"Commercial session check failed: {error.Message}"); }
+    }
+
     /// <summary>Fits a saved window layout onto the screens the window sees now, keeping its minimum size.</summary>
     private static DeskWindowLayout Placement(Window window, WindowLayoutDocument saved)
     {

@@ -114,6 +114,7 @@ public partial class MainWindow : Window
             _startupLayoutApplied = true;
             StartConnectionCatalogSynchronization();
             StartAutoShutdown(viewModel);
+            StartCommercialSessionGuard();
             _tradeSync?.Start();
         }
         catch (OperationCanceledException) when (token.IsCancellationRequested)

@@ -75,31 +75,6 @@ public partial class TradingDeskWindow : Window
         return presentation;
     }
 
-    private void BuildCatalog()
-    {
-        StrategyCatalog.Children.Clear();
-        foreach (var strategy in TradingStrategyCatalog.All)
-        {
-            StrategyCatalog.Children.Add(new TextBlock
-            {
-                [!TextBlock.TextProperty] = Loc.ExpressionBinding(() =>
-                    $"{Loc.Text($"Trade_Catalog_{strategy.Id.Replace('-', '_')}_Name")} · {ReconstructionLabel(strategy.State)} · {strategy.RulesVersion}\n{Loc.Text($"Trade_Catalog_{strategy.Id.Replace('-', '_')}_Description")}", "Trade_"),
-                TextWrapping = TextWrapping.Wrap,
-                FontSize = 13,
-                Margin = new Thickness(0, 3)
-            });
-        }
-    }
-
-    private static string ReconstructionLabel(StrategyReconstructionState state) => state switch
-    {
-        StrategyReconstructionState.MetadataReference => Loc.Text("Trade_CS_Reference_signal_observation_only_6ccb5d"),
-        StrategyReconstructionState.VariantFamily => Loc.Text("Trade_CS_Numeric_variant_observation_only_26c86e"),
-        StrategyReconstructionState.NeedsManualReview => Loc.Text("Trade_CS_Manual_review_c48a68"),
-        StrategyReconstructionState.Unverified => Loc.Text("Trade_CS_Historical_rules_not_qualified_e12029"),
-        _ => Loc.Text("Trade_CS_Rules_to_recover_32351d")
-    };
-
     /// <summary>
     /// Up to four decimals without trailing zeros and with the invariant culture, so 1.50000 shows
     /// as "1.5" and null shows as a dash.

@@ -78,7 +78,7 @@ public partial class TradingDeskWindow : Window
             DeskTabs.SelectedIndex = _presentation.SelectedView switch { "FCE / YM" => 1, "Positions & orders" => 2, "Strategies & results" => 3, _ => 0 };
             // _ready is set only after the saved layout is applied, so the timer's Refresh never
             // renders before the filters are restored.
-            _rendering = false; _ready = true; BuildHeader(); BuildCatalog(); Refresh(); _timer.Start();
+            _rendering = false; _ready = true; BuildHeader(); Refresh(); _timer.Start();
         };
         Closing += async (_, args) =>
         {

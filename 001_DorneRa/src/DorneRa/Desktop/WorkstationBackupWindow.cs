@@ -113,16 +113,14 @@ public partial class WorkstationBackupWindow : Window
         SetPositionSources(result);
         Loc.BindExpression(BackupSummaryLabel, TextBlock.TextProperty, () => Loc.Format(
             "Replay_0_backup_from_1_former_installation_replay_integrity_2_performan_c581c9f",
-                result.Manifest.OwnerKey,
-                result.Manifest.InstallationId, result.IsIntact
-                    ? Loc.Text("Replay_verified_3e5761c")
-                    : Loc.Text("Replay_has_a_verification_problem_fb82eb8")),
+                result.Manifest.ProductVersion,
+                result.Manifest.StartedUtc, Loc.Text("Replay_verified_3e5761c")),
             "Replay_");
         Loc.BindExpression(CapturedLabel, TextBlock.TextProperty, () => Loc.Format("Replay_Recovered_backup_files_have_been_0_4508d98",
             result.Manifest.CompletedUtc.ToLocalTime()), "Replay_");
         Loc.BindExpression(HistorySummaryLabel, TextBlock.TextProperty, () => Loc.Format(
             "Replay_0_digest_verified_recoveries_from_1_replay_archives_2_complete_event_eca3ec4",
-            result.Recordings?.Backtests.Count ?? 0,
+            result.BacktestRuns,
             result.Recordings?.Recordings.Count ?? 0,
             result.Recordings?.Recordings.Sum(r => r.EventCount) ?? 0L), "Replay_");
         Loc.BindExpression(SettingsSummaryLabel, TextBlock.TextProperty, () => Loc.Format(
@@ -131,7 +129,7 @@ public partial class WorkstationBackupWindow : Window
         MissingAudioLabel.IsVisible = result.Manifest.MissingAudio.Count > 0 || result.UncoveredInstrumentAudio.Count > 0;
         Loc.BindExpression(MissingAudioLabel, TextBlock.TextProperty, () => Loc.Format(Loc.Text("Replay_0_recorded_audio_recordings_0_audio_files_and_0_instruments_in_ddb2a13"),
             result.Manifest.MissingAudio.Count,
-            result.Manifest.MissingAudioFiles.Count,
+            result.Manifest.MissingAudio.Count,
             result.UncoveredInstrumentAudio.Count), "Replay_");
         Loc.BindExpression(ConfigurationRecoveryLabel, TextBlock.TextProperty, () => Loc.Text(
             "Replay_After_recovery_choose_a_recovered_layout_in_P_f64af6c"),

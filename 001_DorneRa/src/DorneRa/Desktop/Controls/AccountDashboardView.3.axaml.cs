@@ -282,6 +282,35 @@ public partial class AccountDashboardView : UserControl
         return tab;
     }
 
+    /// <summary>
+    /// One strategy card, as the card template of AccountDashboardView.axaml lays it out.
+    /// </summary>
+    private static Control BuildStrategyCard(AccountStrategyCard card) => new Border
+    {
+        Width = 310,
+        Padding = new Thickness(14),
+        Margin = new Thickness(0, 0, 10, 10),
+        [!Border.BackgroundProperty] = new DynamicResourceExtension("ThemeSurface2Brush"),
+        [!Border.BorderBrushProperty] = new DynamicResourceExtension("ThemeBorderSubtleBrush"),
+        BorderThickness = new Thickness(1),
+        CornerRadius = new CornerRadius(7),
+        Child = new StackPanel
+        {
+            Spacing = 6,
+            Children =
+            {
+                new TextBlock { Text = card.Strategy, FontSize = 18, FontWeight = FontWeight.SemiBold, TextWrapping = TextWrapping.Wrap },
+                Localized(new TextBlock { Opacity = 0.7 }, "Trade_Nominal_stop_risk_0f3d46"),
+                new TextBlock { Text = card.Risk, FontSize = 24, FontWeight = FontWeight.SemiBold, TextWrapping = TextWrapping.Wrap },
+                new TextBlock { Text = card.Active, FontWeight = FontWeight.SemiBold, TextWrapping = TextWrapping.Wrap },
+                new TextBlock { Text = card.Other, TextWrapping = TextWrapping.Wrap },
+                new TextBlock { Text = card.Evidence, TextWrapping = TextWrapping.Wrap, Opacity = 0.7 }
+            }
+        }
+    };
+
+    private static Panel CreateStrategyCardsPanel() => new WrapPanel();
+
     private static TextBlock CreateNote(string key) =>
         Localized(new TextBlock { TextWrapping = TextWrapping.Wrap, Opacity = 0.7 }, key);
 

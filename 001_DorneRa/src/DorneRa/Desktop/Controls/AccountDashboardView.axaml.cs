@@ -209,52 +209,38 @@ public partial class AccountDashboardView : UserControl
         ExportButton.IsEnabled=!string.IsNullOrWhiteSpace(result.Account);
         Loc.BindExpression(StatusLabel,TextBlock.TextProperty,
             ()=>result.Reasons.Count==0?Loc.Text("Trade_CS_Validated_account_dashboard_for_the_latest_snapsh_d643a0"):
-            string.Join("; ",result.Reasons.Select(r=>Loc.Code("dashboard",r.Code,r.Message))));
+            TradingLocalization.Reasons(result.Reasons,"; "));
         Loc.Bind(EvidenceLabel,TextBlock.TextProperty,"Trade_CS_Orders_0_Portfolio_1_Connection_2_Input_3_102fc5",report.Input.LedgerSource,report.Input.PortfolioSource,result.Connection,report.InputSha256);
         RenderMoney(NetValueLabel,"NetLiquidation");RenderMoney(AvailableFundsLabel,"AvailableFunds");
         RenderMoney(UnrealizedLabel,"UnrealizedPnL");RenderMoney(RealizedLabel,"RealizedPnL");
         RenderSummary(report);
         Loc.BindExpression(SlotsLabel,TextBlock.TextProperty,
-            ()=>BudgetCode(result.MaximumNewStrategies)+(result.MaximumNewStrategies is {} n?Loc.Format("Trade_CS_up_to_New_analysis_strategies_f47579",n):""));
+            ()=>$"{result.OccupiedSlots?.ToString()??Loc.Text("Trade_CS_unknown_50d8b4")} / {config.MaximumSlots}"+(result.AvailableSlots is {} n?Loc.Format("Trade_CS_up_to_New_analysis_strategies_f47579",n):""));
         TradingLocalization.SetText(RiskLabel,TextBlock.TextProperty,
             ()=>BudgetCode(result.StopRisk.TotalRisk)+(result.StopRisk.TotalRisk>config.StopRiskBudget is true?$" · "+Loc.Text("Trade_CS_above_analysis_budget_484482"):""));
         // MaximumAgeSeconds feeds both projections. Positions and orders older than that relative
         // to PositionUtc are treated as not fresh.
         var maximumAge=TimeSpan.FromSeconds(config.MaximumAgeSeconds);
-        var positions=AccountDashboard.ProjectPositions(report.Input.Portfolio,result.PositionUtc,maximumAge);
-        var orders=AccountDashboard.ProjectOrders(report.Input.Ledger,result.PositionUtc,maximumAge);
+        var positions=AccountDashboard.ProjectPositions(report.Input.Portfolio??new PortfolioSnapshot(),result.PositionUtc,maximumAge);
+        var orders=AccountDashboard.ProjectOrders(report.Input.Ledger??new TradingLedgerSnapshot(),result.PositionUtc,maximumAge);
         Loc.BindExpression(PositionsStatusLabel,TextBlock.TextProperty,
-            ()=>(positions.Count==0?Loc.Text("Trade_CS_No_fresh_tradable_broker_position_shown_from__96ca73"):Loc.Format("Trade_CS_Bounded_broker_position_view_0_rows_a7e43b",positions.Count))+
-                (report.Input.Portfolio.UnpricedPositionCount>0?Loc.Format("Trade_CS_unpriced_bond_positions_excluded_from_7ac853",report.Input.Portfolio.UnpricedPositionCount):""));
+            ()=>(positions.Count==0?Loc.Text("Trade_CS_No_fresh_tradable_broker_position_shown_from__96ca73"):Loc.Format("Trade_CS_Bounded_broker_position_view_0_rows_a7e43b",positions.Count)));
         Loc.BindExpression(OrdersStatusLabel,TextBlock.TextProperty,
             ()=>orders.Count==0?Loc.Text("Trade_CS_No_ledgered_order_currently_occupies_this_book_8d5c3d"):Loc.Format("Trade_CS_Bounded_ledgered_order_projection_0_resting_ord_a27188",orders.Count));
         PositionsRows.SetRows(positions.Count,
-            i=>{var p=positions[i];return Loc.Format("Trade_CS_0_x_1_entry_2_projected_3_4_Unrealized_restated_x_unavail_638c5a",p.Symbol,p.Quantity,Price("positions.entry",p.AverageCost),
-                Price("positions.projected",p.ProjectedPrice),p.UnrealizedPnLQuote?.ToString("N2")??Loc.Text("Trade_Unavailable_cc5aa0"),TY(p.PositionEnded),TY(p.MarketDataEnded),TY(p.AccountDataEnded));},true);
+            i=>{var p=positions[i];return $"{p.Instrument} · {p.SecurityType} · {p.Currency} · quantity {F(p.Quantity)} · IB average cost {Price(p.InstrumentKey,p.AverageCost)}\nContract {p.InstrumentKey} · received {T(p.ReceivedAtUtc)}\n{p.Status}";},true);
         OrdersRows.SetRows(orders.Count,
-            i=>{var o=orders[i];return Loc.Format("Trade_CS_0_x_1_action_order_2_hedge_status_3_broker_4",o.Symbol,o.BrokerPosition,o.OrderId?.ToString()??Loc.Text("Trade_CS_unknown2_ed19d8"),o.Status??"",o.PermId?.ToString()??Loc.Text("Trade_CS_unknown2_ed19d8"))+
-                "; Logical_IB=["+FieldCode(o.RemainingQuantity)+"/"+Price("orders.limit",o.LimitPrice)+"/"+Price("orders.stop",o.StopPrice)+"/"+Price("orders.buffer",o.BufferedStopPrice)+"/"+FieldCode(o.AuxiliaryPrice)+"]; Last_IB=["+
-                FieldCode(o.LastFillPrice)+"@"+TY(o.LastFillUtc)+"]; Curve=[Entry "+Price("orders.entry",o.OriginalEntryPrice)+"; Near "+Price("orders.near",o.NearEndpointPrice)+"; Far "+Price("orders.far",o.FarEndpointPrice)+"; Render "+Price("orders.render",o.CurveRenderTimeSeconds)+"s; Aux ≤"+Price("orders.aux",o.ComputedAuxiliaryPrice?.UpperPrice)+"; Red ≤"+Price("orders.red",o.ComputedBufferedStopPrice?.UpperPrice)+"]";},true);
+            i=>{var o=orders[i];return $"{o.Instrument} · {o.Role} · {o.Side} {F(o.RequestedQuantity)} · {o.Type} · status {o.Status}\nOrder {o.OrderId} / permanent {o.PermanentId} / parent {o.ParentId} · executed {F(o.ExecutedQuantity)} · remaining {F(o.RemainingQuantity)} · snapshot {T(o.SnapshotReceivedAtUtc)}\n{o.Observation}\n{o.Reconciliation}";},true);
         ValuesRows.SetRows(result.Values.Count,
-            i=>{var v=result.Values[i];return"$"+v.Value.ToString("N2",CultureInfo.InvariantCulture)+" "+v.Field+" "+Loc.Text("Trade_CS_Unrestated_43c390")+" "+Loc.Code("securityType",v.SecurityType,"")+" "+Loc.Text("Trade_CS_Per_0509aa")+" "+Price("values.unit",v.ContractUnit)+" "+Loc.Text("Trade_CS_Underlying_5a110d")+" "+Price("values.underlying",v.PriceQuotePerUnderlyingUnit);},true);
+            i=>{var v=result.Values[i];return $"{v.Key} · {F(v.Amount)} {config.Currency}\nReceived {T(v.ReceivedAtUtc)} · {v.Status}";},true);
         StrategiesRows.SetRows(result.Strategies.Count,
-            i=>{var s=result.Strategies[i];return Loc.Format("Trade_CS_Packed_order_0_0_to_1_x_2_seconds_minimum_int_db6d7a",s.OrderSequence,Price("strategies.low",s.LowPrice),Price("strategies.high",s.HighPrice),s.MinimumSustainedSeconds.ToString("N2"),
-                Price("strategies.width",s.WidthPrice),s.ImpliedGain?.ToString("N2")??Loc.Text("Trade_Unavailable_cc5aa0"),s.ImpliedLoss?.ToString("N2")??Loc.Text("Trade_Unavailable_cc5aa0"),s.ImpliedProfitRatio?.ToString("N4")??Loc.Text("Trade_Unavailable_cc5aa0"));},true);
+            i=>{var s=result.Strategies[i];return $"{s.Strategy} · nominal stop risk {F(s.NominalStopRisk)} {config.Currency}\nPrepared {s.Prepared} · open {s.Open} · awaiting entry {s.AwaitingEntry} · closed {s.Closed} · unverified {s.Unverified}\n{s.IntentIds.Count} recorded intentions; inspect Bracket evidence for their identities.";},true);
         ComponentsRows.SetRows(result.StopRisk.Components.Count,
-            i=>{var c=result.StopRisk.Components[i];return Loc.Format("Trade_CS_0_quantity_1_start_2_buffered_redline_3_risk_4c5395",c.DegreeId,Price("components.quantity",c.NetSignedQuantity),Price("components.start",c.StartPrice),
-                Price("components.target",c.BufferedRedLinePrice),c.RiskQuote.ToString("N2"));},true);
+            i=>{var c=result.StopRisk.Components[i];return $"{c.IntentId} · {c.InstrumentKey} · {c.Direction} · nominal risk {F(c.Risk)} {config.Currency}\nOpen {F(c.OpenQuantity)} / pending {F(c.PendingQuantity)} · entry basis {Price(c.InstrumentKey,c.EntryPriceBasis)} → stop {Price(c.InstrumentKey,c.StopPrice)} · multiplier {F(c.Multiplier)} · fee/unit/side {F(c.FeePerUnitPerSide)}";},true);
         BracketsRows.SetRows(result.Brackets.Count,
-            i=>{var b=result.Brackets[i];return Loc.Text("Trade_CS_Network_ranges_degree_0_to_1_destination_2_3_premium_concede_035a1c")+": "+
-                Price("brackets.range",b.LowerNetworkRange)+" – "+Price("brackets.range",b.UpperNetworkRange)+", bracket_degree "+b.BracketDegreeId+
-                ", destination "+FieldCode(b.DestinationPrice)+", Builder "+FieldCode(b.BuilderPremium)+", Concede "+FieldCode(b.ConcedeRatio)+
-                ". Integer_from_closest_end_to_destination=["+FieldCode(b.Brackets.FromLowerEnd)+"/"+FieldCode(b.Brackets.FromUpperEnd)+
-                "], Raw_port_scalar=["+FieldCode(b.Brackets.RawPortRatioFromLowerEnd)+"/"+FieldCode(b.Brackets.RawPortRatioFromUpperEnd)+
-                "], Prefix_25=["+FieldCode(b.Brackets.PrefixRatioAtTwentyFivePercentFromLowerEnd)+"/"+FieldCode(b.Brackets.PrefixRatioAtTwentyFivePercentFromUpperEnd)+
-                "], Prefix_50=["+FieldCode(b.Brackets.PrefixRatioAtFiftyPercentFromLowerEnd)+"/"+FieldCode(b.Brackets.PrefixRatioAtFiftyPercentFromUpperEnd)+
-                "], Actual_port=["+FieldCode(b.Brackets.ActualBracketPortRatioFromLowerEnd)+"/"+FieldCode(b.Brackets.ActualBracketPortRatioFromUpperEnd)+"]. "+
-                Loc.Text("Trade_CS_Thresholds_are_packed_ratios_0_01_1_Risk_area_remains_quote_87b2a9");},true);
+            i=>{var b=result.Brackets[i];return $"{b.IntentId} · {b.State} · observed open {F(b.OpenQuantity)}\n{TradingLocalization.Reasons(b.Reasons," ")}";},true);
         IssuesRows.SetRows(result.Reasons.Count,
-            i=>result.Reasons[i].Code+": "+Loc.Code("dashboard",result.Reasons[i].Code,result.Reasons[i].Message),true);
+            i=>TradingLocalization.Display(result.Reasons[i]),true);
     }
 
     /// <summary>
@@ -264,19 +250,11 @@ public partial class AccountDashboardView : UserControl
 
     void RenderMoney(TextBlock target,string key)
     {
-        var row=_ledger.Account.AccountValues.FirstOrDefault(v=>v.Key==key);var source=string.IsNullOrWhiteSpace(_input?.LedgerSource)?"":"; "+Loc.Text("Trade_CS_Orders_dbf5cc")+" "+_input!.LedgerSource;
+        var row=Report?.Result.Values.FirstOrDefault(v=>v.Key==key);var source=string.IsNullOrWhiteSpace(_input?.LedgerSource)?"":"; "+Loc.Text("Trade_CS_Orders_dbf5cc")+" "+_input!.LedgerSource;
+        var currency=Report?.Configuration.Currency;
         Loc.BindExpression(target,TextBlock.TextProperty,
-            ()=>row.Value is null?Loc.Text("Trade_CS_unknown_50d8b4"):row.Value.Value.ToString("N2",CultureInfo.InvariantCulture)+" "+row.Currency);
-        ToolTip.SetTip(target,()=>row.Value is null?null:Loc.Text("Trade_CS_Orders_c0d53d")+" "+source+"; "+Loc.OptionalLocalTime(row.ObservedUtc)+"; "+
-            Loc.Text("Trade_CS_Ibs_native_1696e7")+" "+row.BaseCurrency+", "+Loc.Text("Trade_CS_rate_2e6b74")+" "+Price("account.rate",row.ExchangeRateToBase)+", "+Loc.Text("Trade_CS_equivalent_92e29a")+" "+Price("account.equivalent",row.BaseValue));
+            ()=>row?.Amount is null?Loc.Text("Trade_CS_unknown_50d8b4"):row.Amount.Value.ToString("N2",CultureInfo.InvariantCulture)+" "+currency);
+        ToolTip.SetTip(target,row?.Amount is null?null:row.Status+source+"; "+T(row.ReceivedAtUtc));
     }
 
-    string TY(DateTimeOffset? value)=>Loc.OptionalLocalTime(value);
-    /// <summary>
-    /// Bounded values are formatted as prices, Unbounded prints "∞", and every other status prints
-    /// as unavailable.
-    /// </summary>
-    string FieldCode(FiniteAmount<Price> v)=>v.Status switch{FiniteAmountStatus.Bounded=>Price("field",v.Value),FiniteAmountStatus.Unbounded=>"∞",_=>Loc.Text("Trade_Unavailable_cc5aa0")};
-    string FieldCode(FiniteAmount<AccountDashboardPercentage> v)=>v.Status switch{FiniteAmountStatus.Bounded=>Price("field",v.Value),FiniteAmountStatus.Unbounded=>"∞",_=>Loc.Text("Trade_Unavailable_cc5aa0")};
-    string FieldCode(FiniteAmount<AccountDashboardAmount> v)=>v.Status switch{FiniteAmountStatus.Bounded=>Price("field",v.Value),FiniteAmountStatus.Unbounded=>"∞",_=>Loc.Text("Trade_Unavailable_cc5aa0")};
 }

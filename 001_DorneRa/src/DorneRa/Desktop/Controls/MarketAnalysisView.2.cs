@@ -136,7 +136,7 @@ public partial class MarketAnalysisView : UserControl
         var opening = daily.OpeningGap;
         var openingState = opening.State switch
         {
-            OpeningGapState.NoSignificantGap => "No gap",
+            OpeningGapState.NoGap => "No gap",
             OpeningGapState.PartiallyFilled => Loc.Text("Trade_Readout_Partially_filled_bd89d7ef"),
             _ => opening.State.ToString()
         };
@@ -144,7 +144,7 @@ public partial class MarketAnalysisView : UserControl
         Loc.BindExpression(OpeningGapLabel, TextBlock.TextProperty, () => Loc.Format("Trade_CS_Regular_session_opening_gap_0_1_pts_2_pts_rema_7c9f4b", openingState, Number(opening.SignedPoints), Number(opening.RemainingPoints), Number(opening.FilledPercent)) +
             Loc.Format("Trade_CS_Open_0_previous_recorded_daily_close_1_2_bars__500952", opening.SessionStartUtc?.ToString("yyyy-MM-dd HH:mm:ss 'UTC'") ?? "—", opening.ReferenceDate?.ToString("yyyy-MM-dd") ?? "—", Number(opening.ReferenceClose), opening.ObservedBars, opening.ExpectedBars) +
             (opening.FirstObservedFillBarUtc is { } bar ? Loc.Format("Trade_CS_observed_contact_bar_0_yyyy_MM_dd_HH_mm_ss_UTC_d29958", bar) : "") + "\n" + opening.Detail, "Trade_");
-        var priceFormat = DeskPriceFormat.Resolve(row.State).PriceFormat;
+        var priceFormat = DeskPriceFormat.Resolve(row.State).Format;
         // Sessions are reversed so the newest appears first in the list.
         DailyList.ItemsSource = daily.Sessions.Reverse().Select(day => new DailyRowPresentation(day, priceFormat)).ToArray();
         RenderWeek(daily, row);
@@ -163,7 +163,7 @@ public partial class MarketAnalysisView : UserControl
         // Tiles are rebuilt only when any tile's text form changes, avoiding control churn on
         // unchanged snapshots.
         if (signature == _tileSignature) return; _tileSignature = signature;
-        Fill(IndustryTiles, snapshot.Industries); Fill(ActivityTiles, snapshot.Activities);
+        RenderSectorTiles(IndustryTiles, snapshot.Industries); RenderSectorTiles(ActivityTiles, snapshot.Activities);
     }
     private static IBrush HeatColor(decimal? change)
     {

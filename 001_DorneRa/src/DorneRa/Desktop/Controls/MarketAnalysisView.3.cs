@@ -126,10 +126,10 @@ public partial class MarketAnalysisView : UserControl
     {
         // A second action is ignored while one is running. Failures surface as the status text
         // instead of escaping the async void handlers, and the running flag is always cleared.
-        if (_busy) return; RunningChanged(true);
-        try { await action(); Log.Text = App.Current.Journal.ReadRecent(App.Current.DataPath); }
+        if (_busy) return; _busy = true; IntradayBenchmarkEditor.IsEnabled = FetchButton.IsEnabled = DailyBenchmarkSave.IsEnabled = ClassificationActions.IsEnabled = false;
+        try { RequireCurrentProjection(); await action(); }
         catch (Exception exception) { StatusLabel.Text = exception.Message; }
-        finally { RunningChanged(false); }
+        finally { _busy = false; if (IsProjectionReady) RefreshSelection(); SetProjectionControls(); }
     }
 
     /// <summary>

@@ -167,15 +167,15 @@ public partial class MarketAnalysisView
             var card = _dashboardCards[index];
             var metricDefinition = metric.Definition;
             card.Label.Text = metricDefinition.Label;
-            // Any metric whose status is not Available shows a dash instead of a number.
-            card.Value.Text = metric.Status != MarketDashboardStatus.Available
+            // Any metric whose status is not Ready shows a dash instead of a number.
+            card.Value.Text = metric.Status != MarketDashboardStatus.Ready
                 ? "—" : metricDefinition.MetricKind switch
                 {
-                    DashboardIndicatorMetricKind.DailyPercent =>
+                    DashboardIndicatorMetricKind.RelativeStrengthHighLow =>
                         Loc.Format("Trade_CS_0_1_pp_e7921e", Number(metric.Low), Number(metric.High)),
-                    DashboardIndicatorMetricKind.PositionBasisPoints =>
+                    DashboardIndicatorMetricKind.RelativeStrengthVelocity =>
                         Loc.Format("Trade_CS_0_pp_min_8ab663", Number(metric.Value)),
-                    DashboardIndicatorMetricKind.Base100Dispersion => Number(metric.Value) + "%",
+                    DashboardIndicatorMetricKind.FeedHealth => Number(metric.Value) + "%",
                     _ => Loc.Format("Trade_CS_0_pp_dfa215", Number(metric.Value))
                 };
             TradingLocalization.SetText(card.Status, TextBlock.TextProperty, () =>
@@ -186,8 +186,8 @@ public partial class MarketAnalysisView
                 if (metric.SourceKey.Length > 0) detail += Loc.Format("Trade_CS_0_vs_1_4962de", metric.SourceKey, metric.BenchmarkKey);
                 return detail;
             }, "Trade_");
-            if (metricDefinition.MetricKind is DashboardIndicatorMetricKind.DailyPercentAbsoluteChange
-                or DashboardIndicatorMetricKind.DailyPercentDispersion)
+            if (metricDefinition.MetricKind is DashboardIndicatorMetricKind.StrongestRelativeStrength
+                or DashboardIndicatorMetricKind.WeakestRelativeStrength)
                 TradingLocalization.AppendText(card.Status, TextBlock.TextProperty, () =>
                 {
                     // The anchor id is trimmed and lower-cased before matching, and unknown
@@ -253,7 +253,7 @@ public partial class MarketAnalysisView
         return DashboardExportPublisher?.Invoke(
                 path, (stream, cancellation) => stream.WriteAsync(Encoding.UTF8.GetBytes(json), cancellation).AsTask(), token)
                ?? AtomicFileExport.PublishAsync(path, (temporaryPath, cancellation) =>
-                   File.WriteAllTextAsync(temporaryPath, json, cancellation), cancellationToken: token);
+                   File.WriteAllTextAsync(temporaryPath, json, cancellation), Array.Empty<string>(), true, token);
     }
 
     /// <summary>

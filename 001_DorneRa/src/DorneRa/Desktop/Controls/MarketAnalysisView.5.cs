@@ -1,5 +1,6 @@
 using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Templates;
 using Avalonia.Data;
 using Avalonia.Media;
 
@@ -60,4 +61,27 @@ public partial class MarketAnalysisView : UserControl
                 }
             }
         };
+
+    // Row templates of the view's lists (MarketAnalysisView.5.cs of the older tree builds the lists).
+    private static IDataTemplate CreateMarketRowTemplate() => new FuncDataTemplate<MarketRowPresentation>((_, _) =>
+    {
+        // The columns follow MarketsTableHeader: symbol, type, name, last, change %, previous
+        // close, volume, currency and data freshness.
+        var grid = new Grid { ColumnDefinitions = new ColumnDefinitions("110,55,*,95,85,100,110,70,100"), ColumnSpacing = 6 };
+        string[] paths = ["Symbol", "Type", "Name", "Last", "Change", "PreviousClose", "TotalVolume", "Currency", "Freshness"];
+        for (var column = 0; column < paths.Length; column++)
+        {
+            var cell = BoundCell(paths[column], column);
+            cell.TextTrimming = TextTrimming.CharacterEllipsis;
+            grid.Children.Add(cell);
+        }
+        grid.Children[4].Bind(TextBlock.ForegroundProperty, new ReflectionBinding("ChangeBrush"));
+        grid.Bind(ToolTip.TipProperty, new ReflectionBinding("Detail"));
+        return grid;
+    });
+
+    // The daily row's markup extensions read nothing from the service provider.
+    private static IDataTemplate CreateDailyRowTemplate() => new FuncDataTemplate<DailyRowPresentation>((_, _) => BuildDailyBarRow(null!));
+
+    private static IDataTemplate CreateBase100RowTemplate() => new FuncDataTemplate<Base100RowPresentation>((_, _) => BuildBase100Row());
 }

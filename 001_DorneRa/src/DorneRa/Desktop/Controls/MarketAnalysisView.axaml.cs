@@ -181,10 +181,10 @@ public partial class MarketAnalysisView : UserControl
         Loc.BindExpression(
             WeekSourceLabel,
             TextBlock.TextProperty,
-            () => Loc.Text(
+            () => Loc.Format(
                 "Trade_Recorded_week_for_0_end_1_d2f244",
-                readout.Subject.DisplayName,
-                readout.MarketLocalTime),
+                selected.State.Instrument.DisplayName,
+                daily.MarketDate),
             "Trade_");
         Loc.BindDisplay(
             WeekPeriodLabel,
@@ -301,5 +301,14 @@ public partial class MarketAnalysisView : UserControl
             };
             panel.Children.Add(tile);
         }
+    }
+
+    private void Cell(int row, int column, string text, string? tooltip = null, decimal? signed = null)
+    {
+        // A null signed value compares false both ways, so unsigned cells fall back to the theme
+        // text brush, and to white if that resource is missing.
+        TextBlock block = new() { Text = text, FontSize = 13, TextTrimming = Avalonia.Media.TextTrimming.CharacterEllipsis, FontWeight = row == 0 || column == 0 ? Avalonia.Media.FontWeight.SemiBold : Avalonia.Media.FontWeight.Normal, Foreground = signed > 0 ? Avalonia.Media.Brush.Parse("#8DD9B0") : signed < 0 ? Avalonia.Media.Brush.Parse("#EF9D9D") : this.FindResource("ThemeTextPrimaryBrush") as IBrush ?? Avalonia.Media.Brushes.White };
+        Border border = new() { Child = block, Padding = new Thickness(8, 10), BorderThickness = new Thickness(0, 0, 1, 1), BorderBrush = this.FindResource("ThemeBorderSubtleBrush") as IBrush, Background = this.FindResource(row == 0 ? "ThemeSurface3Brush" : "ThemeSurface2Brush") as IBrush };
+        ToolTip.SetTip(border, tooltip ?? text); Grid.SetRow(border, row); Grid.SetColumn(border, column); WeekGrid.Children.Add(border);
     }
 }

@@ -162,9 +162,9 @@ public sealed class MiniTrendChartControl : Control {
         using (StreamGeometryContext geometry = fillGeometry.Open()) {
             geometry.BeginFigure(new Point(_closePoints[0].X, zeroY), isFilled: true);
             for (int i = 0; i < count; i++) {
-                geometry.LineTo(_closePoints[i], isFilled: true);
+                geometry.LineTo(_closePoints[i]);
             }
-            geometry.LineTo(new Point(_closePoints[count - 1].X, zeroY), isFilled: true);
+            geometry.LineTo(new Point(_closePoints[count - 1].X, zeroY));
             geometry.EndFigure(isClosed: true);
         }
         using (context.PushClip(new Rect(0, 0, bounds.Width, zeroY))) {

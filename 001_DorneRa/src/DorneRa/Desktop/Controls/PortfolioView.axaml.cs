@@ -47,8 +47,8 @@ public partial class PortfolioView : UserControl
             TextBlock.TextProperty,
             () => Loc.Format("Trade_CS_0_1_values_2_positions_3_c15e46", snapshot.Account, snapshot.State, snapshot.ValuesComplete ? Loc.Text("Trade_CS_received_38428a") : Loc.Text("Trade_CS_pending_e22586"), snapshot.PositionsComplete ? Loc.Text("Trade_CS_received_38428a") : Loc.Text("Trade_CS_pending_e22586")),
             "Trade_");
-        MessageLabel.BindDisplay(TextBlock.TextProperty, snapshot.Message, "Trade_");
-        TimeLabel.Bind(TextBlock.TextProperty, "Trade_CS_Last_broker_data_0_snapshot_completed_1_4bd7bc", FormatTime(snapshot.LastReceivedAtUtc), FormatTime(snapshot.CompletedAtUtc));
+        Loc.BindDisplay(MessageLabel, TextBlock.TextProperty, snapshot.Message, "Trade_");
+        Loc.Bind(TimeLabel, TextBlock.TextProperty, "Trade_CS_Last_broker_data_0_snapshot_completed_1_4bd7bc", FormatTime(snapshot.LastReceivedAtUtc), FormatTime(snapshot.CompletedAtUtc));
         // Selection is remembered by StableKey before ItemsSource is replaced, because the new
         // PositionRow objects never equal the old ones; if the position is gone, the selection
         // becomes null.
@@ -107,7 +107,7 @@ public partial class PortfolioView : UserControl
         // The numerator counts only Received P&L entries, including any whose ConId matches no
         // held position, so it can exceed the position count.
         var received = snapshot.PositionPnls.Count(pnl => pnl.State == BrokerPnlState.Received);
-        PnlCoverageLabel.Bind(TextBlock.TextProperty, "Trade_CS_0_1_held_positions_have_a_recorded_response_wh_8dfd41", received, rows.Length);
+        Loc.Bind(PnlCoverageLabel, TextBlock.TextProperty, "Trade_CS_0_1_held_positions_have_a_recorded_response_wh_8dfd41", received, rows.Length);
     }
 
     private void FilterChanged(object? sender, TextChangedEventArgs e)
@@ -128,7 +128,7 @@ public partial class PortfolioView : UserControl
         // An empty join means none of the summary keys arrived, so a localized placeholder
         // replaces the blank line.
         if (SummaryLabel.Text.Length == 0)
-            SummaryLabel.Bind(TextBlock.TextProperty, "Trade_CS_Account_totals_are_unavailable_until_IB_provid_366f9c");
+            Loc.Bind(SummaryLabel, TextBlock.TextProperty, "Trade_CS_Account_totals_are_unavailable_until_IB_provid_366f9c");
         ValuesList.ItemsSource = snapshot.Values
             .Where(value => value.Key.Contains(ValueFilter.Text ?? "", StringComparison.OrdinalIgnoreCase))
             .Select(value => new ValueRow(value.Key, value.RawValue, value.Currency, value.ReceivedAtUtc.ToString("HH:mm:ss 'UTC'")))
@@ -139,12 +139,12 @@ public partial class PortfolioView : UserControl
     {
         if (PositionsList.SelectedItem is not PositionRow row)
         {
-            PositionDetail.Bind(TextBlock.TextProperty, "Trade_CS_Select_a_position_for_its_contract_source_and__d89638");
+            Loc.Bind(PositionDetail, TextBlock.TextProperty, "Trade_CS_Select_a_position_for_its_contract_source_and__d89638");
             return;
         }
         var estimate = row.Estimate;
         var instrument = estimate.Position.Instrument;
-        PositionDetail.Bind(TextBlock.TextProperty, "Trade_CS_0_1_2_multiplier_3_IB_quantity_cost_received_4_e6c364", instrument.StableKey, instrument.SecurityType, instrument.Exchange, Format(estimate.Multiplier), FormatTime(estimate.Position.ReceivedAtUtc), FormatTime(estimate.PriceTimestampUtc), estimate.Status);
+        Loc.Bind(PositionDetail, TextBlock.TextProperty, "Trade_CS_0_1_2_multiplier_3_IB_quantity_cost_received_4_e6c364", instrument.StableKey, instrument.SecurityType, instrument.Exchange, Format(estimate.Multiplier), FormatTime(estimate.Position.ReceivedAtUtc), FormatTime(estimate.PriceTimestampUtc), estimate.Status);
     }
 
     /// <summary>

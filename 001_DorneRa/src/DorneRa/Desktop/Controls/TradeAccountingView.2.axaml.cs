@@ -70,7 +70,7 @@ namespace DorneRa.Desktop.Controls
                         return $"{issue.InstrumentKey} · {issue.ExecutionId} · {issue.Message}";
                     },
                 false);
-            await ApplySelectionAsync();
+            await RefreshAnalysisAsync();
         }
 
         /// <summary>

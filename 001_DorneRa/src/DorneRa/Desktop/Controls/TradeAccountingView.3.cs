@@ -82,7 +82,7 @@ public partial class TradeAccountingView : UserControl
                 Loc.Format("Trade_CS_0_source_1_2_effective_executions_3_superseded_c01939", report.Method, report.SourceState, report.EffectiveExecutions, report.SupersededExecutions) +
                 Loc.Format("Trade_CS_0_matched_lots_1_remaining_lots_2_issues_Obser_ffe620", report.ClosedLots.Count, report.OpenLots.Count, report.Issues.Count, report.ObservedThroughUtc, report.InputSha256), "Trade_");
             AssumptionsExpander.IsExpanded = false;
-            await RenderAnalysisAsync(report);
+            await RenderAsync(report);
             // Switches to the dashboard only if this report is still current and its selection
             // rendered, and only when the user is still on the setup tab.
             if (_report == report && _selection is not null && AnalysisTabs.SelectedItem == ReconstructionSetupTab) AnalysisTabs.SelectedItem = ResultsDashboardTab;

@@ -4,6 +4,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
@@ -79,40 +80,7 @@ public partial class TradeAccountingView : UserControl
             return element;
         }
 
-        DataTemplates.Add(new FuncDataTemplate<TradeDashboardCard>((_, _) => new Border
-        {
-            Padding = new Thickness(12),
-            Child = new StackPanel
-            {
-                Spacing = 8,
-                Children =
-                {
-                    new TextBlock
-                    {
-                        FontSize = 20,
-                        FontWeight = Avalonia.Media.FontWeight.SemiBold,
-                        TextWrapping = Avalonia.Media.TextWrapping.Wrap,
-                        [!TextBlock.TextProperty] = new ReflectionBinding(nameof(TradeDashboardCard.Value))
-                    },
-                    new TextBlock
-                    {
-                        TextWrapping = Avalonia.Media.TextWrapping.Wrap,
-                        [!TextBlock.TextProperty] = new ReflectionBinding(nameof(TradeDashboardCard.Label))
-                    },
-                    new TextBlock
-                    {
-                        TextWrapping = Avalonia.Media.TextWrapping.Wrap,
-                        [!TextBlock.TextProperty] = new ReflectionBinding(nameof(TradeDashboardCard.Detail))
-                    },
-                    new TextBlock
-                    {
-                        TextWrapping = Avalonia.Media.TextWrapping.Wrap,
-                        Opacity = .7,
-                        [!TextBlock.TextProperty] = new ReflectionBinding(nameof(TradeDashboardCard.Footnote))
-                    }
-                }
-            }
-        }));
+        DataTemplates.Add(new FuncDataTemplate<TradeDashboardCard>((_, _) => BuildSummaryCard(new TranslationTarget(this, DataContextProperty))));
 
         var title = new TextBlock { FontSize = 20, FontWeight = FontWeight.SemiBold, TextWrapping = TextWrapping.Wrap };
         Translate(title, TextBlock.TextProperty, "Trade_Results_dashboard_fbe3eb");
@@ -122,7 +90,7 @@ public partial class TradeAccountingView : UserControl
 
         ReconstructButton = Named(new Button(), "ReconstructButton");
         Translate(ReconstructButton, ContentControl.ContentProperty, "Trade_Reconstruct_trades_6b587d");
-        ReconstructButton.Click += Reconstruct;
+        ReconstructButton.Click += (_, _) => BuildReportAsync();
 
         CurrencyInput = Named(new ComboBox { HorizontalAlignment = HorizontalAlignment.Stretch }, "CurrencyInput");
 
@@ -180,7 +148,7 @@ public partial class TradeAccountingView : UserControl
         var globalHeading = new TextBlock { FontSize = 18, FontWeight = FontWeight.SemiBold };
         Translate(globalHeading, TextBlock.TextProperty, "Trade_Global_by_currency_b10eb8");
 
-        DashboardGlobalCards = Named(new ItemsControl(), "DashboardGlobalCards");
+        DashboardGlobalCards = Named(new ItemsControl { ItemsPanel = new FuncTemplate<Panel>(BuildCardsPanel) }, "DashboardGlobalCards");
 
         GlobalPreviousButton = Named(new Button { IsEnabled = false }, "GlobalPreviousButton");
         Translate(GlobalPreviousButton, ContentControl.ContentProperty, "Trade_Previous_50f942");
@@ -195,7 +163,7 @@ public partial class TradeAccountingView : UserControl
         DashboardStrategyHeading = Named(new TextBlock { FontSize = 18, FontWeight = FontWeight.SemiBold, TextWrapping = TextWrapping.Wrap }, "DashboardStrategyHeading");
         Translate(DashboardStrategyHeading, TextBlock.TextProperty, "Trade_Strategies_attributed_to_the_opening_lot_36ea3b");
 
-        DashboardStrategyCards = Named(new ItemsControl(), "DashboardStrategyCards");
+        DashboardStrategyCards = Named(new ItemsControl { ItemsPanel = new FuncTemplate<Panel>(BuildGroupCardsPanel) }, "DashboardStrategyCards");
 
         StrategyPreviousButton = Named(new Button { IsEnabled = false }, "StrategyPreviousButton");
         Translate(StrategyPreviousButton, ContentControl.ContentProperty, "Trade_Previous_50f942");

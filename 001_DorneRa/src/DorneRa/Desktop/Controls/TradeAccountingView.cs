@@ -34,103 +34,7 @@ public partial class TradeAccountingView : UserControl
         DorneRa.Desktop.Localization.Loc.Bind(AnalysisStatus, TextBlock.TextProperty, "Trade_CS_Filters_changed_Apply_to_recalculate_the_selec_5ba3a8");
     }
 
-    async Task RenderAnalysisAsync(TradeAccountingReport report)
-    {
-        var instruments = TradingReadModel.Instruments(report.Lots, _snapshot.Intents);
-        // Strategies come from intents with a non-blank StrategyId, one per key; "all" is
-        // prepended last so it ends up first, ahead of "none".
-        var strategies = _snapshot.Intents.Where(i => !string.IsNullOrWhiteSpace(i.StrategyId))
-            .Select(i => new FilterChoice(i.StrategyId, i.StrategyName ?? i.StrategyId)).DistinctBy(i => i.Key)
-            .OrderBy(i => i.Label, StringComparer.CurrentCultureIgnoreCase)
-            .Prepend(new FilterChoice("none", DorneRa.Desktop.Localization.Loc.Text("Trade_CS_No_strategy_attribution_5dbb84"))).Prepend(new FilterChoice("all", DorneRa.Desktop.Localization.Loc.Text("Trade_CS_All_strategies_cd1be0"))).ToArray();
-        var currencies = report.Lots.Select(l => new FilterChoice(l.Currency, l.Currency)).DistinctBy(l => l.Key).OrderBy(l => l.Label, StringComparer.CurrentCultureIgnoreCase)
-            .Prepend(new FilterChoice("all", DorneRa.Desktop.Localization.Loc.Text("Trade_CS_All_currencies_9db9ad"))).ToArray();
-        // The previous choices are read before ItemsSource is replaced, so a currency or strategy
-        // that still exists stays selected; otherwise the first entry, "all", is chosen.
-        var selectedCurrency = CurrencyInput.SelectedItem is FilterChoice cv ? cv.Key : "all";
-        var selectedStrategy = StrategyInput.SelectedItem is FilterChoice sv ? sv.Key : "all";
-        // Resetting ItemsSource and SelectedItem raises SelectionChanged; the flag keeps
-        // FiltersChanged from clearing the selection this method is about to build.
-        _updatingFilters = true;
-        try
-        {
-            CurrencyInput.ItemsSource = currencies;
-            // currencies always holds at least the prepended "all" entry, so index 0 exists even
-            // when the report has no lots.
-            CurrencyInput.SelectedItem = currencies.FirstOrDefault(c => c.Key == selectedCurrency) ?? currencies[0];
-            StrategyInput.ItemsSource = strategies;
-            StrategyInput.SelectedItem = strategies.FirstOrDefault(s => s.Key == selectedStrategy) ?? strategies[0];
-            ReportFilters.IsEnabled = true;
-        }
-        finally { _updatingFilters = false; }
-
-        var filter = new TradeAnalysisFilter(CurrencyInput.SelectedItem is FilterChoice currency ? currency.Key : "all",
-            StrategyInput.SelectedItem is FilterChoice strategy ? strategy.Key : "all", FromDayInput.SelectedDate, ThroughDayInput.SelectedDate);
-        var dashboard = await Task.Run(() => TradingReadModel.Dashboard(report, _snapshot.Intents, filter));
-        DashboardOperationLabel.Text = dashboard.Operation;
-        RenderDashboard(dashboard);
-
-        // Nulling _selection before the status text changes lets the AnalysisStatus handler mirror
-        // the interim text into DashboardOperationLabel.
-        _selection = null;
-        _analysisRevision++;
-        var revision = _analysisRevision;
-        // The status reports at most 25 of the asset scopes; for example 40 scopes shows 25 of 40.
-        AnalysisStatus.Text = dashboard.Assets.Count == 0
-            ? dashboard.Operation
-            : DorneRa.Desktop.Localization.Loc.Format("Trade_CS_Dashboard_captured_0_of_1_asset_scopes_computing_them_5266dd", new object[]{Math.Min(25, dashboard.Assets.Count), dashboard.Assets.Count});
-
-        var matched = report.Lots.Where(l => l.RealizedPnLKnown).ToArray();
-        var unknown = report.Lots.Length - matched.Length;
-        var totals = new[]
-        {
-            DorneRa.Desktop.Localization.Loc.Text("Trade_CS_Real_P_L_9f22f6") + Aggregate(dashboard.Aggregate),
-            DorneRa.Desktop.Localization.Loc.Format("Trade_CS_Matched_0_unrealized_1_skipped_non_positive_quantity_p_a03fc0", new object[]{matched.Length, dashboard.DroppedExecutions}),
-            DorneRa.Desktop.Localization.Loc.Format("Trade_CS_Unrealized_outside_this_report_2_Unknown_economics_3_D_632f79", new object[]{report.UnmatchedQuantity, unknown, report.InvalidExecutionCount, report.MissingMarkPriceCount})
-        };
-        TotalsRows.SetRows(totals.Length, i => totals[i], false);
-        DailyRows.SetRows(dashboard.Daily.Length, i =>
-        {
-            var row = dashboard.Daily[i];
-            return DorneRa.Desktop.Localization.Loc.Format("Trade_CS_0_1_lots_2_3_wins_with_known_net_4_ca76b4", new object[]{row.Day, row.Aggregate.MatchedLots, Aggregate(row.Aggregate), row.Aggregate.WinningLots}) + DorneRa.Desktop.Localization.Loc.Format("Trade_CS_gross_5_6_fees_7_net_8_9_wr_c2d4d0", new object[]{F(row.Aggregate.GrossProfit), row.Aggregate.Currency, F(row.Aggregate.Fees), F(row.Aggregate.NetProfit), F(row.Aggregate.WinningLotPercent)});
-        });
-        StrategiesRows.SetRows(dashboard.Strategies.Count, i =>
-        {
-            var card = dashboard.Strategies[i];
-            return card.Title + "    " + card.Subtitle + "    " + string.Join("    ", card.Metrics.Skip(1).Select(metric => metric.Label + ": " + metric.Value)) + (card.Empty ? DorneRa.Desktop.Localization.Loc.Text("Trade_CS_no_closed_lots_147f86") : "");
-        });
-        LotsRows.SetRows(report.Lots.Length, i => FormatLot(report.Lots[i]));
-        OpenLotsRows.SetRows(report.OpenPositions.Length, i =>
-        {
-            var position = report.OpenPositions[i]; var state = report.MarkStates.FirstOrDefault(value => value.InstrumentKey == position.InstrumentKey);
-            var instrument = instruments.FirstOrDefault(value => value.Key == position.InstrumentKey);
-            return $"{instrument?.Label ?? position.InstrumentKey}    {position.SignedQuantity}    {Price(position.InstrumentKey, position.AverageCost)}    {Price(position.InstrumentKey, position.MarkPrice)}    {F(position.UnrealizedPnL)} {position.Currency}" +
-                DorneRa.Desktop.Localization.Loc.Format("Trade_CS_Basis_0_state_1_observed_2_price_timestamp_3_PriceNa_da31d5", new object[]{state?.BasisKind.ToString() ?? DorneRa.Desktop.Localization.Loc.Text("Trade_Basis_unknown"), state?.State.ToString() ?? ReconstructionState.NotApplicable.ToString(), state?.ObservedAtUtc?.ToString("yyyy-MM-dd HH:mm:ss UTC") ?? "—"});
-        });
-
-        var flexIssues = report.FlexSource?.Issues.Select(issue => issue.Kind + ": " + issue.Detail).ToArray() ?? [];
-        // Issue rows are one flattened index over four lists in order: warnings, unmatched
-        // reductions, account issues, then Flex issues. With 2, 1, 3 and 1 items, index 3 maps to
-        // account issue 0 and index 6 to Flex issue 0.
-        IssuesRows.SetRows(report.Warnings.Length + report.UnmatchedReductions.Length + report.Account.Issues.Length + flexIssues.Length,
-            i => i < report.Warnings.Length ? report.Warnings[i].ToString() : i < report.Warnings.Length + report.UnmatchedReductions.Length ? report.UnmatchedReductions[i - report.Warnings.Length].ToString() : i < report.Warnings.Length + report.UnmatchedReductions.Length + report.Account.Issues.Length ? report.Account.Issues[i - report.Warnings.Length - report.UnmatchedReductions.Length].ToString() : flexIssues[i - report.Warnings.Length - report.UnmatchedReductions.Length - report.Account.Issues.Length], false);
-        RealizedChart.SetPoints([], _report.AccountRegime);
-        CurveLabel.Text = dashboard.Operation;
-        CurveRows.SetRows(0, null, false);
-        // Each table is set to one blank row while the selection is computed, so stale rows from a
-        // previous report are not shown alongside the new dashboard.
-        foreach (var r in new[] { TotalsRows, DailyRows, StrategiesRows, LotsRows, OpenLotsRows, CurveRows }) r.SetRows(1, _ => "", false);
-        SelectedCsvExportButton.IsEnabled = false;
-
-        var computed = await Task.Run(() => TradingReadModel.SelectDashboard(dashboard.Trades, new Domain.TradingReadModelLimits()));
-        // Reconstruction or filter changes during the background selection bump _analysisRevision,
-        // so a late result is discarded instead of replacing the newer selection.
-        if (revision != _analysisRevision) return;
-        SelectSelection(dashboard.Operation, report.CapturedAtUtc, computed.Value, null);
-        AnalysisStatus.Text = DorneRa.Desktop.Localization.Loc.Text("Trade_CS_Calculated_from_the_current_Observed_reconstruction_34ca4f");
-    }
-
-    async void ApplyFilters(object? sender, RoutedEventArgs e) => await ApplySelectionAsync();
+    async void ApplyFilters(object? sender, RoutedEventArgs e) => await RefreshAnalysisAsync();
 
     async void ResetFilters(object? sender, RoutedEventArgs e)
     {
@@ -138,47 +42,7 @@ public partial class TradeAccountingView : UserControl
         FromDayInput.SelectedDate = ThroughDayInput.SelectedDate = null;
         CurrencyInput.SelectedIndex = StrategyInput.SelectedIndex = 0;
         _updatingFilters = false;
-        await ApplySelectionAsync();
-    }
-
-    async Task ApplySelectionAsync()
-    {
-        // Nothing runs while another operation holds _busy, before a report exists, or if either
-        // filter box has no FilterChoice selected.
-        if (_busy || _report is null || CurrencyInput.SelectedItem is not FilterChoice currency
-            || StrategyInput.SelectedItem is not FilterChoice strategy) return;
-        var filter = new TradeAnalysisFilter(currency.Key, strategy.Key, FromDayInput.SelectedDate, ThroughDayInput.SelectedDate);
-        // An invalid filter, such as a bad date range, reports its message and leaves the current
-        // dashboard in place.
-        try { filter.Validate(); }
-        catch (Exception ex) { AnalysisStatus.Text = ex.Message; return; }
-        // The revision is taken before any await; the same value is compared after each background
-        // step.
-        var revision = _analysisRevision;
-        _busy = true;
-        CsvExportButton.IsEnabled = JsonExportButton.IsEnabled = SelectedCsvExportButton.IsEnabled = false;
-        DorneRa.Desktop.Localization.Loc.Bind(AnalysisStatus, TextBlock.TextProperty, "Trade_CS_Updating_the_dashboard_shown_under_the_current_filte_5f13ee");
-        try
-        {
-            // Fields are copied to locals so the background work and the later staleness checks
-            // see the values captured at start, not ones replaced meanwhile.
-            var identity = _identity; var snapshot = _snapshot; var report = _report;
-            var dashboard = await Task.Run(() => TradingReadModel.Dashboard(report, snapshot.Intents, filter));
-            // The awaited dashboard is dropped if a filter change, a new ledger identity or a new
-            // report arrived meanwhile; each of those bumps the revision, changes the identity or
-            // replaces the report reference, so a stale result never overwrites a newer view.
-            if (revision != _analysisRevision || identity != _identity || !ReferenceEquals(report, _report)) return;
-            RenderDashboard(dashboard);
-            var (scope, version, trades) = (dashboard.Operation, report.CapturedAtUtc, dashboard.Trades);
-            AnalysisStatus.Text = dashboard.Assets.Count == 0
-                ? dashboard.Operation
-                : DorneRa.Desktop.Localization.Loc.Format("Trade_CS_Dashboard_updated_0_selection_1_of_2_scopes_comput_10f3a3", new object[]{filter.Describe(), Math.Min(25, dashboard.Assets.Count), dashboard.Assets.Count});
-            var computed = await Task.Run(() => TradingReadModel.SelectDashboard(trades, new Domain.TradingReadModelLimits()));
-            if (revision != _analysisRevision || identity != _identity || !ReferenceEquals(report, _report)) return;
-            SelectSelection(scope, version, computed.Value, report.AccountRegime);
-        }
-        catch (Exception ex) { AnalysisStatus.Text = ex.Message; }
-        finally { _busy = false; }
+        await RefreshAnalysisAsync();
     }
 
     void ClearSelection()
@@ -219,7 +83,7 @@ public partial class TradeAccountingView : UserControl
     {
         // Filters are wired after InitializeComponent because the handlers attach to the named
         // controls it creates.
-        InitializeComponent(true);
+        InitializeComponent();
         TradingLocalization.Attach(this);
         ConfigureFilters();
         AnalysisTabs.SelectedItem = ReconstructionSetupTab;
@@ -270,36 +134,6 @@ public partial class TradeAccountingView : UserControl
             DorneRa.Desktop.Localization.Loc.Bind(ReportStatus, TextBlock.TextProperty, "Trade_CS_Observed_ledger_changed_Reconstruct_to_use_the_e7798a");
         }
         _snapshot = snapshot;
-    }
-
-    async void Reconstruct(object? sender, RoutedEventArgs e)
-    {
-        // The zone check and settings revision are captured before the first await; the revision
-        // is compared after computing.
-        if (_busy) return; var zoneIsOffset = TradingReadModel.KnownZones.Contains(BrokerZoneInput.Text ?? ""); var settingsRevision = _settingsRevision;
-        (_busy, ReconstructButton.IsEnabled, CsvExportButton.IsEnabled, JsonExportButton.IsEnabled) = (true, false, false, false);
-        try
-        {
-            // Blank opening-lot text means no opening lots; JSON that deserializes to null also
-            // yields an empty list. Property names match case-insensitively.
-            IReadOnlyList<OpeningLotInput> openingLots = string.IsNullOrWhiteSpace(OpeningLotsInput.Text) ? [] :
-                JsonSerializer.Deserialize<OpeningLotInput[]>(OpeningLotsInput.Text, new JsonSerializerOptions { PropertyNameCaseInsensitive = true }) ?? [];
-            var assumptions = new TradeEconomicAssumptions((BrokerZoneInput.Text ?? "").Trim(), FlatInput.IsChecked == true,
-                (ReportingZoneInput.Text ?? "").Trim(), openingLots.ToArray());
-            var snapshot = _snapshot;
-            var report = await Task.Run(() => TradingReadModel.Compute(snapshot, assumptions));
-            // Assumption edits bump _settingsRevision and a new ledger swaps _snapshot, so a
-            // report computed from inputs that have since changed is thrown away and never becomes
-            // _report.
-            if (settingsRevision != _settingsRevision || !ReferenceEquals(snapshot, _snapshot)) return;
-            _report = report;
-            CsvExportButton.IsEnabled = JsonExportButton.IsEnabled = true;
-            ReportStatus.Text = DorneRa.Desktop.Localization.Loc.Format("Trade_CS_Reconstruction_ready_confidence_0_skipped_non_positive_quantity_2_26da11", new object[]{report.Confidence, report.DroppedExecutionCount}) + (!zoneIsOffset ? DorneRa.Desktop.Localization.Loc.Format("Trade_CST_openingdate_Zone_0_labels_are_not_DST_aware_fixed_offse_c53c04", [(object) (BrokerZoneInput.Text ?? "").Trim()]) : "") + (!assumptions.FlatPositionBasisKnown ? DorneRa.Desktop.Localization.Loc.Text("Trade_CS_Flat_start_was_not_asserted_open_lots_are_necessary_but_n_84b9a9") : "");
-            DashboardOperationLabel.Text = ReportStatus.Text;
-            await RenderAnalysisAsync(report);
-        }
-        catch (Exception ex) { ReportStatus.Text = DashboardOperationLabel.Text = ex.Message; }
-        finally { _busy = false; ReconstructButton.IsEnabled = true; }
     }
 
     void ClearReport()
@@ -353,7 +187,7 @@ public partial class TradeAccountingView : UserControl
         // instead.
         return publisher is null
             ? AtomicFileExport.PublishAsync(path, (temp, _) => Task.Run(() => ExportFiles.Write(temp, report, csv, selected), token),
-                token: token)
+                Array.Empty<string>(), true, token)
             : publisher(path, (destination, cancellation) =>
                 Task.Run(() => ExportFiles.Write(destination, report, csv, selected), cancellation), token);
     }
@@ -362,6 +196,23 @@ public partial class TradeAccountingView : UserControl
     /// Numbers use invariant culture with up to four decimals, trailing zeros dropped: 1.50000
     /// prints as "1.5". Null prints the localized unknown text.
     /// </summary>
+    /// <summary>
+    /// Writes the complete reconstruction as JSON, or its matched lots (or the given selection of
+    /// them) as CSV, to a file path or to a stream the publisher hands in.
+    /// </summary>
+    static class ExportFiles
+    {
+        public static async Task Write(string path, TradeAccountingReport report, bool csv, IReadOnlyList<AccountedTradeLot>? selected)
+        {
+            await using var output = File.Create(path);
+            await Write(output, report, csv, selected);
+        }
+
+        public static Task Write(Stream output, TradeAccountingReport report, bool csv, IReadOnlyList<AccountedTradeLot>? selected) => csv
+            ? TradeAccountingExport.WriteMatchedLotsCsvAsync(output, report, selected)
+            : JsonSerializer.SerializeAsync(output, report, TradeAccountingExport.JsonOptions);
+    }
+
     static string F(decimal? value) => value?.ToString("0.####", System.Globalization.CultureInfo.InvariantCulture) ?? DorneRa.Desktop.Localization.Loc.Text("Trade_CS_unknown_50d8b4");
     static string Aggregate(TradeAccountingAggregate row) =>
         DorneRa.Desktop.Localization.Loc.Format("Trade_CS_0_gross_1_fees_2_net_3_a67500", new object[]{row.Currency, F(row.GrossProfit), F(row.Fees), F(row.NetProfit)}) + DorneRa.Desktop.Localization.Loc.Format("Trade_CS_Winning_matched_lots_0_1_with_known_net_2_3_un_00adc3", new object[]{row.WinningLots, row.MatchedLots - row.UnknownNetLots, F(row.WinningLotPercent), row.UnknownNetLots, row.QuantityWeightedHoldingSeconds});

@@ -43,7 +43,7 @@ public partial class TradingView : UserControl
     /// </summary>
     private static void SetDisplayText(TextBlock textBlock, object value)
     {
-        if (value is IBinding binding)
+        if (value is BindingBase binding)
         {
             textBlock.Bind(TextBlock.TextProperty, binding);
         }

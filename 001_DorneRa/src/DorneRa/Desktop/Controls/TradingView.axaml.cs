@@ -185,8 +185,8 @@ public partial class TradingView : UserControl
         {
             lines.Add(Loc.Format(
                 "Trade_Readout_Account_stop_risk_0_1_limit_2_3_f7d446f4",
-                AmountText(projection.Current.TotalRisk),
-                AmountText(projection.ProjectedTotal),
+                AmendmentNumberOrUnknown(projection.Current.TotalRisk),
+                AmendmentNumberOrUnknown(projection.ProjectedTotal),
                 AmendmentNumber(
                     projection.Current.Limit),
                 projection.Current.Currency));
@@ -238,10 +238,10 @@ public partial class TradingView : UserControl
 
     /// <summary>
     /// Invariant culture with up to eight optional decimals, so 1.50000000m prints as 1.5 and 2m as
-    /// 2. Null prints as Loc.Nothing.
+    /// 2. Null prints as an em dash.
     /// </summary>
     static string AmendmentNumber(decimal? value) =>
-        value?.ToString("0.########", CultureInfo.InvariantCulture) ?? Loc.Nothing;
+        value?.ToString("0.########", CultureInfo.InvariantCulture) ?? "—";
 
     public TradingView()
     {

@@ -140,7 +140,7 @@ public partial class TradingView : UserControl
                 }
         internal TradingDisplayText ProtectionIntentText(OrderProtectionIntent item) {
                     var line = new ProtectionLine { owner = this, item = item };
-                    return new(line.pjz);
+                    return new(line.Text);
                 }
         internal bool IsSelected(OrderRow item) {
                     // Matching uses the composite key, so a row is selected only when permanent,
@@ -207,5 +207,6 @@ public partial class TradingView : UserControl
     {
         public OrderProtectionIntent item;
         public LedgerDisplay owner;
+        internal string Text() => new OrderProtectionProjection(owner.view, item).Label;
     }
 }

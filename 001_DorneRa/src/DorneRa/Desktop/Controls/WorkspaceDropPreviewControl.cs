@@ -1,5 +1,6 @@
 using System;
 using Avalonia;
+using Avalonia.Input;
 using Avalonia.Media;
 
 namespace DorneRa.Desktop.Controls;

@@ -62,7 +62,7 @@ public static class Loc
         Mode = BindingMode.OneWay
     };
 
-    public static void BindExpression(AvaloniaObject target, AvaloniaProperty property, Func<string> render, string prefix = "") =>
+    public static void BindExpression(this AvaloniaObject target, AvaloniaProperty property, Func<string> render, string prefix = "") =>
         target.Bind(property, ExpressionBinding(render, prefix));
 
     /// <summary>

@@ -6,7 +6,7 @@ using Avalonia.Layout;
 using Avalonia.Media;
 using Avalonia.Styling;
 
-namespace TALRIVO.Desktop.Controls;
+namespace DorneRa.Desktop.Controls;
 
 public partial class MarketAnalysisView : UserControl
 {
@@ -87,6 +87,10 @@ public partial class MarketAnalysisView : UserControl
     private Button Base100ExportButton = null!;
     private TextBlock Base100SourceLabel = null!;
     private TextBlock Base100CurrentLabel = null!;
+    private TextBlock Base100SourceLegend = null!;
+    private TextBlock Base100BenchmarkLegend = null!;
+    private TextBlock Base100ChannelLegend = null!;
+    private CheckBox Base100FiltersInput = null!;
     private TabControl Base100DetailTabs = null!;
     private Base100SeriesChart Base100PriceChart = null!;
     private Base100SeriesChart Base100DeltaChart = null!;
@@ -96,8 +100,6 @@ public partial class MarketAnalysisView : UserControl
     private Button Base100NextButton = null!;
     private TextBlock Base100ScopeLabel = null!;
     private TextBlock StatusLabel = null!;
-
-    public MarketAnalysisView() => InitializeComponent();
 
     /// <summary>
     /// Builds the whole view in code. Every field is assigned here, so handlers must not run before
@@ -752,6 +754,17 @@ public partial class MarketAnalysisView : UserControl
             TextWrapping = TextWrapping.Wrap,
             FontWeight = FontWeight.SemiBold
         });
+        // Series legends and the market-filters switch of the Base100 tab (named by the DorneRa code).
+        Base100SourceLegend = Named(new TextBlock { Name = "Base100SourceLegend" });
+        Base100BenchmarkLegend = Named(new TextBlock { Name = "Base100BenchmarkLegend" });
+        Base100ChannelLegend = Named(new TextBlock { Name = "Base100ChannelLegend" });
+        Base100FiltersInput = Named(new CheckBox
+        {
+            Name = "Base100FiltersInput",
+            [Grid.ColumnProperty] = 2,
+            [!ContentProperty] = DorneRa.Desktop.Localization.Loc.Binding("Trade_Base100MarketFilters")
+        });
+        Base100FiltersInput.IsCheckedChanged += (_, _) => RefreshDashboard();
         Base100PriceChart = Named(new Base100SeriesChart
         {
             Name = "Base100PriceChart",
@@ -878,15 +891,19 @@ public partial class MarketAnalysisView : UserControl
                 {
                     new Grid
                     {
-                        ColumnDefinitions = new ColumnDefinitions("*,Auto"),
+                        ColumnDefinitions = new ColumnDefinitions("*,Auto,Auto"),
                         ColumnSpacing = 12,
-                        Children = { Base100InstrumentInput, Base100ExportButton }
+                        Children = { Base100InstrumentInput, Base100ExportButton, Base100FiltersInput }
                     },
                     new StackPanel
                     {
                         [Grid.RowProperty] = 1,
                         Spacing = 6,
-                        Children = { Base100SourceLabel, Base100CurrentLabel }
+                        Children =
+                        {
+                            Base100SourceLabel, Base100CurrentLabel,
+                            new WrapPanel { Children = { Base100SourceLegend, Base100BenchmarkLegend, Base100ChannelLegend } }
+                        }
                     },
                     Base100DetailTabs,
                     Base100ScopeLabel
