@@ -70,6 +70,7 @@ public sealed class ProgressiveCloudReplayArchive(
         {
             SourceFingerprint = ReplayPreviewArchive.PreviewFingerprint,
             SourceRecordingId = signature,
+            Kind = ReplayRecordingKind.CloudManifest,
             MarketDates = [DateOnly.FromDateTime(start.UtcDateTime)]
         };
     }

@@ -7,6 +7,7 @@ using Avalonia.Threading;
 using DorneRa.Desktop;
 using TALRIVO.Domain;
 using TALRIVO.Persistence;
+using Xunit;
 
 namespace TALRIVO.Tests.Desktop;
 
@@ -44,7 +45,6 @@ public sealed class BackupAndLegacyWindowTests
         await using (var zip = new GZipStream(file, CompressionLevel.Optimal))
             xml.Save(zip);
         var window = new LegacyExchangeWindow(root, new Picker(source));
-        window.Show();
         window.FindControl<ComboBox>("FamilySelector")!.SelectedItem = LegacyExchangeFamily.Trades;
 
         Click(window, "OpenLegacyButton");

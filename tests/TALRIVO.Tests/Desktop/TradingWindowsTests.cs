@@ -1,7 +1,10 @@
+using Xunit;
 using Avalonia.Headless.XUnit;
 using DorneRa.Desktop;
 using TALRIVO.Application.Services;
 using TALRIVO.Domain;
+using TALRIVO.IB.Session;
+using TALRIVO.Persistence;
 
 namespace TALRIVO.Tests.Desktop;
 
@@ -40,5 +43,29 @@ public sealed class TradingWindowsTests
         window.StateFilter.SelectedItem = "Signals";
         var row = Assert.Single(window.OpportunityList.Items.OfType<object>());
         Assert.Equal("AAA", ((TradingDeskWindow.Row)row).Opportunity.Symbol);
+    }
+
+    /// <summary>A live quote seeds a paper ticket on the order desk: the connected account, the instrument, the side and the bid.</summary>
+    [AvaloniaFact]
+    public void OrderDeskSeedsPaperTicketFromLiveQuote()
+    {
+        var now = DateTimeOffset.UtcNow;
+        var stock = Stock(1, "AAA") with
+        {
+            IsSubscribed = true,
+            QuoteStatus = new InstrumentFeedStatus { State = InstrumentFeedStateKind.Live },
+            Quote = new QuoteTick { TimestampUtc = now, Last = 10.01m, Bid = 10m, Ask = 10.02m, BidSize = 100, AskSize = 200, HaltState = TradingHaltState.NotHalted }
+        };
+        var context = new OrderRiskContext(new BrokerSessionSnapshot { State = BrokerConnectionState.Connected, ManagedAccounts = "DU1" },
+            new PortfolioSnapshot(), new TradingLedgerSnapshot(), [stock], now);
+        var journal = Path.Combine(Directory.CreateTempSubdirectory("talrivo-orders-").FullName, "trading.sqlite");
+        var desk = new OrderDeskWindow(new OrderCommandService(new OfficialBrokerSessionClient(), new SqliteOrderIntentStore(new SqliteTradingStore(journal)), () => context));
+        desk.Show();
+
+        Assert.True(desk.SeedManualQuote(stock.Instrument.StableKey, OrderDirection.Sell));
+        Assert.Equal("DU1", desk.AccountInput.SelectedItem);
+        Assert.Same(stock.Instrument, desk.InstrumentInput.SelectedItem);
+        Assert.Equal(1, desk.SideInput.SelectedIndex);
+        Assert.Equal(10m, desk.EntryInput.Value);
     }
 }

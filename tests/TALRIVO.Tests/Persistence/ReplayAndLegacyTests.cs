@@ -28,7 +28,7 @@ public sealed class ReplayAndLegacyTests : IDisposable
     }
 
     [Fact]
-    public async Task JournalIsListedAsAPreviewThatPlaysItsListedPrefix()
+    public async Task JournalIsListedAsAPreviewAndItsVerificationIsKeptWhileTheFileIsUnchanged()
     {
         var archive = new DailySqliteMarketDataArchiveStore(Path.Combine(_directory, "archives"), "UTC");
         var time = new DateTimeOffset(2025, 3, 4, 14, 30, 0, TimeSpan.Zero);
@@ -40,6 +40,16 @@ public sealed class ReplayAndLegacyTests : IDisposable
         Assert.True(ReplayPreviewArchive.IsPreview(preview));
         Assert.Equal((1L, time, new DateOnly(2025, 3, 4)), (preview.EventCount, preview.StartUtc, Assert.Single(preview.MarketDates)));
         Assert.Equal(5m, Assert.Single(await new ReplayPreviewArchive().ReadAsync(preview, Token).ToListAsync(Token)).Quote!.Last);
+
+        var cache = new ReplayInspectionCache(Path.Combine(_directory, "inspections"), []);
+        Assert.Null(await cache.TryLoadAsync(preview, Token));
+        var stamp = ReplayInspectionCache.Stamp(recording);
+        var verified = await new V4ReplayArchive().InspectAsync(recording, Token);
+        var coverage = await ReplayCoverageAnalyzer.AnalyzeAsync(new V4ReplayArchive().ReadAsync(verified, Token), null, Token);
+        await cache.SaveAsync(new(verified, coverage, []), stamp, Token);
+        Assert.Equal(verified.SourceFingerprint, (await cache.TryLoadAsync(preview, Token))!.Descriptor.SourceFingerprint);
+        await archive.AppendBatchAsync([MarketDataArchiveRecord.FromQuote(new QuoteTick { InstrumentKey = "IB:7", TimestampUtc = time, Last = 6 }) with { Ingress = new("s", 2, time) }], Token);
+        Assert.Null(await cache.TryLoadAsync(preview, Token));
     }
 
     [Fact]

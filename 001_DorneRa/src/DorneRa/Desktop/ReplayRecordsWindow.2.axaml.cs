@@ -250,9 +250,9 @@ public partial class ReplayRecordsWindow : Window
         => Interlocked.Exchange(ref _analysisFigures, figures);
 
     /// <summary>
-    /// Verification is stopped first, because its completion callback writes _archive, _session and
-    /// _cloudPlayback. The old session is disposed before a new empty archive and session replace
-    /// it.
+    /// Verification is stopped first, because its completion callback writes the verified recording,
+    /// its coverage and the dates. The old session is disposed before a new empty archive and
+    /// session replace it.
     /// </summary>
     private async Task ClearLoadedRecordingAsync()
     {
@@ -293,58 +293,59 @@ public partial class ReplayRecordsWindow : Window
         CancellationToken token = _verification.Token;
         _verificationTask = Task.Run(async () =>
         {
-            DateTimeOffset? coverageFrom = preview.StartUtc;
-            // The descriptor's end is exclusive, but the verifier gets an inclusive end, so one
-            // millisecond is subtracted. For example, a next-midnight end becomes 23:59:59.999 of
-            // the recording day. A missing end, or one not after the start, leaves the range open.
-            DateTimeOffset? coverageTo = preview.EndUtc is { } to && to > preview.StartUtc
-                ? to.AddMilliseconds(-1) : null;
             try
             {
-                ReplayArchiveVerification coverage = cloud is null
-                    ? await new ReplayArchiveVerifier().VerifyAsync(preview.Path!, coverageFrom, coverageTo, token)
-                    : await cloud.VerifyAsync(token);
-                if (cloud is null)
+                // The stamp is taken before reading so the cache entry matches the file state the
+                // analysis started from.
+                var stamp = ReplayInspectionCache.Stamp(preview.Path);
+                ReplayCoverageReport coverage;
+                ReplayArchiveDescriptor descriptor;
+                if (cloud is not null)
                 {
-                    ArchiveQualityReport quality = await new ArchiveVerifier().VerifyAsync(preview.Path!, coverageFrom, coverageTo, cancellationToken: token);
-                    if (quality.Status != ArchiveReadStatus.Verified)
-                        coverage = coverage with { Warnings = [.. coverage.Warnings, TraceQualityWarning(quality)] };
+                    coverage = await ReplayCoverageAnalyzer.AnalyzeAsync(cloud.ReadAsync(preview, token), _providedDefinitions, token, UpdateAnalysisFigures);
+                    // For cloud sources the stamp is taken again after streaming, because reading
+                    // extended the local cache file that the entry describes.
+                    stamp = ReplayInspectionCache.Stamp(preview.Path);
+                    descriptor = await _archive.InspectAsync(preview.Path, token) with { Kind = ReplayRecordingKind.CloudManifest };
                 }
-                if (_verificationPaused) coverage = coverage with { Warnings = [.. coverage.Warnings, Loc.Text("Replay_Verification_was_paused_useful_figures_are_shown__26fb63a")] };
+                else
+                {
+                    descriptor = await _archive.InspectAsync(preview.Path, token);
+                    coverage = await ReplayCoverageAnalyzer.AnalyzeAsync(_archive.ReadAsync(descriptor, token), _providedDefinitions, token, UpdateAnalysisFigures);
+                }
+                // The cache is saved before the UI is updated, and it receives the same token, so
+                // a cancelled check stores nothing.
+                await _inspectionCache.SaveAsync(
+                    new ReplayInspectionCache.Inspection(descriptor, coverage, Volatile.Read(ref _analysisFigures)),
+                    stamp,
+                    token);
                 // Cancellation is checked here and again on the UI thread, because a new load may
                 // cancel this one while the dispatch is queued. Without both checks, stale
                 // coverage could overwrite the new recording.
                 if (token.IsCancellationRequested) return;
                 await Dispatcher.UIThread.InvokeAsync(() =>
                 {
-                    if (token.IsCancellationRequested) return;
-                    // An empty instrument list keeps the preview descriptor. Otherwise the counts
-                    // and revision come from verification, and any warning marks the recording as
-                    // having gaps.
-                    ReplayArchiveDescriptor descriptor = coverage.Instruments.Count == 0 ? preview
-                        : (preview with { EventCount = coverage.EventCount, LargestRevision = coverage.Instruments.Max(i => i.Revision), HasGaps = coverage.Warnings.Count > 0 });
-                    if (cloud is null) _archive.Replace(descriptor, coverage.State, VerifyPricesAsync);
-                    else _cloudPlayback?.SetState(coverage.State);
-                    // The signatures are reset so the instrument list and tape are rebuilt for the
-                    // new coverage on the next refresh.
-                    _coverage = coverage; _session.Reset(); _selectedInstrumentKey = null; _instrumentSignature = "\0"; _tapeSignature = string.Empty;
-                    _verificationRunning = false; _verificationPaused = false; RefreshView(); UpdateAnalysisFigures([]);
+                    if (token.IsCancellationRequested || _closing) return;
+                    _verifiedRecording = descriptor; _coverage = coverage;
+                    var dates = descriptor.MarketDates.Select(date => new SessionDateChoice(date)).ToArray();
+                    SessionDateInput.ItemsSource = dates;
+                    // Selects the first market date, or nothing when the recording has no dates.
+                    SessionDateInput.SelectedItem = dates.FirstOrDefault();
+                    _verificationRunning = false; _verificationPaused = false; RefreshView();
                     UpdateCommandState();
                 });
             }
             catch (OperationCanceledException)
             {
-                await Dispatcher.UIThread.InvokeAsync(() => CancelVerification(preview, cloud, coverageFrom, coverageTo));
+                await Dispatcher.UIThread.InvokeAsync(CancelVerification);
             }
             catch (Exception error)
             {
                 await Dispatcher.UIThread.InvokeAsync(() =>
                 {
+                    // After a verification failure, the recording stays loaded without coverage.
                     _verificationError = error.Message;
                     _verificationRunning = false; _verificationPaused = false;
-                    // After a verification failure, the recording stays loaded with no coverage
-                    // state and is flagged as having gaps.
-                    if (cloud is null) _archive.Replace(preview with { HasGaps = true }, [], VerifyPricesAsync); else _cloudPlayback?.SetState([]);
                     UpdateAnalysisFigures([]);
                     RefreshView();
                     UpdateCommandState();

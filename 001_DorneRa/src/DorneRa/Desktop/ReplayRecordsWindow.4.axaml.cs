@@ -169,8 +169,7 @@ public partial class ReplayRecordsWindow : Window
     /// <summary>
     /// A stopped verification leaves the recording playable with the figures gathered so far.
     /// </summary>
-    private void CancelVerification(ReplayArchiveDescriptor preview, ProgressiveCloudReplayArchive? cloud,
-        DateTimeOffset? coverageFrom, DateTimeOffset? coverageTo)
+    private void CancelVerification()
     {
         _verificationRunning = false;
         _verificationPaused = true;
