@@ -24,8 +24,9 @@ public sealed class WorkspaceCoordinator
         _instrumentStateStore = instrumentStateStore;
     }
 
-    public ValueTask<WorkspaceLayoutDocument> LoadLayoutAsync(CancellationToken cancellationToken = default) =>
-        _layoutStore.LoadAsync(cancellationToken);
+    /// <summary>A folder with no saved layout starts from the default layout.</summary>
+    public async ValueTask<WorkspaceLayoutDocument> LoadLayoutAsync(CancellationToken cancellationToken = default) =>
+        await _layoutStore.LoadAsync(cancellationToken) ?? new WorkspaceLayoutDocument();
 
     public ValueTask SaveLayoutAsync(
         WorkspaceLayoutDocument document,

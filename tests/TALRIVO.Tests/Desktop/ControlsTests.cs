@@ -31,7 +31,7 @@ public sealed class ControlsTests
         {
             Account = "DU1",
             Connection = "paper",
-            Orders = [new ObservedOrder(order, null!, true, 4m, 5m, "")],
+            Orders = [new ObservedOrder(order, new BrokerOrderStatus(7, 1, 70, 0, "Submitted", 4m, 6m, 5m, 5m, ""), true, 4m, 5m, "")],
             Executions = [Execution("E1", "EUR", 1.5m, false), Execution("E0", "USD", 9m, true)]
         });
 

@@ -5,7 +5,9 @@ using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using DorneRa.Desktop;
+using DorneRa.Desktop.Commercial;
 using DorneRa.Desktop.ViewModels;
+using TALRIVO.Application.Commercial;
 
 [assembly: AvaloniaTestApplication(typeof(TALRIVO.Tests.Desktop.DesktopTestApp))]
 
@@ -19,6 +21,27 @@ public static class DesktopTestApp
 
 public sealed class MainWindowTests
 {
+    /// <summary>
+    /// The build is Enforced and ships no keyring: the access panel the program starts with shows
+    /// the configuration error and grants nothing.
+    /// </summary>
+    [AvaloniaFact]
+    public void EnforcedBuildWithoutKeyringStopsAtTheAccessPanel()
+    {
+        var commercial = CommercialBootstrap.Create(Directory.CreateTempSubdirectory("talrivo-access-").FullName);
+        Assert.Equal(CommercialGateMode.Enforced, commercial.Mode);
+        Assert.Null(commercial.Gate);
+        var panel = new ActivationPanel(commercial.Gate!, commercial.Registration, new DesktopUriLauncher(), commercial.ConfigurationError);
+        var granted = false;
+        panel.AccessGranted += (_, _) => granted = true;
+        new Window { Content = panel }.Show();
+        panel.Start();
+        Dispatcher.UIThread.RunJobs();
+
+        Assert.Contains("keyring is missing", panel.StatusText.Text);
+        Assert.False(granted);
+    }
+
     /// <summary>
     /// Behind the gate, with no commercial result: the window the program builds opens on its
     /// workspace, with its menus, and an empty instrument list for a fresh data folder.

@@ -759,7 +759,8 @@ public class App : AvaloniaApplication
             null,
             null,
             null,
-            async token => (await tradingDesk.LoadAsync(token)).Scan);
+            async token => (await tradingDesk.LoadAsync(token)).Scan,
+            new CboeTradeEvidenceVerifier(new HttpClient { Timeout = TimeSpan.FromSeconds(30) }));
         var orders = new OrderCommandService(
             sessionClient,
             new SqliteOrderIntentStore(tradingStore),
