@@ -74,7 +74,9 @@ public sealed class LegacyExchangeLibrary
     {
         path = CanonicalBoundary(path);
         RequirePlain(path);
-        if (!Guid.TryParseExact(Path.GetFileName(path), "N", out var id)) throw new InvalidDataException("Invalid legacy copy identity.");
+        // A staged copy is verified under its ".import-" name before it is published under its id.
+        var name = Path.GetFileName(path);
+        if (!Guid.TryParseExact(name.StartsWith(".import-", StringComparison.Ordinal) ? name[".import-".Length..] : name, "N", out var id)) throw new InvalidDataException("Invalid legacy copy identity.");
         var entries = Directory.GetFileSystemEntries(path);
         foreach (var entry in entries) RequirePlain(entry);
         // A copy folder must hold exactly the source archive and the receipt as plain files; an
