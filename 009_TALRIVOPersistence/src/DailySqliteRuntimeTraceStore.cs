@@ -85,51 +85,60 @@ public sealed class DailySqliteRuntimeTraceStore : IRuntimeTraceStore, IDiagnost
             var databasePath = ResolveDatabasePath(entry.TimestampUtc);
             await using var connection = await OpenConnectionAsync(databasePath, cancellationToken).ConfigureAwait(false);
 
-            var command = connection.CreateCommand();
-            command.CommandText = """
-                                  INSERT INTO broker_diagnostics (
-                                      timestamp_utc,
-                                      severity,
-                                      kind,
-                                      source,
-                                      message,
-                                      request_id,
-                                      instrument_key,
-                                      error_code,
-                                      payload
-                                  ) VALUES (
-                                      $timestamp_utc,
-                                      $severity,
-                                      $kind,
-                                      $source,
-                                      $message,
-                                      $request_id,
-                                      $instrument_key,
-                                      $error_code,
-                                      $payload
-                                  );
-                                  """;
-
-            command.Parameters.AddWithValue("$timestamp_utc", entry.TimestampUtc.ToString("O"));
-            // Enums are stored by name, so renaming an enum member changes what later rows contain
-            // while older rows keep the old text.
-            command.Parameters.AddWithValue("$severity", entry.Severity.ToString());
-            command.Parameters.AddWithValue("$kind", entry.Kind.ToString());
-            command.Parameters.AddWithValue("$source", entry.Source);
-            command.Parameters.AddWithValue("$message", entry.Message);
-            // Nullable ids become NULL rather than a default 0, matching the nullable INTEGER
-            // columns.
-            command.Parameters.AddWithValue("$request_id", entry.RequestId is null ? DBNull.Value : entry.RequestId.Value);
-            command.Parameters.AddWithValue("$instrument_key", entry.InstrumentKey ?? (object)DBNull.Value);
-            command.Parameters.AddWithValue("$error_code", entry.ErrorCode is null ? DBNull.Value : entry.ErrorCode.Value);
-            command.Parameters.AddWithValue("$payload", entry.Payload ?? (object)DBNull.Value);
-
-            await command.ExecuteNonQueryAsync(cancellationToken).ConfigureAwait(false);
+            await InsertDiagnosticAsync(connection, entry, cancellationToken).ConfigureAwait(false);
         }
         finally
         {
             _gate.Release();
         }
+    }
+
+    /// <summary>Writes one broker diagnostic row; shared with SqliteDiagnosticsStore, whose table has the same columns.</summary>
+    internal static async Task InsertDiagnosticAsync(
+        SqliteConnection connection,
+        IBrokerDiagnosticsEvent entry,
+        CancellationToken cancellationToken)
+    {
+        var command = connection.CreateCommand();
+        command.CommandText = """
+                              INSERT INTO broker_diagnostics (
+                                  timestamp_utc,
+                                  severity,
+                                  kind,
+                                  source,
+                                  message,
+                                  request_id,
+                                  instrument_key,
+                                  error_code,
+                                  payload
+                              ) VALUES (
+                                  $timestamp_utc,
+                                  $severity,
+                                  $kind,
+                                  $source,
+                                  $message,
+                                  $request_id,
+                                  $instrument_key,
+                                  $error_code,
+                                  $payload
+                              );
+                              """;
+
+        command.Parameters.AddWithValue("$timestamp_utc", entry.TimestampUtc.ToString("O"));
+        // Enums are stored by name, so renaming an enum member changes what later rows contain
+        // while older rows keep the old text.
+        command.Parameters.AddWithValue("$severity", entry.Severity.ToString());
+        command.Parameters.AddWithValue("$kind", entry.Kind.ToString());
+        command.Parameters.AddWithValue("$source", entry.Source);
+        command.Parameters.AddWithValue("$message", entry.Message);
+        // Nullable ids become NULL rather than a default 0, matching the nullable INTEGER
+        // columns.
+        command.Parameters.AddWithValue("$request_id", entry.RequestId is null ? DBNull.Value : entry.RequestId.Value);
+        command.Parameters.AddWithValue("$instrument_key", entry.InstrumentKey ?? (object)DBNull.Value);
+        command.Parameters.AddWithValue("$error_code", entry.ErrorCode is null ? DBNull.Value : entry.ErrorCode.Value);
+        command.Parameters.AddWithValue("$payload", entry.Payload ?? (object)DBNull.Value);
+
+        await command.ExecuteNonQueryAsync(cancellationToken).ConfigureAwait(false);
     }
 
     /// <summary>

@@ -24,25 +24,7 @@ public sealed class SqliteDiagnosticsStore : IDiagnosticsStore
         try
         {
             await using var connection = await OpenConnectionAsync(cancellationToken).ConfigureAwait(false);
-            await using var command = connection.CreateCommand();
-            command.CommandText = """
-                                  INSERT INTO broker_diagnostics (
-                                      timestamp_utc, severity, kind, source, message, request_id, instrument_key, error_code, payload
-                                  ) VALUES (
-                                      $timestamp_utc, $severity, $kind, $source, $message, $request_id, $instrument_key, $error_code, $payload
-                                  );
-                                  """;
-            command.Parameters.AddWithValue("$timestamp_utc", entry.TimestampUtc.ToString("O"));
-            // Enums are stored by name, as in the daily trace store.
-            command.Parameters.AddWithValue("$severity", entry.Severity.ToString());
-            command.Parameters.AddWithValue("$kind", entry.Kind.ToString());
-            command.Parameters.AddWithValue("$source", entry.Source);
-            command.Parameters.AddWithValue("$message", entry.Message);
-            command.Parameters.AddWithValue("$request_id", entry.RequestId is null ? DBNull.Value : entry.RequestId.Value);
-            command.Parameters.AddWithValue("$instrument_key", entry.InstrumentKey ?? (object)DBNull.Value);
-            command.Parameters.AddWithValue("$error_code", entry.ErrorCode is null ? DBNull.Value : entry.ErrorCode.Value);
-            command.Parameters.AddWithValue("$payload", entry.Payload ?? (object)DBNull.Value);
-            await command.ExecuteNonQueryAsync(cancellationToken).ConfigureAwait(false);
+            await DailySqliteRuntimeTraceStore.InsertDiagnosticAsync(connection, entry, cancellationToken).ConfigureAwait(false);
         }
         finally
         {
