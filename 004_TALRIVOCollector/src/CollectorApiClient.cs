@@ -90,10 +90,16 @@ public sealed class CollectorApiClient(string directory, string? catalogPath = n
     public Task FinishAsync(CollectionJob job, CapabilityReport[] reports, string status, string error, CancellationToken ct) => Change(targets =>
     {
         var target = Find(targets, job.Id);
+        // The stored progress ends with each contract's outcome, as the last screen update shows it.
+        var plan = target.Job.Plan ?? [];
+        var final = CollectionProgressProjection.From(new CollectionCheckpoint
+        {
+            Job = target.Job, Contracts = plan, ContractIndex = plan.Length, Reports = [.. reports], UploadedRows = target.Item.Records, Pages = target.Item.Progress.Pages
+        }, CollectionStage.Finished, error ?? "") with { UpdatedAt = _time.GetUtcNow() };
         Replace(targets, target, target.Item with
         {
             Status = status, Error = error ?? "", Fraction = 1, Processed = reports.Length,
-            Complete = reports.Count(r => r.Complete), NextAttemptAt = default
+            Complete = reports.Count(r => r.Complete), NextAttemptAt = default, Progress = final
         }, target.Job with { PreviousReports = reports });
         return Task.FromResult(0);
     }, ct);

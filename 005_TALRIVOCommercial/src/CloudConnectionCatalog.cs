@@ -56,6 +56,7 @@ public sealed class CloudConnectionCatalog(CommercialSettingsApiClient client, s
                 cache = cache with { Profiles = seeded.Deserialize<List<BrokerConnectionProfile>>(CommercialHttp.Json) ?? [], Pending = true };
             if (cache.Pending)
             {
+                var local = cache.Profiles.Count;
                 if (remote.Revision != cache.Revision && remote.Document is { } changed)
                 {
                     // Both sides changed: profiles named alike but different are the conflict;
@@ -74,6 +75,8 @@ public sealed class CloudConnectionCatalog(CommercialSettingsApiClient client, s
                     JsonSerializer.SerializeToElement(new { profiles = cache.Profiles }, CommercialHttp.Json), remote.ETag, cancellationToken);
                 await JsonFile.WriteAsync(cachePath, new Cache(cache.Profiles, written.ETag, written.Revision, false), cancellationToken);
                 ConflictingProfileNames = [];
+                // Profiles taken from the other side in the join reach the workspace too.
+                if (cache.Profiles.Count != local) ProfilesChanged?.Invoke(cache.Profiles);
                 return;
             }
             if (remote.Document is { } document && remote.Revision != cache.Revision)

@@ -1,6 +1,6 @@
 namespace TALRIVO.Domain;
 /// <summary>
-/// Only Protected, Flat, CancelPending and CancelRejected allow new entries; every other state,
+/// Only Protected, Flat, NotApplicable, CancelPending and CancelRejected allow new entries; every other state,
 /// including any added later, blocks them.
 /// </summary>
 public sealed record BracketProtectionAssessment(
@@ -10,4 +10,4 @@ public sealed record BracketProtectionAssessment(
     decimal? StopRemaining,
     decimal? TargetRemaining,
     IReadOnlyList<string> Reasons)
-{ public bool BlocksNewEntries => State is not (BracketProtectionState.Protected or BracketProtectionState.Flat or BracketProtectionState.CancelPending or BracketProtectionState.CancelRejected); }
+{ public bool BlocksNewEntries => State is not (BracketProtectionState.Protected or BracketProtectionState.Flat or BracketProtectionState.NotApplicable or BracketProtectionState.CancelPending or BracketProtectionState.CancelRejected); }

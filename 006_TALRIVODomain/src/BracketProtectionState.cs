@@ -23,7 +23,7 @@ public enum BracketProtectionState
     NoProtectionRequired = NotApplicable,
     Pending = PendingEntry,
     PositionProtected = Protected,
-    ProtectedWorking = Protected,
+    ProtectedWorking = PendingEntry,
     ProtectiveStopCovered = Protected,
     ValidActive = Protected,
     Flat = Resolved,

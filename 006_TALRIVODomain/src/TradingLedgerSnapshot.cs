@@ -36,11 +36,11 @@ public sealed record TradingLedgerSnapshot
     public IReadOnlyList<ScheduledCloseProgress> ScheduledCloses { get; init; } = Array.Empty<ScheduledCloseProgress>();
     public IReadOnlyList<OrderRiskRejection> RiskRejections { get; init; } = Array.Empty<OrderRiskRejection>();
     /// <summary>
-    /// Same rule as StrategyPaperRuns: omitted from JSON only when null, written as an empty list
-    /// by default.
+    /// Null when the ledger holds no amendment checks, as every reader expects, and then omitted
+    /// from JSON, so a snapshot read back from JSON has none either.
     /// </summary>
     [JsonIgnore(Condition = JsonIgnoreCondition.WhenWritingNull)]
-    public IReadOnlyList<OrderAmendmentRiskCheck> AmendmentRiskChecks { get; init; } = Array.Empty<OrderAmendmentRiskCheck>();
+    public IReadOnlyList<OrderAmendmentRiskCheck>? AmendmentRiskChecks { get; init; }
     public DateTimeOffset? LastReceivedAtUtc { get; init; }
     public string Message { get; init; } = "Select an account to observe its orders and executions.";
     public IReadOnlyList<ObservedOrder> Orders { get; init; } = Array.Empty<ObservedOrder>();

@@ -40,7 +40,7 @@ public static class DeskWindowLayouts
     public static IReadOnlyList<string> Keys { get; } = Array.AsReadOnly(new[]
     {
         "Parameters", "Audio", "Session", "Markets", "HeatMap", "Accounts", "Trading",
-        "OrderDesk", "Replay", "StrategyObservation", "Debug", "Events",
+        "OrderDesk", "Replay", "StrategyObservation", "Debug", "Events", "Storage", "OtherOperations",
     });
 
     /// <summary>Resolves a caller-supplied settings key to its canonical desk window key, case-

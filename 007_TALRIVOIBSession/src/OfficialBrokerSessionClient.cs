@@ -51,6 +51,12 @@ public sealed class OfficialBrokerSessionClient : IBrokerSessionClient, IBrokerO
         _ = Task.Run(() => PumpAsync(_transport.ReadDepthTicksAsync(token), OnDepth));
         _ = Task.Run(() => PumpAsync(_transport.ReadTradingEventsAsync(token), OnTradingEvent));
         _ = Task.Run(() => PumpAsync(_transport.ReadPortfolioEventsAsync(token), OnPortfolioEvent));
+        // Each answer to the transport's time request republishes the connected session with it.
+        _transport.ServerTimeReceived += time =>
+        {
+            if (Snapshot is { State: BrokerConnectionState.Connected } session)
+                Publish(session with { ServerTime = time, ServerTimeReceivedAtUtc = DateTimeOffset.UtcNow });
+        };
     }
 
     public BrokerSessionSnapshot Snapshot => Volatile.Read(ref _snapshot);
@@ -519,6 +525,17 @@ public sealed class OfficialBrokerSessionClient : IBrokerSessionClient, IBrokerO
         var order = Owned(plan);
         cancellationToken.ThrowIfCancellationRequested();
         _transport.Amend(order.ClientId, order.OrderId, Apply(plan.Change), plan.ExpectedNativeFingerprint);
+        return Task.CompletedTask;
+    }
+
+    /// <summary>Cancels the plan's one order; as with amendments, only the client that placed it may.</summary>
+    public Task CancelOrderAsync(string operationId, OrderCancellationPlan plan, CancellationToken cancellationToken = default)
+    {
+        RequireConnected();
+        if (plan.Connection.Key != BrokerConnectionIdentity.From(Snapshot).Key || plan.Target.Order.ClientId != Snapshot.ClientId)
+            throw new InvalidOperationException("The order belongs to another connection or client; reconnect as its client to cancel it.");
+        cancellationToken.ThrowIfCancellationRequested();
+        _transport.CancelOrder(plan.Target.Order.OrderId);
         return Task.CompletedTask;
     }
 

@@ -123,6 +123,33 @@ public sealed class BufferedMarketDataArchiveStore :
         _archive.SubscribeWithHistoryAsync(fromUtcDate, capacity, token);
 
     /// <summary>
+    /// Journals each workspace instrument's definition, benchmarks and runtime status when it
+    /// first appears and whenever its subscription, feed states or benchmark change, so a replay
+    /// of the recording knows the instrument and its feed status.
+    /// </summary>
+    public async Task RecordInstrumentsAsync(IAsyncEnumerable<InstrumentRuntimeState> updates)
+    {
+        var recorded = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+        var benchmarks = new Dictionary<string, BenchmarkRelation>(StringComparer.OrdinalIgnoreCase);
+        await foreach (var state in updates)
+        {
+            var key = state.Instrument.StableKey;
+            var status = ReplayRuntimeStatus.Capture(state);
+            object signature = (state.Instrument, state.Preferences, state.IsSystemInstrument, status.IsSubscribed, status.IsStale,
+                status.QuoteStatus.State, status.BarsStatus.State, status.TapeStatus.State, status.DepthStatus.State,
+                state.Indicators.BenchmarkInstrumentKey);
+            if (_queue.Reader.Completion.IsCompleted) break;
+            if (recorded.TryGetValue(key, out var last) && last.Equals(signature)) continue;
+            recorded[key] = signature;
+            if (state.Indicators.BenchmarkInstrumentKey.Length > 0)
+                benchmarks[key] = new() { SourceInstrumentKey = key, BenchmarkInstrumentKey = state.Indicators.BenchmarkInstrumentKey, BenchmarkDisplaySymbol = state.Indicators.BenchmarkDisplaySymbol };
+            else benchmarks.Remove(key);
+            await Enqueue(MarketDataArchiveRecord.FromInstrument(state.Instrument, state.Preferences,
+                benchmarks.Count == 0 ? null : benchmarks.Values.ToArray(), state.IsSystemInstrument, status));
+        }
+    }
+
+    /// <summary>
     /// Completes once every record queued before the call has been written, or dropped because
     /// its batch could not be written.
     /// </summary>

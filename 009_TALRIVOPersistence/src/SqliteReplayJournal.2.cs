@@ -290,7 +290,7 @@ public sealed partial class SqliteReplayJournal : IReplayArchive, ICommittedMark
             "Complete captured history followed by this writer's future commits. " +
             scan.Capture.QualityMessage)
         {
-            SourceFingerprint = scan.Fingerprint, MergeIdentity = scan.Identity,
+            SourceFingerprint = scan.Fingerprint, MergeIdentity = scan.Identity, SourceRecordingId = scan.Identity,
             CaptureSummary = scan.Capture
         };
     }

@@ -321,7 +321,7 @@ public sealed class CollectionQueueView : UserControl
                     AutomationProperties.SetName(row, $"{c.Symbol}, {Item.SessionDate}, {(c.Complete ? "saved" : c.Incomplete ? "incomplete" : "pending")}");
                 }
             }
-            else if (!Item.Members.SequenceEqual(_members))
+            else if (_contractRows.Count == 0 && !Item.Members.SequenceEqual(_members))
             {
                 _members = Item.Members; _contracts.Children.Clear();
                 foreach (var s in _members) _contracts.Children.Add(CollectorStyle.Text($"{s} · awaiting IB contract and session", 12));

@@ -10,7 +10,7 @@ internal static class CollectorMotion
     /// <summary>
     /// The preference is stored as the mere presence of this file; its contents are never read.
     /// </summary>
-    private static readonly string Path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),
+    private static readonly string Path = System.IO.Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create),
         "TALRIVO.v4", "market-collector", "reduce-motion");
     public static bool Reduced { get; private set; } = File.Exists(Path);
 

@@ -15,7 +15,7 @@ namespace TALRIVO.Collector.Desktop;
 /// </summary>
 public sealed class CollectorWindow : Window
 {
-    private static readonly string Data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "TALRIVO.v4", "market-collector");
+    private static readonly string Data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), "TALRIVO.v4", "market-collector");
     private static readonly string CheckpointPath = Path.Combine(Data, "checkpoint.json");
     private readonly ICollectionBackend _backend = new CollectorApiClient(Data);
     private readonly CollectionProgressView _progress = new();
@@ -117,6 +117,8 @@ public sealed class CollectorWindow : Window
             {
                 var config = await _backend.SaveSettingsAsync(settings, _stop.Token);
                 _loadedRevision = -1;
+                _settings.Load(config);
+                settingsTab.Header = "Settings";
                 Apply(config);
                 Wake();
             }

@@ -486,7 +486,7 @@ public sealed class GatewayServer : IDisposable
     private void SendAccount(Session s, long second)
     {
         foreach (var (key, value) in Account.Values(second))
-            s.Send(new JsonObject { ["m"] = "updateAccountValue", ["key"] = key, ["value"] = value, ["currency"] = key.StartsWith("Account") ? "" : Listing.Currency, ["account"] = PaperAccount.Id });
+            s.Send(new JsonObject { ["m"] = "updateAccountValue", ["key"] = key, ["value"] = value, ["currency"] = key.StartsWith("Account") ? "" : PaperAccount.Currency, ["account"] = PaperAccount.Id });
         s.Send(new JsonObject { ["m"] = "updateAccountTime", ["time"] = DateTimeOffset.FromUnixTimeSeconds(second).UtcDateTime.ToString("HH:mm", CultureInfo.InvariantCulture) });
     }
 

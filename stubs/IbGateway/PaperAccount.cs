@@ -37,6 +37,7 @@ public sealed record PaperFill(PaperOrder Order, Execution Execution, Commission
 public sealed class PaperAccount
 {
     public const string Id = "DU1234567";
+    public const string Currency = "USD";
     private long _permId = 900_000;
     private long _execSequence;
 
@@ -48,22 +49,24 @@ public sealed class PaperAccount
 
     public long NextPermId() => ++_permId;
 
+    /// <summary>Open P&amp;L in US dollars.</summary>
     public double Unrealized(long second) => Positions.Values.Sum(p =>
-        (double)p.Quantity * (SimulatedMarket.Price(p.Listing, second) - p.AveragePrice) * p.Listing.PointValue);
+        (double)p.Quantity * (SimulatedMarket.Price(p.Listing, second) - p.AveragePrice) * p.Listing.PointValue * SimulatedMarket.UsdRate(p.Listing, second));
 
+    /// <summary>In the listing's currency.</summary>
     public double MarketValue(PaperPosition p, long second) =>
         (double)p.Quantity * SimulatedMarket.Price(p.Listing, second) * p.Listing.PointValue;
 
-    /// <summary>Cash plus stock market values plus open futures P&amp;L.</summary>
+    /// <summary>Cash plus stock market values plus open futures P&amp;L, in US dollars.</summary>
     public double NetLiquidation(long second) => Cash + Positions.Values.Sum(p => p.Listing.SecType == "FUT"
-        ? (double)p.Quantity * (SimulatedMarket.Price(p.Listing, second) - p.AveragePrice) * p.Listing.PointValue
-        : MarketValue(p, second));
+        ? (double)p.Quantity * (SimulatedMarket.Price(p.Listing, second) - p.AveragePrice) * p.Listing.PointValue * SimulatedMarket.UsdRate(p.Listing, second)
+        : MarketValue(p, second) * SimulatedMarket.UsdRate(p.Listing, second));
 
     public IEnumerable<(string Key, string Value)> Values(long second)
     {
         string Money(double value) => value.ToString("0.00", CultureInfo.InvariantCulture);
         var net = NetLiquidation(second);
-        var gross = Positions.Values.Sum(p => Math.Abs(MarketValue(p, second)));
+        var gross = Positions.Values.Sum(p => Math.Abs(MarketValue(p, second)) * SimulatedMarket.UsdRate(p.Listing, second));
         var margin = gross * 0.25;
         yield return ("AccountReady", "true");
         yield return ("AccountType", "INDIVIDUAL");
@@ -130,8 +133,9 @@ public sealed class PaperAccount
         }
         var commission = listing.SecType == "FUT" ? 2.25 * (double)quantity : Math.Max(1, 0.005 * (double)quantity);
         position.Realized += realized;
-        Realized += realized - commission;
-        Cash += (listing.SecType == "FUT" ? realized : -(double)signed * price) - commission;
+        var rate = SimulatedMarket.UsdRate(listing, now.ToUnixTimeSeconds());
+        Realized += (realized - commission) * rate;
+        Cash += ((listing.SecType == "FUT" ? realized : -(double)signed * price) - commission) * rate;
         order.AverageFillPrice = price;
         order.Filled += quantity;
         order.Status = "Filled";
@@ -145,7 +149,7 @@ public sealed class PaperAccount
         };
         var fill = new PaperFill(order, execution, new CommissionAndFeesReport
         {
-            ExecId = execution.ExecId, CommissionAndFees = commission, Currency = Listing.Currency,
+            ExecId = execution.ExecId, CommissionAndFees = commission, Currency = listing.Currency,
             RealizedPNL = realized == 0 ? double.MaxValue : realized - commission
         });
         Fills.Add(fill);

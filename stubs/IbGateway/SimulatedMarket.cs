@@ -1,7 +1,14 @@
-// Stand-in for Interactive Brokers TWS / IB Gateway: the simulated market it serves. A handful of
-// US stocks and the quarterly contracts of one future trade around the clock; every price, size,
-// bar and tick is a fixed function of the instrument and the second, so live and historical
-// answers agree with each other.
+// Stand-in for Interactive Brokers TWS / IB Gateway: the simulated market it serves. US stocks,
+// the CAC 40, Dow Jones and bitcoin reference indices, EUR.USD on IDEALPRO and the futures ES and
+// YM (USD), FCE (CAC 40, EUR, MONEP), FESX (EUR, EUREX), CL (NYMEX) and GC (COMEX); each future
+// lists expired and live contracts around today, the first live one being the front month. Every
+// price, size, bar and tick is a fixed function of the instrument and the second, so live and
+// historical answers agree with each other.
+// Hours: every venue trades all day, every day of the week: one session per calendar day in the
+// venue's time zone, 00:00 to 24:00, both liquid and trading hours (US/Eastern for stocks, NYMEX,
+// COMEX and IDEALPRO; US/Central for CME and CBOT; Europe/Paris for MONEP; Europe/Berlin for
+// EUREX). Contract details carry them in IB's form ("20261213:0000-20261214:0000;..."), from 30
+// days back to 7 days ahead; historical schedules and regular-hours history keep to them.
 using System.Globalization;
 using IBApi;
 
@@ -10,30 +17,46 @@ namespace IbGateway;
 public sealed record Listing(
     int ConId, string Symbol, string SecType, string Exchange, string PrimaryExch, string LongName,
     double BasePrice, double MinTick, string Multiplier = "", string Expiry = "", string LocalSymbol = "",
-    string Isin = "", string TimeZone = "US/Eastern")
+    string Isin = "", string TimeZone = "US/Eastern", string Currency = "USD", string TradingClass = "")
 {
-    public const string Currency = "USD";
+    public string Class => TradingClass.Length > 0 ? TradingClass : Symbol;
     public double PointValue => double.TryParse(Multiplier, CultureInfo.InvariantCulture, out var value) ? value : 1;
 
     public Contract ToContract() => new()
     {
         ConId = ConId, Symbol = Symbol, SecType = SecType, Exchange = Exchange, PrimaryExch = PrimaryExch,
         Currency = Currency, LocalSymbol = LocalSymbol.Length > 0 ? LocalSymbol : Symbol,
-        TradingClass = Symbol, Multiplier = Multiplier, LastTradeDateOrContractMonth = Expiry
+        TradingClass = Class, Multiplier = Multiplier, LastTradeDateOrContractMonth = Expiry
     };
 
     public ContractDetails ToDetails() => new()
     {
         Contract = ToContract(), MarketName = Symbol, MinTick = MinTick, LongName = LongName,
         ContractMonth = Expiry.Length >= 6 ? Expiry[..6] : "", TimeZoneId = TimeZone,
-        ValidExchanges = Exchange + "," + PrimaryExch, OrderTypes = "LMT,MKT,STP,STP LMT,TRAIL"
+        ValidExchanges = Exchange + "," + PrimaryExch, OrderTypes = "LMT,MKT,STP,STP LMT,TRAIL",
+        TradingHours = Hours(), LiquidHours = Hours()
     };
+
+    /// <summary>The venue's sessions in IB's form, from 30 days back to 7 days ahead of today in its zone.</summary>
+    public string Hours()
+    {
+        var today = DateOnly.FromDateTime(TimeZoneInfo.ConvertTime(DateTimeOffset.UtcNow, SimulatedMarket.Zone(TimeZone)).DateTime);
+        return string.Join(";", SimulatedMarket.Schedule(this, today.AddDays(-30), today.AddDays(7), true).Select(session =>
+            session.StartDateTime[..8] + ":" + session.StartDateTime[9..14].Replace(":", "") + "-" +
+            session.EndDateTime[..8] + ":" + session.EndDateTime[9..14].Replace(":", "")));
+    }
 }
 
 public sealed record Book(double Bid, double Ask, decimal BidSize, decimal AskSize, double Last, decimal LastSize);
 
 public sealed class SimulatedMarket
 {
+    private static readonly Listing EurUsd = new(1201, "EUR", "CASH", "IDEALPRO", "IDEALPRO", "EUROPEAN MONETARY UNION EURO", 1.08, 0.00005,
+        LocalSymbol: "EUR.USD", TradingClass: "EUR.USD");
+
+    /// <summary>US dollars per unit of the listing's currency in the given second (the account keeps USD).</summary>
+    public static double UsdRate(Listing listing, long second) => listing.Currency == "EUR" ? Price(EurUsd, second) : 1;
+
     public IReadOnlyList<Listing> Listings { get; }
 
     public SimulatedMarket(DateTimeOffset now)
@@ -46,17 +69,35 @@ public sealed class SimulatedMarket
             new(1004, "AMZN", "STK", "SMART", "NASDAQ", "AMAZON.COM INC", 180, 0.01, Isin: "US0231351067"),
             new(1005, "SPY", "STK", "SMART", "ARCA", "SPDR S&P 500 ETF TRUST", 520, 0.01, Isin: "US78462F1030")
         };
-        // E-mini S&P 500: two expired and four live quarterly contracts around today.
-        var month = new DateTime(now.Year, (now.Month - 1) / 3 * 3 + 3, 1);
-        for (var quarter = -2; quarter < 4; quarter++)
-        {
-            var contractMonth = month.AddMonths(3 * quarter);
-            var expiry = ThirdFriday(contractMonth);
-            listings.Add(new(500_000_000 + contractMonth.Year * 100 + contractMonth.Month, "ES", "FUT", "CME", "CME",
-                "E-mini S&P 500", 5250, 0.25, "50", expiry.ToString("yyyyMMdd", CultureInfo.InvariantCulture),
-                "ES" + "FGHJKMNQUVXZ"[contractMonth.Month - 1] + contractMonth.Year % 10, TimeZone: "US/Central"));
-        }
+        listings.AddRange([
+            new(1101, "CAC40", "IND", "MONEP", "MONEP", "CAC 40 INDEX", 7500, 0.01, TimeZone: "Europe/Paris", Currency: "EUR"),
+            new(1102, "INDU", "IND", "CME", "CME", "DOW JONES INDUSTRIAL AVERAGE", 42000, 0.01, TimeZone: "US/Central"),
+            new(1103, "BRTI", "IND", "CME", "CME", "CME CF BITCOIN REAL TIME INDEX", 95000, 0.01, TimeZone: "US/Central"),
+            EurUsd
+        ]);
+        // Each future: two expired contracts and four live ones, quarterly or monthly.
+        Futures(listings, now, 500_000_000, "ES", "CME", "E-mini S&P 500", 5250, 0.25, "50", 3, "US/Central");
+        Futures(listings, now, 510_000_000, "YM", "CBOT", "E-mini Dow Jones $5", 42000, 1, "5", 3, "US/Central");
+        Futures(listings, now, 520_000_000, "CAC40", "MONEP", "CAC 40 index future", 7500, 0.5, "10", 1, "Europe/Paris", "EUR", "FCE");
+        Futures(listings, now, 530_000_000, "ESTX50", "EUREX", "Euro Stoxx 50 future", 5000, 1, "10", 3, "Europe/Berlin", "EUR", "FESX");
+        Futures(listings, now, 540_000_000, "CL", "NYMEX", "Light Sweet Crude Oil", 75, 0.01, "1000", 1, "US/Eastern");
+        Futures(listings, now, 550_000_000, "GC", "COMEX", "Gold", 2400, 0.1, "100", 1, "US/Eastern");
         Listings = listings;
+    }
+
+    private static void Futures(List<Listing> listings, DateTimeOffset now, int baseId, string symbol, string exchange, string name,
+        double price, double tick, string multiplier, int months, string zone, string currency = "USD", string tradingClass = "")
+    {
+        var month = new DateTime(now.Year, (now.Month - 1) / months * months + months, 1);
+        for (var step = -2; step < 4; step++)
+        {
+            var contractMonth = month.AddMonths(months * step);
+            var prefix = tradingClass.Length > 0 ? tradingClass : symbol;
+            listings.Add(new(baseId + contractMonth.Year * 100 + contractMonth.Month, symbol, "FUT", exchange, exchange, name, price, tick,
+                multiplier, ThirdFriday(contractMonth).ToString("yyyyMMdd", CultureInfo.InvariantCulture),
+                prefix + "FGHJKMNQUVXZ"[contractMonth.Month - 1] + contractMonth.Year % 10, TimeZone: zone, Currency: currency,
+                TradingClass: tradingClass));
+        }
     }
 
     private static DateTime ThirdFriday(DateTime month)
@@ -81,9 +122,9 @@ public sealed class SimulatedMarket
                 ? listing.Isin.Length > 0 && Same(c.SecId, listing.Isin)
                 : !string.IsNullOrWhiteSpace(c.Symbol) || !string.IsNullOrWhiteSpace(c.LocalSymbol)) &&
             Same(c.Symbol, listing.Symbol) && Same(c.LocalSymbol, listing.LocalSymbol, listing.Symbol) &&
-            Same(c.SecType, listing.SecType) && Same(c.Currency, Listing.Currency) &&
+            Same(c.SecType, listing.SecType) && Same(c.Currency, listing.Currency) &&
             Same(c.Exchange, listing.Exchange, listing.PrimaryExch, listing.SecType == "FUT" ? "GLOBEX" : listing.Exchange) &&
-            Same(c.PrimaryExch, listing.PrimaryExch) && Same(c.TradingClass, listing.Symbol) && Same(c.Multiplier, listing.Multiplier) &&
+            Same(c.PrimaryExch, listing.PrimaryExch) && Same(c.TradingClass, listing.Class) && Same(c.Multiplier, listing.Multiplier) &&
             (string.IsNullOrWhiteSpace(c.LastTradeDateOrContractMonth) || listing.Expiry.StartsWith(c.LastTradeDateOrContractMonth.Trim(), StringComparison.Ordinal)) &&
             (c.IncludeExpired || !Expired(listing, now))).ToArray();
     }
@@ -92,7 +133,7 @@ public sealed class SimulatedMarket
         Listings.Where(listing => !Expired(listing, now) && pattern.Trim().Length > 0 &&
                 (listing.Symbol.StartsWith(pattern.Trim(), StringComparison.OrdinalIgnoreCase) ||
                  listing.LongName.Contains(pattern.Trim(), StringComparison.OrdinalIgnoreCase)))
-            .GroupBy(listing => listing.Symbol).Select(group => group.OrderBy(listing => listing.Expiry).First()).ToArray();
+            .GroupBy(listing => (listing.Symbol, listing.SecType, listing.Class)).Select(group => group.OrderBy(listing => listing.Expiry).First()).ToArray();
 
     private static double Noise(int conId, long second, int salt)
     {
@@ -196,12 +237,6 @@ public sealed class SimulatedMarket
         _ => name
     });
 
-    /// <summary>
-    /// The exchange's trading sessions whose reference day lies in [from, to]: stocks trade
-    /// 09:30-16:00 New York time (04:00-20:00 with outside-hours trading), the future from 17:00
-    /// the evening before until 16:00 Chicago time, Monday to Friday. Only historical requests for
-    /// regular hours keep to them; otherwise the simulation trades around the clock.
-    /// </summary>
     /// <summary>The UTC [start, end) seconds of the sessions around [from, to], oldest first.</summary>
     public static (long Start, long End)[] SessionSeconds(Listing listing, long from, long to, bool regularHours)
     {
@@ -214,16 +249,16 @@ public sealed class SimulatedMarket
             .Where(session => session.Item2 > from && session.Item1 <= to).ToArray();
     }
 
+    /// <summary>
+    /// The venue's sessions whose reference day lies in [from, to]: one per day of the week, the
+    /// whole day in the venue's zone (see the top of this file), regular hours or not.
+    /// </summary>
     public static HistoricalSession[] Schedule(Listing listing, DateOnly from, DateOnly to, bool regularHours)
     {
         var sessions = new List<HistoricalSession>();
         for (var day = from; day <= to; day = day.AddDays(1))
         {
-            if (day.DayOfWeek is DayOfWeek.Saturday or DayOfWeek.Sunday) continue;
-            var date = day.ToDateTime(TimeOnly.MinValue);
-            var (start, end) = listing.SecType == "FUT"
-                ? (date.AddHours(-7), date.AddHours(16))
-                : regularHours ? (date.AddHours(9.5), date.AddHours(16)) : (date.AddHours(4), date.AddHours(20));
+            var (start, end) = (day.ToDateTime(TimeOnly.MinValue), day.AddDays(1).ToDateTime(TimeOnly.MinValue));
             sessions.Add(new(start.ToString("yyyyMMdd-HH:mm:ss", CultureInfo.InvariantCulture),
                 end.ToString("yyyyMMdd-HH:mm:ss", CultureInfo.InvariantCulture), day.ToString("yyyyMMdd", CultureInfo.InvariantCulture)));
         }

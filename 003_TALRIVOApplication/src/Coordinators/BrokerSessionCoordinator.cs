@@ -96,8 +96,8 @@ public sealed class BrokerSessionCoordinator : IAsyncDisposable
             async () => { await _client.UnsubscribeAsync(instrumentKey, cancellationToken); return true; });
 
     /// <summary>
-    /// Five-second bars go into the runtime and the archive; bars of any other size are archived
-    /// as historical bars and left to the caller.
+    /// Five-second and daily bars go into the runtime and the archive; bars of any other size are
+    /// archived as historical bars (daily ones too) and left to the caller.
     /// </summary>
     public async Task<HistoricalRealtimeBarBackfillResult> BackfillHistoricalRealtimeBarsAsync(
         ResolvedInstrument instrument,
@@ -130,6 +130,20 @@ public sealed class BrokerSessionCoordinator : IAsyncDisposable
                     Volume = bar.Volume,
                     TradeCount = bar.TradeCount
                 }, cancellationToken));
+        }
+        // Daily bars (IB stamps them with their date) also become the instrument's daily bars.
+        if (request.BarSize.Equals("1 day", StringComparison.OrdinalIgnoreCase))
+        {
+            foreach (var bar in bars)
+            {
+                var daily = new DailyBarSnapshot
+                {
+                    InstrumentKey = bar.InstrumentKey, Date = DateOnly.FromDateTime(bar.TimestampUtc.UtcDateTime), TimestampUtc = bar.TimestampUtc,
+                    Open = bar.Open, High = bar.High, Low = bar.Low, Close = bar.Close, Volume = bar.Volume
+                };
+                _runtime.ApplyDailyBar(daily);
+                await ArchiveAsync(() => _archive.AppendDailyBarAsync(daily, cancellationToken));
+            }
         }
         return new HistoricalRealtimeBarBackfillResult
         {

@@ -50,12 +50,16 @@ public sealed class FutureTrendBacktest : IReplayObserver
         {
             _blockSignals = new FutureTrendBlockSignals(configuration.SourceKey, configuration.BenchmarkKey,
                 configuration.TradingTimeZoneId, configuration.TradingStart, configuration.TradingEnd, benchmarkIndex);
-            _bracketExecution = new BracketBacktestExecution(configuration);
         }
 
         if (configuration.Strategy is BacktestStrategy.AutoTrade or BacktestStrategy.Combined)
         {
             _autoTrade = new AutoTradeReplaySignals(configuration);
+        }
+
+        if (_blockSignals is not null || _autoTrade is not null)
+        {
+            _bracketExecution = new BracketBacktestExecution(configuration);
         }
 
         _liquidity = new SimulatedDisplayedLiquidity(configuration.LiquidityPolicy);

@@ -197,6 +197,8 @@ public sealed partial class OrderCommandService
                 await
                 WithStoredIntents(
                 cancellationToken);
+            // The intention itself is not existing exposure: as before transport, it is left out.
+            sendContext = sendContext with { Ledger = sendContext.Ledger with { Intents = sendContext.Ledger.Intents.Where(item => item.Id != intent.Id).ToArray() } };
             if (intent.StrategySource is { } source)
                 ValidateStrategySource(source, intent.Plan.Connection, intent.Plan.Draft, sendContext);
             var sendReport =

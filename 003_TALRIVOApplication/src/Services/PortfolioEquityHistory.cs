@@ -39,10 +39,10 @@ public static class PortfolioEquityHistory
                     var key = (portfolio.Account, portfolio.Generation);
                     // Connection bindings are tracked per account and generation, so an event only
                     // counts once its own generation has been bound to the requested connection.
-                    if (portfolio.Kind == PortfolioEventKind.ConnectionRestored) connections[key] = portfolio.Connection;
-                    // A ConnectionChanged onto the requested connection is kept even for another
+                    if (portfolio.Kind == PortfolioEventKind.SnapshotStarted) connections[key] = portfolio.Connection;
+                    // A SnapshotStarted onto the requested connection is kept even for another
                     // account, so that the account switch later breaks continuity.
-                    if (portfolio.Kind == PortfolioEventKind.ConnectionRestored && portfolio.Connection == connection ||
+                    if (portfolio.Kind == PortfolioEventKind.SnapshotStarted && portfolio.Connection == connection ||
                         (portfolio.Account == account && connections.GetValueOrDefault(key) == connection))
                         inputs.Add(new PortfolioEquityInput(portfolio, item.AvailableAtUtc));
                 }
@@ -89,7 +89,7 @@ public static class PortfolioEquityHistory
             coordinator.Apply(new ReplayEvent{ Kind = ReplayEventKind.Portfolio, Sequence = ordinal, AvailableAtUtc = portfolioEvent.ReceivedAtUtc, SourceRecordingId = input.SourceRecordingId, Portfolio = portfolioEvent });
             current = coordinator.Snapshot().Where(row => row.Portfolio.Account == input.Account && row.Portfolio.Connection == input.Connection)
                 .Select(row => row.Portfolio).FirstOrDefault();
-            if (portfolioEvent.Kind == PortfolioEventKind.ConnectionRestored) Break(available, portfolioEvent.Account == input.Account ? "New account snapshot; continuity must be re-established." : "Another account was selected on this connection.");
+            if (portfolioEvent.Kind == PortfolioEventKind.SnapshotStarted) Break(available, portfolioEvent.Account == input.Account ? "New account snapshot; continuity must be re-established." : "Another account was selected on this connection.");
             // Nothing is recorded while the account snapshot is incomplete. Only the change from
             // complete to incomplete opens a new segment.
             if (current?.State != PortfolioState.Ready)

@@ -82,12 +82,14 @@ public sealed class PortfolioService(
             if (!Accounts.Contains(account, StringComparer.Ordinal)) throw new InvalidOperationException("Select an account reported by IB.");
             _selected = account;
             // A faulted or finished pump is never restarted by itself; selecting an account is the
-            // point where a failed stream gets a fresh reader.
-            if (_streamFailed || _pump?.IsCompleted == true)
+            // point where a failed stream gets a fresh reader. The pump runs before the broker is
+            // asked for the portfolio, so no early event is missed.
+            if (_streamFailed || _pump is not { IsCompleted: false })
             {
                 _streamFailed = false;
                 _pump = PumpAsync();
             }
+            _monitor ??= MonitorAsync();
             await SubscribeCoreAsync(cancellationToken, owner);
         }
         finally { _gate.Release(); }

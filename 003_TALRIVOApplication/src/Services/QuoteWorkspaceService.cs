@@ -619,7 +619,7 @@ public sealed partial class QuoteWorkspaceService : IQuoteWorkspaceService, IAsy
         var bars = new List<DailyBarSnapshot>();
 
         // Scans today and the nine prior local dates, ten days in all, so the last archived daily
-        // bar is found across weekends and holidays.
+        // bars are found across weekends and holidays.
         for (var offset = 0; offset < 10; offset++)
         {
             var marketDate = today.AddDays(-offset);
@@ -632,7 +632,7 @@ public sealed partial class QuoteWorkspaceService : IQuoteWorkspaceService, IAsy
         return bars
             .OrderBy(bar => bar.Date)
             .ThenBy(bar => bar.TimestampUtc)
-            .TakeLast(1) // Only load the most recent daily bar for startup
+            .TakeLast(7) // Today's and the six completed days the week view reads
             .ToArray();
     }
 

@@ -81,7 +81,8 @@ public sealed class StrategyObservationSession : IAsyncDisposable
                 lock (_sync) proposals = _proposalsEnabled;
                 var frame = engine.Process(item, proposals, _capture);
                 await _journal.AppendAsync(frame, token);
-                var decided = frame.Decision.Disposition != StrategyObservationDisposition.NoSignal;
+                // A frame without a signal carries no decision.
+                var decided = frame.Decision is { Disposition: not StrategyObservationDisposition.NoSignal };
                 lock (_sync)
                 {
                     if (decided) _lastDecision = frame;

@@ -731,6 +731,8 @@ public class App : AvaloniaApplication
             marketArchive,
             onTrace: trace => RecordArchiveTrace(diagnosticsCoordinator, trace),
             maximumArchiveBytes: 1024L * 1024 * 1024);
+        // Instruments the workspace subscribes are journalled with their definition and status.
+        _ = bufferedMarketArchive.RecordInstrumentsAsync(coordinator.ReadUpdatesAsync());
         var sessionClient = new TALRIVO.IB.Session.OfficialBrokerSessionClient();
         var tradingStore = new SqliteTradingStore(Path.Combine(basePath, "trading.sqlite"), useWalJournal: true);
         var tradingService = new TradingObservationService(sessionClient, tradingStore)

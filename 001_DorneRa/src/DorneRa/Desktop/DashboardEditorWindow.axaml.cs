@@ -35,7 +35,6 @@ public partial class DashboardEditorWindow : Window
         _reload = reload;
         EditorDescription.Bind(TextBlock.TextProperty, Loc.DisplayBinding(description, "Shell_,Core_"));
         ApplyButton.Bind(Avalonia.Controls.ContentControl.ContentProperty, Loc.DisplayBinding(action, "Shell_,Core_"));
-        MetricInput.DisplayMemberBinding = new Avalonia.Data.Binding("Label");
         MetricInput.ItemsSource = new[]
         {
             new MetricChoice(DashboardIndicatorMetricKind.RelativeStrengthDelta, "Base100 delta · pp"),
@@ -45,7 +44,6 @@ public partial class DashboardEditorWindow : Window
             new MetricChoice(DashboardIndicatorMetricKind.WeakestRelativeStrength, "Weakest stock vs benchmark"),
             new MetricChoice(DashboardIndicatorMetricKind.FeedHealth, "Live quote coverage · %")
         };
-        AnchorInput.DisplayMemberBinding = SourceChoices.DisplayMemberBinding = BenchmarkChoices.DisplayMemberBinding = new Avalonia.Data.Binding("Label");
         AnchorInput.ItemsSource = new[]
         {
             new Choice("", "Automatic per source"),

@@ -273,11 +273,11 @@ public partial class MainWindow : Window
         }
         if (_marketCloud is not null)
         {
-            // Without a local save an empty result is uploaded, so no batch is published from
+            // Without a local save the upload pump only stops, so no batch is published from
             // unsaved data.
             MarketClosingUpload upload = await Task.Run(() => localSaved
                 ? _marketCloud.FlushClosingAsync("Final captured-data cloud publication", _lifecycleCancellation.Token)
-                : Task.FromResult(new MarketClosingUpload()));
+                : _marketCloud.StopForShutdownAsync(false).ContinueWith(_ => new MarketClosingUpload()));
             LifecycleOverlay.SetClosingResult(3, upload switch
             {
                 MarketClosingUpload.Confirmed => "Shell_ClosingCloudConfirmed",

@@ -91,7 +91,16 @@ public partial class MainWindow
     /// <summary>
     /// The trade journal is synchronized with the product's cloud once the workspace has opened.
     /// </summary>
-    public void ConfigureTradeSync(TradeJournalSync sync) => _tradeSync = sync;
+    public void ConfigureTradeSync(TradeJournalSync sync)
+    {
+        _tradeSync = sync;
+        // The sync reports from its own thread; its status is shown as the market sync's is.
+        sync.StatusChanged += message => Dispatcher.UIThread.Post(() =>
+        {
+            if (DataContext is MainWindowViewModel viewModel)
+                viewModel.TradeSyncStatus = message;
+        });
+    }
 
     private MainWindowViewModel ViewModel => (MainWindowViewModel)DataContext!;
 

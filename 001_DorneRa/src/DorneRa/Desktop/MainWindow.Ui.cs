@@ -559,11 +559,10 @@ public partial class MainWindow
         }
 
         // A change to SessionText while connected is used as the signal that the gateway link is
-        // up, which hides the startup connection status.
+        // up; the header's session label stays, so connected or disconnected remains visible.
         if (e.PropertyName == nameof(MainWindowViewModel.SessionText)
             && viewModel.ClockSession.State == BrokerConnectionState.Connected)
         {
-            StartupTwsStatus.IsVisible = false;
             // The overlay moves to the subscribing step only during startup; once shutdown has
             // started the overlay belongs to shutdown and is left alone.
             if (!_shutdownStarted

@@ -99,6 +99,10 @@ public partial class MainWindow : Window
         var token = _openingCancellation.Token;
         try
         {
+            // The market upload pump starts before a session recovery can queue bars for it; a
+            // failed start leaves the desk usable and says why in the market sync status.
+            try { if (_marketCloud is not null) await _marketCloud.StartAsync(token); }
+            catch (Exception error) when (error is not OperationCanceledException) { viewModel.MarketSyncStatus = error.Message; }
             // Cards load on the thread pool, so their progress is shown from the UI thread.
             await viewModel.InitializeAsync(
                 token,
@@ -582,6 +586,8 @@ public partial class MainWindow : Window
     public void ConfigureSessionDesk(SessionDeskController controller)
     {
         _sessionDesk = controller;
+        // Saved tasks run by themselves from here on; PrepareShutdownAsync stops the scheduler.
+        controller.Start();
         // Recovery of backup window positions is routed back here, so this window controls the
         // frozen state during restore.
         controller.RecoverWindowPositions = RestoreBackupPositionsAsync;

@@ -79,7 +79,6 @@ public partial class ReplayRecordsWindow : Window
             Func<IReadOnlyList<InstrumentRuntimeState>>? displayWorkspace = null)
         {
             InitializeComponent();
-            RecordingInput.ItemTemplate = Loc.ChoiceTemplate(ReplayLocalization.Choice);
             SessionDateInput.ItemTemplate = Loc.ChoiceTemplate(ReplayLocalization.Choice);
             ManualSearchResultsInput.ItemTemplate = Loc.ChoiceTemplate(ReplayLocalization.Choice);
             TapeInput.ItemsSource = Array.AsReadOnly(_tapeRows);

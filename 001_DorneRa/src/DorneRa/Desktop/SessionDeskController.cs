@@ -394,8 +394,10 @@ public sealed class SessionDeskController : IAsyncDisposable
         await _lifetime.CancelAsync();
         try
         {
+            // The loop ends by its cancellation; that is its normal end here.
             if (_loop is not null)
-                await _loop;
+                try { await _loop; }
+                catch (OperationCanceledException) when (_lifetime.IsCancellationRequested) { }
             if (_calendarRefresh is not null)
             {
                 // Requests use linked work tokens and must observe broker cancellation before disposal.

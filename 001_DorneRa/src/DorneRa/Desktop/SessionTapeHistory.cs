@@ -106,18 +106,16 @@ internal sealed class SessionTapeHistory
             }
         }
 
-        // Archived prints without an original identity are keyed by time, price, size and
-        // exchange, so live copies of the same print are not added a second time.
-        var legacy = stored.Where(t => TradePricePolicy.OriginalIdentity(t).Length == 0)
-            .Select(LegacyTradeKey)
-            .ToHashSet();
         // Tape is walked newest-first: SkipWhile drops prints at or after the slice end and
         // TakeWhile stops at the first print older than the slice start.
         var current = state.Tape.SkipWhile(t => t.TimestampUtc >= to)
             .TakeWhile(t => t.TimestampUtc >= from)
-            .Concat(state.OtherOperations.Where(t => t.TimestampUtc >= from && t.TimestampUtc < to));
-        stored.AddRange(current.Where(t =>
-            TradePricePolicy.OriginalIdentity(t).Length > 0 || !legacy.Contains(LegacyTradeKey(t))));
+            .Concat(state.OtherOperations.Where(t => t.TimestampUtc >= from && t.TimestampUtc < to)).ToArray();
+        // Archived prints carry no original identity, so one whose time, price, size and exchange
+        // match a live print is that print: the live copy, which keeps its identity, stands for it.
+        var live = current.Select(LegacyTradeKey).ToHashSet();
+        stored.RemoveAll(t => live.Contains(LegacyTradeKey(t)));
+        stored.AddRange(current);
         var deletions = stored.Where(t => TradePricePolicy.OriginalIdentity(t).Length > 0)
             .GroupBy(TradePricePolicy.OriginalIdentity, StringComparer.Ordinal)
             .Select(group => group.OrderByDescending(t => t.QualificationEvidence != null)

@@ -33,9 +33,10 @@ public partial class TradingWindow : Window
         InitializeComponent();
         TradingLocalization.Attach(this);
         Closed += (_, _) => LegacyHistory.Stop();
-        SourceTabs.SelectionChanged += (_, _) =>
+        SourceTabs.SelectionChanged += (_, e) =>
         {
-            if (SourceTabs.SelectedItem == BrokerJournalTab) Refresh();
+            // Selections in the lists inside the tabs bubble up here too; only the tabs' own count.
+            if (e.Source == SourceTabs && SourceTabs.SelectedItem == BrokerJournalTab) Refresh();
         };
     }
 

@@ -28,10 +28,10 @@ public partial class InstrumentCardViewModel : ObservableObject
 		// Rows are built only for these four feed states on a subscribed instrument; any other
 		// state leaves the rows empty and the placeholder text in charge.
 		var wasReadable = DepthPanelVisible && state.IsSubscribed
-			&& state.DepthStatus.State is InstrumentFeedStateKind.Frozen
-				or InstrumentFeedStateKind.Error
-				or InstrumentFeedStateKind.Pending
-				or InstrumentFeedStateKind.Frozen;
+			&& state.DepthStatus.State is InstrumentFeedStateKind.Live
+				or InstrumentFeedStateKind.Frozen
+				or InstrumentFeedStateKind.Delayed
+				or InstrumentFeedStateKind.DelayedFrozen;
 
 		var snapshot = state.MarketDepth;
 		DepthEmptyText = !state.IsSubscribed

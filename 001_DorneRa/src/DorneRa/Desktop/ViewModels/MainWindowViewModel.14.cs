@@ -64,7 +64,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
         // loaded flag is set only at the end, so a cancelled or failed load runs again in full
         // next time.
         cancellationToken.ThrowIfCancellationRequested();
-        _layout = await _workspaceService.LoadLayoutAsync(cancellationToken);
+        _layout = WorkspaceLayouts.Normalize(await _workspaceService.LoadLayoutAsync(cancellationToken));
         if (ConnectionCatalog is not null)
         {
             // The catalog profiles go into a copy, so the layout instance returned by the service

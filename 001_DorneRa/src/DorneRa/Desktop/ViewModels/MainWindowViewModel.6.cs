@@ -77,7 +77,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
                 {
                     // The layout is reloaded even if applying the preset threw, so the view always
                     // reflects what the store actually holds.
-                    _layout = await _workspaceService.LoadLayoutAsync();
+                    _layout = WorkspaceLayouts.Normalize(await _workspaceService.LoadLayoutAsync());
                     _sharedBaseline = _layout;
                     NotifyOperatorWindowSettingsChanged();
                     OnPropertyChanged(nameof(ReopenWindowsOnStartup));
@@ -753,7 +753,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
 
         // Capture the rollover state before loading so a rollover that starts or finishes while
         // the load is awaited makes this pass drop the stale layout instead of applying it.
-        var layout = await _workspaceService.LoadLayoutAsync();
+        var layout = WorkspaceLayouts.Normalize(await _workspaceService.LoadLayoutAsync());
         // Bail out if disposal began or the rollover state moved during the load; a later refresh
         // will pick up the newer revision.
         if (_disposing || _workspaceService.RolloverState != revision)
