@@ -71,9 +71,9 @@ public sealed class CollectionTests : IDisposable
             .Select(file => JsonSerializer.Deserialize<CollectionBatch>(File.ReadAllText(file), CollectorApiClient.JsonOptions)!)
             .SelectMany(batch => batch.Rows.Select(row => (batch.ConId, batch.Stream, row.Timestamp))).ToArray();
         Assert.Equal(item.Records, rows.Length);
-        // The 6.5-hour regular session: every second once per tick stream, every fifth second for
-        // bars, and nothing stored twice across the interruption.
-        Assert.Equal(3 * (23400 + 23400 + 4680), rows.Distinct().Count());
+        // The stand-in's 24-hour regular session: every second once per tick stream, every fifth
+        // second for bars, and nothing stored twice across the interruption.
+        Assert.Equal(3 * (86400 + 86400 + 17280), rows.Distinct().Count());
         Assert.Equal(rows.Length, rows.Distinct().Count());
     }
 

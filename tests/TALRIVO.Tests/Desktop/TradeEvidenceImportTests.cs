@@ -64,6 +64,7 @@ public sealed class TradeEvidenceImportTests
             await GatewayWorkspace.Until(() => Qualified().Count() == 2);
             Assert.Equal(["T-1", "T-2"], Qualified().Order());
 
+            await GatewayWorkspace.Until(() => Observed().Any());
             var other = Observed().First();
             var wrongSize = Publish(other, "T-3", other.Size + 1);
             await Assert.ThrowsAsync<InvalidDataException>(() => viewModel.ImportTradeEvidenceAsync([wrongSize]));
