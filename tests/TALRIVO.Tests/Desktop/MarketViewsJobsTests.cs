@@ -1,6 +1,5 @@
 using System.Reflection;
 using Avalonia.Controls;
-using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
@@ -19,16 +18,6 @@ namespace TALRIVO.Tests.Desktop;
 /// </summary>
 public sealed class MarketViewsJobsTests
 {
-    private static async Task Until(Func<bool> done, int seconds = 20)
-    {
-        for (var end = DateTime.UtcNow.AddSeconds(seconds); !done() && DateTime.UtcNow < end;)
-        {
-            await Task.Delay(50);
-            Dispatcher.UIThread.RunJobs();
-        }
-        Assert.True(done());
-    }
-
     private static async Task Settle(int milliseconds)
     {
         await Task.Delay(milliseconds);
@@ -44,22 +33,8 @@ public sealed class MarketViewsJobsTests
     private static async Task<(MainWindow Window, MainWindowViewModel ViewModel, string Data)> OpenAsync(GatewayServer? gateway = null)
     {
         var data = Directory.CreateTempSubdirectory("talrivo-market-views-").FullName;
-        var window = App.CreateMainWindow(new ClassicDesktopStyleApplicationLifetime(), data, null, null, null);
-        await window.PreparePresentationAsync(CancellationToken.None);
-        window.Show();
-        var viewModel = Assert.IsType<MainWindowViewModel>(window.DataContext);
-        await Until(() => window.RootLayoutGrid.IsEnabled);
-        if (gateway is not null)
-        {
-            viewModel.NewServerConnectionCommand.Execute(null);
-            viewModel.ConnectionEditorNameText = "Stand-in";
-            viewModel.ConnectionEditorHostText = "127.0.0.1";
-            viewModel.ConnectionEditorPortText = gateway.Port.ToString();
-            await viewModel.SaveServerConnectionCommand.ExecuteAsync(null);
-            viewModel.SelectedServerProfile = viewModel.ServerProfiles.Single(profile => profile.Name == "Stand-in");
-            await viewModel.ConnectCommand.ExecuteAsync(null);
-            await Until(() => viewModel.ClockSession.State == TALRIVO.Domain.BrokerConnectionState.Connected);
-        }
+        var (window, viewModel) = await GatewayWorkspace.OpenWindowAsync(data);
+        if (gateway is not null) await GatewayWorkspace.ConnectAsync(viewModel, gateway);
         return (window, viewModel, data);
     }
 
@@ -77,17 +52,17 @@ public sealed class MarketViewsJobsTests
         var analysis = markets.Analysis;
         analysis.GetLogicalDescendants().OfType<TabItem>().Single(tab => tab.Name == "DashboardTab").IsSelected = true;
         var edit = analysis.GetLogicalDescendants().OfType<Button>().Single(button => button.Name == "DashboardEditButton");
-        await Until(() => edit.IsEnabled);
+        await GatewayWorkspace.Until(() => edit.IsEnabled);
 
         Click(edit);
-        await Until(() => markets.OwnedWindows.OfType<DashboardEditorWindow>().Any());
+        await GatewayWorkspace.Until(() => markets.OwnedWindows.OfType<DashboardEditorWindow>().Any());
         var editor = markets.OwnedWindows.OfType<DashboardEditorWindow>().Single();
         var before = editor.IndicatorList.ItemCount;
         Click(editor.AddButton);
         editor.LabelInput.Text = "Coverage";
         editor.MetricInput.SelectedItem = editor.MetricInput.Items.Cast<object>().Last();
         Click(editor.ApplyButton);
-        await Until(() => !editor.IsVisible);
+        await GatewayWorkspace.Until(() => !editor.IsVisible);
 
         var saved = (await new JsonWorkspaceLayoutStore(Path.Combine(data, "workspace.json")).LoadAsync())!.Dashboard;
         Assert.Equal(before + 1, saved.Indicators.Count);
@@ -108,7 +83,7 @@ public sealed class MarketViewsJobsTests
             var events = window.OwnedWindows.OfType<EventsWindow>().Single();
             events.EventsTabs.SelectedItem = events.EventsLogsTab;
             events.EventsSearchInput.Text = "disabled for CAC40";
-            await Until(() => events.EventsLogsList.GetVisualDescendants().OfType<ListBoxItem>().Count() == 1);
+            await GatewayWorkspace.Until(() => events.EventsLogsList.GetVisualDescendants().OfType<ListBoxItem>().Count() == 1);
 
             var row = Texts(events.EventsLogsList.GetVisualDescendants().OfType<ListBoxItem>().Single()).ToList();
             Assert.Contains("Info", row);
@@ -124,7 +99,7 @@ public sealed class MarketViewsJobsTests
         var controller = (SessionDeskController)typeof(MainWindow).GetField("_sessionDesk", BindingFlags.Instance | BindingFlags.NonPublic)!.GetValue(window)!;
         Click(window.OpenSessionDeskButton);
         var desk = window.OwnedWindows.OfType<SessionDeskWindow>().Single();
-        await Until(() => desk.SchedulerStateLabel.Text?.Length > 0);
+        await GatewayWorkspace.Until(() => desk.SchedulerStateLabel.Text?.Length > 0);
         return (window, viewModel, controller, desk);
     }
 
@@ -144,13 +119,13 @@ public sealed class MarketViewsJobsTests
         desk.ZoneInput.Text = "UTC";
         foreach (var day in desk.WeekdayInputs.Children.OfType<CheckBox>()) day.IsChecked = true;
         Click(desk.SaveTaskButton);
-        await Until(() => desk.OverviewTasksList.ItemCount == 1);
+        await GatewayWorkspace.Until(() => desk.OverviewTasksList.ItemCount == 1);
 
         // The scheduler's loop ticks every 30 s; its tick is driven here once the time has come.
-        await Until(() => DateTimeOffset.UtcNow >= due);
+        await GatewayWorkspace.Until(() => DateTimeOffset.UtcNow >= due);
         await controller.Scheduler.TickAsync(controller.Instruments, controller.Cancellation);
         Assert.Equal("Opening bell", viewModel.StatusMessage);
-        await Until(() => Texts(desk.OverviewTasksList).Any(text => text.StartsWith("Last recorded: Completed")));
+        await GatewayWorkspace.Until(() => Texts(desk.OverviewTasksList).Any(text => text.StartsWith("Last recorded: Completed")));
         Assert.Contains("Notification", Texts(desk.OverviewTasksList));
         Assert.Contains("Enabled", Texts(desk.OverviewTasksList));
         window.Close();
@@ -163,7 +138,7 @@ public sealed class MarketViewsJobsTests
         var (window, _, controller, desk) = await OpenSessionDeskAsync();
         desk.NameInput.Text = "";
         Click(desk.SaveTaskButton);
-        await Until(() => desk.StatusLabel.Text?.StartsWith("Invalid schedule settings") == true);
+        await GatewayWorkspace.Until(() => desk.StatusLabel.Text?.StartsWith("Invalid schedule settings") == true);
 
         Assert.Empty((await controller.Store.LoadPlanAsync()).Tasks);
         window.Close();
