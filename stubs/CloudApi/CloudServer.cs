@@ -57,6 +57,9 @@ public sealed partial class CloudServer : IAsyncDisposable
         return this;
     }
 
+    /// <summary>Completes when the process is asked to stop (Ctrl+C, SIGTERM).</summary>
+    public Task WaitForShutdownAsync() => _app!.WaitForShutdownAsync();
+
     /// <summary>A new bearer token for the installation, in the account's name.</summary>
     public string IssueToken(Guid installationId, string account = "account-1")
     {

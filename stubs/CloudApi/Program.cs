@@ -7,13 +7,12 @@ using CloudApi;
 int port = 0;
 string? folder = null;
 var installations = new List<Guid>();
-for (var i = 0; i < args.Length - 1; i += 2)
+for (var i = 0; i < args.Length; i += 2)
 {
-    var ok = args[i] == "--port" ? int.TryParse(args[i + 1], out port)
-        : args[i] == "--data" ? (folder = args[i + 1]) is not null
-        : args[i] == "--installation" && Guid.TryParse(args[i + 1], out var id);
-    if (ok && args[i] == "--installation") installations.Add(Guid.Parse(args[i + 1]));
-    if (!ok)
+    var value = i + 1 < args.Length ? args[i + 1] : "";
+    if (args[i] == "--data" && value.Length > 0) folder = value;
+    else if (args[i] == "--installation" && Guid.TryParse(value, out var id)) installations.Add(id);
+    else if (args[i] != "--port" || !int.TryParse(value, out port))
     {
         Console.Error.WriteLine("Usage: CloudApi --port N [--data FOLDER] [--installation GUID]...");
         return 2;
@@ -27,8 +26,5 @@ Console.WriteLine($"Certificate: {certificate} (a client process trusts it with 
 foreach (var id in installations.Count == 0 ? [Guid.NewGuid()] : installations)
     Console.WriteLine($"Installation {id:D} token {server.IssueToken(id)}");
 Console.WriteLine("The licence endpoints always answer 403. Ctrl+C stops it.");
-var stopped = new TaskCompletionSource();
-Console.CancelKeyPress += (_, e) => { e.Cancel = true; stopped.TrySetResult(); };
-AppDomain.CurrentDomain.ProcessExit += (_, _) => stopped.TrySetResult();
-await stopped.Task;
+await server.WaitForShutdownAsync();
 return 0;
