@@ -162,7 +162,7 @@ public static class OrderReconciliation
     }
 
     /// <summary>
-    /// Evidence is accepted only on a canceled intent whose proof was evaluated at its update time,
+    /// Evidence is accepted only on a reconciled intent whose proof was evaluated at its update time,
     /// and it must still pass when re-evaluated.
     /// </summary>
     public static void Validate(OrderIntent intent)
@@ -170,16 +170,16 @@ public static class OrderReconciliation
         CombinedPaperContract.ValidateSource(intent);
         var proof = intent.Reconciliation;
         if (proof is null) return;
-        if (intent.State != OrderIntentState.Discarded || proof.Ledger.Intents.Count != 0
+        if (intent.State != OrderIntentState.Reconciled || proof.Ledger.Intents.Count != 0
             || proof.Ledger.Journal.Count != 0 || proof.Ledger.RiskRejections.Count != 0
             || proof.Ledger.AmendmentRiskChecks is not null
-            || proof.Ledger.StrategyPaperRuns is not null || proof.Ledger.ScheduledCloses.Count != 0
+            || proof.Ledger.StrategyPaperRuns is { Count: > 0 } || proof.Ledger.ScheduledCloses.Count != 0
             || proof.Ledger.Liquidations.Any(i => i.Plan.Parent.Reconciliation is not null)
             || proof.Ledger.Protections.Any(i => i.Plan.Exposure.Parent.Reconciliation is not null)
             || proof.EvaluatedAtUtc != intent.UpdatedAtUtc
             || !proof.Assessment.Allowed)
             throw new InvalidDataException("Invalid or recursive reconciliation evidence.");
-        // Re-evaluation uses the state before reconciliation, since Evaluate rejects a canceled
+        // Re-evaluation uses the state before reconciliation, since Evaluate rejects a reconciled
         // intent.
         var previous = intent with { State = proof.PreviousState, Reconciliation = null };
         var recomputed = Evaluate(previous, proof.Session, proof.Ledger, proof.EvaluatedAtUtc, proof.Method);

@@ -1,6 +1,5 @@
 using System.Reflection;
 using Avalonia.Controls;
-using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
@@ -26,46 +25,17 @@ public sealed class CloudMarketJobsTests(CloudSyncJobsTests.Cloud cloud) : IClas
     private readonly string _account = Guid.NewGuid().ToString("N");
     private static string Today => DateTime.UtcNow.ToString("yyyy-MM-dd");
 
-    private async Task<string> InstallationAsync()
-    {
-        var data = Directory.CreateTempSubdirectory("talrivo-market-").FullName;
-        var id = Guid.NewGuid();
-        await PlatformInstallationCredentialStore.CreateDefault(data).SaveAsync(new InstallationCredentialState
-        {
-            InstallationId = id,
-            InstallationToken = cloud.Server.IssueToken(id, _account),
-            DeviceKey = DeviceKeyDerivation.CreateRawKey(),
-            HighestTrustedTimeUtc = DateTimeOffset.UtcNow,
-        });
-        return data;
-    }
+    private Task<string> InstallationAsync() => cloud.InstallationAsync(_account);
 
     /// <summary>The window on the data folder, connected to the gateway (when given) with the symbols added.</summary>
     private async Task<(MainWindow Window, MainWindowViewModel Model)> OpenAsync(string data, GatewayServer? gateway = null, Action<MainWindowViewModel>? beforeConnect = null, params string[] symbols)
     {
         var commercial = CommercialBootstrap.Create(data) with { ApiOrigin = cloud.Server.Origin, ConfigurationError = null };
-        var window = App.CreateMainWindow(new ClassicDesktopStyleApplicationLifetime(), data, commercial, null, null);
-        await window.PreparePresentationAsync(CancellationToken.None);
-        window.Show();
-        var model = Assert.IsType<MainWindowViewModel>(window.DataContext);
-        await GatewayWorkspace.Until(() => window.RootLayoutGrid.IsEnabled);
+        var (window, model) = await GatewayWorkspace.OpenWindowAsync(data, commercial);
         if (gateway is null) return (window, model);
         beforeConnect?.Invoke(model);
-        model.NewServerConnectionCommand.Execute(null);
-        model.ConnectionEditorNameText = "Stand-in";
-        model.ConnectionEditorHostText = "127.0.0.1";
-        model.ConnectionEditorPortText = gateway.Port.ToString();
-        await model.SaveServerConnectionCommand.ExecuteAsync(null);
-        model.SelectedServerProfile = model.ServerProfiles.Single(profile => profile.Name == "Stand-in");
-        await model.ConnectCommand.ExecuteAsync(null);
-        await GatewayWorkspace.Until(() => model.ClockSession.State == BrokerConnectionState.Connected);
-        foreach (var symbol in symbols)
-        {
-            model.SearchText = symbol;
-            await model.SearchCommand.ExecuteAsync(null);
-            model.SelectedSearchResult = model.SearchResults.First(result => result.Instrument.Symbol == symbol && result.Instrument.SecurityType == "STK");
-            await model.AddSelectedSearchResultCommand.ExecuteAsync(null);
-        }
+        await GatewayWorkspace.ConnectAsync(model, gateway);
+        await GatewayWorkspace.AddAsync(model, symbols);
         return (window, model);
     }
 

@@ -47,6 +47,21 @@ public sealed class CloudSyncJobsTests(CloudSyncJobsTests.Cloud cloud) : IClassF
             }
         }
 
+        /// <summary>A new data folder whose installation credential holds a token the stand-in issued for the account.</summary>
+        public async Task<string> InstallationAsync(string account)
+        {
+            var data = Directory.CreateTempSubdirectory("talrivo-cloud-").FullName;
+            var id = Guid.NewGuid();
+            await PlatformInstallationCredentialStore.CreateDefault(data).SaveAsync(new InstallationCredentialState
+            {
+                InstallationId = id,
+                InstallationToken = Server.IssueToken(id, account),
+                DeviceKey = DeviceKeyDerivation.CreateRawKey(),
+                HighestTrustedTimeUtc = DateTimeOffset.UtcNow,
+            });
+            return data;
+        }
+
         private static void Trust(CloudServer server)
         {
             using var roots = new X509Store(StoreName.Root, StoreLocation.CurrentUser);
@@ -76,20 +91,7 @@ public sealed class CloudSyncJobsTests(CloudSyncJobsTests.Cloud cloud) : IClassF
 
     private readonly string _account = Guid.NewGuid().ToString("N");
 
-    /// <summary>A new data folder whose installation credential holds a token the stand-in issued.</summary>
-    private async Task<string> InstallationAsync()
-    {
-        var data = Directory.CreateTempSubdirectory("talrivo-cloud-").FullName;
-        var id = Guid.NewGuid();
-        await PlatformInstallationCredentialStore.CreateDefault(data).SaveAsync(new InstallationCredentialState
-        {
-            InstallationId = id,
-            InstallationToken = cloud.Server.IssueToken(id, _account),
-            DeviceKey = DeviceKeyDerivation.CreateRawKey(),
-            HighestTrustedTimeUtc = DateTimeOffset.UtcNow,
-        });
-        return data;
-    }
+    private Task<string> InstallationAsync() => cloud.InstallationAsync(_account);
 
     private async Task<MainWindow> OpenAsync(string data)
     {
@@ -289,14 +291,7 @@ public sealed class CloudSyncJobsTests(CloudSyncJobsTests.Cloud cloud) : IClassF
         var data = await InstallationAsync();
         var window = await OpenAsync(data);
         var model = Model(window);
-        model.NewServerConnectionCommand.Execute(null);
-        model.ConnectionEditorNameText = "Stand-in";
-        model.ConnectionEditorHostText = "127.0.0.1";
-        model.ConnectionEditorPortText = gateway.Port.ToString();
-        await model.SaveServerConnectionCommand.ExecuteAsync(null);
-        model.SelectedServerProfile = model.ServerProfiles.Single(profile => profile.Name == "Stand-in");
-        await model.ConnectCommand.ExecuteAsync(null);
-        await UntilAsync(() => model.ClockSession.State == BrokerConnectionState.Connected);
+        await GatewayWorkspace.ConnectAsync(model, gateway);
         window.OpenDeskWindowsMenuItem.Items.OfType<MenuItem>().Single(item => Equals(item.Header, Loc.Text("Shell_Trading_4935219")))
             .RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
         var trading = window.OwnedWindows.OfType<TradingWindow>().Single();

@@ -89,8 +89,9 @@ public sealed class GatewayMarketJobsTests
 
             await Click(observation, "End");
             Assert.True(await Until(() => !controller.Running && observation.StartButton.IsEnabled), observation.StatusLabel.Text);
+            var earlier = controller.Report;
             await Click(observation, "VerifyCurrent");
-            Assert.True(await Until(() => !Field<bool>(observation, "_uiBusy") && controller.Report is not null), controller.Status);
+            Assert.True(await Until(() => !Field<bool>(observation, "_uiBusy") && controller.Report is { Terminal: not null } report && report != earlier), controller.Status);
             Assert.Equal(TALRIVO.Domain.StrategyObservationState.Stopped, controller.Report!.Terminal!.State);
             Assert.Equal(controller.Snapshot!.EventsCommitted, controller.Report.EventsVerified);
         }

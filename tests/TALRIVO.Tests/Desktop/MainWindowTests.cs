@@ -10,6 +10,9 @@ using DorneRa.Desktop.ViewModels;
 using TALRIVO.Application.Commercial;
 
 [assembly: AvaloniaTestApplication(typeof(TALRIVO.Tests.Desktop.DesktopTestApp))]
+// One headless application for the whole run: starting one per test now and then met a render
+// loop still owned by the previous test's dispatcher.
+[assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
 
 namespace TALRIVO.Tests.Desktop;
 
