@@ -498,14 +498,16 @@ public sealed class OfficialBrokerSessionClient : IBrokerSessionClient, IBrokerO
         if (change.TotalQuantity is { } quantity) order.TotalQuantity = quantity;
     };
 
-    /// <summary>IB lets only the client that placed an order change it, on the connection it was reviewed on.</summary>
-    private BrokerOrder Owned(OrderAmendmentPlan plan)
+    /// <summary>IB lets only the client that placed an order change or cancel it, on the connection it was reviewed on.</summary>
+    private BrokerOrder Owned(BrokerConnectionIdentity connection, ObservedOrder target, string action)
     {
         RequireConnected();
-        if (plan.Connection.Key != BrokerConnectionIdentity.From(Snapshot).Key || plan.Target.Order.ClientId != Snapshot.ClientId)
-            throw new InvalidOperationException("The order belongs to another connection or client; reconnect as its client to amend it.");
-        return plan.Target.Order;
+        if (connection.Key != BrokerConnectionIdentity.From(Snapshot).Key || target.Order.ClientId != Snapshot.ClientId)
+            throw new InvalidOperationException($"The order belongs to another connection or client; reconnect as its client to {action} it.");
+        return target.Order;
     }
+
+    private BrokerOrder Owned(OrderAmendmentPlan plan) => Owned(plan.Connection, plan.Target, "amend");
 
     public Task<string> ReviewAmendmentAsync(OrderAmendmentPlan plan, CancellationToken cancellationToken = default)
     {
@@ -531,11 +533,9 @@ public sealed class OfficialBrokerSessionClient : IBrokerSessionClient, IBrokerO
     /// <summary>Cancels the plan's one order; as with amendments, only the client that placed it may.</summary>
     public Task CancelOrderAsync(string operationId, OrderCancellationPlan plan, CancellationToken cancellationToken = default)
     {
-        RequireConnected();
-        if (plan.Connection.Key != BrokerConnectionIdentity.From(Snapshot).Key || plan.Target.Order.ClientId != Snapshot.ClientId)
-            throw new InvalidOperationException("The order belongs to another connection or client; reconnect as its client to cancel it.");
+        var order = Owned(plan.Connection, plan.Target, "cancel");
         cancellationToken.ThrowIfCancellationRequested();
-        _transport.CancelOrder(plan.Target.Order.OrderId);
+        _transport.CancelOrder(order.OrderId);
         return Task.CompletedTask;
     }
 

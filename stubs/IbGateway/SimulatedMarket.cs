@@ -29,13 +29,17 @@ public sealed record Listing(
         TradingClass = Class, Multiplier = Multiplier, LastTradeDateOrContractMonth = Expiry
     };
 
-    public ContractDetails ToDetails() => new()
+    public ContractDetails ToDetails()
     {
-        Contract = ToContract(), MarketName = Symbol, MinTick = MinTick, LongName = LongName,
-        ContractMonth = Expiry.Length >= 6 ? Expiry[..6] : "", TimeZoneId = TimeZone,
-        ValidExchanges = Exchange + "," + PrimaryExch, OrderTypes = "LMT,MKT,STP,STP LMT,TRAIL",
-        TradingHours = Hours(), LiquidHours = Hours()
-    };
+        var hours = Hours();
+        return new()
+        {
+            Contract = ToContract(), MarketName = Symbol, MinTick = MinTick, LongName = LongName,
+            ContractMonth = Expiry.Length >= 6 ? Expiry[..6] : "", TimeZoneId = TimeZone,
+            ValidExchanges = Exchange + "," + PrimaryExch, OrderTypes = "LMT,MKT,STP,STP LMT,TRAIL",
+            TradingHours = hours, LiquidHours = hours
+        };
+    }
 
     /// <summary>The venue's sessions in IB's form, from 30 days back to 7 days ahead of today in its zone.</summary>
     public string Hours()

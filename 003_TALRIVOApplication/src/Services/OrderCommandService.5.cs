@@ -71,7 +71,7 @@ public sealed partial class OrderCommandService
         if (store is not null)
         {
             var contextSnapshot = OrderRiskInputs.Capture(snapshot);
-            contextSnapshot = contextSnapshot with { Ledger = contextSnapshot.Ledger with { AmendmentRiskChecks = null! } };
+            contextSnapshot = contextSnapshot with { Ledger = contextSnapshot.Ledger with { AmendmentRiskChecks = null } };
             var rejection = new OrderRiskRejection
             {
                 Id = "IBR-" + Guid.NewGuid().ToString("N"), Stage = stage, IntentId = intentId,

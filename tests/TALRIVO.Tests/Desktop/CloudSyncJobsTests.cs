@@ -1,7 +1,6 @@
 using System.Security.Cryptography.X509Certificates;
 using System.Text.Json;
 using Avalonia.Controls;
-using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Interactivity;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
@@ -103,11 +102,7 @@ public sealed class CloudSyncJobsTests(CloudSyncJobsTests.Cloud cloud) : IClassF
             ApiOrigin = cloud.Server.Origin,
             ConfigurationError = null,
         };
-        var window = App.CreateMainWindow(new ClassicDesktopStyleApplicationLifetime(), data, commercial, null, null);
-        await window.PreparePresentationAsync(CancellationToken.None);
-        window.Show();
-        await UntilAsync(() => window.RootLayoutGrid.IsEnabled);
-        return window;
+        return (await GatewayWorkspace.OpenWindowAsync(data, commercial)).Window;
     }
 
     private static MainWindowViewModel Model(MainWindow window) => Assert.IsType<MainWindowViewModel>(window.DataContext);
@@ -125,15 +120,7 @@ public sealed class CloudSyncJobsTests(CloudSyncJobsTests.Cloud cloud) : IClassF
     private static string State(string data, string name) =>
         File.Exists(Path.Combine(data, "cloud", name)) ? File.ReadAllText(Path.Combine(data, "cloud", name)) : "";
 
-    private static async Task UntilAsync(Func<bool> condition)
-    {
-        for (var i = 0; i < 300 && !condition(); i++)
-        {
-            await Task.Delay(50);
-            Dispatcher.UIThread.RunJobs();
-        }
-        Assert.True(condition());
-    }
+    private static Task UntilAsync(Func<bool> condition) => GatewayWorkspace.Until(condition, 15);
 
     /// <summary>A workspace setting changed in one window reaches a second window on another computer of the account.</summary>
     [AvaloniaFact]

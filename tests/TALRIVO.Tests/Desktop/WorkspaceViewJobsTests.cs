@@ -2,7 +2,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using Avalonia.Controls;
-using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
@@ -24,26 +23,8 @@ namespace TALRIVO.Tests.Desktop;
 /// </summary>
 public sealed class WorkspaceViewJobsTests
 {
-    private static async Task Until(Func<bool> done, int seconds = 30)
-    {
-        var end = DateTime.UtcNow.AddSeconds(seconds);
-        while (!done() && DateTime.UtcNow < end)
-        {
-            await Task.Delay(25);
-            Dispatcher.UIThread.RunJobs();
-        }
-        Assert.True(done());
-    }
-
-    private static async Task<(MainWindow Window, MainWindowViewModel ViewModel)> OpenAsync(string? data = null)
-    {
-        data ??= Directory.CreateTempSubdirectory("talrivo-workspace-").FullName;
-        var window = App.CreateMainWindow(new ClassicDesktopStyleApplicationLifetime(), data, null, null, null);
-        await window.PreparePresentationAsync(CancellationToken.None);
-        window.Show();
-        await Until(() => window.RootLayoutGrid.IsEnabled);
-        return (window, Assert.IsType<MainWindowViewModel>(window.DataContext));
-    }
+    private static Task<(MainWindow Window, MainWindowViewModel ViewModel)> OpenAsync(string? data = null) =>
+        GatewayWorkspace.OpenWindowAsync(data ?? Directory.CreateTempSubdirectory("talrivo-workspace-").FullName);
 
     /// <summary>Runs the command a button of the settings view is bound to.</summary>
     private static void Press(Control view, string name)
@@ -65,10 +46,10 @@ public sealed class WorkspaceViewJobsTests
         settings.FindControl<TextBox>("EditorHostInput")!.Text = "127.0.0.1";
         settings.FindControl<TextBox>("EditorPortInput")!.Text = port.ToString();
         Press(settings, "SaveConnectionButton");
-        await Until(() => !settings.FindControl<Border>("ConnectionEditorOverlay")!.IsVisible);
+        await GatewayWorkspace.Until(() => !settings.FindControl<Border>("ConnectionEditorOverlay")!.IsVisible);
         Assert.Equal(port.ToString(), settings.FindControl<TextBlock>("PortText")!.Text);
         Press(settings, "ConnectButton");
-        await Until(() => viewModel.ClockSession.State is not (BrokerConnectionState.Disconnected or BrokerConnectionState.Connecting));
+        await GatewayWorkspace.Until(() => viewModel.ClockSession.State is not (BrokerConnectionState.Disconnected or BrokerConnectionState.Connecting));
     }
 
     private static async Task<(MainWindow Window, MainWindowViewModel ViewModel)> ConnectedAsync(GatewayServer gateway)
@@ -82,11 +63,8 @@ public sealed class WorkspaceViewJobsTests
 
     private static async Task<InstrumentCardViewModel> AddCardAsync(MainWindowViewModel viewModel, string symbol)
     {
-        viewModel.SearchText = symbol;
-        await viewModel.SearchCommand.ExecuteAsync(null);
-        viewModel.SelectedSearchResult = viewModel.SearchResults.First(result => result.Instrument.Symbol == symbol);
-        await viewModel.AddSelectedSearchResultCommand.ExecuteAsync(null);
-        await Until(() => viewModel.Instruments.Any(card => card.Instrument.Symbol == symbol));
+        await GatewayWorkspace.AddAsync(viewModel, symbol);
+        await GatewayWorkspace.Until(() => viewModel.Instruments.Any(card => card.Instrument.Symbol == symbol));
         return viewModel.Instruments.First(card => card.Instrument.Symbol == symbol);
     }
 
@@ -112,7 +90,7 @@ public sealed class WorkspaceViewJobsTests
             Assert.Equal(viewModel.SessionText, settings.FindControl<TextBlock>("SessionStateText")!.Text);
 
             Press(settings, "DisconnectButton");
-            await Until(() => viewModel.ClockSession.State == BrokerConnectionState.Disconnected);
+            await GatewayWorkspace.Until(() => viewModel.ClockSession.State == BrokerConnectionState.Disconnected);
             Assert.Equal(viewModel.SessionText, settings.FindControl<TextBlock>("SessionStateText")!.Text);
         }
         finally { gateway.Stop(); }
@@ -144,7 +122,7 @@ public sealed class WorkspaceViewJobsTests
             string? Text(string name) => window.GetVisualDescendants().OfType<TextBlock>()
                 .FirstOrDefault(text => text.Name == name && text.DataContext == card)?.Text;
 
-            await Until(() => Text("CardLastText") is not (null or "-")
+            await GatewayWorkspace.Until(() => Text("CardLastText") is not (null or "-")
                 && Text("CardBidText") is not (null or "-") && Text("CardAskText") is not (null or "-"));
             Assert.Equal(card.BidPriceText, Text("CardBidText"));
             Assert.Equal(card.AskPriceText, Text("CardAskText"));
@@ -164,8 +142,8 @@ public sealed class WorkspaceViewJobsTests
         {
             var (window, viewModel) = await ConnectedAsync(gateway);
             var connectedAt = DateTime.UtcNow;
-            await Until(() => viewModel.MarketPulseServerTimeText != "--:--:--");
-            await Until(() => DateTime.UtcNow - connectedAt > TimeSpan.FromSeconds(6), 10);
+            await GatewayWorkspace.Until(() => viewModel.MarketPulseServerTimeText != "--:--:--");
+            await GatewayWorkspace.Until(() => DateTime.UtcNow - connectedAt > TimeSpan.FromSeconds(6), 10);
 
             Assert.True(window.StartupTwsStatus.IsVisible);
             Assert.Equal(viewModel.SessionText, window.StartupTwsStatus.Text);
@@ -186,7 +164,7 @@ public sealed class WorkspaceViewJobsTests
         list.SelectedIndex = 1;
         list.SelectedIndex = 2;
         Click(editor.FindControl<Button>("ApplyButton")!);
-        await Until(() => !editor.IsVisible);
+        await GatewayWorkspace.Until(() => !editor.IsVisible);
 
         Assert.Equal(["Clock", "CAC 40", "Dow Jones", "EUR/USD", "Oil", "Gold", "Bitcoin"], labels);
         Assert.Equal(labels, viewModel.HeaderLayout.Blocks.Select(block => block.Label));
@@ -206,14 +184,14 @@ public sealed class WorkspaceViewJobsTests
         Click(window.OpenStorageMenuItem);
         var storage = Assert.Single(window.OwnedWindows.OfType<StorageWindow>());
         var logs = storage.FindControl<StackPanel>("CategoriesPanel")!.Children.OfType<Button>().Single(button => button.Name == "StorageCategory_logs");
-        await Until(() => logs.IsVisible && logs.IsEnabled);
+        await GatewayWorkspace.Until(() => logs.IsVisible && logs.IsEnabled);
         Click(logs);
         var files = storage.FindControl<ListBox>("FilesList")!;
         files.SelectedItems!.Add(files.Items.OfType<StorageWindow.Row>().Single(row => row.Item.Key == Path.Combine("logs", "old.log")));
         Click(storage.FindControl<Button>("DeleteButton")!);
         storage.FindControl<CheckBox>("ConfirmInput")!.IsChecked = true;
         Click(storage.FindControl<Button>("ConfirmButton")!);
-        await Until(() => storage.FindControl<Button>("CancelPlanButton")!.IsVisible);
+        await GatewayWorkspace.Until(() => storage.FindControl<Button>("CancelPlanButton")!.IsVisible);
 
         await LocalMarketArchiveCleanup.ReconcileAsync(data, null, 3650);
         Assert.False(File.Exists(log));
@@ -233,7 +211,7 @@ public sealed class WorkspaceViewJobsTests
             Price = 10m, Size = 5m, Exchange = "NYSE", SpecialConditions = "I"
         });
         var (window, viewModel) = await OpenAsync(data);
-        await Until(() => viewModel.Instruments.Count == 1);
+        await GatewayWorkspace.Until(() => viewModel.Instruments.Count == 1);
 
         Click(window.OpenDeskWindowsMenuItem.Items.OfType<MenuItem>().First(item => $"{item.Header}".Contains("Shell_Other_operations")));
         var other = Assert.Single(window.OwnedWindows.OfType<OtherOperationsWindow>());
@@ -241,7 +219,7 @@ public sealed class WorkspaceViewJobsTests
         other.FindControl<DatePicker>("ArchiveDateInput")!.SelectedDate = new DateTimeOffset(day);
         Click(other.FindControl<Button>("LoadArchiveButton")!);
 
-        await Until(() => other.FindControl<ListBox>("OperationsList")!.ItemCount == 1);
+        await GatewayWorkspace.Until(() => other.FindControl<ListBox>("OperationsList")!.ItemCount == 1);
     }
 
     [AvaloniaFact]
