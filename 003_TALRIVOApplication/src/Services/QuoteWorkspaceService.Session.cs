@@ -81,6 +81,7 @@ public sealed partial class QuoteWorkspaceService
         RolloverState.RequireRevision(revision);
         var layout = await _workspace.LoadLayoutAsync(cancellationToken);
         await SaveLayoutAtRolloverRevisionAsync(layout with { Dashboard = dashboard }, revision, cancellationToken);
+        MoveRolloverRevision();
         return dashboard;
     }
 
@@ -102,6 +103,7 @@ public sealed partial class QuoteWorkspaceService
         }
 
         await SaveLayoutAtRolloverRevisionAsync(layout with { Benchmarks = benchmarks }, revision, cancellationToken);
+        MoveRolloverRevision();
     }
 
     /// <summary>
@@ -592,6 +594,12 @@ public sealed partial class QuoteWorkspaceService
     {
         lock (_sessionGate)
             _rolloverState = new WorkspaceRolloverState(_rolloverState.Revision + (changed ? 1 : 0), running);
+    }
+
+    // A save made for another window moves the revision: both windows reload, a stale copy is refused.
+    private void MoveRolloverRevision()
+    {
+        lock (_sessionGate) _rolloverState = _rolloverState with { Revision = _rolloverState.Revision + 1 };
     }
 
     private sealed class Lease(Action release) : IDisposable

@@ -14,7 +14,7 @@ namespace TALRIVO.Tests.Desktop;
 
 /// <summary>
 /// The market views behind the gate (no commercial result), from the main window the program
-/// builds: the dashboard editor, the events window's rows and the session desk's plan.
+/// builds: the dashboard, the events window's rows and the session desk's plan.
 /// </summary>
 public sealed class MarketViewsJobsTests
 {
@@ -38,36 +38,55 @@ public sealed class MarketViewsJobsTests
         return (window, viewModel, data);
     }
 
-    /// <summary>Markets › Detailed › Dashboard › Edit opens the editor; a metric added there is saved to the workspace.</summary>
+    private static T Named<T>(Control root, string name) where T : Control =>
+        root.GetLogicalDescendants().OfType<T>().Distinct().Single(control => control.Name == name);
+
+    /// <summary>
+    /// Markets › Detailed › Dashboard › Edit, connected to the gateway stand-in: the indicators
+    /// applied show on the tab at once and outlive the main window's next layout save.
+    /// </summary>
     [AvaloniaFact]
-    public async Task DashboardEditorOpensAndSavesAnAddedMetric()
+    public async Task SavedDashboardShowsAndSurvivesTheMainWindowsNextSave()
     {
-        var (window, _, data) = await OpenAsync();
-        Click(window.OpenMarketsButton);
-        var markets = window.OwnedWindows.OfType<MarketsWindow>().Single();
-        // Opening queues a desk-window layout save (350 ms) that writes the main view-model's own
-        // copy of the dashboard; it runs before the edit so it does not overwrite the saved one.
-        await Settle(500);
+        using var workspace = await GatewayWorkspace.OpenAsync("AAPL", "MSFT", "SPY");
+        Click(workspace.Window.OpenMarketsButton);
+        var markets = workspace.Window.OwnedWindows.OfType<MarketsWindow>().Single();
         Click(markets.DetailButton);
-        var analysis = markets.Analysis;
-        analysis.GetLogicalDescendants().OfType<TabItem>().Single(tab => tab.Name == "DashboardTab").IsSelected = true;
-        var edit = analysis.GetLogicalDescendants().OfType<Button>().Single(button => button.Name == "DashboardEditButton");
+        Named<TabItem>(markets.Analysis, "DashboardTab").IsSelected = true;
+        var edit = Named<Button>(markets.Analysis, "DashboardEditButton");
         await GatewayWorkspace.Until(() => edit.IsEnabled);
 
         Click(edit);
         await GatewayWorkspace.Until(() => markets.OwnedWindows.OfType<DashboardEditorWindow>().Any());
         var editor = markets.OwnedWindows.OfType<DashboardEditorWindow>().Single();
-        var before = editor.IndicatorList.ItemCount;
-        Click(editor.AddButton);
-        editor.LabelInput.Text = "Coverage";
-        editor.MetricInput.SelectedItem = editor.MetricInput.Items.Cast<object>().Last();
+        var spy = workspace.Card("SPY").Instrument.StableKey;
+        foreach (var symbol in new[] { "AAPL", "MSFT" })
+        {
+            Click(editor.AddButton);
+            editor.LabelInput.Text = $"{symbol} vs SPY";
+            editor.MetricInput.SelectedIndex = 0;
+            editor.SourceInput.Text = workspace.Card(symbol).Instrument.StableKey;
+            editor.BenchmarkInput.Text = spy;
+        }
         Click(editor.ApplyButton);
         await GatewayWorkspace.Until(() => !editor.IsVisible);
 
-        var saved = (await new JsonWorkspaceLayoutStore(Path.Combine(data, "workspace.json")).LoadAsync())!.Dashboard;
-        Assert.Equal(before + 1, saved.Indicators.Count);
-        Assert.Equal(TALRIVO.Domain.DashboardIndicatorMetricKind.FeedHealth, saved.Indicators.Single(item => item.Label == "Coverage").MetricKind);
-        window.Close();
+        var cards = Named<Grid>(markets.Analysis, "DashboardGrid");
+        await GatewayWorkspace.Until(() => cards.Children.Count == 2);
+        Assert.False(Named<TextBlock>(markets.Analysis, "DashboardEmptyLabel").IsVisible);
+
+        // The main window's next layout save: a zoom change, once its clock has had a tick to reload.
+        await Settle(1000);
+        workspace.ViewModel.ZoomInWorkspaceCommand.Execute(null);
+        var store = new JsonWorkspaceLayoutStore(Path.Combine(workspace.Data, "workspace.json"));
+        var saved = await store.LoadAsync();
+        for (var wait = 0; wait < 100 && saved!.Window.WorkspaceZoom != workspace.ViewModel.WorkspaceZoom; wait++)
+        {
+            await Settle(50);
+            saved = await store.LoadAsync();
+        }
+        Assert.Equal(workspace.ViewModel.WorkspaceZoom, saved!.Window.WorkspaceZoom);
+        Assert.Equal(["AAPL vs SPY", "MSFT vs SPY"], saved.Dashboard.Indicators.Select(item => item.Label));
     }
 
     /// <summary>Windows › Events › Logs, searched: the row of a gateway diagnostic shows its type, sender and message.</summary>
