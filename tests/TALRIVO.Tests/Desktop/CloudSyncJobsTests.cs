@@ -3,6 +3,7 @@ using System.Text.Json;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Headless.XUnit;
+using Avalonia.LogicalTree;
 using Avalonia.Threading;
 using CloudApi;
 using DorneRa.Desktop;
@@ -156,7 +157,22 @@ public sealed class CloudSyncJobsTests(CloudSyncJobsTests.Cloud cloud) : IClassF
         await CloseAsync(second);
     }
 
-    /// <summary>The session plan and the computer designated to execute it are shared with the account's other computers.</summary>
+    /// <summary>The execution computer's button in the window's settings pane, opened through the toolbar's Settings button.</summary>
+    private static Button DesignateButton(MainWindow window)
+    {
+        window.GetLogicalDescendants().OfType<Button>().Single(button => Equals(button.CommandParameter, "Settings"))
+            .Command!.Execute("Settings");
+        window.UpdateLayout();
+        var button = window.DeskSettings.DesignateExecutionComputerButton;
+        Assert.Same(window, TopLevel.GetTopLevel(button));
+        Assert.True(button.IsEffectivelyVisible);
+        return button;
+    }
+
+    /// <summary>
+    /// The session plan and the computer designated to execute it, through the settings pane's
+    /// card, are shared with the account's other computers: the other's card names it.
+    /// </summary>
     [AvaloniaFact]
     public async Task SessionPlanAndItsExecutorAreShared()
     {
@@ -164,8 +180,9 @@ public sealed class CloudSyncJobsTests(CloudSyncJobsTests.Cloud cloud) : IClassF
         await new SqliteSessionPlanStore(Path.Combine(data, "session-desk.sqlite"), useWalJournal: true)
             .SavePlanAsync(new SessionPlanDocument { Tasks = [new SessionTaskDefinition { Name = "Open the desk" }] });
         var first = await OpenAsync(data);
-        await Model(first).DesignateExecutionComputerCommand.ExecuteAsync(null);
-        Assert.True(Model(first).IsExecutionComputer);
+        var designate = DesignateButton(first);
+        designate.Command!.Execute(designate.CommandParameter);
+        await UntilAsync(() => Model(first).IsExecutionComputer && !designate.IsEffectivelyEnabled);
         await UntilAsync(() => State(data, "session-desk.json").Contains("Open the desk"));
         await CloseAsync(first);
 
@@ -173,9 +190,9 @@ public sealed class CloudSyncJobsTests(CloudSyncJobsTests.Cloud cloud) : IClassF
         var second = await OpenAsync(other);
         var plans = new SqliteSessionPlanStore(Path.Combine(other, "session-desk.sqlite"), useWalJournal: true);
         await UntilAsync(() => plans.LoadPlanAsync().Result.Tasks.Any(task => task.Name == "Open the desk")
-            && Model(second).ExecutionComputerText != Loc.Text("Execution_None"));
+            && Model(second).ExecutionComputerText == Loc.Format("Execution_OtherComputer", Environment.MachineName));
         Assert.False(Model(second).IsExecutionComputer);
-        Assert.True(Model(second).DesignateExecutionComputerCommand.CanExecute(null));
+        Assert.True(DesignateButton(second).IsEffectivelyEnabled);
         await CloseAsync(second);
     }
 
