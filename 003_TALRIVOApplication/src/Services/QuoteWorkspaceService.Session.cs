@@ -121,6 +121,7 @@ public sealed partial class QuoteWorkspaceService
 
         await SaveWatchlistAsync(preset.Instruments, cancellationToken);
         await SaveLayoutAsync(preset.Layout, cancellationToken);
+        MoveRolloverRevision();
         if (Session.State != BrokerConnectionState.Connected)
         {
             return;

@@ -49,27 +49,8 @@ public sealed class MarketViewsJobsTests
     public async Task SavedDashboardShowsAndSurvivesTheMainWindowsNextSave()
     {
         using var workspace = await GatewayWorkspace.OpenAsync("AAPL", "MSFT", "SPY");
-        Click(workspace.Window.OpenMarketsButton);
-        var markets = workspace.Window.OwnedWindows.OfType<MarketsWindow>().Single();
-        Click(markets.DetailButton);
-        Named<TabItem>(markets.Analysis, "DashboardTab").IsSelected = true;
-        var edit = Named<Button>(markets.Analysis, "DashboardEditButton");
-        await GatewayWorkspace.Until(() => edit.IsEnabled);
-
-        Click(edit);
-        await GatewayWorkspace.Until(() => markets.OwnedWindows.OfType<DashboardEditorWindow>().Any());
-        var editor = markets.OwnedWindows.OfType<DashboardEditorWindow>().Single();
-        var spy = workspace.Card("SPY").Instrument.StableKey;
-        foreach (var symbol in new[] { "AAPL", "MSFT" })
-        {
-            Click(editor.AddButton);
-            editor.LabelInput.Text = $"{symbol} vs SPY";
-            editor.MetricInput.SelectedIndex = 0;
-            editor.SourceInput.Text = workspace.Card(symbol).Instrument.StableKey;
-            editor.BenchmarkInput.Text = spy;
-        }
-        Click(editor.ApplyButton);
-        await GatewayWorkspace.Until(() => !editor.IsVisible);
+        var markets = await OpenDashboardAsync(workspace);
+        await ApplyIndicatorsAsync(workspace, markets, "AAPL", "MSFT");
 
         var cards = Named<Grid>(markets.Analysis, "DashboardGrid");
         await GatewayWorkspace.Until(() => cards.Children.Count == 2);
@@ -87,6 +68,58 @@ public sealed class MarketViewsJobsTests
         }
         Assert.Equal(workspace.ViewModel.WorkspaceZoom, saved!.Window.WorkspaceZoom);
         Assert.Equal(["AAPL vs SPY", "MSFT vs SPY"], saved.Dashboard.Indicators.Select(item => item.Label));
+    }
+
+    private static async Task<MarketsWindow> OpenDashboardAsync(GatewayWorkspace workspace)
+    {
+        Click(workspace.Window.OpenMarketsButton);
+        var markets = workspace.Window.OwnedWindows.OfType<MarketsWindow>().Single();
+        Click(markets.DetailButton);
+        Named<TabItem>(markets.Analysis, "DashboardTab").IsSelected = true;
+        await GatewayWorkspace.Until(() => Named<Button>(markets.Analysis, "DashboardEditButton").IsEnabled);
+        return markets;
+    }
+
+    /// <summary>Dashboard › Edit, one "symbol vs SPY" indicator added for each symbol, then Apply.</summary>
+    private static async Task ApplyIndicatorsAsync(GatewayWorkspace workspace, MarketsWindow markets, params string[] symbols)
+    {
+        Click(Named<Button>(markets.Analysis, "DashboardEditButton"));
+        await GatewayWorkspace.Until(() => markets.OwnedWindows.OfType<DashboardEditorWindow>().Any(editor => editor.IsVisible));
+        var editor = markets.OwnedWindows.OfType<DashboardEditorWindow>().Single(window => window.IsVisible);
+        var spy = workspace.Card("SPY").Instrument.StableKey;
+        foreach (var symbol in symbols)
+        {
+            Click(editor.AddButton);
+            editor.LabelInput.Text = $"{symbol} vs SPY";
+            editor.MetricInput.SelectedIndex = 0;
+            editor.SourceInput.Text = workspace.Card(symbol).Instrument.StableKey;
+            editor.BenchmarkInput.Text = spy;
+        }
+        Click(editor.ApplyButton);
+        await GatewayWorkspace.Until(() => !editor.IsVisible);
+    }
+
+    /// <summary>
+    /// A preset applied as the session desk applies it, with the Markets window open: the tab shows
+    /// the preset's dashboard, and the window's next save doesn't put the replaced indicators back.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task AppliedPresetReplacesTheOpenMarketsWindowsDashboard()
+    {
+        using var workspace = await GatewayWorkspace.OpenAsync("AAPL", "MSFT", "SPY");
+        var preset = await workspace.ViewModel.CaptureWorkspacePresetAsync(null, "Empty dashboard");
+        var markets = await OpenDashboardAsync(workspace);
+        var cards = Named<Grid>(markets.Analysis, "DashboardGrid");
+        await ApplyIndicatorsAsync(workspace, markets, "AAPL");
+        await GatewayWorkspace.Until(() => cards.Children.Count == 1);
+
+        await workspace.ViewModel.ApplyWorkspacePresetAsync(preset);
+        await GatewayWorkspace.Until(() => cards.Children.Count == 0);
+        await ApplyIndicatorsAsync(workspace, markets, "MSFT");
+        await GatewayWorkspace.Until(() => cards.Children.Count == 1);
+
+        var saved = await new JsonWorkspaceLayoutStore(Path.Combine(workspace.Data, "workspace.json")).LoadAsync();
+        Assert.Equal(["MSFT vs SPY"], saved!.Dashboard.Indicators.Select(item => item.Label));
     }
 
     /// <summary>Windows › Events › Logs, searched: the row of a gateway diagnostic shows its type, sender and message.</summary>
