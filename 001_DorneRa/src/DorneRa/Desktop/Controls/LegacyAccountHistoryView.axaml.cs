@@ -96,8 +96,9 @@ public partial class LegacyAccountHistoryView : UserControl
         _operation = cancellation; RefreshCopiesButton.IsEnabled = false;
         try { await action(cancellation.Token); }
         catch (OperationCanceledException) { }
-        catch (Exception error) when (_operation == cancellation && !_stopped)
+        catch (Exception error)
         {
+            if (_operation != cancellation || _stopped) return;
             ClearHistory();
             Loc.BindExpression(SourceLabel, TextBlock.TextProperty, () => Loc.Text("Replay_Accounts_source_unavailable_8caac10") + ReplayLocalization.Text(error.Message), "Replay_");
         }
@@ -292,8 +293,9 @@ public partial class LegacyAccountHistoryView : UserControl
             DrawObservations();
         }
         catch (OperationCanceledException) { }
-        catch (Exception error) when (_calculation == calculation && !_stopped)
+        catch (Exception error)
         {
+            if (_calculation != calculation || _stopped) return;
             Loc.BindExpression(SummaryLabel, TextBlock.TextProperty, () => Loc.Text("Replay_Account_analysis_unavailable_b9144db") + ReplayLocalization.Text(error.Message), "Replay_");
         }
         finally { if (_calculation == calculation) _calculation = null; }
