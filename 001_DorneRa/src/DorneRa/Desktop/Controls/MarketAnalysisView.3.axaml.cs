@@ -259,7 +259,7 @@ public partial class MarketAnalysisView : UserControl
                 ImmutableBenchmark.CreateCatalogWindow(
                     observation,
                     Rat.Ibkr1MinuteConfiguration.WindowUnit,
-                    current.Value,
+                    current,
                     context.AsOfUtc,
                     profile),
                 true);
@@ -267,7 +267,7 @@ public partial class MarketAnalysisView : UserControl
             observation = await ImmutableBenchmark.LinkIntradayAsync(
                 observation,
                 Rat.Ibkr1MinuteConfiguration.WindowUnit,
-                current.Value,
+                current,
                 Kernel.MarketData,
                 StatusLabel.Text = Loc.Text("Trade_CS_Derived_row_MA_session_cached_locally_28472e"),
                 profile,
@@ -496,7 +496,7 @@ public partial class MarketAnalysisView : UserControl
             return;
         }
         StatusLabel.Text = Loc.Text("Trade_CS_Linking_the_recorded_US_session_with_the_current_IBKR_liquidity_intervals_35a0cc");
-        await RequestBenchmark(observationFilter);
+        await RequestBenchmark(benchmark);
         StatusLabel.Text = Loc.Text("Trade_CS_US_daily_IBKR_liquidity_interval_verified_every_day_uses_one_second_past_close_c0e71b");
     }
 
