@@ -3,6 +3,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Interactivity;
 using Avalonia.Threading;
 using DorneRa.Desktop;
 using DorneRa.Desktop.Commercial;
@@ -68,5 +69,20 @@ public sealed class MainWindowTests
         Assert.NotEmpty(window.OpenDeskWindowsMenuItem.Items);
         Assert.Empty(viewModel.Instruments);
         Assert.False(window.LifecycleOverlay.IsVisible);
+    }
+
+    /// <summary>The Markets window moved, then closed: the saved layout keeps where it stood.</summary>
+    [AvaloniaFact]
+    public async Task ClosedMarketsWindowKeepsItsPlacement()
+    {
+        var (window, viewModel) = await GatewayWorkspace.OpenWindowAsync(Directory.CreateTempSubdirectory("talrivo-desktop-").FullName);
+        window.OpenMarketsButton.RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
+        var markets = window.OwnedWindows.OfType<MarketsWindow>().Single();
+        markets.Position = new PixelPoint(140, 90);
+        markets.Close();
+
+        await GatewayWorkspace.Until(() => viewModel.MarketsLayout.X is not null, 5);
+        Assert.Equal<int?>(140, viewModel.MarketsLayout.X);
+        Assert.Equal<int?>(90, viewModel.MarketsLayout.Y);
     }
 }

@@ -752,18 +752,29 @@ public partial class MainWindow : Window
         }
 
         var window = _marketsWindow;
+        // Layout is captured in Closing while the window still has its bounds, then saved in
+        // Closed.
+        Func<Task>? saveClosingLayout = null;
+        window.Closing += (_, _) =>
+        {
+            if (DataContext is MainWindowViewModel closingViewModel)
+            {
+                var layout = window.CaptureLayout(closingViewModel.MarketsLayout);
+                saveClosingLayout = () => closingViewModel.SaveMarketsLayoutAsync(layout);
+            }
+        };
         // The markets layout is saved on close only, not on every move. A failed save is shown as
         // a status message and is not rethrown from the async void handler.
         window.Closed += async (_, _) =>
         {
             _marketsWindow = null;
-            if (DataContext is not MainWindowViewModel viewModel)
+            if (DataContext is not MainWindowViewModel viewModel || saveClosingLayout is null)
             {
                 return;
             }
             try
             {
-                await viewModel.SaveMarketsLayoutAsync(window.CaptureLayout(viewModel.MarketsLayout));
+                await saveClosingLayout();
             }
             catch (Exception exception)
             {
