@@ -184,8 +184,8 @@ public partial class ReplayRecordsWindow : Window
     {
         SetOperationMessage(Loc.Text("Replay_Searching_cloud_replay_recordings_64f5c9a"));
         CloudReplayPage page = await _cloud.ReadReplayRecordingsAsync(CloudFromInput.SelectedDate!.Value.Date, CloudToInput.SelectedDate!.Value.Date, offset, 20, token);
-        // A NextOffset of -2 or lower means there are no further pages.
-        _nextCloudOffset = page.NextOffset <= -2 ? null : page.NextOffset;
+        // A negative NextOffset means there are no further pages.
+        _nextCloudOffset = page.NextOffset < 0 ? null : page.NextOffset;
         SetRecordings(page.Recordings.Select(CreateCloudChoice).ToArray());
         MoreCloudRecordingsButton.IsEnabled = _nextCloudOffset is not null;
         if (RecordingInput.ItemCount == 0 && _nextCloudOffset is null)
