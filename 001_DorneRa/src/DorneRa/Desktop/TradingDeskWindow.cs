@@ -166,6 +166,7 @@ public partial class TradingDeskWindow : Window
         if (_account is not null && DeskTabs.SelectedItem is TabItem tab && (ReferenceEquals(tab, PositionsTab) || ReferenceEquals(tab, StrategiesTab)))
         {
             var risk = _account();
+            if (risk is null) return;
             if (ReferenceEquals(tab, StrategiesTab)) Results.SetLedger(risk.Ledger);
             Loc.Bind(AccountObservationLabel, TextBlock.TextProperty, "Trade_CS_Account_observation_0_orders_1_Missing_or_stal_864184", risk.Portfolio.State, risk.Ledger.State);
             // Zero-quantity positions are dropped, so fully closed positions are not listed.
