@@ -135,7 +135,7 @@ internal static class TradingLocalization
             // rendering.
             foreach (ListBox list in root.GetLogicalDescendants().OfType<ListBox>())
                 if (list.ItemTemplate is null)
-                    list.ItemTemplate = Loc.ChoiceTemplate(item => Display(item?.ToString()));
+                    list.ItemTemplate = Loc.ChoiceTemplate(item => Display(item));
 
             foreach (ComboBox combo in root.GetLogicalDescendants().OfType<ComboBox>())
             {
