@@ -36,4 +36,30 @@ public sealed class MainWindowViewModelTests
         Assert.True(window.RootLayoutGrid.IsEnabled);
         Assert.Equal(["IB:11", "IB:12"], viewModel.Instruments.Select(card => card.Instrument.StableKey).Order());
     }
+
+    /// <summary>
+    /// With no connection, depth turned on and then the trend panel toggled on the same card: the
+    /// stored preferences keep both changes.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task DepthTurnedOnWhileDisconnectedStaysStoredAfterAPanelToggle()
+    {
+        var data = Directory.CreateTempSubdirectory("talrivo-vm-").FullName;
+        var store = new SqliteInstrumentStateStore(Path.Combine(data, "workspace.sqlite"));
+        await store.SaveWatchlistAsync(
+            [new ResolvedInstrument { ConId = 11, Symbol = "AAA", DisplaySymbol = "AAA", SecurityType = "STK", Currency = "EUR", Exchange = "SMART", PrimaryExchange = "SBF" }]);
+        var (window, viewModel) = await GatewayWorkspace.OpenWindowAsync(data);
+        viewModel.SelectedInstrument = viewModel.Instruments.Single();
+        var trend = !viewModel.SelectedInstrumentTrendPanelEnabled;
+
+        viewModel.SelectedInstrumentDepthEnabled = true;
+        viewModel.SelectedInstrumentTrendPanelEnabled = trend;
+        await GatewayWorkspace.Until(() => viewModel.StatusMessage.Contains("trend panel"));
+
+        var stored = await store.LoadPreferencesAsync("IB:11");
+        Assert.True(stored.Feeds.DepthEnabled);
+        Assert.Equal(trend, stored.Trend.Visible);
+        window.Close();
+    }
+
 }

@@ -579,6 +579,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
             else
             {
                 await _workspaceService.SavePreferencesAsync(preferences);
+                selected.Apply(selected.LatestState with { Preferences = preferences });
                 // The feed is resubscribed only while connected, so the new depth setting takes
                 // effect. When disconnected, the saved preference is used at the next subscribe.
                 if (_workspaceService.Session.State == BrokerConnectionState.Connected)
