@@ -26,9 +26,9 @@ public sealed record StrategyContractSelection(
         string benchmarkKey,
         bool suggestDefaults = false)
     {
-        // MeanReversion counts as a future-trend strategy here, so it takes the FCE / YM families,
-        // yet the check further down also holds it to EUR and USD futures.
-        var ftf = strategy is BacktestStrategy.FutureTrendFollowing or BacktestStrategy.MeanReversion;
+        // Only FutureTrendFollowing takes the FCE / YM families; the other strategies are held
+        // to EUR and USD futures.
+        var ftf = strategy is BacktestStrategy.FutureTrendFollowing;
         var source = ResolveSelected(instruments, sourceKey, ftf ? FutureTrendContractPairResolver.IsFceFamily : IsEuroFuture, suggestDefaults, ftf);
         var benchmark = ResolveSelected(instruments, benchmarkKey, ftf ? FutureTrendContractPairResolver.IsYmFamily : IsDollarFuture, suggestDefaults, ftf);
         if (source is null)
