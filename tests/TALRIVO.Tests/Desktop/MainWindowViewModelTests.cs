@@ -62,4 +62,17 @@ public sealed class MainWindowViewModelTests
         window.Close();
     }
 
+    /// <summary>Saving the window's state keeps the stored debug-window flag off.</summary>
+    [AvaloniaFact]
+    public async Task SavingTheWindowStateLeavesTheDebugWindowClosed()
+    {
+        var data = Directory.CreateTempSubdirectory("talrivo-vm-").FullName;
+        var (window, viewModel) = await GatewayWorkspace.OpenWindowAsync(data);
+
+        await viewModel.PersistWindowStateAsync(window);
+
+        var saved = await new JsonWorkspaceLayoutStore(Path.Combine(data, "workspace.json")).LoadAsync();
+        Assert.False(saved!.Window.DebugWindowOpen);
+        window.Close();
+    }
 }
