@@ -76,6 +76,7 @@ public partial class LegacyDailyHistoryView : UserControl
         try { await action(operation.Token); }
         catch (OperationCanceledException) { }
         catch (Exception ex) when (_operation == operation && !_stopped) { ClearHistory(); SourceLabel.Text = "Daily source unavailable: " + ex.Message; }
+        catch (Exception) { }
         finally { if (_operation == operation) { _operation = null; RefreshCopiesButton.IsEnabled = !_stopped; } }
     }
 
@@ -218,6 +219,7 @@ public partial class LegacyDailyHistoryView : UserControl
         }
         catch (OperationCanceledException) { }
         catch (Exception ex) when (_projection == projection && !_stopped) { SummaryLabel.Text = "Historical analysis unavailable: " + ex.Message; }
+        catch (Exception) { }
         finally { if (_projection == projection) _projection = null; }
     }
 
