@@ -47,17 +47,19 @@ public partial class MarketAnalysisView
                 : throw new InvalidOperationException($"Resync {revision+1} first");
         // Called once now, so a stale model fails before the window appears.
         var current=Current();
-        // Saves send the opening revision. Without a save delegate, applying completes at once and
-        // persists nothing.
+        // Saves send the opening revision. Without a save delegate, applying updates this view's model
+        // at once and persists nothing.
         var editor=new DashboardEditorWindow(
             imported??current,_states,
             _saveDashboard is null
                 ?"Analysis model for this replay window. It changes calculations, not the recording or live workspace."
                 :"Workspace dashboard. Saving replaces only its model; market and trading settings are preserved.",
             _saveDashboard is null?"Apply analysis model":"Save workspace dashboard",
-            layout=>_saveDashboard is null
-                ? Task.CompletedTask
-                : _saveDashboard(layout,revision),
+            layout=>{
+                if(_saveDashboard is not null)return _saveDashboard(layout,revision);
+                ConfigureDashboard(layout,_dashboardTemplate,_dashboardLoadedRevision);
+                return Task.CompletedTask;
+            },
             Current);
         // Awaited, so the enclosing RunAction keeps the view busy until the dialog closes.
         await editor.ShowDialog(owner);
