@@ -63,11 +63,19 @@ public partial class MarketAnalysisView : UserControl
             output.WriteAsync(Encoding.UTF8.GetBytes(json), cancellation).AsTask();
         // Here the callback gets a temporary path and creates the file itself; the CSV export
         // instead writes to a stream it is given.
-        await AtomicFile.WriteAsync(file.Path.LocalPath, async (temporary, cancellation) =>
+        try
         {
-            await using var output = File.Create(temporary);
-            await WriteJson(output, cancellation);
-        });
+            await AtomicFile.WriteAsync(file.Path.LocalPath, async (temporary, cancellation) =>
+            {
+                await using var output = File.Create(temporary);
+                await WriteJson(output, cancellation);
+            });
+        }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+        {
+            StatusLabel.Text = $"Export failed: {ex.Message}";
+            return;
+        }
         StatusLabel.Text = "Exported JSON";
     }
 
@@ -84,8 +92,16 @@ public partial class MarketAnalysisView : UserControl
         if (file is null) return;
         var csv = new DashboardViewerService().ExportDailyCsv(_currentAnalysis);
         var bytes = new UTF8Encoding(false).GetPreamble().Concat(Encoding.UTF8.GetBytes(csv)).ToArray();
-        await AtomicFile.WriteAsync(file.Path.LocalPath,
-            (output, cancellation) => output.WriteAsync(bytes, cancellation).AsTask());
+        try
+        {
+            await AtomicFile.WriteAsync(file.Path.LocalPath,
+                (output, cancellation) => output.WriteAsync(bytes, cancellation).AsTask());
+        }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+        {
+            StatusLabel.Text = $"Export failed: {ex.Message}";
+            return;
+        }
         StatusLabel.Text = "Exported CSV";
     }
 
@@ -109,11 +125,19 @@ public partial class MarketAnalysisView : UserControl
         var bytes = new UTF8Encoding(false).GetBytes(html);
         Task WriteHtml(Stream output, CancellationToken cancellation) =>
             output.WriteAsync(bytes, cancellation).AsTask();
-        await AtomicFile.WriteAsync(file.Path.LocalPath, async (temporary, cancellation) =>
+        try
         {
-            await using var output = File.Create(temporary);
-            await WriteHtml(output, cancellation);
-        });
+            await AtomicFile.WriteAsync(file.Path.LocalPath, async (temporary, cancellation) =>
+            {
+                await using var output = File.Create(temporary);
+                await WriteHtml(output, cancellation);
+            });
+        }
+        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
+        {
+            StatusLabel.Text = $"Export failed: {ex.Message}";
+            return;
+        }
         StatusLabel.Text = "Exported HTML";
     }
 
