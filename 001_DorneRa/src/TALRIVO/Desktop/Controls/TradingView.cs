@@ -28,7 +28,7 @@ public partial class TradingView : UserControl
         ManagementStatusLabel.Text=management.Count==0?"Management status: no cancellation, amendment, liquidation or replacement-protection action is recorded.":"Management status (latest actions; details remain in History):\n"+string.Join("\n",management.Take(4).Select(static x=>x.Text));
         // A null list of paper runs is treated as empty; runs are shown newest first by creation
         // time.
-        PaperRunsList.ItemsSource=(snapshot.StrategyPaperRuns??Array.Empty<StrategyPaperProgress>()).OrderByDescending(static x=>x.CreatedUtc).Select(static x=>x.Paper.Name+" · "+(x.Paper.Enabled?"start allowed":"start stopped")+" → "+(x.IntentId is null?"waiting":$"{x.RecordState} {x.IntentId} / {x.ClientId}")+" plan {x.Plan} · "+x.State+" · "+x.DetailMessage).ToArray();
+        PaperRunsList.ItemsSource=(snapshot.StrategyPaperRuns??Array.Empty<StrategyPaperProgress>()).OrderByDescending(static x=>x.CreatedUtc).Select(static x=>x.Paper.Name+" · "+(x.Paper.Enabled?"start allowed":"start stopped")+" → "+(x.IntentId is null?"waiting":$"{x.RecordState} {x.IntentId} / {x.ClientId}")+$" plan {x.Plan} · "+x.State+" · "+x.DetailMessage).ToArray();
         IntentsList.ItemsSource=snapshot.Intents.Select(static x=>$"{x.StrategyName} · {x.ClientId} · {x.Account} · {x.ContractDescription} · {x.Side} {(x.Quantity==1m?"1 share":x.Quantity.ToString(CultureInfo.InvariantCulture)+" shares")} @ {x.LimitPrice} · net {LedgerFormat.Money(x.EstimatedNetAmountAfterResidual)} remaining {LedgerFormat.Money(x.ResidualBalanceAfter)} · {x.State}").ToArray();
         // Entries without protection are worded separately so that a stop price and protection
         // state are shown only when a mode was requested.
