@@ -36,12 +36,13 @@ public partial class ReplayRecordsWindow : Window
         for (int g = 0; g < history.Sessions.Count; g++)
         {
             var session = history.Sessions[g];
-            // Keyed by Row, so two filled events with a snapshot on the same Row make ToDictionary
-            // throw. Only events with a snapshot get in, which lets the trade branch below read
+            // Keyed by Row; when two filled events with a snapshot share a Row, the first is kept.
+            // Only events with a snapshot get in, which lets the trade branch below read
             // BbaSnapshot without a null check.
             var tradeMap = session.Game.Playback
                 .Where(e => e.Type == PlaybackType.OrderFilled && e.BbaSnapshot != null)
-                .ToDictionary(e => e.Row);
+                .GroupBy(e => e.Row)
+                .ToDictionary(grp => grp.Key, grp => grp.First());
 
             var header = new RecordItem
             {
