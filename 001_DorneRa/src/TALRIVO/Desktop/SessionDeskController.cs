@@ -430,7 +430,11 @@ public sealed class SessionDeskController : IAsyncDisposable
         await _lifetime.CancelAsync();
         try
         {
-            if (_loop is not null) await _loop;
+            if (_loop is not null)
+            {
+                try { await _loop; }
+                catch (OperationCanceledException) when (_lifetime.IsCancellationRequested) { }
+            }
             if (_calendarRefresh is not null)
             {
                 try { await _calendarRefresh; }
