@@ -36,8 +36,10 @@ public partial class SessionDeskWindow : Window
             }
             ReconnectSessionWindowIdleHandler();
         };
-        Closing += (_, _) =>
+        Closing += (_, e) =>
         {
+            if (e.Cancel)
+                return;
             ViewModel.PropertyChanged -= OnViewModelChanged;
             if (ViewModel.Windows is INotifyCollectionChanged coll)
                 coll.CollectionChanged -= OnWindowsCollectionChanged;
