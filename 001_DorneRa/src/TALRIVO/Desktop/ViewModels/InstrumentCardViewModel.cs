@@ -422,7 +422,7 @@ public partial class InstrumentCardViewModel : ObservableObject
         // A missing or non-positive previous close or last gives "-" instead of a percentage.
         // Example: with a last of 102 and a previous close of 100, the text is 2.00%.
         var previousClose = state.Quote?.PreviousClose is > 0m ? state.Quote.PreviousClose.Value : 0m;
-        var lastPrice = state.Quote?.Last is > 0m ? state.Quote.Last.Value : 0m;
+        var lastPrice = state.Quote?.Last is > 0m ? state.Quote.Last : 0m;
         var deltaPercent = previousClose <= 0 || lastPrice <= 0
             ? 0m
             : (lastPrice - previousClose) / previousClose * 100m;
