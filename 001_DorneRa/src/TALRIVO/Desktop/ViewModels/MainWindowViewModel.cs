@@ -3154,6 +3154,7 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
         try
         {
             await _workspaceService.SavePreferencesAsync(preferences);
+            selected.Apply(selected.LatestState with { Preferences = preferences });
 
             // Only resubscribe to market depth when the broker is connected.
             if (_workspaceService.Session.State == BrokerConnectionState.Connected)
