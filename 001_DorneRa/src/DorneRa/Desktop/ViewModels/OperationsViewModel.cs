@@ -22,6 +22,7 @@ public sealed partial class OperationEntryViewModel : ObservableObject
     }
 
     public string OperationId => _snapshot.OperationId;
+    internal BrokerOperationSnapshot Snapshot => _snapshot;
     public string Message => _snapshot.Message;
     public string Detail => _snapshot.Detail;
 
@@ -87,10 +88,10 @@ public sealed class OperationsViewModel : ObservableObject
             InsertSorted(new OperationEntryViewModel(snapshot, timeZone));
         }
 
-        // The list is sorted newest first, so trimming from the end drops the oldest entries above
-        // 250.
+        // Trimming drops the entries with the oldest update time above 250, whatever their
+        // position: past midnight the newest header can sort last.
         while (Operations.Count > MaxEntries)
-            Operations.RemoveAt(Operations.Count - 1);
+            Operations.Remove(Operations.MinBy(operation => operation.Snapshot.LastUpdatedUtc)!);
     }
 
     public void SetTimeZone(TimeZoneInfo timeZone)

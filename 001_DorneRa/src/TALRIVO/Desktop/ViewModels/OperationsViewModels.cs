@@ -16,6 +16,8 @@ public sealed partial class OperationEntryViewModel : ObservableObject
 
     public string OperationId => _snapshot.OperationId;
 
+    internal BrokerOperationSnapshot Snapshot => _snapshot;
+
     public string Message => _snapshot.Message;
 
     public string Detail => _snapshot.Detail;
@@ -83,11 +85,11 @@ public sealed partial class OperationsViewModel : ObservableObject
             InsertSorted(new OperationEntryViewModel(snapshot, timeZone));
         }
 
-        // Newest headers sit at the front, so trimming from the end drops the entries with the
-        // oldest time of day. The list is capped at MaxEntries (250).
+        // Trimming drops the entries with the oldest update time, whatever their position.
+        // The list is capped at MaxEntries (250).
         while (Operations.Count > MaxEntries)
         {
-            Operations.RemoveAt(Operations.Count - 1);
+            Operations.Remove(Operations.MinBy(operation => operation.Snapshot.LastUpdatedUtc)!);
         }
     }
 
