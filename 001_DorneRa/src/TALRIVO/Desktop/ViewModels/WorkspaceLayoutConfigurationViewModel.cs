@@ -70,7 +70,7 @@ public sealed class WorkspaceLayoutConfigurationViewModel
                 X = x,
                 Y = y,
                 IsMaximized = isMaximized,
-                DebugWindowOpen = true
+                DebugWindowOpen = current.Window.DebugWindowOpen
             }
         };
     }
