@@ -223,9 +223,9 @@ public sealed class AudioCueCoordinator
 
         if (voice.Mode == QuoteVoiceMode.RoundedOnly)
         {
-            // Truncation keeps only the whole-unit part, so 367.95 and 367.10 both give 367 and
+            // Truncation keeps only the 10-cent part, so 367.95 and 367.91 both give 367.9 and
             // are spoken once between them. Moving from 367.95 to 368.01 is spoken.
-            var rounded = Math.Truncate(state.Quote.Last);
+            var rounded = Math.Truncate(state.Quote.Last * 10m) / 10m;
             if (_lastRoundedSpeech.TryGetValue(state.Instrument.StableKey, out var lastRounded) && lastRounded == rounded)
             {
                 return;
