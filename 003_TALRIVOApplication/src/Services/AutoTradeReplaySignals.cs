@@ -148,7 +148,7 @@ public sealed class AutoTradeReplaySignals(BacktestConfiguration config)
                 || lastValue != trend.Delta)
             {
                 extreme.LastPoint = (trend.TimestampUtc, trend.Delta);
-                if (trend.Delta > extreme.High)
+                if (!extreme.HighInitialized || trend.Delta > extreme.High)
                 {
                     // The first sample only seeds High and Low without a timestamp, and context
                     // events never stamp a time, so HighAt and LowAt mark only live breakouts
@@ -160,7 +160,7 @@ public sealed class AutoTradeReplaySignals(BacktestConfiguration config)
                     extreme.High = trend.Delta;
                     extreme.HighInitialized = true;
                 }
-                if (trend.Delta < extreme.Low)
+                if (!extreme.LowInitialized || trend.Delta < extreme.Low)
                 {
                     if (extreme.LowInitialized && !item.IsContext)
                     {
