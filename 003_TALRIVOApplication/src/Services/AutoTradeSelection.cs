@@ -32,10 +32,10 @@ public sealed class AutoTradeSelection
   return new(sequence,now,currency,direction,marketRelative,marketLast,marketOpen,reason,reason==AutoTradeDecisionReason.Admitted?selected!.Input.Instrument.StableKey:null,reason==AutoTradeDecisionReason.Admitted?selected!.Quantity:0m,gate,candidates);
  }
  /// <summary>
- /// Highest relative strength first, with ties broken by ordinal key, so the ranking is
+ /// Largest absolute relative strength first, with ties broken by ordinal key, so the ranking is
  /// deterministic for replay and validation.
  /// </summary>
- public static IOrderedEnumerable<AutoTradeCandidateDecision> RankEligible(IEnumerable<AutoTradeCandidateDecision> rows)=>rows.Where(row=>row.Exclusions.Count==0).OrderByDescending(row=>row.Input.RelativeStrength).ThenBy(row=>row.Input.Instrument.StableKey,StringComparer.Ordinal);
+ public static IOrderedEnumerable<AutoTradeCandidateDecision> RankEligible(IEnumerable<AutoTradeCandidateDecision> rows)=>rows.Where(row=>row.Exclusions.Count==0).OrderByDescending(row=>Math.Abs(row.Input.RelativeStrength.GetValueOrDefault())).ThenBy(row=>row.Input.Instrument.StableKey,StringComparer.Ordinal);
  private AutoTradeCandidateDecision Candidate(AutoTradeCandidateInput input,string? currency,int direction)
  {
   var exclusions=new List<AutoTradeExclusion>(); if(!input.Enabled)exclusions.Add(AutoTradeExclusion.Disabled);if(input.Instrument.SecurityType!="STK")exclusions.Add(AutoTradeExclusion.SecurityType);
