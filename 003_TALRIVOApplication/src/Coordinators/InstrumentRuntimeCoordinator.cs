@@ -418,7 +418,8 @@ public sealed class InstrumentRuntimeCoordinator
         var strength = _relativeStrength.Compute(state);
         var twoSided = quote is { Bid: > 0m, Ask: > 0m } && quote.Ask >= quote.Bid;
         var tapeEvent = tapeBar is not null && triggers.TapeTransactionEventEnabled
-            && tapeBar.Volume >= triggers.TapeTransactionEventValue && tapeBar.Volume < triggers.TapeTransactionAlertValue;
+            && tapeBar.Volume >= triggers.TapeTransactionEventValue
+            && (!triggers.TapeTransactionAlertEnabled || tapeBar.Volume < triggers.TapeTransactionAlertValue);
         var tapeAlert = tapeBar is not null && triggers.TapeTransactionAlertEnabled
             && tapeBar.Volume >= triggers.TapeTransactionAlertValue;
         var volume = ReferenceEquals(previous.Bars, state.Bars) && previous.Instrument == state.Instrument

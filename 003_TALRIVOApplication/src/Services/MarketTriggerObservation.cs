@@ -93,13 +93,14 @@ public static class MarketTriggerObservation
                            latestBar.TimestampUtc,
                            nowUtc,
                            TimeSpan.FromSeconds(30));
-        // The event fires below the alert threshold, so a bar at or above it raises the alert and
-        // never both.
+        // While the alert is enabled, the event fires below the alert threshold, so a bar at or
+        // above it raises the alert and never both.
         var tapeEvent = barFresh &&
                         preferences.TapeTransactionEventEnabled &&
                         state.Indicators.TapeEventActive &&
                         latestBar!.Volume >= preferences.TapeTransactionEventValue &&
-                        latestBar.Volume < preferences.TapeTransactionAlertValue;
+                        (!preferences.TapeTransactionAlertEnabled ||
+                         latestBar.Volume < preferences.TapeTransactionAlertValue);
         var tapeAlert = barFresh &&
                         preferences.TapeTransactionAlertEnabled &&
                         state.Indicators.TapeAlertActive &&
