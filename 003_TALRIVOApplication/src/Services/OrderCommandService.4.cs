@@ -175,9 +175,9 @@ public sealed partial class OrderCommandService
         // Plans with an OCA target are checked by their own routine instead of the steps below.
         if (plan.ReplacementStop.Plan.OcaTarget is not null) { RequireOcaAmendmentResult(intent, observed, snapshot); return; }
         RequireLiquidationSnapshot(parent, snapshot);
-        // The claim time is compared directly, so a missing claim time does not trigger this
+        // The claim time is compared directly, and a missing claim time also triggers this
         // refresh error.
-        if (snapshot.Portfolio.StartedAtUtc <= intent.TransmissionClaimedAtUtc)
+        if (!intent.TransmissionClaimedAtUtc.HasValue || snapshot.Portfolio.StartedAtUtc <= intent.TransmissionClaimedAtUtc)
             throw new InvalidOperationException("Refresh a complete portfolio after the replacement-stop amendment attempt.");
         // Bracket legs of this stop captured at review must still be terminal, with unchanged
         // fills.

@@ -18,7 +18,7 @@ public sealed partial class OrderCommandService
         // The portfolio snapshot must start strictly after the transmission claim. An equal
         // timestamp is refused, so the amendment cannot be verified by evidence captured at the
         // same instant.
-        if (snapshot.Portfolio.StartedAtUtc <= intent.TransmissionClaimedAtUtc)
+        if (!intent.TransmissionClaimedAtUtc.HasValue || snapshot.Portfolio.StartedAtUtc <= intent.TransmissionClaimedAtUtc)
             throw new InvalidOperationException("Refresh complete account and order snapshots after the OCA amendment.");
         foreach (var before in plan.Bracket.Where(OrderLiquidationContract.Terminal))
         {
