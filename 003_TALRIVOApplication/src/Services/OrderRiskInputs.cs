@@ -33,7 +33,7 @@ public static class OrderRiskInputs
                 QuoteStatus = new() {
                     State = state.QuoteStatus.State
                 },
-                LastUpdatedUtc = snapshot.NowUtc
+                LastUpdatedUtc = state.LastUpdatedUtc
             })]
         }))!;
 

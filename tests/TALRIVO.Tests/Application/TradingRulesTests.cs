@@ -163,6 +163,16 @@ public sealed class TradingRulesTests
     }
 
     [Fact]
+    public void Captured_risk_inputs_keep_each_quote_update_time()
+    {
+        var state = new InstrumentRuntimeState { Instrument = Stock(1), LastUpdatedUtc = Now.AddMinutes(-5) };
+
+        var captured = OrderRiskInputs.Capture(Context() with { Market = [state] });
+
+        Assert.Equal(Now.AddMinutes(-5), Assert.Single(captured.Market).LastUpdatedUtc);
+    }
+
+    [Fact]
     public void Trade_accounting_matches_closing_fills_first_in_first_out()
     {
         ObservedExecution Fill(string id, string side, decimal quantity, decimal price, int minute, int ordinal) =>
