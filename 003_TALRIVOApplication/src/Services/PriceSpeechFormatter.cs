@@ -77,7 +77,7 @@ public sealed class PriceSpeechFormatter
 
         decimal factor = (decimal)Math.Pow(10, fractionDigits);
         // Fraction is rounded to the requested digits, e.g. 12.345 with 2 digits gives 35; leading
-        // zeros are lost, so 12.05 is spoken as "douze virgule cinq".
+        // zeros are kept, so 12.05 is spoken as "douze virgule zéro cinq".
         int fraction = (int)Math.Round((value - decimal.Truncate(value)) * factor, MidpointRounding.AwayFromZero);
         if (fraction == 0)
         {
@@ -93,7 +93,9 @@ public sealed class PriceSpeechFormatter
 
         return fraction == 0
             ? sign + spokenInteger
-            : sign + spokenInteger + " virgule " + FormatInteger(fraction);
+            : sign + spokenInteger + " virgule "
+                + string.Concat(Enumerable.Repeat("zéro ", fractionDigits - fraction.ToString(CultureInfo.InvariantCulture).Length))
+                + FormatInteger(fraction);
     }
 
     public static string FormatInteger(long value)
