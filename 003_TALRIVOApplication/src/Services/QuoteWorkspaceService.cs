@@ -1062,7 +1062,23 @@ public sealed partial class QuoteWorkspaceService : IQuoteWorkspaceService, IAsy
                 continue;
             }
 
-            await RunFuturesRolloverCoreAsync(resubscribeReplacements: true, cancellationToken);
+            try
+            {
+                await RunFuturesRolloverCoreAsync(resubscribeReplacements: true, cancellationToken);
+            }
+            catch (Exception exception) when (exception is not OperationCanceledException)
+            {
+                await _diagnostics.RecordAsync(
+                    new IBrokerDiagnosticsEvent
+                    {
+                        TimestampUtc = DateTimeOffset.UtcNow,
+                        Severity = BrokerDiagnosticSeverity.Warning,
+                        Kind = BrokerDiagnosticKind.Market,
+                        Source = "futures-rollover",
+                        Message = "Futures rollover monitor failed: " + exception.Message
+                    },
+                    cancellationToken);
+            }
         }
     }
 
