@@ -170,10 +170,13 @@ public sealed class DailySqliteRuntimeTraceStore : IRuntimeTraceStore, IDiagnost
 
         // The schema runs only on the first open of each path within this instance, so a new day's
         // file gets its tables on its first write. The set is only touched while _gate is held,
-        // which is why a plain HashSet is enough. If EnsureSchemaAsync throws, the path stays
-        // marked and later writes to that file will not retry the schema.
-        if (_initializedDatabases.Add(databasePath))
+        // which is why a plain HashSet is enough. If EnsureSchemaAsync throws, the path is not
+        // marked and the next write to that file retries the schema.
+        if (!_initializedDatabases.Contains(databasePath))
+        {
             await EnsureSchemaAsync(connection, cancellationToken).ConfigureAwait(false);
+            _initializedDatabases.Add(databasePath);
+        }
 
         return connection;
     }
