@@ -78,10 +78,9 @@ public sealed partial class SqliteReplayJournal : IReplayArchive, ICommittedMark
                     if (Encoding.UTF8.GetByteCount(payload) > 4_000_000)
                         throw new InvalidDataException("Recording event exceeds the supported size.");
                     var item = JsonSerializer.Deserialize<ReplayEvent>(payload) ?? throw new InvalidDataException("Invalid recording event.");
-                    // Only rows carrying a definition for the target count here, and this is
-                    // decided before replacement filtering, so with replaceExistingInstrumentData
-                    // the removed definition still suppresses a new checkpoint.
-                    if (item.Definition?.Instrument.StableKey.Equals(definition.Instrument.StableKey, StringComparison.OrdinalIgnoreCase) == true)
+                    // Only rows carrying a definition for the target count here. With
+                    // replaceExistingInstrumentData those rows are removed, so they do not count.
+                    if (!replaceExistingInstrumentData && item.Definition?.Instrument.StableKey.Equals(definition.Instrument.StableKey, StringComparison.OrdinalIgnoreCase) == true)
                         targetHasNonEvent = true;
                     // AvailableAtUtc is overwritten with the stored column value, which governs
                     // ordering rather than whatever the payload carried.
@@ -116,10 +115,9 @@ public sealed partial class SqliteReplayJournal : IReplayArchive, ICommittedMark
                 // HashSet.Add returns false for a key already retained or already taken from this
                 // batch, so repeats inside the incoming batch count as duplicates too.
                 if (!retainedIds.Add(RecoveryEventKey(item.Event))) { duplicates++; continue; }
-                // Recovered items get sequences counting down from long.MaxValue (MaxValue,
-                // MaxValue-1, ...), so they sort after every stored sequence on ties, though among
-                // themselves later items tie-break first.
-                recovery.Add((item.Event with { AvailableAtUtc = item.StoredAtUtc.ToUniversalTime() }, item.StoredAtUtc.ToUniversalTime(), long.MaxValue - recovery.Count));
+                // Recovered items get ascending sequences just below long.MaxValue, so they sort
+                // after every stored sequence on ties and keep their incoming order among themselves.
+                recovery.Add((item.Event with { AvailableAtUtc = item.StoredAtUtc.ToUniversalTime() }, item.StoredAtUtc.ToUniversalTime(), long.MaxValue - incoming.Length + recovery.Count));
                 inserted++;
             }
             if (recovery.Count > 0) {
@@ -155,7 +153,7 @@ public sealed partial class SqliteReplayJournal : IReplayArchive, ICommittedMark
             }
             // Final order is ordering time, then kind rank, then market timestamp, then old
             // sequence. The long.MinValue sequence puts an added metadata checkpoint ahead of
-            // ties, and recovered items, numbered down from long.MaxValue, follow retained ones at
+            // ties, and recovered items, numbered up toward long.MaxValue, follow retained ones at
             // the same instant.
             var events2 = retained.Concat(recovery).OrderBy(ReplayOrderingTime).ThenBy(item => ReplayKindRank(item.Event.Kind)).ThenBy(item => MarketTimestamp(item.Event)).ThenBy(item => item.OldSequence).ToArray();
             // All rows are deleted and rewritten inside the transaction, so a failure or

@@ -53,6 +53,23 @@ public sealed class ReplayAndLegacyTests : IDisposable
     }
 
     [Fact]
+    public async Task RepairedInstrumentKeepsADefinitionAndItsSameInstantQuotesInOrder()
+    {
+        var journal = new SqliteReplayJournal(_directory);
+        var definition = new ReplayInstrument(new ResolvedInstrument { ConId = 7 }, QuotePreferences.CreateDefault("IB:7"));
+        await journal.AppendAsync([MarketDataArchiveRecord.FromInstrument(definition.Instrument, definition.Preferences)], Token);
+        var recording = Assert.Single(Directory.GetFiles(_directory, "*.sqlite"));
+        var time = new DateTimeOffset(2025, 3, 4, 14, 30, 0, TimeSpan.Zero);
+        ReplayEvent Quote(decimal last) => new() { Kind = ReplayEventKind.Quote, InstrumentKey = "IB:7", AvailableAtUtc = time, Quote = new QuoteTick { InstrumentKey = "IB:7", TimestampUtc = time, Last = last } };
+
+        await journal.AppendRecoveredAsync(recording, definition, [Quote(1), Quote(2)], replaceExistingInstrumentData: true, Token);
+
+        var read = await journal.ReadAsync(await journal.InspectAsync(recording, Token), Token).ToListAsync(Token);
+        Assert.Equal("IB:7", Assert.Single(read, e => e.Kind == ReplayEventKind.Instrument).Definition!.Instrument.StableKey);
+        Assert.Equal([1m, 2m], read.Where(e => e.Kind == ReplayEventKind.Quote).Select(e => e.Quote!.Last));
+    }
+
+    [Fact]
     public async Task CloudRecordingIsCachedPageByPageAndPrunedOnceReleased()
     {
         var cache = Path.Combine(_directory, "cloud");
