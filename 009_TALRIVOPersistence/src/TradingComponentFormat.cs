@@ -26,7 +26,7 @@ internal static class TradingComponentFormat
 
     internal static bool AccountStopRiskRequired(JsonElement value)
         => value.ValueKind == JsonValueKind.Array ? value.EnumerateArray().Any(AccountStopRiskRequired) :
-            value.ValueKind == JsonValueKind.Object && ((value.TryGetProperty("Schema", out var schema) && schema.TryGetInt32(out var sv) && sv == 4 &&
+            value.ValueKind == JsonValueKind.Object && ((value.TryGetProperty("Schema", out var schema) && schema.ValueKind == JsonValueKind.Number && schema.TryGetInt32(out var sv) && sv == 4 &&
                 value.TryGetProperty("Configuration", out _) && value.TryGetProperty("Method", out _)) || value.EnumerateObject().Any(p =>
                 ((p.NameEquals("MaxAccountStopRisk") || p.NameEquals("AccountStopRisk")) && p.Value.ValueKind != JsonValueKind.Null) ||
                 AccountStopRiskRequired(p.Value)));
