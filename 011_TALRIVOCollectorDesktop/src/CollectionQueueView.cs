@@ -31,6 +31,7 @@ public sealed class CollectionQueueView : UserControl
         }
     };
     private bool _narrow;
+    private bool _dismissed;
 
     public string? SelectedJobId { get; private set; }
     public int? SelectedContractId { get; private set; }
@@ -54,7 +55,7 @@ public sealed class CollectionQueueView : UserControl
 
         // Clearing the selection makes Arrange bring the list back on narrow windows. The progress
         // view itself is left unchanged.
-        _back.Click += (_, _) => { SelectedJobId = null; Arrange(); };
+        _back.Click += (_, _) => { SelectedJobId = null; _dismissed = true; Arrange(); };
         var toolbar = new WrapPanel { ItemSpacing = 10, LineSpacing = 6, Children = { refresh, _completed } };
         var list = new Grid { RowDefinitions = new("Auto,Auto,*"), RowSpacing = 12 };
         list.Children.Add(new StackPanel
@@ -144,6 +145,7 @@ public sealed class CollectionQueueView : UserControl
     public void Detail(CollectionQueueItem item, int? conId = null)
     {
         SelectedJobId = item.Id;
+        _dismissed = false;
         SelectedContractId = conId;
         _notice.Text = item.Status == "SKIPPED"
             ? "IB confirmed no trading session for this date."
@@ -192,9 +194,9 @@ public sealed class CollectionQueueView : UserControl
                 Complete = progress.Contracts.Count(c => c.Complete),
                 PlanKnown = progress.PlanKnown
             });
-        // When nothing is selected, the first live job with an id becomes the selection, so its
-        // progress fills the detail pane.
-        if (SelectedJobId is null && !string.IsNullOrEmpty(progress.JobId)) SelectedJobId = progress.JobId;
+        // When nothing is selected and the user has not gone back to the list on a narrow window,
+        // the first live job with an id becomes the selection, so its progress fills the detail pane.
+        if (SelectedJobId is null && (!_narrow || !_dismissed) && !string.IsNullOrEmpty(progress.JobId)) SelectedJobId = progress.JobId;
         // An update with no contracts leaves the pane unchanged, so the empty-state text is not
         // swapped for a blank progress view.
         if (SelectedJobId == progress.JobId && progress.Contracts.Length > 0)
