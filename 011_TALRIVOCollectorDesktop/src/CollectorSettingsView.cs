@@ -182,7 +182,8 @@ public sealed class CollectorSettingsView : UserControl
         _to.Text = config.CollectionWindow?.End ?? "07:45";
         // A stored zone is kept when a window exists; otherwise the local zone becomes the window
         // zone. NormalizeTimeZone can throw here while loading.
-        _windowTimeZone = NormalizeTimeZone(config.CollectionWindow?.TimeZoneId ?? _localTimeZone.Id);
+        try { _windowTimeZone = NormalizeTimeZone(config.CollectionWindow?.TimeZoneId ?? _localTimeZone.Id); }
+        catch { _loading = false; throw; }
         // Shows only the last IANA segment with spaces, so "America/New_York" displays as "New
         // York".
         string zoneName = _windowTimeZone.Split('/').Last().Replace('_', ' ');
@@ -271,7 +272,7 @@ public sealed class CollectorSettingsView : UserControl
         // "07:45" accepted.
         if (!TimeOnly.TryParseExact(value?.Trim(), "HH:mm", CultureInfo.InvariantCulture, DateTimeStyles.None, out var time))
             throw new FormatException("Enter the collection times as HH:mm, for example 00:15.");
-        return time.ToString("HH:mm");
+        return time.ToString("HH:mm", CultureInfo.InvariantCulture);
     }
 
     private void CommitProfile()

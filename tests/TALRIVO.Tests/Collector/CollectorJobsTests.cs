@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.Json;
 using Avalonia.Automation;
 using Avalonia.Controls;
@@ -51,6 +52,21 @@ public sealed class CollectorJobsTests
         }
         Assert.Equal("Second gateway", JsonSerializer.Deserialize<CollectorSettings>(File.ReadAllText(file), CollectorApiClient.JsonOptions)!.Profiles[0].Label);
         window.Close();
+    }
+
+    [AvaloniaFact]
+    public void CollectionWindowIsSavedInHoursAndMinutesWhateverTheCulture()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        CultureInfo.CurrentCulture = CultureInfo.GetCultureInfo("fi-FI");
+        try
+        {
+            var settings = new CollectorSettingsView(TimeZoneInfo.Utc);
+            settings.Load(new CollectorConfiguration { CollectionWindow = new CollectorRequestWindow("00:15", "07:45", "UTC") });
+            var window = settings.ReadSettings().CollectionWindow;
+            Assert.Equal(("00:15", "07:45"), (window.Start, window.End));
+        }
+        finally { CultureInfo.CurrentCulture = culture; }
     }
 
     [Fact]
