@@ -10,7 +10,7 @@ namespace DorneRa.Desktop;
 
 /// <summary>
 /// Legacy source and saved position members that only the older copy of this window held
-/// (src/TALRIVO/Desktop/WorkstationBackupWindow.2.cs), joined here.
+/// (src/TALRIVO/Desktop/WorkstationBackupWindow.LegacySources.cs), joined here.
 /// </summary>
 public partial class WorkstationBackupWindow
 {

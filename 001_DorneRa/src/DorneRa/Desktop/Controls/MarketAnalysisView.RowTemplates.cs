@@ -62,7 +62,7 @@ public partial class MarketAnalysisView : UserControl
             }
         };
 
-    // Row templates of the view's lists (MarketAnalysisView.5.cs of the older tree builds the lists).
+    // Row templates of the view's lists (MarketAnalysisView.InitializeComponent.cs builds the lists).
     private static IDataTemplate CreateMarketRowTemplate() => new FuncDataTemplate<MarketRowPresentation>((_, _) =>
     {
         // The columns follow MarketsTableHeader: symbol, type, name, last, change %, previous

@@ -1,7 +1,0 @@
-using Avalonia.Controls;
-
-namespace TALRIVO.Desktop;
-
-public partial class ReplayWindow : Window
-{
-}
