@@ -507,13 +507,11 @@ public partial class MainWindow : Window
         // In automatic mode the suffix is the active display label, followed by " · " and the next
         // automatic id when that id is not empty; outside automatic mode it is just the id, which
         // may be empty.
-        var automaticenginecheck =workspace.AutomaticDisplayProfile ? (autoId.Length == 0
+        var automaticSuffix =workspace.AutomaticDisplayProfile ? (autoId.Length == 0
                 ? workspace.ActiveDisplayLabel
                 : workspace.ActiveDisplayLabel + " · " + autoId):autoId;
-        var item2 = Item("auto", Loc.Text("Shell_DisplayProfileAuto"),
-                "◷", workspace.AutomaticDisplayProfile, automaticenginecheck);
-
-            menu.Items.Add(item2);
+        menu.Items.Add(Item("auto", Loc.Text("Shell_DisplayProfileAuto"),
+                "◷", workspace.AutomaticDisplayProfile, automaticSuffix));
         menu.Items.Add(new Separator());
         foreach (var profile in workspace.DisplayProfileChoices)
             menu.Items.Add(Item(profile.Id, profile.Name, profile.Icon, profile.Selected, ""));

@@ -91,9 +91,9 @@ public partial class MainWindow : Window
             {
                 await _orderCommands.ShutdownAsync();
             }
-            if (DataContext is MainWindowViewModel transactionWindow)
+            if (DataContext is MainWindowViewModel workspace)
             {
-                transactionWindow.StatusMessage = Loc.Text("Core_StoppingSessionHistoryRecoveryBefore_a12ba1");
+                workspace.StatusMessage = Loc.Text("Core_StoppingSessionHistoryRecoveryBefore_a12ba1");
             }
             if (DataContext is MainWindowViewModel viewModel)
             {

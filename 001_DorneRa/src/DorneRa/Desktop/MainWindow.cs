@@ -303,11 +303,9 @@ public partial class MainWindow
             return;
         }
 
-        var service = _tradingService;
-        var orders = _orderCommands;
         _dashboardWindow = new DashboardWindow(
-            service,
-            orders is null ? null : orders.GetContext,
+            _tradingService,
+            _orderCommands is null ? null : _orderCommands.GetContext,
             () => _tradingWindow?.DashboardObservation,
             () => _tradingWindow?.DashboardCapacity);
         _dashboardWindow.IsPositionLocked = () =>

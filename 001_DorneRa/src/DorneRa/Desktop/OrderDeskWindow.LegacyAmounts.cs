@@ -113,8 +113,7 @@ public partial class OrderDeskWindow : Window
     {
         if (_manualOrderAmounts != null)
         {
-            object selectedAccount = AccountInput.SelectedItem;
-            string account = selectedAccount as string;
+            string account = AccountInput.SelectedItem as string;
             if (account == null)
             {
                 Loc.Bind(LegacyAmountsStatusLabel, TextBlock.TextProperty, "Trade_CS_Choose_a_connected_account_before_saving_Manua_bdb739");
@@ -163,8 +162,7 @@ public partial class OrderDeskWindow : Window
         // Any earlier preview is dropped first, so a failed or stale inspection never leaves an
         // old file importable.
         ClearLegacyImport();
-        object selectedAccount = AccountInput.SelectedItem;
-        string account = selectedAccount as string;
+        string account = AccountInput.SelectedItem as string;
         if (account == null)
         {
             Loc.Bind(LegacyImportLabel, TextBlock.TextProperty, "Trade_CS_Choose_a_connected_account_before_reading_lega_e66568");

@@ -331,7 +331,7 @@ public partial class ReplayRecordsWindow : Window
         InstrumentInput = Register(names, "InstrumentInput", new ListBox());
         Grid.SetRow(InstrumentInput, 3);
         InstrumentInput.SelectionChanged += InstrumentChanged;
-        InstrumentInput.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)XamlClosure_24.Build_2(TemplateServices));
+        InstrumentInput.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)RowTemplates.BuildInstrumentRow(TemplateServices));
         panel.Children.Add(InstrumentInput);
 
         var transport = new WrapPanel { Orientation = Orientation.Horizontal, VerticalAlignment = VerticalAlignment.Center };
@@ -444,7 +444,7 @@ public partial class ReplayRecordsWindow : Window
 
         TapeInput = Register(names, "TapeInput", new ListBox { MinHeight = 90 });
         Grid.SetRow(TapeInput, 5);
-        TapeInput.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)XamlClosure_24.Build_3(TemplateServices));
+        TapeInput.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)RowTemplates.BuildTapeRow(TemplateServices));
         panel.Children.Add(TapeInput);
 
         DetailStatusLabel = Register(names, "DetailStatusLabel", new TextBlock
@@ -677,7 +677,7 @@ public partial class ReplayRecordsWindow : Window
         });
         // The Add button's enabled state is expected to follow the selection in this results list.
         ManualSearchResultsInput.SelectionChanged += ManualSearchSelectionChanged;
-        ManualSearchResultsInput.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)XamlClosure_24.Build_4(TemplateServices));
+        ManualSearchResultsInput.ItemTemplate = new FuncDataTemplate<object>((_, _) => (Control)RowTemplates.BuildSearchResultRow(TemplateServices));
         content.Children.Add(ManualSearchResultsInput);
 
         AddSelectedInstrumentButton = CreateButton(names, "AddSelectedInstrumentButton", "Replay_Add_to_recording_2319861", AddSelectedInstrument);

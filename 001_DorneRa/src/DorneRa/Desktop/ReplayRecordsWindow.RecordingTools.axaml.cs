@@ -9,7 +9,6 @@ using Avalonia.Data;
 using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media;
-using Avalonia.Media.Immutable;
 using Avalonia.Interactivity;
 using Avalonia.Styling;
 using TALRIVO.Commercial;
@@ -47,7 +46,7 @@ public partial class ReplayRecordsWindow : Window
             ShowInTaskbar = false,
             RequestedThemeVariant = ThemeVariant.Light,
             Background = Brushes.White,
-            Foreground = Brush.Parse("#202020"),
+            Foreground = InkBrush,
             Content = MaintenancePanel
         };
         window.Styles.Add(new StyleInclude(new Uri("avares://TALRIVO.Desktop/"))
@@ -151,7 +150,7 @@ public partial class ReplayRecordsWindow : Window
         var summary = new TextBlock
         {
             FontSize = 11.0,
-            Foreground = new ImmutableSolidColorBrush(Color.FromUInt32(0xFF606060)),
+            Foreground = SubtleBrush,
             TextWrapping = TextWrapping.Wrap
         };
         SetDisplayValue(summary, TextBlock.TextProperty, new DisplayExtension { Path = "Summary", Prefix = "Replay_,Trade_,Shell_" }.ProvideValue(serviceProvider));

@@ -418,8 +418,8 @@ public partial class ReplayRecordsWindow
             : "";
         return Localization.Loc.Format(
             "Replay_Last_0_N4_1_Bid_2_N4_3_N0_Ask_4_N4_5_N0_1e7f5e1",
-            format.Format((decimal?)quote.Last, "—"), change,
-            format.Format((decimal?)quote.Bid, "—"), quote.BidSize, format.Format((decimal?)quote.Ask, "—"), quote.AskSize)
+            format.Format(quote.Last, "—"), change,
+            format.Format(quote.Bid, "—"), quote.BidSize, format.Format(quote.Ask, "—"), quote.AskSize)
             + Localization.Loc.Format("Replay_Compteur_IB_brut_0_N0_Low_1_High_2_b3aacd3", quote.Volume, format.Format(quote.SessionLow, "—"), format.Format(quote.SessionHigh, "—"));
     }
 }

@@ -3,7 +3,6 @@ using Avalonia.Controls;
 using Avalonia.Data;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
-using Avalonia.Media.Immutable;
 using DorneRa.Desktop.Localization;
 using System;
 
@@ -11,13 +10,13 @@ namespace DorneRa.Desktop;
 
 public partial class ReplayRecordsWindow : Window
 {
-    private partial class XamlClosure_24
+    private partial class RowTemplates
     {
         /// <summary>
         /// Record row: five columns, where the name column gets 1.35 of the star space. With
         /// 1.35+1+1.2+1.2+1.2 = 5.95 shares, the name takes about 23% of the width after spacing.
         /// </summary>
-        public static object Build_2(IServiceProvider serviceProvider)
+        public static object BuildInstrumentRow(IServiceProvider serviceProvider)
         {
             var grid = new Grid
             {
@@ -53,7 +52,7 @@ public partial class ReplayRecordsWindow : Window
             low.TextAlignment = TextAlignment.Right;
             // Low and high share a gray that differs from the status gray, which keeps prices
             // apart from status text.
-            low.Foreground = new ImmutableSolidColorBrush(0xFF505050u);
+            low.Foreground = MutedBrush;
 
             var high = new TextBlock();
             grid.Children.Add(high);
@@ -63,7 +62,7 @@ public partial class ReplayRecordsWindow : Window
             high.TextTrimming = TextTrimming.CharacterEllipsis;
             high.Bind(ToolTip.TipProperty, CreateBinding("High", serviceProvider));
             high.TextAlignment = TextAlignment.Right;
-            high.Foreground = new ImmutableSolidColorBrush(0xFF505050u);
+            high.Foreground = MutedBrush;
 
             var status = new TextBlock();
             grid.Children.Add(status);
@@ -71,7 +70,7 @@ public partial class ReplayRecordsWindow : Window
             SetDisplayText(status, "Status", serviceProvider);
             status.FontSize = 11.0;
             status.TextAlignment = TextAlignment.Right;
-            status.Foreground = new ImmutableSolidColorBrush(0xFF606060u);
+            status.Foreground = SubtleBrush;
             status.TextTrimming = TextTrimming.CharacterEllipsis;
             status.Bind(ToolTip.TipProperty, CreateBinding("Status", serviceProvider));
 
@@ -82,7 +81,7 @@ public partial class ReplayRecordsWindow : Window
         /// Tick row: time takes the rest of the width, and price and size size to their content, so
         /// long values push time to the left instead of being trimmed.
         /// </summary>
-        public static object Build_3(IServiceProvider serviceProvider)
+        public static object BuildTapeRow(IServiceProvider serviceProvider)
         {
             var grid = new Grid
             {
@@ -114,7 +113,7 @@ public partial class ReplayRecordsWindow : Window
         /// Title-and-summary row: stacked vertically, and the summary wraps instead of trimming, so
         /// row height grows with text length.
         /// </summary>
-        public static object Build_4(IServiceProvider serviceProvider)
+        public static object BuildSearchResultRow(IServiceProvider serviceProvider)
         {
             var stackPanel = new StackPanel
             {
@@ -131,7 +130,7 @@ public partial class ReplayRecordsWindow : Window
             stackPanel.Children.Add(summary);
             SetDisplayText(summary, "Summary", serviceProvider);
             summary.FontSize = 11.0;
-            summary.Foreground = new ImmutableSolidColorBrush(0xFF606060u);
+            summary.Foreground = SubtleBrush;
             summary.TextWrapping = TextWrapping.Wrap;
 
             return stackPanel;

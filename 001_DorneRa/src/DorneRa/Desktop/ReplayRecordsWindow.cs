@@ -68,8 +68,7 @@ public partial class ReplayRecordsWindow : Window
     private async void OpenRecording(object? sender, RoutedEventArgs e) => await RunOperationAsync(async cancellationToken =>
     {
         if (_bundleLibrary is not null) throw new InvalidOperationException(Loc.Text("Replay_This_Records_window_reads_the_verified_backup_6d253d9"));
-        var provider = StorageProvider;
-        var files = await provider.OpenFilePickerAsync(new FilePickerOpenOptions
+        var files = await StorageProvider.OpenFilePickerAsync(new FilePickerOpenOptions
         {
             Title = Loc.Text("Replay_Open_v4_recordings_784eb8f"),
             AllowMultiple = true,
@@ -104,7 +103,7 @@ public partial class ReplayRecordsWindow : Window
     {
         // While a maintenance window is open, the picker is hosted by it so the dialog appears
         // over the window the user is working in.
-        var provider = (_maintenanceWindow ?? (Window)this).StorageProvider;
+        var provider = (_maintenanceWindow ?? this).StorageProvider;
         var files = await provider.OpenFilePickerAsync(new FilePickerOpenOptions
         {
             Title = Loc.Text("Replay_Open_a_reviewed_replay_session_plan_7efedec"),

@@ -128,8 +128,7 @@ public partial class ReplayRecordsWindow : Window
             var target = archive.StartUtc + TimeSpan.FromTicks((long)((recordingEnd - archive.StartUtc).Ticks * position));
             // The seek runs on the thread pool so the UI thread stays responsive; cancellation is
             // honoured both before the task starts and inside SeekAsync.
-            var seek = Task.Run(() => _session.SeekAsync(target, cancellationToken), cancellationToken);
-            await seek;
+            await Task.Run(() => _session.SeekAsync(target, cancellationToken), cancellationToken);
             // The pending ratio is cleared only after the seek completes, so a cancelled or
             // failing seek leaves it set.
             _pendingSeekRatio = null;

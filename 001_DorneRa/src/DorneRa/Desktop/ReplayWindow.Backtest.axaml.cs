@@ -34,8 +34,7 @@ public partial class ReplayWindow : Window
             // was not replayed cleanly is never written out.
             if (selected is null || snapshot.State == ReplayPlaybackState.Faulted || _session.LastError is not null)
                 throw new InvalidOperationException(Loc.Text("Replay_Select_a_verified_recorded_account_state_firs_9875412"));
-            var storage = StorageProvider;
-            var file = await storage.SaveFilePickerAsync(new FilePickerSaveOptions { Title = Loc.Text("Replay_Export_recorded_account_state_d7df16a"), SuggestedFileName = "dornera-recorded-portfolio.json", DefaultExtension = "json" });
+            var file = await StorageProvider.SaveFilePickerAsync(new FilePickerSaveOptions { Title = Loc.Text("Replay_Export_recorded_account_state_d7df16a"), SuggestedFileName = "dornera-recorded-portfolio.json", DefaultExtension = "json" });
             // A cancelled file dialog ends the export without writing anything.
             if (file is null) return;
             await PublishReplayJsonAsync(file, new

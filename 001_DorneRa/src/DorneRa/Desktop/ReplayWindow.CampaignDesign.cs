@@ -81,7 +81,7 @@ public partial class ReplayWindow : Window
         };
         // The extension may return a binding or a plain string. Either is applied, and any other
         // result leaves the text null.
-        object text = new DisplayExtension { Path = "Label", Prefix = "Replay_,Trade_,Shell_" }.ProvideValue(services);
+        object text = new DisplayExtension { Path = "Label", Prefix = DisplayPrefix }.ProvideValue(services);
         if (text is BindingBase binding)
             label.Bind(TextBlock.TextProperty, binding);
         else

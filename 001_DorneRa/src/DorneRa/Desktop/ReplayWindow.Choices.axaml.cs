@@ -20,19 +20,19 @@ public partial class ReplayWindow : Window
         /// Formats with up to 28 optional decimals, so a quantity of 1.50 shows as "1.5" with no
         /// trailing zeros; a null value shows the localized "unknown" text instead.
         /// </summary>
-        private static string F(decimal? value) =>
+        private static string FormatNumber(decimal? value) =>
             value?.ToString("0.############################", CultureInfo.CurrentCulture) ?? Loc.Text("Replay_unknown_50d8b4a");
         /// <summary>
         /// The trailing note appears only when no bar was found for the execution, so a row without
         /// a plotted marker says why.
         /// </summary>
         public string Label => Value.Origin.ToString().ToUpperInvariant() + (Value.Superseded ? Loc.Text("Replay_SUPERSEDED_4cbe2c8") : "") +
-            " · " + Value.Side + " " + F(Value.Quantity) + " × " + PriceFormat.Format(Value.Price, "—") + " " + Value.Currency +
+            " · " + Value.Side + " " + FormatNumber(Value.Quantity) + " × " + PriceFormat.Format(Value.Price, "—") + " " + Value.Currency +
             " · " + Value.Strategy + "\n" +
             Loc.Format("Replay_0_1_fee_2_3_c00df3f",
                 Value.Origin == ReplayExecutionOrigin.Recorded ? Loc.Text("Replay_First_received_5109922") : Loc.Text("Replay_Simulated_at_6da90a3"),
                 Value.KnownAtUtc?.ToUniversalTime().ToString(Loc.Text("Replay_yyyy_MM_dd_HH_mm_ss_fff_UTC_b614c70")) ?? Loc.Text("Replay_unknown_50d8b4a"),
-                F(Value.Fee), Value.FeeCurrency) +
+                FormatNumber(Value.Fee), Value.FeeCurrency) +
             $"{Value.Account} · {Value.ExecutionId} · {Value.Reference}" +
             (Value.Origin == ReplayExecutionOrigin.Recorded ? Loc.Format("Replay_0_source_1_broker_time_unparsed_2_2bebe2e", Value.Connection, Value.SourceRecordingId, Value.BrokerTime) : "") +
             Loc.Format("Replay_Currency_basis_0_402948f", Value.CurrencyBasis) +

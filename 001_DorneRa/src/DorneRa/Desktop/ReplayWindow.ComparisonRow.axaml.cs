@@ -37,7 +37,7 @@ public partial class ReplayWindow : Window
         var display = new DisplayExtension
         {
             Path = "Unit",
-            Prefix = "Replay_,Trade_,Shell_"
+            Prefix = DisplayPrefix
         };
         // ProvideValue may return a binding or a plain value; a binding is attached so the unit
         // follows the row's data, anything else is set once as text, and null leaves the text

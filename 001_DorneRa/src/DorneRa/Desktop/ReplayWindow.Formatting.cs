@@ -103,7 +103,7 @@ public partial class ReplayWindow : Window
     /// "09:30:00.5000000".
     /// </summary>
     internal static string FormatTime(TimeOnly t)
-        => t.ToString(t.Ticks % 600_000_000 == 0
+        => t.ToString(t.Ticks % TimeSpan.TicksPerMinute == 0
             ? "HH:mm"
             : "HH:mm:ss.fffffff",
             System.Globalization.CultureInfo.InvariantCulture);

@@ -45,14 +45,12 @@ public partial class ReplayWindow : Window {
         var snapshot = DisplaySnapshot();
         BacktestSettingsPanel.IsEnabled = !_busy;
         RefreshBacktestReadiness();
-        var saveBacktest = SaveBacktestButton;
-        var exportBacktest = ExportBacktestButton;
         // Saving and exporting need a completed study, finished playback and no busy operation, so a
         // result still being written is never saved.
         var backtestCompleted = !_busy && _backtest is not null &&
             snapshot.State == ReplayPlaybackState.Completed && _backtest.Display.Study.Phase == BacktestStudyPhase.Completed;
-        saveBacktest.IsEnabled = backtestCompleted;
-        exportBacktest.IsEnabled = backtestCompleted;
+        SaveBacktestButton.IsEnabled = backtestCompleted;
+        ExportBacktestButton.IsEnabled = backtestCompleted;
         ReusableSettingsPanel.IsEnabled = !_busy;
         CopyRecordingsButton.IsEnabled = !_busy && _session.Archive is not null;
         PositionLabel.BindExpression(TextBlock.TextProperty,

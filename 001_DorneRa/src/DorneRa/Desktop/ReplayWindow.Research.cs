@@ -435,9 +435,9 @@ public partial class ReplayWindow
         // Clear the candidate selections before swapping the lists, so no selection carries over
         // from the previous decision.
         AutoSimulationRankedList.SelectedItem = AutoSimulationExcludedList.SelectedItem = null;
-        AutoSimulationRankedList.ItemsSource = view?.Ranked ?? (IReadOnlyList<AutoTradeCandidateReadout>)Array.Empty<AutoTradeCandidateReadout>();
-        AutoSimulationExcludedList.ItemsSource = view?.Excluded ?? (IReadOnlyList<AutoTradeCandidateReadout>)Array.Empty<AutoTradeCandidateReadout>();
-        AutoSimulationGroupsList.ItemsSource = view?.Groups ?? (IReadOnlyList<AutoTradeGroupReadout>)Array.Empty<AutoTradeGroupReadout>();
+        AutoSimulationRankedList.ItemsSource = view?.Ranked ?? Array.Empty<AutoTradeCandidateReadout>();
+        AutoSimulationExcludedList.ItemsSource = view?.Excluded ?? Array.Empty<AutoTradeCandidateReadout>();
+        AutoSimulationGroupsList.ItemsSource = view?.Groups ?? Array.Empty<AutoTradeGroupReadout>();
         Loc.BindExpression(AutoSimulationRankedCount, TextBlock.TextProperty,
             () => CandidatePageLabel(view?.Ranked.Count ?? 0, view?.RankedCount ?? 0,
                 Loc.Text("Replay_market_eligible_candidates_3268b59")), "Replay_");

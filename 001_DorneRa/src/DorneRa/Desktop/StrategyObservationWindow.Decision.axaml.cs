@@ -55,7 +55,7 @@ namespace DorneRa.Desktop;
         /// 09:30. Any seconds or sub-second part switches to the full seven-digit fraction, so
         /// 09:30:15 prints as 09:30:15.0000000.
         /// </summary>
-        private static string TimeLabel(TimeOnly time)=>time.Ticks%600000000L==0?time.ToString("HH:mm",CultureInfo.InvariantCulture):time.ToString("HH:mm:ss.fffffff",CultureInfo.InvariantCulture);
+        private static string TimeLabel(TimeOnly time)=>time.Ticks%TimeSpan.TicksPerMinute==0?time.ToString("HH:mm",CultureInfo.InvariantCulture):time.ToString("HH:mm:ss.fffffff",CultureInfo.InvariantCulture);
         private static string Direction(int direction)=>direction>0?Loc.Text("Trade_CS_Buy_7ceca5"):direction<0?Loc.Text("Trade_CS_Sell_fa3cf2"):Loc.Text("Trade_CS_None_6eef66");
         private static string Describe(StrategyObservationDecision decision,StrategyObservationConfiguration?configuration=null) {
             if (decision.Combined is {} combined) {

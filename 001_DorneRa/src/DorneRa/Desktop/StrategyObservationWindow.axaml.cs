@@ -81,7 +81,7 @@ public partial class StrategyObservationWindow : Window
 
 	    private static string Count(int shown, int total, string label)
 	    {
-	        return Loc.Format("Trade_CS_0_of_1_2_Full_evidence_remains_in_the_recordin_c7fe5b", (object)shown, (object)total, (object)label);
+	        return Loc.Format("Trade_CS_0_of_1_2_Full_evidence_remains_in_the_recordin_c7fe5b", shown, total, label);
 	    }
 
 	    private void AutoCandidateSelected(object? sender, SelectionChangedEventArgs e)

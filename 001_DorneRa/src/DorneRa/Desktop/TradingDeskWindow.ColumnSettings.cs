@@ -196,8 +196,8 @@ public partial class TradingDeskWindow : Window
         }
 
         Rebuild();
-        ((Button)((StackPanel)((ScrollViewer)dialog.Content!).Content!)
-            .Children.OfType<Button>().First()).Click += (_, _) =>
+        ((StackPanel)((ScrollViewer)dialog.Content!).Content!)
+            .Children.OfType<Button>().First().Click += (_, _) =>
         {
             _presentation = _presentation with
             {

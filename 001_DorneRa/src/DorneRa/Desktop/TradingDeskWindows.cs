@@ -67,7 +67,6 @@ public partial class TradingDeskWindow : Window
 
     private static Control SpreadCell(Row row)
     {
-        const int liquidActivity = 1;
         const decimal perfectLinearOrdinate = 1m;
         const decimal acceptableTightOrdinate = 0.5m;
         var quote = row.Quote;
@@ -107,7 +106,7 @@ public partial class TradingDeskWindow : Window
             Foreground = spreadOrdinate is { } interpolated
                 ? interpolated < acceptableTightOrdinate
                     ? Good
-                    : interpolated < liquidActivity
+                    : interpolated < perfectLinearOrdinate
                         ? Warning
                         : Bad
                 : Quiet
@@ -169,10 +168,9 @@ public partial class TradingDeskWindow : Window
             ? QuoteFreshness.BarHeartbeat(row.Runtime.Bars, now)
             : QuoteFreshness.Last(row.Quote!, now, _snapshot.Settings.LastTradeAge()) &&
               QuoteFreshness.Book(row.Quote!, now, freshWindow, requireSizes: false));
-        var live = lastFresh;
         // Green bars need both fresh data and a feed that reports Live. Fresh data on a Delayed
         // feed still shows the clock in warning colour.
-        var provable = live && state == InstrumentFeedStateKind.Live;
+        var provable = lastFresh && state == InstrumentFeedStateKind.Live;
         // Disconnection outranks every feed state, and a Live state with stale data reads as a
         // stale quote rather than as live.
         var meaning = !_snapshot.Connected ? Loc.Text("Trade_CS_Disconnected_49aa6c")

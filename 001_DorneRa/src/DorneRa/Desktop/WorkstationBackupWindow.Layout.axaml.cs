@@ -352,7 +352,7 @@ public partial class WorkstationBackupWindow : Window
         LegacySourcesList = Named(nameScope, "LegacySourcesList", new ListBox());
         Grid.SetRow(LegacySourcesList, 1);
         LegacySourcesList.SelectionChanged += LegacySourceSelected;
-        LegacySourcesList.ItemTemplate = new FuncDataTemplate<LegacySourceChoice>((_, _) => BuildReplayItem(null));
+        LegacySourcesList.ItemTemplate = new FuncDataTemplate<LegacySourceChoice>((_, _) => BuildLegacySourceRow(null));
 
         PreviousLegacySourcesButton = Named(nameScope, "PreviousLegacySourcesButton", Localize(new Button { IsEnabled = false }, ContentControl.ContentProperty, "Replay_Previous_50f9428"));
         PreviousLegacySourcesButton.Click += PreviousLegacySources;

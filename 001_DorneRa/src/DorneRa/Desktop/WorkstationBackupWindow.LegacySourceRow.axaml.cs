@@ -18,7 +18,7 @@ public partial class WorkstationBackupWindow : Window
     /// Builds one backup entry row; every binding resolves by property name against the row's data
     /// context at runtime, so renaming a view model property silently breaks it.
     /// </summary>
-    private static Control BuildReplayItem(IServiceProvider? services)
+    private static Control BuildLegacySourceRow(IServiceProvider? services)
     {
         var row = new Grid
         {
