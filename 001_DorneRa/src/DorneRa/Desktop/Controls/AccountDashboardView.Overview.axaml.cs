@@ -150,14 +150,14 @@ public partial class AccountDashboardView : UserControl
 
     private void RenderStrategyPage()
     {
-        _strategyPage = Math.Min(_strategyPage, Math.Max(0, (_strategyCards.Count - 1) / 6));
-        var start = _strategyPage * 6;
-        var count = Math.Min(6, _strategyCards.Count - start);
+        _strategyPage = Math.Min(_strategyPage, Math.Max(0, (_strategyCards.Count - 1) / StrategyCardPageSize));
+        var start = _strategyPage * StrategyCardPageSize;
+        var count = Math.Min(StrategyCardPageSize, _strategyCards.Count - start);
         StrategyCards.ItemsSource = _strategyCards.Skip(start).Take(count).ToArray();
         Loc.BindExpression(StrategyPageLabel, TextBlock.TextProperty, () =>
             _strategyCards.Count == 0
                 ? Loc.Text("Trade_CS_0_strategies_6b0b1e")
-                : Loc.Format("Trade_CS_0_1_2_page_3_4_a1d6ed", start + 1, start + count, _strategyCards.Count, _strategyPage + 1, (_strategyCards.Count + 5) / 6), "Trade_");
+                : Loc.Format("Trade_CS_0_1_2_page_3_4_a1d6ed", start + 1, start + count, _strategyCards.Count, _strategyPage + 1, (_strategyCards.Count + StrategyCardPageSize - 1) / StrategyCardPageSize), "Trade_");
         StrategyPreviousButton.IsEnabled = _strategyPage > 0;
         StrategyNextButton.IsEnabled = start + count < _strategyCards.Count;
     }
@@ -171,7 +171,7 @@ public partial class AccountDashboardView : UserControl
 
     private void StrategyNext(object? sender, RoutedEventArgs e)
     {
-        if ((_strategyPage + 1) * 6 >= _strategyCards.Count) return;
+        if ((_strategyPage + 1) * StrategyCardPageSize >= _strategyCards.Count) return;
         _strategyPage++;
         RenderStrategyPage();
     }

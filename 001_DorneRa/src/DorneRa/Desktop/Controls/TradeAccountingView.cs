@@ -243,13 +243,12 @@ public partial class TradeAccountingView : UserControl
     }
 
     /// <summary>
-    /// The label counts from 1; page 1 of 13 cards reads "7-12 of 13". The literal 6 here and in
-    /// the Next handlers is the same value as CardsPerPage.
+    /// The label counts from 1; page 1 of 13 cards reads "7-12 of 13".
     /// </summary>
-    static string PageLabel(int page, int count) => count == 0 ? DorneRa.Desktop.Localization.Loc.Text("Trade_CS_No_results_b993b0") : DorneRa.Desktop.Localization.Loc.Format("Trade_CS_0_1_of_2_f3818e", new object[]{page*6+1, Math.Min((page+1)*6,count), count});
+    static string PageLabel(int page, int count) => count == 0 ? DorneRa.Desktop.Localization.Loc.Text("Trade_CS_No_results_b993b0") : DorneRa.Desktop.Localization.Loc.Format("Trade_CS_0_1_of_2_f3818e", new object[]{page*CardsPerPage+1, Math.Min((page+1)*CardsPerPage,count), count});
     void GlobalPrevious(object? sender, RoutedEventArgs e) { if (_globalPage>0){_globalPage--;RenderDashboardPages();} }
-    void GlobalNext(object? sender, RoutedEventArgs e) { if ((_globalPage+1)*6<(_dashboard?.Global.Count??0)){_globalPage++;RenderDashboardPages();} }
+    void GlobalNext(object? sender, RoutedEventArgs e) { if ((_globalPage+1)*CardsPerPage<(_dashboard?.Global.Count??0)){_globalPage++;RenderDashboardPages();} }
     void StrategyPrevious(object? sender, RoutedEventArgs e) { if (_strategyPage>0){_strategyPage--;RenderDashboardPages();} }
-    void StrategyNext(object? sender, RoutedEventArgs e) { if ((_strategyPage+1)*6<(_dashboard?.Strategies.Count??0)){_strategyPage++;RenderDashboardPages();} }
+    void StrategyNext(object? sender, RoutedEventArgs e) { if ((_strategyPage+1)*CardsPerPage<(_dashboard?.Strategies.Count??0)){_strategyPage++;RenderDashboardPages();} }
     void ClearDashboard() { _dashboard=null; _globalPage=_strategyPage=0; DorneRa.Desktop.Localization.Loc.Bind(DashboardScopeLabel, TextBlock.TextProperty, "Trade_CS_Apply_a_reconstruction_and_its_filters_to_disp_894321"); DashboardEmptyLabel.IsVisible=false; RenderDashboardPages(); }
 }

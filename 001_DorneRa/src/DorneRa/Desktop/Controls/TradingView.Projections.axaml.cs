@@ -18,7 +18,7 @@ public partial class TradingView : UserControl
     /// Page-range summary for the amendment risk checks; choices holds only the current page's
     /// rows, while the total comes from the owner's full check list.
     /// </summary>
-    private sealed class AmendmentRiskPags(TradingView owner, string id, AmendmentRiskChoice[] choices) : CommunityToolkit.Mvvm.ComponentModel.ObservableObject
+    private sealed class AmendmentRiskPageSummary(TradingView owner, string id, AmendmentRiskChoice[] choices) : CommunityToolkit.Mvvm.ComponentModel.ObservableObject
     {
         public bool Matches(AmendmentRiskChoice choice) => choice.Check.Id == id;
 

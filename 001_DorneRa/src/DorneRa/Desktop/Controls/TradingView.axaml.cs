@@ -215,9 +215,9 @@ public partial class TradingView : UserControl
                         AmendmentNumber(row.Multiplier),
                         AmendmentNumber(row.FeePerUnitPerSide),
                         AmendmentNumber(row.Risk))));
-            // This literal 50 matches AmendmentRiskPageSize and the note's text, so the three have
-            // to change together.
-            if (projection.Current.Components.Count > 50)
+            // The note's text names the 50 of AmendmentRiskPageSize, so the two have to change
+            // together.
+            if (projection.Current.Components.Count > AmendmentRiskPageSize)
             {
                 lines.Add(Loc.Text(
                     "Trade_Readout_Showing_50_current_brackets_the_recorded_chec_2c1e1ceb"));

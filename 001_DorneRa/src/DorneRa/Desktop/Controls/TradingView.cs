@@ -45,8 +45,7 @@ public partial class TradingView : UserControl
                 }
         internal static TradingDisplayText CancellationText(OrderCancellationIntent item) {
                     return new(() => {
-                        string observed = Loc.Format("Trade_List_0_1_2_Order_3_permanent_4_5_6_reviewed_remain_b29742b9", item.Plan.Target.Order.Instrument.DisplaySymbol, item.State, item.Id, item.Plan.Target.Order.OrderId, item.Plan.Target.Order.PermanentId, item.Plan.Target.Order.Side, item.Plan.Target.Order.OrderType, F(item.Plan.Target.LastStatus?.Remaining), F(item.Plan.AccountPosition), item.UpdatedAtUtc, TradingLocalization.Display(item.Message));
-                        return observed;
+                        return Loc.Format("Trade_List_0_1_2_Order_3_permanent_4_5_6_reviewed_remain_b29742b9", item.Plan.Target.Order.Instrument.DisplaySymbol, item.State, item.Id, item.Plan.Target.Order.OrderId, item.Plan.Target.Order.PermanentId, item.Plan.Target.Order.Side, item.Plan.Target.Order.OrderType, F(item.Plan.Target.LastStatus?.Remaining), F(item.Plan.AccountPosition), item.UpdatedAtUtc, TradingLocalization.Display(item.Message));
                     });
                 }
         internal static TradingDisplayText LiquidationText(OrderLiquidationIntent item) {
@@ -188,8 +187,7 @@ public partial class TradingView : UserControl
         internal string Text() {
                     // Each changed field falls back to the target order's current value, so
                     // unchanged fields show the same value on both sides.
-                    string target = Loc.Format("Trade_List_0_1_2_Order_3_permanent_4_total_5_6_limit_7_8_5dd32369", item.Plan.Target.Order.Instrument.DisplaySymbol, item.State, item.Id, item.Plan.Target.Order.OrderId, item.Plan.Target.Order.PermanentId, AmendmentNumber(item.Plan.Target.Order.Quantity), AmendmentNumber(item.Plan.Change.TotalQuantity ?? item.Plan.Target.Order.Quantity), owner.view.Price(item.Plan.Target.Order.Instrument, item.Plan.Target.Order.LimitPrice), AmendmentNumber(item.Plan.Change.LimitPrice ?? item.Plan.Target.Order.LimitPrice), owner.view.Price(item.Plan.Target.Order.Instrument, item.Plan.Target.Order.StopPrice), AmendmentNumber(item.Plan.Change.StopPrice ?? item.Plan.Target.Order.StopPrice), AmendmentNumber(item.Plan.Target.Order.TrailingAmount), AmendmentNumber(item.Plan.Change.TrailingAmount ?? item.Plan.Target.Order.TrailingAmount), AmendmentNumber(item.Plan.NominalStopRisk), item.UpdatedAtUtc, TradingLocalization.Display(item.Message));
-                    return target;
+                    return Loc.Format("Trade_List_0_1_2_Order_3_permanent_4_total_5_6_limit_7_8_5dd32369", item.Plan.Target.Order.Instrument.DisplaySymbol, item.State, item.Id, item.Plan.Target.Order.OrderId, item.Plan.Target.Order.PermanentId, AmendmentNumber(item.Plan.Target.Order.Quantity), AmendmentNumber(item.Plan.Change.TotalQuantity ?? item.Plan.Target.Order.Quantity), owner.view.Price(item.Plan.Target.Order.Instrument, item.Plan.Target.Order.LimitPrice), AmendmentNumber(item.Plan.Change.LimitPrice ?? item.Plan.Target.Order.LimitPrice), owner.view.Price(item.Plan.Target.Order.Instrument, item.Plan.Target.Order.StopPrice), AmendmentNumber(item.Plan.Change.StopPrice ?? item.Plan.Target.Order.StopPrice), AmendmentNumber(item.Plan.Target.Order.TrailingAmount), AmendmentNumber(item.Plan.Change.TrailingAmount ?? item.Plan.Target.Order.TrailingAmount), AmendmentNumber(item.Plan.NominalStopRisk), item.UpdatedAtUtc, TradingLocalization.Display(item.Message));
                 }
     }
     private sealed class RejectionLine
