@@ -26,7 +26,7 @@ public partial class InstrumentCardViewModel : ObservableObject
     private QuoteHighlightMode _highlightMode = QuoteHighlightMode.Background;
     private int _highlightDurationMs = 1000;
 
-    public IReadOnlyList<TapePrintRowViewModel> TapeRows { get; } = Array.AsReadOnly((from _ in Enumerable.Range(0, 8)
+    public IReadOnlyList<TapePrintRowViewModel> TapeRows { get; } = Array.AsReadOnly((from _ in Enumerable.Range(0, VisibleTapePrintCount)
                                                                      select new TapePrintRowViewModel()).ToArray());
     private bool _bidAskPriceHighlightEnabled = true;
     private bool _bidAskSizeHighlightEnabled = true;
@@ -37,7 +37,7 @@ public partial class InstrumentCardViewModel : ObservableObject
 
     [ObservableProperty] private double tapePanelLeft = 356d;
     [ObservableProperty] private double tapePanelWidth = 151d;
-    [ObservableProperty] private double trendPanelLeft = 356d;
+    [ObservableProperty] private double trendPanelLeft = TrendPanelCompactLeft;
     [ObservableProperty] private double chartPanelLeft = 356d;
     [ObservableProperty] private IReadOnlyList<PriceChartCandleViewModel> chartCandles = [];
     [ObservableProperty] private IReadOnlyList<PriceChartVolumeViewModel> chartVolumes = [];

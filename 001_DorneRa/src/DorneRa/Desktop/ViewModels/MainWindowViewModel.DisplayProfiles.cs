@@ -241,15 +241,15 @@ public sealed partial class MainWindowViewModel
 
         // A new profile copies its card placements from the active profile; an edit or duplicate
         // copies from its source.
-        var source2 = source?.Id == id ? source : duplicate ? source : ActiveDisplayProfile;
+        var placementSource = source?.Id == id ? source : duplicate ? source : ActiveDisplayProfile;
         var edited = new WorkspaceDisplayProfile
         {
             Id = id,
             Name = name,
             Icon = duplicate ? source!.Icon : DisplayProfileIcon.Trim(),
             AutoStart = start,
-            Cards = new Dictionary<string, CardPlacement>(source2.Cards, StringComparer.OrdinalIgnoreCase),
-            HiddenCards = new Dictionary<string, CardPlacement>(source2.HiddenCards, StringComparer.OrdinalIgnoreCase)
+            Cards = new Dictionary<string, CardPlacement>(placementSource.Cards, StringComparer.OrdinalIgnoreCase),
+            HiddenCards = new Dictionary<string, CardPlacement>(placementSource.HiddenCards, StringComparer.OrdinalIgnoreCase)
         };
         var updated = profiles.Profiles.ToList();
         if (source?.Id == id) updated[updated.FindIndex(profile => profile.Id == id)] = edited;

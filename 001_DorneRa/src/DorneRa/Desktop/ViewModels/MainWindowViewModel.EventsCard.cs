@@ -74,7 +74,7 @@ public sealed partial class MainWindowViewModel
         EventsCard.CanvasLeft = Math.Max(0, x);
         // The top may go up to 138 units above the canvas, while the left edge is held at zero or
         // more.
-        EventsCard.CanvasTop = Math.Max(-138, y);
+        EventsCard.CanvasTop = Math.Max(-MaximumDragAbove, y);
         PreviewLayoutDrag(EventsCard.CanvasLeft, EventsCard.CanvasTop);
     }
 

@@ -222,10 +222,10 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
         // windows 09:30–09:45 and 10:00–10:20 give an end of 10:20 and a 50 minute span, which is
         // kept unless the maximum is shorter.
         var end = recoveryWindows.Count > 0
-            ? recoveryWindows.Max(range => range.Item2)
+            ? recoveryWindows.Max(range => range.To)
             : now;
         var duration = recoveryWindows.Count > 0
-            ? end - recoveryWindows.Min(range => range.Item1)
+            ? end - recoveryWindows.Min(range => range.From)
             : ChartHistoricalBackfillDuration;
         if (duration > ChartHistoricalBackfillDuration)
         {

@@ -107,8 +107,7 @@ public sealed partial class SearchWorkflowViewModel : ObservableObject
         // instrument being resolved.
         var selection = SelectedSearchResult;
         if (selection is null) return null;
-        var resolved = await resolveAsync(selection.Instrument, cancellationToken);
-        return resolved;
+        return await resolveAsync(selection.Instrument, cancellationToken);
     }
 
     /// <summary>

@@ -8,13 +8,13 @@ namespace DorneRa.Desktop.ViewModels;
 public sealed partial class WorkspaceCanvasViewModel : ObservableObject
 {
     [ObservableProperty]
-    private double canvasWidth = 1200;
+    private double canvasWidth = DefaultViewportWidth;
 
     [ObservableProperty]
-    private double canvasHeight = 520;
+    private double canvasHeight = DefaultViewportHeight;
 
-    private double _viewportWidth = 1200;
-    private double _viewportHeight = 520;
+    private double _viewportWidth = DefaultViewportWidth;
+    private double _viewportHeight = DefaultViewportHeight;
     private bool _viewportMeasured;
 
     /// <summary>
