@@ -8,7 +8,7 @@ using Microsoft.Data.Sqlite;
 
 namespace TALRIVO.Persistence;
 
-/// <summary>Persists already-resolved instrument observations (DATA-001).</summary>
+/// <summary>Persists already-resolved instrument observations.</summary>
 public sealed partial class SqliteReplayJournal : IReplayArchive,
     ICommittedMarketSource,
     IPrimedCommittedMarketSource,

@@ -155,14 +155,14 @@ public sealed partial class SqliteReplayJournal : IReplayArchive, ICommittedMark
             // sequence. The long.MinValue sequence puts an added metadata checkpoint ahead of
             // ties, and recovered items, numbered up toward long.MaxValue, follow retained ones at
             // the same instant.
-            var events2 = retained.Concat(recovery).OrderBy(ReplayOrderingTime).ThenBy(item => ReplayKindRank(item.Event.Kind)).ThenBy(item => MarketTimestamp(item.Event)).ThenBy(item => item.OldSequence).ToArray();
+            var ordered = retained.Concat(recovery).OrderBy(ReplayOrderingTime).ThenBy(item => ReplayKindRank(item.Event.Kind)).ThenBy(item => MarketTimestamp(item.Event)).ThenBy(item => item.OldSequence).ToArray();
             // All rows are deleted and rewritten inside the transaction, so a failure or
             // cancellation before commit leaves the original journal intact.
             await using (var clear = connection.CreateCommand()) { clear.Transaction = tx; clear.CommandText = "DELETE FROM replay_events"; await clear.ExecuteNonQueryAsync(cancellationToken); }
             long sequence = 0;
             // Sequences are renumbered densely from 1, so stored sequence values are not stable
             // across appends.
-            foreach (var cmd in events2) { cancellationToken.ThrowIfCancellationRequested(); await InsertWithSequenceAsync(connection, tx, ++sequence, cmd.Event with { Sequence = sequence, AvailableAtUtc = cmd.StoredAtUtc }, cancellationToken); }
+            foreach (var entry in ordered) { cancellationToken.ThrowIfCancellationRequested(); await InsertWithSequenceAsync(connection, tx, ++sequence, entry.Event with { Sequence = sequence, AvailableAtUtc = entry.StoredAtUtc }, cancellationToken); }
             // Align the AUTOINCREMENT counter with the rewritten sequence numbers.
             await using (var reset = connection.CreateCommand())
             {

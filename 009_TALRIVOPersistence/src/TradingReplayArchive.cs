@@ -89,7 +89,7 @@ public sealed class TradingReplayArchive : IReplayArchive
   {
    token.ThrowIfCancellationRequested();
    // The size is checked from column 1 before the payload text in column 2 is read or parsed.
-   if(reader.GetInt64(1)>4_000_000)throw new InvalidDataException("Trading event exceeds the supported 4 MB limit.");
+   if(reader.GetInt64(1)>BusinessJournalPayload.MaximumBytes)throw new InvalidDataException("Trading event exceeds the supported 4 MB limit.");
    string p=reader.GetString(2);
    using var document=JsonDocument.Parse(p);
    // These fields are checked in the raw JSON because deserialization would fill absent ones with
