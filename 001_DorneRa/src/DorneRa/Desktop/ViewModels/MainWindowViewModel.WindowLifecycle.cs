@@ -405,15 +405,6 @@ public sealed partial class MainWindowViewModel : ObservableObject, IAsyncDispos
             window.Position.X,
             window.Position.Y,
             window.WindowState == WindowState.Maximized);
-        // The saved debug window flag is kept, so the initial placement save never changes whether
-        // the debug window reopens.
-        layout = layout with
-        {
-            Window = layout.Window with
-            {
-                DebugWindowOpen = savedLayout.Window.DebugWindowOpen
-            }
-        };
         // The save is tagged with the applied rollover revision so the store can recognise a
         // layout written against an outdated revision.
         await _workspaceService.SaveLayoutAtRolloverRevisionAsync(

@@ -76,7 +76,6 @@ public sealed class WorkspaceLayoutConfigurationViewModel
                 X = x,
                 Y = y,
                 IsMaximized = isMaximized,
-                DebugWindowOpen = current.Window.DebugWindowOpen,
             },
         };
 }
