@@ -754,13 +754,12 @@ public partial class MainWindow : Window
         var window = _marketsWindow;
         // Layout is captured in Closing while the window still has its bounds, then saved in
         // Closed.
-        Func<Task>? saveClosingLayout = null;
+        MarketsLayoutDocument? closingLayout = null;
         window.Closing += (_, _) =>
         {
             if (DataContext is MainWindowViewModel closingViewModel)
             {
-                var layout = window.CaptureLayout(closingViewModel.MarketsLayout);
-                saveClosingLayout = () => closingViewModel.SaveMarketsLayoutAsync(layout);
+                closingLayout = window.CaptureLayout(closingViewModel.MarketsLayout);
             }
         };
         // The markets layout is saved on close only, not on every move. A failed save is shown as
@@ -768,13 +767,13 @@ public partial class MainWindow : Window
         window.Closed += async (_, _) =>
         {
             _marketsWindow = null;
-            if (DataContext is not MainWindowViewModel viewModel || saveClosingLayout is null)
+            if (DataContext is not MainWindowViewModel viewModel || closingLayout is null)
             {
                 return;
             }
             try
             {
-                await saveClosingLayout();
+                await viewModel.SaveMarketsLayoutAsync(closingLayout);
             }
             catch (Exception exception)
             {
