@@ -55,8 +55,8 @@ public static class OrderAmendmentRiskValidator
         ResolvedInstrument instrument = draft.Instrument;
         BracketProtectionAssessment protection = BracketProtectionEvaluator.EvaluateLive(parent, context);
         // Price amendment is allowed only while the bracket is fully protected and working, or
-        // after the entry ended without a fill.
-        if (protection.State is not (BracketProtectionState.ProtectedWorking or BracketProtectionState.TerminalUnfilled))
+        // after the entry ended with its open position covered by the working stop.
+        if (protection.State is not (BracketProtectionState.ProtectedWorking or BracketProtectionState.Protected))
         {
             throw new InvalidOperationException("Reconcile the bracket's executions, quantities and protection before amending its prices.");
         }
@@ -162,7 +162,7 @@ public static class OrderAmendmentRiskValidator
             return report.StopRisk ?? throw new InvalidOperationException("Nominal stop risk is unavailable.");
         }
 
-        // With protection no longer working, only the exit legs can change, and their risk is
+        // With the entry ended and filled, only the exit legs can change, and their risk is
         // judged against the live open quantity.
         if (legOffset == 0) throw new InvalidOperationException("The filled or terminal entry cannot be amended.");
         return ValidateWorkingExitMarket(

@@ -87,9 +87,9 @@ public sealed class TradingObservationService : IAsyncDisposable
     {
         await _gate.WaitAsync(cancellationToken);
         if (Volatile.Read(ref _stopping) != 0) { _gate.Release(); throw new ObjectDisposedException(nameof(TradingObservationService)); }
+        if (!Accounts.Contains(account)) { _gate.Release(); throw new InvalidOperationException("Select an account reported by the connected broker."); }
         try
         {
-            if (!Accounts.Contains(account)) throw new InvalidOperationException("Select an account reported by the connected broker.");
             Volatile.Write(ref _requestOwner, owner);
             Interlocked.Increment(ref _requestRevision);
             // A Stale marker closes the previous generation in the journal before a refresh or
@@ -118,7 +118,7 @@ public sealed class TradingObservationService : IAsyncDisposable
             StartCore();
             await source.ObserveTradingAsync(account, _generation, cancellationToken);
         }
-        catch (Exception ex) { await FailAsync(ex); throw; }
+        catch (Exception ex) when (ex is not OperationCanceledException || !cancellationToken.IsCancellationRequested) { await FailAsync(ex); throw; }
         finally { _gate.Release(); }
     }
 

@@ -1,3 +1,6 @@
+using System.Runtime.CompilerServices;
+using System.Threading.Channels;
+using TALRIVO.Application.Abstractions;
 using TALRIVO.Application.Services;
 using TALRIVO.Domain;
 using Xunit;
@@ -98,6 +101,28 @@ public sealed class TradingRulesTests
         Assert.Equal("Review price changes separately from exit quantity repair.", error.Message);
     }
 
+    [Fact]
+    public void Amendment_admits_a_tighter_stop_on_a_filled_protected_bracket()
+    {
+        var draft = Draft() with { Instrument = Stock(1) with { TimeZoneId = "UTC", LiquidHours = "20250106:1430-20250106:2100" } };
+        var stop = Leg(102, "SELL", "STP", null, 95m, "Submitted", 0m);
+        ObservedOrder[] legs =
+        [
+            Leg(100, "BUY", "LMT", 100m, null, "Filled", 10m),
+            Leg(101, "SELL", "LMT", 110m, null, "Submitted", 0m),
+            stop with { Order = stop.Order with { NativeParametersFingerprint = "native-v1:" + new string('0', 64) } }
+        ];
+        var quote = new QuoteTick { TimestampUtc = Now, Bid = 99.9m, Ask = 100.1m, BidSize = 100m, AskSize = 100m, HaltState = TradingHaltState.NotHalted };
+        var market = new InstrumentRuntimeState
+        {
+            Instrument = draft.Instrument, IsSubscribed = true, Quote = quote, QuoteStatus = new() { State = InstrumentFeedStateKind.Live }
+        };
+        var context = Context(legs, [Intent(draft)], [new AccountPosition(Stock(1), 10m, 100m, Now)]) with { Market = [market] };
+
+        // Open 10 filled at 100 with the stop moved up to 96: 10 × (4 + 1) = 50.
+        Assert.Equal(50m, OrderAmendmentRiskValidator.Validate(Intent(draft), 2, new OrderAmendmentChange(StopPrice: 96m), context));
+    }
+
     [Theory]
     [InlineData(0, "Submitted", BracketProtectionState.Protected, 10)]
     [InlineData(4, "Submitted", BracketProtectionState.Protected, 6)]
@@ -173,6 +198,20 @@ public sealed class TradingRulesTests
     }
 
     [Fact]
+    public async Task Trading_capture_keeps_streaming_when_an_unreported_account_is_requested()
+    {
+        var token = TestContext.Current.CancellationToken;
+        await using var service = new TradingObservationService(new TradingBroker(), new TradingJournal());
+        await service.ObserveAsync(Account, token);
+        while (service.Snapshot.State != TradingLedgerState.Ready) await Task.Delay(10, token);
+
+        await Assert.ThrowsAsync<InvalidOperationException>(() => service.ObserveAsync("DU9", token));
+
+        Assert.Equal(TradingLedgerState.Ready, service.Snapshot.State);
+        Assert.Null(service.LastError);
+    }
+
+    [Fact]
     public void Trade_accounting_matches_closing_fills_first_in_first_out()
     {
         ObservedExecution Fill(string id, string side, decimal quantity, decimal price, int minute, int ordinal) =>
@@ -190,5 +229,40 @@ public sealed class TradingRulesTests
             report.ClosedLots.Select(lot => (lot.OpeningExecutionId, lot.SignedQuantity, lot.GrossProfit)));
         var remaining = Assert.Single(report.OpenLots);
         Assert.Equal(("E2", 1m, 101m), (remaining.ExecutionId, remaining.SignedQuantity, remaining.Price));
+    }
+
+    /// <summary>A connected broker reporting DU1 whose trading snapshot completes at once.</summary>
+    private sealed class TradingBroker : IBrokerTradingClient
+    {
+        private readonly Channel<TradingEvent> _events = Channel.CreateUnbounded<TradingEvent>();
+        public BrokerSessionSnapshot Snapshot { get; } = new()
+        {
+            State = BrokerConnectionState.Connected, Host = "127.0.0.1", Port = 7496, ClientId = 1, ConnectedAtUtc = Now, ManagedAccounts = Account
+        };
+        public IAsyncEnumerable<TradingEvent> ReadTradingEventsAsync(CancellationToken cancellationToken = default) => _events.Reader.ReadAllAsync(cancellationToken);
+        public Task StopObservingTradingAsync(CancellationToken cancellationToken = default) => Task.CompletedTask;
+        public Task ObserveTradingAsync(string account, string generation, CancellationToken cancellationToken = default)
+        {
+            foreach (var kind in new[] { TradingEventKind.OpenOrdersComplete, TradingEventKind.ExecutionsComplete, TradingEventKind.CompletedOrdersComplete })
+                _events.Writer.TryWrite(new TradingEvent { Kind = kind, Account = account, Generation = generation });
+            return Task.CompletedTask;
+        }
+    }
+
+    private sealed class TradingJournal : ITradingStore
+    {
+        private readonly List<TradingJournalEntry> _entries = [];
+        public Task AppendAsync(TradingEvent item, CancellationToken cancellationToken = default)
+        {
+            lock (_entries) _entries.Add(new(_entries.Count + 1, item));
+            return Task.CompletedTask;
+        }
+        public async IAsyncEnumerable<TradingJournalEntry> ReadAsync([EnumeratorCancellation] CancellationToken cancellationToken = default)
+        {
+            TradingJournalEntry[] entries;
+            lock (_entries) entries = [.. _entries];
+            foreach (var entry in entries) yield return entry;
+            await Task.CompletedTask;
+        }
     }
 }
