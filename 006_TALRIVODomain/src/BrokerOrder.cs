@@ -8,9 +8,9 @@ namespace TALRIVO.Domain;
 /// every member.
 /// </summary>
 public sealed record BrokerOrder(
+    [property: ComparisonSemantics(Comparison = NativeParameterComparison.Ignore, Reason = "Broker-assigned temporary id; durable identity is PermanentId.")]
     int OrderId,
     int ClientId,
-    [property: ComparisonSemantics(Comparison = NativeParameterComparison.Ignore, Reason = "Broker-assigned temporary id; durable identity is PermanentId.")]
     long PermanentId,
     int ParentId,
     string Account,
