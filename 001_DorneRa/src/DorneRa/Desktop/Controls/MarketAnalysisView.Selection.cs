@@ -120,6 +120,13 @@ public partial class MarketAnalysisView : UserControl
         // benchmark" entry at index 0.
         if (choicesChanged || _editingKey != row.InstrumentKey || _saveDailyBenchmark is null)
             DailyBenchmarkInput.SelectedItem = DailyBenchmarkInput.Items.OfType<BenchmarkChoice>().FirstOrDefault(item => string.Equals(item.Key, benchmarkKey, StringComparison.OrdinalIgnoreCase)) ?? DailyBenchmarkInput.Items[0];
+        // Inputs are reloaded only on a new instrument or in read-only mode, so text being typed
+        // for the current instrument is not overwritten by periodic refreshes.
+        if (_editingKey != row.InstrumentKey || _saveClassification is null)
+        {
+            _editingKey = row.InstrumentKey;
+            IndustryInput.Text = row.Classification.Industry; ActivityInput.Text = row.Classification.Activity; SubactivityInput.Text = row.Classification.Subactivity;
+        }
         // Daily data is used only if it was loaded for this same instrument, so another row's
         // sessions are never shown under this symbol.
         var daily = _selectedDailyKey == row.InstrumentKey ? _selectedDaily : null;
@@ -149,13 +156,6 @@ public partial class MarketAnalysisView : UserControl
         DailyList.ItemsSource = daily.Sessions.Reverse().Select(day => new DailyRowPresentation(day, priceFormat)).ToArray();
         RenderWeek(daily, row);
         RenderBase100();
-        // Inputs are reloaded only on a new instrument or in read-only mode, so text being typed
-        // for the current instrument is not overwritten by periodic refreshes.
-        if (_editingKey != row.InstrumentKey || _saveClassification is null)
-        {
-            _editingKey = row.InstrumentKey;
-            IndustryInput.Text = row.Classification.Industry; ActivityInput.Text = row.Classification.Activity; SubactivityInput.Text = row.Classification.Subactivity;
-        }
     }
     private void UpdateTiles(MarketAnalysisSnapshot snapshot)
     {
