@@ -163,6 +163,15 @@ namespace TALRIVO.Desktop.Controls;
             // unavailable; index 0 is always the "No daily benchmark" entry.
             if (choicesChanged || _editingKey != selected.InstrumentKey || _saveDailyBenchmark == null)
                 DailyBenchmarkInput.SelectedItem = DailyBenchmarkInput.Items.OfType<BenchmarkChoice>().FirstOrDefault(item => string.Equals(item.Key, benchmarkKey, StringComparison.OrdinalIgnoreCase)) ?? DailyBenchmarkInput.Items[0];
+            // Classification inputs are filled only on an instrument change, so typed edits
+            // survive refreshes while the same row stays selected.
+            if (_editingKey != selected.InstrumentKey || _saveClassification == null)
+            {
+                _editingKey = selected.InstrumentKey;
+                IndustryInput.Text = selected.Classification.Industry;
+                ActivityInput.Text = selected.Classification.Activity;
+                SubactivityInput.Text = selected.Classification.Subactivity;
+            }
             // Daily data loaded for another instrument is never shown against this one.
             var daily = _selectedDailyKey == selected.InstrumentKey ? _selectedDaily : null;
             if (daily is null)
@@ -189,15 +198,6 @@ namespace TALRIVO.Desktop.Controls;
             DailyList.ItemsSource = daily.Sessions.Reverse().Select(day => new DailyRowPresentation(day)).ToArray();
             RenderWeek(daily, selected);
             RenderBase100();
-            // Classification inputs are filled only on an instrument change, so typed edits
-            // survive refreshes while the same row stays selected.
-            if (_editingKey != selected.InstrumentKey || _saveClassification == null)
-            {
-                _editingKey = selected.InstrumentKey;
-                IndustryInput.Text = selected.Classification.Industry;
-                ActivityInput.Text = selected.Classification.Activity;
-                SubactivityInput.Text = selected.Classification.Subactivity;
-            }
         }
         private void UpdateTiles(MarketAnalysisSnapshot snapshot)
         {

@@ -51,7 +51,7 @@ public partial class TradingView : UserControl
         // new ItemsSource drops the selection; it is then restored by matching key in the fresh
         // rows, and left empty when that order is no longer in the snapshot.
         var selected=(OrdersList.SelectedItem as OrderRow)?.Key;
-        var rows=snapshot.Orders.Select(OrderRow.From).ToArray();
+        var rows=snapshot.Orders.Select(static x=>new OrderRow(x)).ToArray();
         OrdersList.ItemsSource=rows;
         // FirstOrDefault yields null when the key is gone, which clears the selection so the
         // detail text falls back to its prompt in OrderSelected.

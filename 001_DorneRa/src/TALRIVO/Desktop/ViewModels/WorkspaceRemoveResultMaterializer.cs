@@ -24,14 +24,14 @@ public sealed class WorkspaceRemoveResultMaterializer
         instrumentCards.Remove(selected);
         workspaceCanvas.RemoveTwsItem(removeResult.InstrumentKey);
 
-        // The flags are always true here, because every removal changes the layout and leaves the
-        // shown chart stale.
+        // The flags are always true here, because every removal changes the layout and the
+        // summary.
         return new WorkspaceRemoveMaterializationResult(
             SelectedInstrument: instrumentCards.FirstOrDefault(),
-            WorkspaceCanvasItems: workspaceCanvas.Items,
-            ShouldHideChart: true,
-            ShouldShowLayout: true,
-            IsDirty: true,
+            LayoutItems: workspaceCanvas.Items,
+            ShouldUpdateCanvasBounds: true,
+            ShouldPersistLayout: true,
+            ShouldRefreshSummary: true,
             StatusMessage: removeResult.StatusMessage);
     }
 }

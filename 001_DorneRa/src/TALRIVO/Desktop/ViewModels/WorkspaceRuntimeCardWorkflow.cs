@@ -25,9 +25,9 @@ public sealed class WorkspaceRuntimeCardWorkflow
         var observedSelection = hasSelectedInstrument && upsert.WasSelected ? upsert.Card : null;
         return new WorkspaceRuntimeCardResult(
             SelectedInstrument: assignedSelection,
-            ObservedSelectedInstrument: observedSelection,
-            HideChart: true,
-            ShowLayout: true,
+            SelectedDetailCard: observedSelection,
+            ShouldUpdateCanvasBounds: true,
+            ShouldRefreshSummary: true,
             LayoutCreated: layoutCreated);
     }
 }
